@@ -1,0 +1,12 @@
+/// <summary>
+/// Platform-neutral button sets for GenerateMessageBox.
+/// </summary>
+internal enum CrossPlatformMessageBoxButtons
+{
+    AbortRetryIgnore,
+    Ok,
+    OkCancel,
+    RetryCancel,
+    YesNo,
+    YesNoCancel
+}

@@ -1,0 +1,8 @@
+namespace Common.Utilities.Security.Data
+{
+    public enum SignatureFileFormat
+    {
+        Bmp,
+        Png
+    }
+}

@@ -1,0 +1,13 @@
+namespace Common.Utilities.Utilities
+{
+    /// <summary>
+    /// The explicit numbers are not contiguous, so they can be matched against stored ids.
+    /// </summary>
+    internal enum SupportedApps
+    {
+        XpressLinkCloud = 8,
+        XpressLink2 = 9,
+        PinPadDevice = 13,
+        RCM = 18
+    }
+}

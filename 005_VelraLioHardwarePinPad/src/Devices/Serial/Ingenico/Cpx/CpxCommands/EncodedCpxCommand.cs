@@ -1,0 +1,38 @@
+using System;
+using System.Linq;
+using System.Text;
+using VelraLio.Hardware.PinPad.Helper;
+
+namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands
+{
+	class EncodedCpxCommand : BaseCommand
+	{
+		public override byte[] GetBuffer()
+		{
+			byte[] unencoded = base.GetBuffer();
+			
+			Utility.Log.AddLineBreak(Common.Utilities.Logging.LoggingLevel.Debug);
+			Utility.Log.LogDebug("Message Buffer Content");
+			LogBytes(unencoded, "Unencoded");
+
+			// The frame is encoded before it is returned. The unencoded and encoded forms are both
+			// logged at debug level, and this includes any card data they hold.
+			var encoded = Utility.P16EncodeData(unencoded, 4, 1);
+			LogBytes(encoded, "Encoded");
+			
+			return encoded;
+		}
+
+		private static void LogBytes(byte[] message, string caption)
+		{
+			StringBuilder builder = new StringBuilder("");
+			foreach (byte value in message)
+			{
+				builder.Append("[" + value.ToString("x").PadLeft(2, '0').ToUpper() + "]");
+			}
+
+			var messages = builder.ToString();
+			Utility.Log.LogDebug(caption + messages);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace VelraLio.Hardware.PinPad.UI.Interfaces
+{
+    interface IPinPadUpdateSchedule
+    {
+        /// <summary>
+        /// Opens the modal dialog for scheduling updates.
+        /// </summary>
+        void ShowDialog();
+    }
+}

@@ -1,0 +1,9 @@
+namespace VelraLio.Transactions.Helper
+{
+    /// <summary>
+    /// Empty class; nothing here uses it.
+    /// </summary>
+    class TranData
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using Common.Utilities.CommonInterfaces;
+using VelraLio.Transactions.Helper;
+using VelraLio.Transactions.XWeb.Common;
+
+
+namespace VelraLio.Transactions.XWeb.Canada
+{
+	/// <summary>
+	/// Credit online capture with the country fixed to Canada and the currency fixed to CAD.
+	/// </summary>
+	class CreditOnlineCaptureCa : CreditOnlineCapture
+	{
+		public CreditOnlineCaptureCa(IProcessor processor) : base(processor)
+		{
+			Country = Countries.Canada;
+			Currency = Currencies.CAD;
+		}
+	}
+}

@@ -1,0 +1,20 @@
+using Common.Utilities.CommonInterfaces;
+using VelraLio.Transactions.Helper;
+using VelraLio.Transactions.XWeb.Common;
+
+namespace VelraLio.Transactions.XWeb.Canada
+{
+    /// <summary>
+    /// EMV credit return with the country fixed to Canada and the currency fixed to CAD.
+    /// </summary>
+    class CreditReturnEmvCa : CreditReturnEmv
+    {
+        public CreditReturnEmvCa(IProcessor processor)
+            : base(processor)
+        {
+            Country = Countries.Canada;
+            Currency = Currencies.CAD;
+            
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Common.Utilities.CommonInterfaces;
+using VelraLio.Transactions.Helper;
+using VelraLio.Transactions.XWeb.Common;
+
+namespace VelraLio.Transactions.XWeb.Canada
+{
+    /// <summary>
+    /// Credit sale with the country fixed to Canada and the currency fixed to CAD.
+    /// </summary>
+    class CreditSaleCa : CreditSale
+    {
+        public CreditSaleCa(IProcessor processor) : base(processor)
+        {
+            Country = Countries.Canada;
+            Currency = Currencies.CAD;
+        }
+    }
+}

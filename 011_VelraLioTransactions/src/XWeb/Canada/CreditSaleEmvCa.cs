@@ -1,0 +1,18 @@
+using Common.Utilities.CommonInterfaces;
+using VelraLio.Transactions.Helper;
+using VelraLio.Transactions.XWeb.Common;
+
+namespace VelraLio.Transactions.XWeb.Canada
+{
+    /// <summary>
+    /// EMV credit sale with the country fixed to Canada and the currency fixed to CAD.
+    /// </summary>
+    class CreditSaleEmvCa : CreditSaleEmv
+    {
+        public CreditSaleEmvCa(IProcessor processor) : base(processor)
+        {
+            Country = Countries.Canada;
+            Currency = Currencies.CAD;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Common.Utilities.CommonInterfaces;
+using VelraLio.Transactions.Helper;
+using VelraLio.Transactions.XWeb.Common;
+
+namespace VelraLio.Transactions.XWeb.Canada
+{
+    /// <summary>
+    /// Credit update with the country fixed to Canada and the currency fixed to CAD.
+    /// </summary>
+    class CreditUpdateCa : CreditUpdate
+    {
+        public CreditUpdateCa(IProcessor processor) : base(processor)
+        {
+            Country = Countries.Canada;
+            Currency = Currencies.CAD;
+          
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Common.Utilities.CommonInterfaces;
+using VelraLio.Transactions.Helper;
+using VelraLio.Transactions.XWeb.Common;
+
+namespace VelraLio.Transactions.XWeb.Canada
+{
+	/// <summary>
+	/// Credit void with the country fixed to Canada and the currency fixed to CAD.
+	/// </summary>
+	class CreditVoidCa : CreditVoid
+	{
+		public CreditVoidCa(IProcessor processor) : base(processor)
+		{
+			Country = Countries.Canada;
+			Currency = Currencies.CAD;
+		}
+	}
+}

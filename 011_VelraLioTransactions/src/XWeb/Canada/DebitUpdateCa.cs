@@ -1,0 +1,17 @@
+using Common.Utilities.CommonInterfaces;
+using VelraLio.Transactions.Helper;
+using VelraLio.Transactions.XWeb.Common;
+
+namespace VelraLio.Transactions.XWeb.Canada
+{
+    /// <summary>
+    /// Debit update with the country fixed to Canada and the currency fixed to CAD.
+    /// </summary>
+    class DebitUpdateCa : DebitUpdate
+    {
+        public DebitUpdateCa(IProcessor processor) : base(processor){
+            Country = Countries.Canada;
+            Currency = Currencies.CAD; 
+        }
+    }
+}

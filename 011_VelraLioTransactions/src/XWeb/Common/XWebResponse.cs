@@ -1,0 +1,12 @@
+namespace VelraLio.Transactions.XWeb.Common
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    class XWebResponse
+    {
+        public XWebResponse()
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using VelraLio.Transactions.Helper;
+
+namespace VelraLio.Transactions.XWeb.US
+{
+    internal class BatchSettlementUs : XWeb.Common.BatchSettlement
+    {
+
+        /// <summary>
+        /// Fixes country to US and currency to USD. Request building is inherited.
+        /// </summary>
+        public BatchSettlementUs(global::Common.Utilities.CommonInterfaces.IProcessor processor) : base(processor)
+        {
+            Country = Countries.Us;
+            Currency = Currencies.USD;
+        }
+
+    }
+}

@@ -1,0 +1,17 @@
+using VelraLio.Transactions.Helper;
+
+namespace VelraLio.Transactions.XWeb.US
+{
+    internal class CreditOnlineCaptureEmvUs : XWeb.Common.CreditOnlineCaptureEmv
+    {
+        /// <summary>
+        /// Fixes country to US and currency to USD. Request building is inherited.
+        /// </summary>
+        public CreditOnlineCaptureEmvUs(global::Common.Utilities.CommonInterfaces.IProcessor processor) : base(processor)
+        {
+            Country = Countries.Us;
+            Currency = Currencies.USD;
+        }
+
+    }
+}

@@ -1,0 +1,181 @@
+namespace Common.Data.Models.Reports.Models {
+    /// <summary>
+    /// Same card columns as the day report, keyed by merchant ID in Mid instead of by a date. All
+    /// values are strings.
+    /// </summary>
+    internal class ModelXWebCCTotalsByMid : System.ComponentModel.INotifyPropertyChanged {
+
+        #region Members Variables
+
+        private string _mid;
+        private string _allCards;
+        private string _visaMc;
+        private string _visaMcDisc;
+        private string _visa;
+        private string _mc;
+        private string _discover;
+        private string _amex;
+        private string _diners;
+        private string _debit;
+        private string _jcb;
+        private string _fleet;
+        private string _fleetOne;
+        private string _fleetWide;
+        private string _fuelMan;
+        private string _voyager;
+        private string _wex;
+        private string _payPal;
+
+        #endregion
+
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        /// <summary>
+        /// Mid is held as text exactly as assigned, so leading zeros survive.
+        /// </summary>
+        public string Mid {
+            get { return _mid; }
+            set {
+                _mid = value;
+                Notify("Mid");
+            }
+        }
+        /// <summary>
+        /// AllCards is an independent value. It is not computed from the per-card columns and is
+        /// not refreshed when they change.
+        /// </summary>
+        public string AllCards {
+            get { return _allCards; }
+            set {
+                _allCards = value;
+                Notify("AllCards");
+            }
+        }
+        /// <summary>
+        /// VisaMc and VisaMcDisc do not follow Visa, Mc or Discover. Each must be set on its own.
+        /// </summary>
+        public string VisaMc {
+            get { return _visaMc; }
+            set {
+                _visaMc = value;
+                Notify("VisaMc");
+            }
+        }
+        public string VisaMcDisc {
+            get { return _visaMcDisc; }
+            set {
+                _visaMcDisc = value;
+                Notify("VisaMcDisc");
+            }
+        }
+        public string Visa {
+            get { return _visa; }
+            set {
+                _visa = value;
+                Notify("Visa");
+            }
+        }
+        public string Mc {
+            get { return _mc; }
+            set {
+                _mc = value;
+                Notify("Mc");
+            }
+        }
+        public string Discover {
+            get { return _discover; }
+            set {
+                _discover = value;
+                Notify("Discover");
+            }
+        }
+        public string Amex {
+            get { return _amex; }
+            set {
+                _amex = value;
+                Notify("Amex");
+            }
+        }
+        public string Diners {
+            get { return _diners; }
+            set {
+                _diners = value;
+                Notify("Diners");
+            }
+        }
+        public string Debit {
+            get { return _debit; }
+            set {
+                _debit = value;
+                Notify("Debit");
+            }
+        }
+        public string Jcb {
+            get { return _jcb; }
+            set {
+                _jcb = value;
+                Notify("Jcb");
+            }
+        }
+        /// <summary>
+        /// Fleet stands apart from FleetOne, FleetWide, FuelMan, Voyager and Wex in the same way.
+        /// </summary>
+        public string Fleet {
+            get { return _fleet; }
+            set {
+                _fleet = value;
+                Notify("Fleet");
+            }
+        }
+        public string FleetOne {
+            get { return _fleetOne; }
+            set {
+                _fleetOne = value;
+                Notify("FleetOne");
+            }
+        }
+        public string FleetWide {
+            get { return _fleetWide; }
+            set {
+                _fleetWide = value;
+                Notify("FleetWide");
+            }
+        }
+        public string FuelMan {
+            get { return _fuelMan; }
+            set {
+                _fuelMan = value;
+                Notify("FuelMan");
+            }
+        }
+        public string Voyager {
+            get { return _voyager; }
+            set {
+                _voyager = value;
+                Notify("Voyager");
+            }
+        }
+        public string Wex {
+            get { return _wex; }
+            set {
+                _wex = value;
+                Notify("Wex");
+            }
+        }
+        public string PayPal {
+            get { return _payPal; }
+            set {
+                _payPal = value;
+                Notify("PayPal");
+            }
+        }
+        /// <summary>
+        /// Each setter calls this after writing its field, so a handler reading the property gets
+        /// the new value. The event fires even when the value is unchanged.
+        /// </summary>
+        protected void Notify(string propName) {
+            if(this.PropertyChanged != null)
+                this.PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propName));
+        }
+    }
+}

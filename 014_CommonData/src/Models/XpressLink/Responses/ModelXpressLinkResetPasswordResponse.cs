@@ -1,0 +1,10 @@
+namespace Common.Data.Models.XpressLink.Responses
+{
+    /// <summary>
+    /// Adds nothing; all result and description fields come from ModelXpressLinkResponseBase.
+    /// </summary>
+    internal class ModelXpressLinkResetPasswordResponse
+        : ModelXpressLinkResponseBase
+    {
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using Common.Utilities.Ioc;
+using Common.Utilities.Logging;
+using Common.Utilities.Security;
+using Common.Utilities.Security.Data;
+using Common.Utilities.Security.Enums;
+using Common.Utilities.Settings;
+using CalraNix.Common.Implementations.Security;
+
+namespace CalraNix.Common.EzUpdate
+{
+    /// <summary>
+    /// Provides functionality for writing values to the EzUpdate configuration.
+    /// </summary>
+    internal class EzUpdateConfigWrite : EzUpdateConfigTrayApp, IEzUpdateConfigWrite
+    {
+        /// <inheritdoc />
+        public void SetStartTime(DateTime value)
+        {
+            var startTime = value.ToString(TimeHelper.TimeFormat);
+
+            try
+            {
+                Logger.Log($"EzUpdate: Setting start time to {startTime}.", LoggingLevel.Verbose);
+                RegistrySettings.Write(string.Format(StartTimeRegistryPath, RegistryHelper.ezUpdateKeyName), startTime, SettingScope.LocalMachine, RegistryHelper.startTimeName);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(SensitiveString.Empty, LoggingLevel.Production);
+                Logger.LogException(ex, true);
+                throw;
+            }
+        }
+
+        /// <inheritdoc />
+        public void SetEndTime(DateTime value)
+        {
+            var endTime = value.ToString(TimeHelper.TimeFormat);
+
+            try
+            {
+                Logger.Log($"EzUpdate: Setting end time to {endTime}.", LoggingLevel.Verbose);
+                RegistrySettings.Write(string.Format(EndTimeRegistryPath, RegistryHelper.ezUpdateKeyName), endTime, SettingScope.LocalMachine, RegistryHelper.endTimeName);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(SensitiveString.Empty, LoggingLevel.Production);
+                Logger.LogException(ex, true);
+                throw;
+            }
+        }
+
+        /// <inheritdoc />
+        public void SetWhenToInstall(InstallationOptions whenToInstall)
+        {
+            try
+            {
+                Logger.Log($"EzUpdate: Setting When To Install to {whenToInstall}.", LoggingLevel.Verbose);
+                RegistrySettings.Write(string.Format(WhenToInstallPath, RegistryHelper.ezUpdateKeyName), whenToInstall.ToString(), SettingScope.LocalMachine, RegistryHelper.whenToInstallName);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(SensitiveString.Empty, LoggingLevel.Production);
+                Logger.LogException(ex, true);
+                throw;
+            }
+        }
+
+        /// <inheritdoc />
+        public void SetDaysToInstall(List<DayOfWeek> daysList)
+        {
+            var value = string.Empty;
+            if (daysList == null || daysList.Count == 0)
+            {
+                // Set days to all days of week
+                value = TimeHelper.StringFromDays(TimeHelper.AllDays());
+            }
+            else
+            {
+                // Set days as specified
+                value = TimeHelper.StringFromDays(daysList);
+            }
+
+            try
+            {
+                Logger.Log($"EzUpdate: Setting when to install days to {value}.", LoggingLevel.Verbose);
+                RegistrySettings.Write(WhenToInstallDaysPath, value, SettingScope.LocalMachine, RegistryHelper.daysList);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(SensitiveString.Empty, LoggingLevel.Production);
+                Logger.LogException(ex, true);
+                throw;
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace CalraNix.Common.Helper
+{
+    public enum IoType
+    {
+        Directory,
+        File
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalraNix.Common.Helper
+{
+    public enum SqlCommandType
+    {
+        Delete,
+        Insert,
+        Select,
+        Update
+    }
+}

@@ -1,0 +1,29 @@
+using Common.Utilities.PhoneHome.Models;
+using Common.Utilities.CommonInterfaces;
+using CalraNix.Common.Helper;
+using CalraNix.Common.Models.Enum;
+
+namespace CalraNix.Common.Interfaces.Utilities {
+    public interface IUtilities {
+        string GetFileSavePath(string manifestPath, ISaveFileDialog saveFileDialog);
+
+        string GetTrayApplicationPath();
+
+        string GetCommonDllPath();
+
+        bool ValidateFileDirectory(IoType? type, string path);
+
+        bool ValidateFilePath(string path);
+        void DirectoryCopy(string source, string destination, bool duplicateStructure);
+        string ResolveDynamicPath(string path);
+
+        bool GenerateRecursivePath(string path);
+
+        bool IsPhoneHomeServiceUp();
+
+        void ExecuteUpdate(ModelMessageNotification message);
+
+        bool ServiceSupportsDatabaseReset(string pathToDll);
+        string GetVersionInfoForFile(string fileName);
+    }
+}

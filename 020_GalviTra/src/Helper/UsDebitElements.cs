@@ -1,0 +1,50 @@
+using System.Text;
+using GalviTra.Properties;
+using Common.Utilities.Utilities;
+
+namespace GalviTra.Helper
+{
+    /// <summary>
+    /// US Debit specific settings
+    /// </summary>
+    public class UsDebitElements
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public UsDebitElements()
+        {
+        }
+
+        #region Functions
+
+        /// <summary>
+        /// Get the xWeb request strings 
+        /// </summary>
+        /// <returns></returns>
+        public string GetRequest()
+        {
+            // Adds no parameters, so the result is always empty and appending it changes nothing.
+            StringBuilder requestString = new StringBuilder();
+            
+
+            return requestString.ToString();
+        }
+
+        /// <summary>
+        /// Validates the debit request.
+        /// </summary>
+        /// <param name="errorMsg">The error MSG.</param>
+        /// <returns><c>true</c> if valid, <c>false</c> otherwise.</returns>
+        public bool ValidateRequest(out string errorMsg)
+        {
+            // Always succeeds with an empty message, because no US debit fields are checked.
+            errorMsg = string.Empty;
+            
+
+            return true;
+        }
+
+        #endregion
+    }
+}
