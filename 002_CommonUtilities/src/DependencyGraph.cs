@@ -47,7 +47,7 @@ namespace Common.Utilities
             if (!Ioc.Container.IsBound<IBuildFlagTracker>()) Ioc.Container.Bind<IBuildFlagTracker, BuildFlagTracker>(IocBindingType.Singleton);
             // Named ISettings bindings sit side by side. Consumers choose one by name, so these
             // name strings must match the ones consumers ask for.
-            if (!Ioc.Container.IsBoundByName<ISettings>("RALVIMEXInstallFolderSettings")) Ioc.Container.Bind<ISettings, RegistrySettings>(IocBindingType.Singleton, "RALVIMEXInstallFolderSettings");
+            if (!Ioc.Container.IsBoundByName<ISettings>("EEPCInstallFolderSettings")) Ioc.Container.Bind<ISettings, RegistrySettings>(IocBindingType.Singleton, "EEPCInstallFolderSettings");
 
             if (!Ioc.Container.IsBoundByName<ISettings>("RegistrySettings")) Ioc.Container.Bind<ISettings, RegistrySettings>(IocBindingType.Singleton, "RegistrySettings");
             if (!Ioc.Container.IsBoundByName<ISettings>("Xml")) Ioc.Container.Bind<ISettings, XmlSettings>(IocBindingType.Singleton, "Xml");
@@ -62,7 +62,9 @@ namespace Common.Utilities
         }
     }
 
-    internal class Ioc
+    namespace Ioc
+    {
+    internal static partial class Container
     {
         #region Constructor
         /// <summary>
@@ -70,7 +72,7 @@ namespace Common.Utilities
         /// every loaded assembly, then subscribes so that assemblies loaded later are wired as
         /// well.
         /// </summary>
-        static Ioc()
+        static Container()
         {
             // The logger is only created in debug-secure mode. Every log call uses ?. so it does
             // nothing when the logger is null.
@@ -143,7 +145,7 @@ namespace Common.Utilities
         /// The container is created lazily on first access. The static constructor itself reads
         /// this property, so the container exists before any binding runs.
         /// </summary>
-        public static IIocContainer Container
+        public static IIocContainer Instance
         {
             get
             {
@@ -176,5 +178,6 @@ namespace Common.Utilities
         }
         #endregion
 
+    }
     }
 }

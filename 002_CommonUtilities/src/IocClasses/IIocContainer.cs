@@ -75,6 +75,16 @@ namespace Common.Utilities.IocClasses
         bool IsBoundByName<T>(string identifier);
 
         /// <summary>
+        /// True when no binding exists for the type.
+        /// </summary>
+        bool IsNotBound<T>();
+
+        /// <summary>
+        /// True when no binding exists for the type under this exact identifier.
+        /// </summary>
+        bool IsNotBoundByName<T>(string identifier);
+
+        /// <summary>
         /// True when at least one binding for the type carries an identifier.
         /// </summary>
         bool HasNamedBindings<T>();

@@ -11,6 +11,10 @@ namespace Common.Utilities.Logging
         Daily = 0,
         Weekly = 1,
         Monthly = 2,
-        Never = 3
+        Never = 3,
+        /// <summary>
+        /// A new file for each start of the process.
+        /// </summary>
+        EveryStartup = 4
     }
 }

@@ -42,6 +42,14 @@ namespace Common.Utilities.Logging
         WaitForAmountConfirmationPinEntryStart,
         WaitForAmountConfirmationPinEntryComplete,
         CashBackPromptStart,
-        CashBackPromptComplete
+        CashBackPromptComplete,
+        IndividualTransactionStarted,
+        IndividualTransactionEnded,
+        ApprovedBeforeQuickChipFinish,
+        ApprovedAfterQuickChipFinish,
+        MiddlewareTranResCannisterWrBegin,
+        MiddlewareTranResCannisterWrEnd,
+        FinishTransactionSent,
+        FinishTransactionReceived
     }
 }

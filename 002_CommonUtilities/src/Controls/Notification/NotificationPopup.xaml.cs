@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Common.Utilities.Properties;
+using CalraNix.Controls.Notification;
 using System.Drawing;
 using Brush = System.Windows.Media.Brush;
 using Color = System.Windows.Media.Color;
