@@ -1,6 +1,8 @@
+using Common.Data.Utilities;
 using Common.Utilities;
 using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Ioc;
+using Common.Utilities.IocClasses;
 using Common.Utilities.Settings;
 
 using System;
@@ -36,6 +38,7 @@ namespace Common.Data
 
         private static void BuildDependencies()
         {
+            if (Container.IsNotBound<ISimpleSqlite>()) Container.Bind<ISimpleSqlite, SimpleSqlite>(IocBindingType.Transient);
         }
     }
 }

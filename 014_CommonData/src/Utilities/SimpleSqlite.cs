@@ -4,7 +4,7 @@ using System.Data.SQLite;
 
 namespace Common.Data.Utilities
 {
-    class SimpleSqlite
+    class SimpleSqlite : ISimpleSqlite
     {
         private SQLiteConnection _conn1;
         private SQLiteCommand _comm1;
@@ -19,7 +19,19 @@ namespace Common.Data.Utilities
             return _reader1 != null && !_reader1.IsClosed ;
         }
 
+        /// <summary>
+        /// Creates an unopened instance (how the container hands it out); call Open before use.
+        /// </summary>
+        public SimpleSqlite()
+        {
+        }
+
         public SimpleSqlite(string fileName)
+        {
+            Open(fileName);
+        }
+
+        public void Open(string fileName)
         {
             try
             {

@@ -1,13 +1,7 @@
 using System;
-using Common.Data.DAO.CommandPattern;
 using Common.Data.Models;
-using Common.Libraries.Utility;
-using Common.Libraries.Objects.Adapters;
 using System.Xml.Serialization;
 using System.IO;
-using Common.Libraries.Objects.Component;
-using Common.Libraries.Objects.Settings;
-using Common.Data.Models.Settings;
 using Common.Data.Utilities.DeviceUpdateRequest;
 using Common.Data.Virtualization;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Common.Libraries.Objects.Settings;
-using Common.Libraries.Objects.Component;
 
 namespace Common.Data.Utilities.CaKeyFileHelper
 {

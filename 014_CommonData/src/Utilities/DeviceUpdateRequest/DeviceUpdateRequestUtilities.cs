@@ -1,8 +1,5 @@
 using System;
-using Common.Libraries.Objects.Component.XMLSer;
-using Common.Libraries.Objects.Settings;
 using System.IO;
-using Common.Libraries.Utility;
 using Common.Data.Virtualization;
 
 namespace Common.Data.Utilities.DeviceUpdateRequest

@@ -1,4 +1,3 @@
-using Common.Data.Sqlite;
 using Common.Utilities;
 using System;
 

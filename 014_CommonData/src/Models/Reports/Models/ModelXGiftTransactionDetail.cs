@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Common.Utilities;
-using Common.Data.Sqlite;
 
 namespace Common.Data.Models.Reports.Models {
     /// <summary>
