@@ -11,6 +11,9 @@ namespace Common.Utilities.Check
         POP,
         PPD,
         TEL,
-        WEB
+        WEB,
+        NONE,
+        EDT,
+        IRC
     }
 }

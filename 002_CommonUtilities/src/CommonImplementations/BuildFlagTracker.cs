@@ -8,6 +8,7 @@ namespace Common.Utilities.CommonImplementations
     internal class BuildFlagTracker : IBuildFlagTracker
     {
         readonly Dictionary<string, BuildFlags> _currentListOfBuildFlags = new Dictionary<string, BuildFlags>();
+        readonly Dictionary<string, Tuple<string, string>> _versionInfo = new Dictionary<string, Tuple<string, string>>();
 
         public bool IsAlpha
         {
@@ -37,6 +38,12 @@ namespace Common.Utilities.CommonImplementations
             {
                 _currentListOfBuildFlags[assemblyName] = BuildFlags.Alpha;
             }            
+        }
+
+        public void RegisterVersionInfo(string assemblyName, BuildFlags buildFlag, string version, string metadata)
+        {
+            RegisterBuildFlag(assemblyName, buildFlag);
+            _versionInfo[assemblyName] = Tuple.Create(version, metadata);
         }
 
     }

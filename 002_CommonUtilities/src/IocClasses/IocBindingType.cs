@@ -7,6 +7,11 @@ namespace Common.Utilities.IocClasses
     {
         Transient = 0,
         Singleton = 1,
-        Thread = 2
+        Thread = 2,
+        /// <summary>
+        /// The lifetime CalraNix.Common binds its own implementations with; the container resolves it
+        /// like Transient.
+        /// </summary>
+        Prevent = 3
     }
 }

@@ -50,6 +50,8 @@ namespace Common.Utilities.Logging
         MiddlewareTranResCannisterWrBegin,
         MiddlewareTranResCannisterWrEnd,
         FinishTransactionSent,
-        FinishTransactionReceived
+        FinishTransactionReceived,
+        ProcessorProcessRequest,
+        ProcessorResponseParsed
     }
 }

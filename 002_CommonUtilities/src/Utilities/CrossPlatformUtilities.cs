@@ -181,6 +181,15 @@ namespace Common.Utilities.Utilities
         }
 
         /// <summary>
+        /// Reads a string value of the registry key keyName (for example Software\XLCloud), null
+        /// when the key or value is missing.
+        /// </summary>
+        public static string GetRegistryString(RegistryToUse registry, string keyName, string valueName)
+        {
+            return SettingsAccess.Settings.Read(keyName + "\\" + valueName, SettingScope.Machine);
+        }
+
+        /// <summary>
         /// Gets the cross platform path splitter character.
         /// </summary>
         /// <returns>The splitter character to use.</returns>

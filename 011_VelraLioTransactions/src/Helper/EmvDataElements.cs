@@ -1,6 +1,5 @@
 using System.Text;
 using Common.Utilities;
-using Common.Utilities.Xml;
 using Common.Utilities.Logging;
 using NORNEZA.XLCloud.Helper;
 

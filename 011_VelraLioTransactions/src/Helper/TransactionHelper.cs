@@ -1,4 +1,3 @@
-using Common.Utilities.Xml;
 using Common.Utilities.Utilities;
 
 namespace VelraLio.Transactions.Helper

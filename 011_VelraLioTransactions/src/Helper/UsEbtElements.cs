@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using Common.Utilities.Integration.VelraLio;
 using Common.Utilities.Logging;
 using NORNEZA.XLCloud.Helper;
 

@@ -1,4 +1,4 @@
-namespace GalviTra.Helper
+namespace VelraLio.Transactions.Helper
 {
     /// <summary>
     /// Countries supported by the gateway.
@@ -150,6 +150,7 @@ namespace GalviTra.Helper
     {
         FoodStamp,
         CashBenefit,
+        Unknown,
     }
 
     /// <summary>
@@ -424,7 +425,27 @@ namespace GalviTra.Helper
         SecurityAnswer,
         TerminalNickname,
         Client_Title,
+        OrderID,
+        ReceiptTipLine,
+        NameOnAccount,
+        EntryClass,
+        EMVCardholderName,
+        Verify,
+        ReturnID,
+        FrontImage,
+        RearImage,
+        RawResponse,
+        QuickChip,
+        MICR,
+        DLNumber,
+        CheckNumber,
+        Client_SuppressUiPrompts,
     }
+
+#if GALVITRA
+    // The six enums below are GalviTra's older copies of VelraLio.Transactions' own
+    // Helper/XWebResponseFields, XWebTrackCapabilities, XWebTranType, XWebUpdateAlias,
+    // XWebValidateCardType and XWebVoidReasonCode; those fuller copies are the ones built.
 
     /// <summary>
     /// Fields that may be returned in a response.
@@ -680,4 +701,5 @@ namespace GalviTra.Helper
         DebitCardErrorAtTerminalReversal,
         Unknown,
     }
+#endif
 }

@@ -336,7 +336,12 @@ namespace Common.Utilities.Security.Data
             /// <summary>
             ///   Not a valid manually keyed CC account
             /// </summary>
-            InvalidManuallyKeyedEntry
+            InvalidManuallyKeyedEntry,
+            /// <summary>
+            ///   Names the pin pad devices check a parse with; both mean Success
+            /// </summary>
+            Valid = Success,
+            NoError = Success
         }
 
         private enum TrackFormatType

@@ -776,6 +776,14 @@ namespace Common.Utilities.Security.Data
 			return TrackFormatType.TrackCc;
 		}
 
+		/// <summary>
+		/// Parses a swipe, rejecting a track the reader marked as an error read.
+		/// </summary>
+		public CardDataParseResult ParseTrackData(SensitiveString swipe)
+		{
+			return ParseTrackData(swipe, false);
+		}
+
 		public CardDataParseResult ParseTrackData(SensitiveString swipe, bool allowErrorTrack)
 		{
 			Clear();

@@ -168,6 +168,12 @@ namespace Common.Utilities.Security.Data
 			return this;
 		}
 
+		public SensitiveString Trim(params char[] trimChars)
+		{
+			Assign(ToString().Trim(trimChars));
+			return this;
+		}
+
 		public SensitiveString TrimStart(params char[] trimChars)
 		{
 			Assign(ToString().TrimStart(trimChars));

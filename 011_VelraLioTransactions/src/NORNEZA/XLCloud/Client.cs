@@ -7,10 +7,8 @@ using System.Windows.Forms;
 using System.Xml;
 using Common.Data.Virtualization;
 using Common.Utilities;
-using Common.Utilities.Xml;
 using Common.Utilities.Logging;
 using NORNEZA.XLCloud.Helper;
-using VelraLio.CNP.XcMessages;
 using VelraLio.XpressLink2.Helper;
 
 namespace NORNEZA.XLCloud
@@ -56,13 +54,12 @@ namespace NORNEZA.XLCloud
                 string rawRequest;
                 _parameters = Gateway.GetParameters(parameterString, out rawRequest);
                 // ok might not seem ideal but works for us.
-                if (Settings.Mode.isDebugSecure)
+                if (global::Common.Utilities.Settings.Mode.isDebugSecure)
                 {
                     VirtualRecorder.Logger.LogEdgeGatewayRequest(rawRequest);
                 }
-                // The window is created before validation, so even failed requests build it; the
-                // suppress key only needs to be present.
-                ProcessingUi appWindow = new ProcessingUi(!_parameters.ContainsKey("Client_SuppressUi"));
+                // The status form is created before validation, so even failed requests build it.
+                var appWindow = new VelraLio.Transactions.StatusFormPassThrough();
                 // A log level that is not an integer is ignored and the default level stays.
                 if (_parameters.ContainsKey("Client_LogLevel"))
                     if (Int32.TryParse(_parameters["Client_LogLevel"], out level))
@@ -120,7 +117,7 @@ namespace NORNEZA.XLCloud
             {
                 // Runs on every path, including early returns, so the mutex handle from
                 // IsAlreadyRunning is closed.
-                if (Settings.Mode.isDebugSecure)
+                if (global::Common.Utilities.Settings.Mode.isDebugSecure)
                 {
                     VirtualRecorder.Logger.LogEdgeGatewayResponse(response);
                 }

@@ -1,9 +1,7 @@
 using Common.Utilities.Logging;
-using Common.Utilities.Xml;
 using VelraLio.Transactions.Helper;
 using VelraLio.Transactions.XWeb.Common;
 using VelraLio.XpressLink2.Helper;
-using VelraLio.CNP.XcMessages;
 using Common.Utilities.CommonInterfaces;
 
 namespace VelraLio.Transactions.XWeb.Canada

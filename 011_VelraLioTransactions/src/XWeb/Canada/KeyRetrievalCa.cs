@@ -2,12 +2,10 @@ using Common.Data.Virtualization;
 using Common.Utilities;
 using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Logging;
-using Common.Utilities.Xml;
 using NORNEZA.XLCloud.Helper;
 using VelraLio.Transactions.Helper;
 using VelraLio.Transactions.XWeb.Common;
 using VelraLio.XpressLink2.Helper;
-using VelraLio.CNP.XcMessages;
 
 namespace VelraLio.Transactions.XWeb.Canada
 {

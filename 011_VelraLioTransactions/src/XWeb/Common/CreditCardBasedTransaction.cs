@@ -46,7 +46,7 @@ namespace VelraLio.Transactions.XWeb.Common
             // return. Before API 2.0.0 it is always TRUE, whatever CreateAlias holds.
             if(string.IsNullOrEmpty(Alias) && !IsReturnTypeTransaction)
             {
-                if(APIVersion >= XWebAPIVersion.V_2_0_0 && !CreateAlias)
+                if(APIVersion >= APIVersions.API_2_0 && !CreateAlias)
                     requestString += TransactionHelper.GetParamValue(XWebRequestFields.CreateAlias, TransactionUtility.BoolToXWebStr(false));
                 else
                     requestString += TransactionHelper.GetParamValue(XWebRequestFields.CreateAlias, TransactionUtility.BoolToXWebStr(true));

@@ -4,7 +4,6 @@ namespace VelraLio.Transactions.XWeb.US
 {
     using VelraLio.Transactions.Helper;
     using VelraLio.Transactions.XWeb.Common;
-    using VelraLio.Transactions.XWeb.Common.PublicTransactions;
 
 	/// <summary>
 	/// US credit update. It adds nothing to CreditUpdate, so the country and currency stay as the

@@ -4,7 +4,6 @@ namespace VelraLio.Transactions.XWeb.US
 {
     using VelraLio.Transactions.Helper;
     using VelraLio.Transactions.XWeb.Common;
-    using VelraLio.Transactions.XWeb.Common.PublicTransactions;
 
     /// <summary>
     /// US debit update. It adds nothing to DebitUpdate.

@@ -2,7 +2,6 @@ namespace VelraLio.Transactions.XWeb.US
 {
     using VelraLio.Transactions.Helper;
     using VelraLio.Transactions.XWeb.Common;
-    using VelraLio.Transactions.XWeb.Common.PublicTransactions;
     using global::Common.Utilities.CommonInterfaces;
 
     /// <summary>

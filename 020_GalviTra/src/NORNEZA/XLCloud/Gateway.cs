@@ -8,11 +8,16 @@ using System.Xml;
 using NORNEZA.XLCloud.Helper;
 using Common.Utilities.Logging;
 using Common.Utilities.Utilities;
+#if GALVITRA
 using GalviTra;
+#endif
 using VelraLio.XpressLink2.Helper;
 
 namespace NORNEZA.XLCloud
 {
+#if GALVITRA
+    // GalviTra's older copy of the Client; VelraLio.Transactions builds its own
+    // (011 NORNEZA/XLCloud/Client.cs).
     public class Client
     {
         private static Dictionary<string, string> _parameters;
@@ -200,6 +205,8 @@ namespace NORNEZA.XLCloud
             return true;
         }
     }
+
+#endif
 
     /// <summary>
     /// This is the gateway wrapper class.
@@ -503,7 +510,7 @@ namespace NORNEZA.XLCloud
                             writer.WriteStartElement(paramName.Trim());
                             // The value is escaped first and then written raw, which avoids the
                             // writer escaping it a second time.
-                            writer.WriteRaw(XmlUtilities.ConvertCharactersToXmlEscaped(paramValue.Trim()));
+                            writer.WriteRaw(new XmlUtilities().ConvertCharactersToXmlEscaped(paramValue.Trim()));
                             writer.WriteEndElement();
                         }
 
