@@ -10,5 +10,8 @@ internal enum CrossPlatformDialogResults
     None,
     Ok,
     Retry,
-    Yes
+    Yes,
+    /// <summary>The operator chose credit (the debit-or-credit dialog).</summary>
+    Credit,
+    OK = Ok
 }

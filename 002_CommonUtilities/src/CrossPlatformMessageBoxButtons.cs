@@ -8,5 +8,6 @@ internal enum CrossPlatformMessageBoxButtons
     OkCancel,
     RetryCancel,
     YesNo,
-    YesNoCancel
+    YesNoCancel,
+    OK = Ok
 }

@@ -6,6 +6,7 @@ namespace Common.Utilities.Helper
   public enum SecurityModel
   {
     Locked,
-    Open
+    Open,
+    Ssl
   }
 }

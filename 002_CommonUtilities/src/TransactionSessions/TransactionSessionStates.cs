@@ -12,6 +12,14 @@ namespace Common.Utilities.TransactionSessions
         Canceling,
         Completed,
         PromptingForCard,
-        PromptingForCardRemoval
+        PromptingForCardRemoval,
+        /// <summary>The pin pad is no longer waiting on the cardholder.</summary>
+        Idle,
+        /// <summary>
+        /// The session has left RCM's active list and is kept only in its completed history.
+        /// </summary>
+        Removed,
+        AwaitingCard = PromptingForCard,
+        AwaitingCardRemoval = PromptingForCardRemoval
     }
 }

@@ -23,6 +23,12 @@ namespace Common.Utilities.Utilities
         /// VelraLio the XLCloud client's log (CloudLogger).
         /// </summary>
         XL2 = XpressLink2,
-        VelraLio = XpressLinkCloud
+        VelraLio = XpressLinkCloud,
+        /// <summary>
+        /// Names the pin pad library (VelraLio.Hardware.PinPad) uses: PinPad is the pin pad device
+        /// (its log folder); ProcessorSample has no known stored id.
+        /// </summary>
+        PinPad = PinPadDevice,
+        ProcessorSample = 21
     }
 }

@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Net;
 using System.Xml.Serialization;
 using Common.Utilities;
-using VelraLio.Common.PhoneHomeService;
 
 namespace VelraLio.Updater.UpdateActions
 {

@@ -1,6 +1,5 @@
 using Common.Utilities.Logging;
 using Common.Utilities.PhoneHome.Models;
-using Common.Utilities.PhoneHome.Objects;
 using CalraNix.Common.Models.Utility;
 using CalraNix.Common.Utilities;
 

@@ -9,7 +9,7 @@ using Common.Utilities.PhoneHome;
 using Common.Utilities.PhoneHome.Models;
 using Common.Utilities.Utilities;
 
-namespace CalraNix.Common.Classes
+namespace Common.Utilities.Telemetry
 {
     public interface ITelemetryHandler : IDisposable
     {

@@ -20,13 +20,14 @@ using Common.Utilities.Telemetry;
 using Common.Utilities.Utilities;
 using Newtonsoft.Json;
 using CalraNix.Common.EzUpdate;
-using CalraNix.Common.Extensions;
 using CalraNix.Common.Helper;
 using CalraNix.Common.Implementations.PhoneHomeSystems;
 using CalraNix.Common.Interfaces;
 using CalraNix.Common.Interfaces.Utilities;
 using CalraNix.Common.Models.ManifestFiles;
 using CalraNix.Common.Models.Utility;
+using CalraNix.Common.Properties;
+using PhoneHomeResponseStatus = Common.PhoneHomeService.Helpers.PhoneHomeResponseStatus;
 using Constants = CalraNix.Common.Models.ManifestFiles.Constants;
 
 namespace CalraNix.Common.Classes
@@ -401,10 +402,10 @@ namespace CalraNix.Common.Classes
                     MessageId = response.UpdateId.ToString(),
                     Path = Path.GetFullPath(filepath)
                 };
-                message.PackageChecksum = encryptionUtilities.EncryptStringWithPassPhraseAes256(packageChecksum, Resources.UpdaterGuid, ref encryptionError);
+                message.PackageChecksum = encryptionUtilities.EncryptStringWithPassPhraseAes256(packageChecksum, Resources.UpdaterGuid, out encryptionError);
                 message.ExecutorChecksum = string.IsNullOrEmpty(executorChecksum)
                     ? string.Empty
-                    : encryptionUtilities.EncryptStringWithPassPhraseAes256(executorChecksum, Resources.UpdaterGuid, ref encryptionError);
+                    : encryptionUtilities.EncryptStringWithPassPhraseAes256(executorChecksum, Resources.UpdaterGuid, out encryptionError);
 
                 if (MessageAlreadyInSystem(message) == false)
                 {
@@ -895,14 +896,14 @@ namespace CalraNix.Common.Classes
 
                 m_Logger.Log($"HandleIncomingDownloadRequest -m.MessageId == \"{message.MessageId}\"", LoggingLevel.Info);
                 ModelMessageNotification messageToSend = null;
-                var manifestPath = m_Path.Combine(decompressedFilepath, Constants.Manifest);
+                var manifestPath = m_Path.Combine(decompressedFilepath, Models.ManifestFiles.Constants.Manifest);
                 IEncryptionUtilities encryptionUtilities = new EncryptionUtilities();
                 string encryptionError = null;
                 if (m_File.Exists(manifestPath))
                 {
                     var manifestModel = new ModelManifestDefinition();
                     m_Logger.Log("OpenManifest -> " + decompressedFilepath, LoggingLevel.Info);
-                    manifestModel.OpenManifest(m_Path.Combine(decompressedFilepath, Constants.Manifest));
+                    manifestModel.OpenManifest(m_Path.Combine(decompressedFilepath, Models.ManifestFiles.Constants.Manifest));
 
                     // Create this notification
                     messageToSend = new ModelMessageNotification
@@ -910,14 +911,14 @@ namespace CalraNix.Common.Classes
                         MessageId = manifestModel.ManifestId,
                         MessageType = MessageType.NotificationOfPatch,
                         MessageContent = string.IsNullOrEmpty(message.MessageContent)
-                        ? Constants.NothingFoundNotificationMessage
+                        ? Models.ManifestFiles.Constants.NothingFoundNotificationMessage
                         : message.MessageContent,
                         Path = m_Path.GetFullPath(decompressedFilepath),
                         MessageProduct = message.MessageProduct,
                         MaximumPostponeCount = message.MaximumPostponeCount
                     };
-                    messageToSend.PackageChecksum = encryptionUtilities.EncryptStringWithPassPhraseAes256(decompressedSha256, Resources.UpdaterGuid, ref encryptionError);
-                    messageToSend.ExecutorChecksum = string.IsNullOrEmpty(checkSum) ? string.Empty : encryptionUtilities.EncryptStringWithPassPhraseAes256(checkSum, Resources.UpdaterGuid, ref encryptionError);
+                    messageToSend.PackageChecksum = encryptionUtilities.EncryptStringWithPassPhraseAes256(decompressedSha256, Resources.UpdaterGuid, out encryptionError);
+                    messageToSend.ExecutorChecksum = string.IsNullOrEmpty(checkSum) ? string.Empty : encryptionUtilities.EncryptStringWithPassPhraseAes256(checkSum, Resources.UpdaterGuid, out encryptionError);
                 }
 
                 if (messageToSend == null)
@@ -962,7 +963,7 @@ namespace CalraNix.Common.Classes
             }
             string decryptionError = null;
             var encryptionUtilities = global::Common.Utilities.Ioc.Container.Get<global::Common.Utilities.IEncryptionUtilities>();
-            var plaintext = encryptionUtilities.DecryptStringAes256(message.Payload, Resources.UpdaterGuid, ref decryptionError);
+            var plaintext = encryptionUtilities.DecryptStringAes256(message.Payload, Resources.UpdaterGuid, out decryptionError);
             if (string.IsNullOrWhiteSpace(plaintext))
             {
                 m_Logger.Log("HandleIncomingTelemetryRequest -- payload could not be read", LoggingLevel.Error);
@@ -998,7 +999,7 @@ namespace CalraNix.Common.Classes
             string decryptionError = null;
             using (var encryptionUtilities = new EncryptionUtilities())
             {
-                plaintext = encryptionUtilities.DecryptStringAes256(message.Payload, Resources.UpdaterGuid, ref decryptionError);
+                plaintext = encryptionUtilities.DecryptStringAes256(message.Payload, Resources.UpdaterGuid, out decryptionError);
             }
             if (string.IsNullOrWhiteSpace(plaintext))
             {

@@ -10,6 +10,10 @@ namespace CalraNix.Common.EzUpdate
 	internal abstract class EzUpdateConfig
 	{
 		protected const string SubPath = "SOFTWARE\\TelriLin\\Updater\\InstallerService\\";
+		protected const string StartTimeRegistryPath = "SOFTWARE\\TelriLin\\Updater\\{0}\\" + RegistryHelper.startTimeName;
+		protected const string EndTimeRegistryPath = "SOFTWARE\\TelriLin\\Updater\\{0}\\" + RegistryHelper.endTimeName;
+		protected const string WhenToInstallPath = "SOFTWARE\\TelriLin\\Updater\\{0}\\" + RegistryHelper.whenToInstallName;
+		protected const string WhenToInstallDaysPath = SubPath + RegistryHelper.daysList;
 
 		protected readonly ISettings RegistrySettings;
 		protected readonly ITimeHelper TimeHelper;

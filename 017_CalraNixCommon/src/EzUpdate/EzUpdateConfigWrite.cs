@@ -4,9 +4,7 @@ using Common.Utilities.Ioc;
 using Common.Utilities.Logging;
 using Common.Utilities.Security;
 using Common.Utilities.Security.Data;
-using Common.Utilities.Security.Enums;
 using Common.Utilities.Settings;
-using CalraNix.Common.Implementations.Security;
 
 namespace CalraNix.Common.EzUpdate
 {

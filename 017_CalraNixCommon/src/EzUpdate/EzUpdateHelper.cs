@@ -5,6 +5,7 @@ using Common.Utilities.Logging;
 using Common.Utilities.PhoneHome;
 using Common.Utilities.PhoneHome.Models;
 using Common.Utilities.Security;
+using Common.Utilities.Security.Data;
 
 namespace CalraNix.Common.EzUpdate
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Common.PhoneHomeService.Implementations.Models.Response;
 using Common.Utilities.PhoneHome.Models;
+using CalraNix.Common.Models.Utility;
 
 namespace CalraNix.Common.Interfaces
 {

@@ -1,10 +1,11 @@
 using CalraNix.Common.Interfaces.Utilities;
 using Renci.SshNet;
 using System.IO;
+using ISftpClient = CalraNix.Common.Interfaces.Utilities.ISftpClient;
 
 namespace CalraNix.Common.Utilities
 {
-    public class SftpClientAdapter : ISftpClient
+    public partial class SftpClientAdapter : ISftpClient
     {
         #region Properties & Data Members
 

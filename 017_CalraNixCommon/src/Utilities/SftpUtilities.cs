@@ -17,6 +17,7 @@ namespace CalraNix.Common.Utilities
         /// null.
         /// </summary>
         internal ISftpClient Sftp;
+        public global::Common.Utilities.Logging.ILogger Logger { get; set; }
         private readonly IFile file;
 
         public SftpUtilities()

@@ -109,7 +109,7 @@ namespace CalraNix.Common.Utilities
             {
                 case true when type is null:
                     return false;
-                case true when type == IoType.Folder:
+                case true when type == IoType.Directory:
                     return _directory.Exists(path);
                 case true when type == IoType.File:
                     return _file.Exists(path);

@@ -336,12 +336,7 @@ namespace Common.Utilities.Security.Data
             /// <summary>
             ///   Not a valid manually keyed CC account
             /// </summary>
-            InvalidManuallyKeyedEntry,
-            /// <summary>
-            ///   Names the pin pad devices check a parse with; both mean Success
-            /// </summary>
-            Valid = Success,
-            NoError = Success
+            InvalidManuallyKeyedEntry
         }
 
         private enum TrackFormatType

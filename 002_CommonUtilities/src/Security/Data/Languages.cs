@@ -8,6 +8,17 @@ namespace Common.Utilities.Security.Data
         Unknown = -1,
         English,
         French,
-        Spanish
+        Spanish,
+        Portugues,
+
+        // The names the pin pad devices (VelraLio.Hardware.PinPad) use for the same languages.
+        /// <summary>No language chosen or known.</summary>
+        Undefined = Unknown,
+        Invalid = Unknown,
+        EN = English,
+        En = English,
+        FR = French,
+        Fr = French,
+        ES = Spanish
     }
 }

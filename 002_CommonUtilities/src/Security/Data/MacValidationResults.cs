@@ -16,6 +16,29 @@ namespace Common.Utilities.Security.Data
         WorkingKeyLoadFailed = 16,
         CannotCalculateMac = 21,
         InvalidFieldLength = 23,
-        CannotRevertWorkingKeys = 98
+        CannotRevertWorkingKeys = 98,
+        /// <summary>
+        /// No validation has been made yet.
+        /// </summary>
+        NotValidated = -1,
+        Unchecked = NotValidated,
+
+        // The names the pin pad devices (VelraLio.Hardware.PinPad) give the same result codes;
+        // the VeriFone pads answer with these numbers.
+        Valid = Success,
+        MatchApproved = Success,
+        NoMatchApproved = Unsuccessful,
+        MatchDeclined = WrongPrefix,
+        NoMatchDeclined = MacDidNotVerify,
+        MatchApprovedVerBalError = NoMacBlock,
+        MatchApprovedBalTranDown = BadKey,
+        MatchDeclinedVerBalError = MasterKeyLoadFailed,
+        MatchDeclinedBalTranDown = WorkingKeyLoadFailed,
+        MatchApprovedBalInq = CannotCalculateMac,
+        MatchDeclinedBalInq = InvalidFieldLength,
+        NotProcessed = CannotRevertWorkingKeys,
+        MacFailed = MacDidNotVerify,
+        Failure = Unsuccessful,
+        UnknownError = Unsuccessful
     }
 }

@@ -3,6 +3,8 @@ namespace Common.Utilities.Security.Data
     public enum SignatureFileFormat
     {
         Bmp,
-        Png
+        Png,
+        /// <summary>The bitmap as captured.</summary>
+        Uncompressed = Bmp
     }
 }

@@ -18,10 +18,11 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using Common.PhoneHomeService.Interfaces.Models.Response;
 using CalraNix.Common.Models.Utility;
+using PhoneHomeResponseStatus = Common.PhoneHomeService.Helpers.PhoneHomeResponseStatus;
 
 namespace CalraNix.Common.Implementations.PhoneHomeSystems
 {
-    public class PhoneHomeSystemService : IPhoneHomeSystem, IDisposable
+    public partial class PhoneHomeSystemService : IPhoneHomeSystem, IDisposable
     {
         private IServicePhoneHome _servicePhoneHome;
         private readonly ILogger _logger =

@@ -17,6 +17,7 @@ namespace CalraNix.Common.Interfaces.Utilities
     /// </summary>
     internal interface ISftpUtilities
     {
+        global::Common.Utilities.Logging.ILogger Logger { get; set; }
         bool TestCredentials(string host, int port, string userName, string password);
         bool DownloadFile(string host, int port, string file, string pathToSaveFile, string userName, string password);
         Stream DownloadFileStream(string host, int port, string file, string userName, string password);

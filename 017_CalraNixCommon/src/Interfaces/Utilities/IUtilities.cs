@@ -1,10 +1,9 @@
 using Common.Utilities.PhoneHome.Models;
 using Common.Utilities.CommonInterfaces;
 using CalraNix.Common.Helper;
-using CalraNix.Common.Models.Enum;
 
 namespace CalraNix.Common.Interfaces.Utilities {
-    public interface IUtilities {
+    internal interface IUtilities {
         string GetFileSavePath(string manifestPath, ISaveFileDialog saveFileDialog);
 
         string GetTrayApplicationPath();

@@ -49,7 +49,7 @@ namespace CalraNix.Common.Models.ManifestItems
 
         public ModelManifestItemCopy() : this(new Utilities.Utilities()) { }
 
-        public ModelManifestItemCopy(IUtilities utilities)
+        internal ModelManifestItemCopy(IUtilities utilities)
         {
             _utilities = utilities;
             OperationType = OperationType.Copy;

@@ -627,5 +627,26 @@ namespace Common.Utilities.Utilities
 				return "0.00";
 			}
 		}
+
+		/// <summary>
+		/// The amount in pennies as a decimal amount written with the given .NET format ("C2",
+		/// "F2", ...) in the given culture; a null culture means the current one.
+		/// </summary>
+		public static string PenniesToAmountString(int amount, IFormatProvider culture, string format)
+		{
+			return (amount / 100m).ToString(format, culture);
+		}
+
+		/// <summary>
+		/// True when both lists hold the same strings in the same order, or both are null.
+		/// </summary>
+		public static bool StringListsAreQuivalent(IList<string> first, IList<string> second)
+		{
+			if (first == null || second == null)
+			{
+				return first == second;
+			}
+			return first.SequenceEqual(second);
+		}
 	}
 }
