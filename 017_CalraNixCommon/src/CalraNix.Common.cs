@@ -112,11 +112,11 @@ namespace CalraNix.Common {
                 global::Common.Utilities.Ioc.Container.Bind<global::CalraNix.Common.Interfaces.ITelemetry, global::CalraNix.Common.Implementations.Telemetry.Telemetry>(global::Common.Utilities.IocClasses.IocBindingType.Prevent);
             }
             if (!global::Common.Utilities.Ioc.Container.IsBoundByName<global::Common.Utilities.PhoneHome.IMessagingUtilities>(global::CalraNix.Common.Implementations.PhoneHomeSystems.PhoneHomeSystemService.b("", num))) {
-                messagingUtilities2 = new global::Common.Utilities.PhoneHome.MessagingUtilities(global::CalraNix.Common.Implementations.PhoneHomeSystems.PhoneHomeSystemService.b("", num), global::Common.Utilities.PhoneHome.MessageFormater.Default, null, false);
+                messagingUtilities2 = new global::Common.Utilities.PhoneHome.MessagingUtilities(global::CalraNix.Common.Implementations.PhoneHomeSystems.PhoneHomeSystemService.b("", num), global::Common.Utilities.PhoneHome.MessageFormater.Default, new global::Common.Utilities.CommonImplementations.MessageQueueImp(), false);
                 global::Common.Utilities.Ioc.Container.BindDirect<global::Common.Utilities.PhoneHome.IMessagingUtilities>(messagingUtilities2, global::CalraNix.Common.Implementations.PhoneHomeSystems.PhoneHomeSystemService.b("", num));
             }
             if (!global::Common.Utilities.Ioc.Container.IsBoundByName<global::Common.Utilities.PhoneHome.IMessagingUtilities>(global::CalraNix.Common.Implementations.PhoneHomeSystems.PhoneHomeSystemService.b("", num))) {
-                messagingUtilities = new global::Common.Utilities.PhoneHome.MessagingUtilities(global::CalraNix.Common.Implementations.PhoneHomeSystems.PhoneHomeSystemService.b("", num), global::Common.Utilities.PhoneHome.MessageFormater.Prs, null, false);
+                messagingUtilities = new global::Common.Utilities.PhoneHome.MessagingUtilities(global::CalraNix.Common.Implementations.PhoneHomeSystems.PhoneHomeSystemService.b("", num), global::Common.Utilities.PhoneHome.MessageFormater.Prs, new global::Common.Utilities.CommonImplementations.MessageQueueImp(), false);
                 global::Common.Utilities.Ioc.Container.BindDirect<global::Common.Utilities.PhoneHome.IMessagingUtilities>(messagingUtilities, global::CalraNix.Common.Implementations.PhoneHomeSystems.PhoneHomeSystemService.b("", num));
             }
             if (global::Common.Utilities.Ioc.Container.IsNotBound<global::Common.Utilities.Telemetry.ITelemetryHandler>()) {

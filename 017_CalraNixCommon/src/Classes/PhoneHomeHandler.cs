@@ -1,4 +1,5 @@
 using System;
+using Common.Utilities.CommonImplementations;
 using Common.Utilities.PhoneHome;
 using Common.Utilities.PhoneHome.Models;
 using Common.Utilities.Utilities;
@@ -17,7 +18,7 @@ namespace CalraNix.Common.Classes
         private readonly IMessagingUtilities _messagingUtilities;
 
         public PhoneHomeHandler()
-            : this(new MessagingUtilities(Constants.MessageQueueIncoming, MessageFormater.Default, null, false))
+            : this(new MessagingUtilities(Constants.MessageQueueIncoming, MessageFormater.Default, new MessageQueueImp(), false))
         {
         }
 

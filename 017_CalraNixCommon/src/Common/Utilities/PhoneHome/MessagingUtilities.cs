@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Messaging;
 using System.Xml.Serialization;
-using Common.Utilities.CommonImplementations;
 using Common.Utilities.CommonInterfaces;
 using Common.Utilities.PhoneHome.Models;
 using Newtonsoft.Json;
@@ -23,45 +22,28 @@ namespace Common.Utilities.PhoneHome
             typeof(ModelMessageBase), typeof(ModelMessageNotification), typeof(ModelMessageReportingIn), typeof(ModelEzUpdateMessage)
         };
 
-        private IMessageQueue _messageQueue;
+        private readonly IMessageQueue _messageQueue;
         private readonly MessageFormater _messageFormater;
         private readonly bool _persistent;
         private readonly string _queuePath;
 
-        public MessagingUtilities(string hubHost, MessageFormater messageFormater, IMessageQueue messageQueue = null, bool persistent = true)
+        /// <summary>
+        /// Binds the queue it is handed to this queue's path; bodies are read as the text they were sent as.
+        /// </summary>
+        public MessagingUtilities(string hubHost, MessageFormater messageFormater, IMessageQueue messageQueue, bool persistent = true)
         {
             _queuePath = @".\private$\" + hubHost;
             _messageFormater = messageFormater;
             _persistent = persistent;
             _messageQueue = messageQueue;
-        }
-
-        /// <summary>
-        /// The queue, bound to this queue's path on first use; without one given, a System.Messaging
-        /// queue is made then (not before, so that merely binding a MessagingUtilities needs no queue
-        /// service).
-        /// </summary>
-        private IMessageQueue Queue
-        {
-            get
-            {
-                if (_messageQueue == null)
-                {
-                    _messageQueue = new MessageQueueImp();
-                }
-                if (_messageQueue.Path != _queuePath)
-                {
-                    _messageQueue.Path = _queuePath;
-                    _messageQueue.Formatter = new XmlMessageFormatter(new[] { typeof(string) });
-                }
-                return _messageQueue;
-            }
+            _messageQueue.Path = _queuePath;
+            _messageQueue.Formatter = new XmlMessageFormatter(new[] { typeof(string) });
         }
 
         public List<ModelMessageBase> GetMessages(int maximum)
         {
             var messages = new List<ModelMessageBase>();
-            if (!Queue.Exists(_queuePath))
+            if (!_messageQueue.Exists(_queuePath))
             {
                 return messages;
             }
@@ -71,7 +53,7 @@ namespace Common.Utilities.PhoneHome
                 Message message;
                 try
                 {
-                    message = Queue.Receive(TimeSpan.Zero);
+                    message = _messageQueue.Receive(TimeSpan.Zero);
                 }
                 catch (MessageQueueException e) when (e.MessageQueueErrorCode == MessageQueueErrorCode.IOTimeout)
                 {
@@ -89,9 +71,9 @@ namespace Common.Utilities.PhoneHome
 
         public void SendMessage(ModelMessageBase message)
         {
-            if (!Queue.Exists(_queuePath))
+            if (!_messageQueue.Exists(_queuePath))
             {
-                Queue.Create(_queuePath);
+                _messageQueue.Create(_queuePath);
             }
 
             var queued = new Message(WriteBody(message), new XmlMessageFormatter(new[] { typeof(string) }))
@@ -99,7 +81,7 @@ namespace Common.Utilities.PhoneHome
                 Label = message.GetType().Name,
                 Recoverable = _persistent
             };
-            Queue.Send(queued);
+            _messageQueue.Send(queued);
         }
 
         public void SendModelMessageNotificationMessage(ModelMessageNotification message)
