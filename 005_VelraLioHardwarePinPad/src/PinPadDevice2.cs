@@ -17,14 +17,13 @@ using CaKeyUpdator = VelraLio.Hardware.PinPad.Classes.CaKeyUpdator;
 using CommonDataUp = Common.Data.Utilities.CaKeyFileHelper;
 using DevAccess = VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
 using Ed = VelraLio.Hardware.PinPad.Devices;
-using En = Common.Utilities.Enumerations;
+using En = VelraLio.Hardware.PinPad;
 using Em = VelraLio.Hardware.PinPad.Emv;
 using Emi = Common.Utilities.Security.Data.EMV;
 using Hm = VelraLio.Hardware.PinPad.Helper.MessageUtilities;
 using Hs = VelraLio.Hardware.PinPad.Helper;
 using Mi = VelraLio.Hardware.PinPad.Models;
 using Sd = Common.Utilities.Security.Data;
-using Sec = Common.Utilities.Utilities.Security;
 using Xs = Common.Utilities.Utilities.XmlUtilities;
 
 namespace VelraLio.Hardware.PinPad
@@ -140,8 +139,8 @@ namespace VelraLio.Hardware.PinPad
         {
             get
             {
-                string configDev = SU.SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\\\Pin Pad", SU.SettingScope.HKEY_LOCAL_MACHINE);
-                return SU.SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\" + configDev + "\\Battery Notifications Enabled", SU.SettingScope.HKEY_LOCAL_MACHINE) == "True";
+                string configDev = SU.SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\\\Pin Pad", SU.SettingScope.Machine);
+                return SU.SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\" + configDev + "\\Battery Notifications Enabled", SU.SettingScope.Machine) == "True";
             }
         }
 
@@ -204,8 +203,8 @@ namespace VelraLio.Hardware.PinPad
 
             // Get the name of the device from the registry
             string deviceName;
-            Ed.ResponseCodes result;
-            if (Ed.ResponseCodes.Success != ( result = DeviceSettingRepository.LoadConfiguredDeviceName(out deviceName) ))
+            Ed.DeviceStorageResponse result;
+            if (Ed.DeviceStorageResponse.Success != ( result = DeviceSettingRepository.LoadConfiguredDeviceName(out deviceName) ))
             {
                 return;
             }
@@ -1526,7 +1525,7 @@ namespace VelraLio.Hardware.PinPad
 
                 if (!MyPinPad.DeviceInitialized)
                 {
-                    La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.PpdInitBegin);
+                    La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.InitDeviceStart);
 
                     result = DevAccess.DeviceInteractions.Init(MyPinPad.MyDeviceName);
                     // The flag follows only the open result; the update check below can still
@@ -1549,7 +1548,7 @@ namespace VelraLio.Hardware.PinPad
                         _deviceInitialized = false;
                     }
 
-                    La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.PpdInitEnd);
+                    La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.InitDeviceComplete);
                 }
                 return result;
             }
@@ -1938,13 +1937,13 @@ namespace VelraLio.Hardware.PinPad
                     name = cardDetails.Name.ToString();
                 }
 
-                Sd.SensitiveString catdata = Hs.SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.CardDataInputData, cardDetails);
-                Sd.SensitiveString track1atdata = Hs.SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track1DataInput, cardDetails);
-                Sd.SensitiveString track2atdata = Hs.SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track2DataInput, cardDetails);
-                Sd.SensitiveString track3atdata = Hs.SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track3DataInput, cardDetails);
-                Sd.SensitiveString expmonatdata = Hs.SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.ExpirationMonth, cardDetails);
-                Sd.SensitiveString expyeatdata = Hs.SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.ExpirationYear, cardDetails);
-                Sd.SensitiveString accountatdata = Hs.SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Account, cardDetails);
+                Sd.SensitiveString catdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.CardDataInputData, cardDetails);
+                Sd.SensitiveString track1atdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track1DataInput, cardDetails);
+                Sd.SensitiveString track2atdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track2DataInput, cardDetails);
+                Sd.SensitiveString track3atdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track3DataInput, cardDetails);
+                Sd.SensitiveString expmonatdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.ExpirationMonth, cardDetails);
+                Sd.SensitiveString expyeatdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.ExpirationYear, cardDetails);
+                Sd.SensitiveString accountatdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Account, cardDetails);
 
                 trackData = catdata == null ? string.Empty : catdata.ToString(); 
                 track1 =track1atdata == null? string.Empty: track1atdata.ToString();
@@ -2278,7 +2277,7 @@ namespace VelraLio.Hardware.PinPad
 
             try
             {
-                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.SignatureStart);
+                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.PpdSignatureStart);
 
                 bool supported;
                 SupportsFeature(Ed.Features.Signature, out supported);
@@ -2314,7 +2313,7 @@ namespace VelraLio.Hardware.PinPad
             }
             finally
             {
-                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.SignatureEnd);
+                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.PpdSignatureComplete);
                 StandardMethodExit(MethodBase.GetCurrentMethod().Name, true);
             }
         }
@@ -2337,7 +2336,7 @@ namespace VelraLio.Hardware.PinPad
 
             try
             {
-                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.SignatureStart);
+                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.PpdSignatureStart);
 
                 bool supported;
                 SupportsFeature(Ed.Features.Signature, out supported);
@@ -2419,7 +2418,7 @@ namespace VelraLio.Hardware.PinPad
             }
             finally
             {
-                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.SignatureEnd);
+                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.PpdSignatureComplete);
                 StandardMethodExit(MethodBase.GetCurrentMethod().Name, true);
             }
         }
@@ -2556,9 +2555,9 @@ namespace VelraLio.Hardware.PinPad
                 }
 
                 // The question is given as XML and turned into the survey question model.
-                Hs.PinPadDeviceSurveyQuestion surveyQuestion = Xs.Utility.DeseralizeXmlToModel<Hs.PinPadDeviceSurveyQuestion>(question);
+                PinPadDeviceSurveyQuestion surveyQuestion = Xs.Utility.DeseralizeXmlToModel<PinPadDeviceSurveyQuestion>(question);
 
-                if (surveyQuestion == new Hs.PinPadDeviceSurveyQuestion())
+                if (surveyQuestion == new PinPadDeviceSurveyQuestion())
                 {
                     Ut.Log.LogStatus("Invalid Input for Method: PromptMultipleChoiceQuestion - XML Parse Failed");
                     return Ed.ResponseCodes.Failure;
@@ -2612,11 +2611,11 @@ namespace VelraLio.Hardware.PinPad
                     return Ed.ResponseCodes.Failure;
                 }
 
-                Hs.PinPadDeviceSurvey surveyModel = new Hs.PinPadDeviceSurvey(survey);
+                PinPadDeviceSurvey surveyModel = new PinPadDeviceSurvey(survey);
 
                 // An empty list, or any question equal to a default-constructed question, fails
                 // the whole survey.
-                if (surveyModel.QuestionList.Count == 0 || surveyModel.QuestionList.Any(question => question == new Hs.PinPadDeviceSurveyQuestion()))
+                if (surveyModel.QuestionList.Count == 0 || surveyModel.QuestionList.Any(question => question == new PinPadDeviceSurveyQuestion()))
                 {
                     Ut.Log.LogStatus("Invalid Input for Method: PromptMultipleChoiceSurvey - XML Parse Failed");
                     return Ed.ResponseCodes.Failure;
@@ -3533,7 +3532,7 @@ namespace VelraLio.Hardware.PinPad
                 Ut.Log.Open();
                 Ut.Log.LogMessage("PINPadDevice2 Version No :  " + FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion);
                 Ut.Log.LogMessage(emvParameters.INTEGRATIONAPPLICATION);
-                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.EmvStart);
+                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.PpdEmvStartTransactionStart);
 
                 Ed.ResponseCodes result = StandardMethodEnter(MethodBase.GetCurrentMethod().Name, true);
 
@@ -3565,7 +3564,7 @@ namespace VelraLio.Hardware.PinPad
             finally
             {
                 StandardMethodExit(MethodBase.GetCurrentMethod().Name, true);
-                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.EmvComplete);
+                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.PpdEmvStartTransactionComplete);
             }
         }
 
@@ -3673,7 +3672,7 @@ namespace VelraLio.Hardware.PinPad
                 // The start timestamp comes after the entry step, so it does not include the time
                 // spent on init.
                 Ed.ResponseCodes result = StandardMethodEnter(MethodBase.GetCurrentMethod().Name, true);
-                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.CompleteStart);
+                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.PpdEmvCompleteTransactionStart);
 
                 if (Ed.ResponseCodes.Success != result)
                 {
@@ -3692,7 +3691,7 @@ namespace VelraLio.Hardware.PinPad
             finally
             {
                 StandardMethodExit(MethodBase.GetCurrentMethod().Name, true);
-                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.CompleteEnd);
+                La.PerformanceLogger.Logger.LogTimeStamp(La.TimingTags.PpdEmvCompleteTransactionComplete);
             }
         }
         #endregion

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
-using Common.Utilities.Utilities.XmlUtilities;
+using static Common.Utilities.Utilities.XmlUtilities;
 
 namespace VelraLio.Hardware.PinPad
 {

@@ -1,7 +1,7 @@
 using VelraLio.Hardware.PinPad.Interfaces;
 using Common.Data.Utilities.CaKeyFileHelper;
 using Common.Utilities.CommonInterfaces;
-using Common.Utilities.Utilities.XmlUtilities;
+using static Common.Utilities.Utilities.XmlUtilities;
 using System.Text;
 using System.Threading;
 

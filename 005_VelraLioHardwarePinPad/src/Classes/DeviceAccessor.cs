@@ -18,7 +18,7 @@ namespace VelraLio.Hardware.PinPad.Classes
         internal static DeviceLoadForms DeviceLoadForms { get; set; }
         internal static DeviceSetup DeviceSetup { get; set; }
         internal static DeviceSlideShowSetup DeviceSlideShowSetup { get; set; }
-        internal static DeviceUpdate.DeviceUpdate DeviceUpdate { get; set; }
+        internal static Classes.DeviceUpdate DeviceUpdate { get; set; }
         internal static DeviceUpdateSchedule DeviceUpdateSchedule { get; set; }
 
         static DeviceAccessor()
@@ -38,7 +38,7 @@ namespace VelraLio.Hardware.PinPad.Classes
             DeviceLoadForms = new DeviceLoadForms(uiFactory);
             DeviceSetup = new DeviceSetup(uiFactory, Container.Get<ICaKeyUpdator>(keyParams));
             DeviceSlideShowSetup = new DeviceSlideShowSetup(uiFactory);
-            DeviceUpdate = new DeviceUpdate.DeviceUpdate(uiFactory);
+            DeviceUpdate = new Classes.DeviceUpdate(uiFactory);
             DeviceUpdateSchedule = new DeviceUpdateSchedule(uiFactory);
         }
     }

@@ -143,13 +143,13 @@ namespace VelraLio.Hardware.PinPad.Classes
                 var keyName = @"SYSTEM\CurrentControlSet\Enum\usbcdcacm\" + vidPid;
                 // The usbcdcacm Enum key holds one subkey per instance; the subkey containing the
                 // instance ID gives the PortName.
-                var subKeys = _registrySettings.GetSubKeyNames(keyName, SettingScope.LocalMachine);
+                var subKeys = _registrySettings.GetSubKeyNames(keyName, SettingScope.Machine);
 
                 foreach (String subKey in subKeys)
                 {
                     if (subKey.Contains(instanceId))
                     {
-                        return _registrySettings.Read(keyName + "\\" + subKey + @"\Device Parameters\PortName", SettingScope.LocalMachine);
+                        return _registrySettings.Read(keyName + "\\" + subKey + @"\Device Parameters\PortName", SettingScope.Machine);
                     }
                 }
             }

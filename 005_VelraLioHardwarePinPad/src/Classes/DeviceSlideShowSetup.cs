@@ -5,9 +5,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Common.Utilities.Settings;
-using Common.Utilities.Utilities.CrossPlatformUtilities;
+using static Common.Utilities.Utilities.CrossPlatformUtilities;
 using VelraLio.Hardware.PinPad.Devices;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 using VelraLio.Hardware.PinPad.UI.Interfaces;
 using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;
 using MessageBox = System.Windows.Forms.MessageBox;
@@ -274,7 +274,7 @@ namespace VelraLio.Hardware.PinPad.Classes
         }
         internal void GetDeviceSettings()
         {
-            string defaultFolder = CrossPlatformUtilities.GetCommonApplicationFolder();
+            string defaultFolder = Common.Utilities.Utilities.CrossPlatformUtilities.GetCommonApplicationFolder();
             string deviceDefaultPath = "";
 
             // Exact, case-sensitive match on the device name. Each known model gets a fixed

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using VelraLio.Hardware.PinPad.Devices;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 using VelraLio.Hardware.PinPad.Models;
 using VelraLio.Hardware.PinPad.UI.Interfaces;
-using Common.Utilities.Utilities.CrossPlatformUtilities;
+using static Common.Utilities.Utilities.CrossPlatformUtilities;
 
 namespace VelraLio.Hardware.PinPad.Classes
 {

@@ -5,13 +5,12 @@ using System.Timers;
 using Common.Data.Utilities.CaKeyFileHelper;
 using Common.Utilities;
 using Common.Utilities.Security.Data;
-using Common.Utilities.Utilities.CrossPlatformUtilities;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
+using static Common.Utilities.Utilities.CrossPlatformUtilities;
+using static VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
 using VelraLio.Hardware.PinPad.Emv;
 using VelraLio.Hardware.PinPad.Helper;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 using VelraLio.Hardware.PinPad.UI;
-using Log = VelraLio.Hardware.PinPad.Helper.Utility.Log;
 
 namespace VelraLio.Hardware.PinPad.Devices
 {
@@ -821,7 +820,7 @@ namespace VelraLio.Hardware.PinPad.Devices
         {
             // All devices share this folder under the common application data folder unless a
             // device class overrides it.
-            return Path.Combine(CrossPlatformUtilities.GetCommonApplicationFolder(), "XpressLink2");
+            return Path.Combine(Common.Utilities.Utilities.CrossPlatformUtilities.GetCommonApplicationFolder(), "XpressLink2");
         }
 
         public void HidePcForm()
@@ -1261,7 +1260,7 @@ namespace VelraLio.Hardware.PinPad.Devices
             // the test is whatever PromptDebitPin returns, so a device that does not override
             // PromptDebitPin always reports NotSupportedByDevice here.
             return PromptDebitPin("Enter Test PIN", 
-                new SensitiveString("5B0A030E50465660576579171C791005").BasicXOrDecrypt(), 
+                Helper.Utility.BasicXOrDecrypt(new SensitiveString("5B0A030E50465660576579171C791005")), 
                 "9.99", 
                 out retPinBlock, 
                 out ret3);

@@ -158,6 +158,11 @@ namespace VelraLio.Hardware.PinPad.Devices
 		/// This is the highest assigned value; adding a kind means taking 37 or above so existing
 		/// stored numbers keep their meaning.
 		/// </summary>
-		LookupTransaction		= 36
+		LookupTransaction		= 36,
+
+		/// <summary>
+		/// A Canadian debit transaction the MAC uses debit-or-credit code "00" for.
+		/// </summary>
+		Credit					= 37
 	}
 }

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Common.Utilities.FileIO;
 using Common.Utilities.Utilities;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
-using VelraLio.Hardware.PinPad.V2;
 using VelraLio.Hardware.PinPad.Helper;
 using VelraLio.Hardware.PinPad.Devices;
 

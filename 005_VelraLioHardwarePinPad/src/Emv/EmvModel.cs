@@ -16,5 +16,23 @@ namespace VelraLio.Hardware.PinPad.Emv
 		/// several button presses and response to displayed messages.
 		/// </summary>
 		ChipAndPin = 0,
+		/// <summary>
+		/// The model the US handlers ask for: chip and PIN.
+		/// </summary>
+		Default = ChipAndPin,
+		/// <summary>
+		/// Canadian EMV on an Ingenico CPX (Vega) pad, which the Canadian handlers name by the
+		/// iPP350; the CPX devices refuse any other model.
+		/// </summary>
+		Ipp350 = 1,
+		Canada = Ipp350,
+		/// <summary>
+		/// Canadian EMV on a VeriFone Vx pad; the Vx devices refuse any other model.
+		/// </summary>
+		Vx805 = 2,
+		/// <summary>
+		/// The model the Canadian no-MAC handler asks for.
+		/// </summary>
+		ValorV22Plus = 3,
 	}
 }

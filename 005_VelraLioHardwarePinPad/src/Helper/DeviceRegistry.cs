@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Win32;
-using Utility;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 using VelraLio.Hardware.PinPad.Devices;
 
 namespace VelraLio.Hardware.PinPad.Helper

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Utility;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 
 namespace VelraLio.Hardware.PinPad.Helper
 {

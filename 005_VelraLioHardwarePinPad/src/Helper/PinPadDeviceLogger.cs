@@ -9,13 +9,13 @@ namespace VelraLio.Hardware.PinPad.Helper
 		public void Open()
 		{
 			Open(AppUtilities.GetAppName(SupportedApps.PinPad), "PinPadDevice2", LogWrapFrequency.Daily);
-            CurrentLevel = LoggingLevel.Trace;
+            CurrentLevel = LoggingLevel.DebugDetail;
 		}
 
 		protected override bool Log(string message, LoggingLevel messageLevel)
 		{
 			//Don't log any debugging information
-			if (messageLevel == LoggingLevel.Trace || messageLevel == LoggingLevel.Debug)
+			if (messageLevel == LoggingLevel.DebugDetail || messageLevel == LoggingLevel.Debug)
 			{
 				return true;
 			}

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using VelraLio.Hardware.PinPad.Classes;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 
 namespace VelraLio.Hardware.PinPad.Models
 {

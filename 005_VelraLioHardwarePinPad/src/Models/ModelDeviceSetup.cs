@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using VelraLio.Hardware.PinPad.Classes;
 using VelraLio.Hardware.PinPad.Devices;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 
 namespace VelraLio.Hardware.PinPad.Models
 {

@@ -4,7 +4,7 @@ namespace VelraLio.Hardware.PinPad.UI
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
-    using VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
+    using static VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
 
     internal class FormLoadForms : Form
 	{

@@ -8,7 +8,7 @@ using VelraLio.Hardware.PinPad;
 using VelraLio.Hardware.PinPad.Devices;
 using VelraLio.Hardware.PinPad.Classes;
 using VelraLio.Hardware.PinPad.Helper;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 
 namespace VelraLio.Hardware.PinPad.UI {
     internal partial class FormPinPadStatus : Form {

@@ -4,9 +4,9 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Common.Utilities.Utilities.CrossPlatformUtilities;
-using VelraLio.Hardware.PinPad.Classes;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
+using static Common.Utilities.Utilities.CrossPlatformUtilities;
+using DeviceDetector = VelraLio.Hardware.PinPad.Classes.DeviceDetector;
+using static VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
 using VelraLio.Hardware.PinPad.Devices;
 
 namespace VelraLio.Hardware.PinPad.UI

@@ -1,13 +1,14 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor.DeviceSetup;
+using static VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
 
 namespace VelraLio.Hardware.PinPad.UI
 {
     internal sealed partial class FormSlideShowSetup : Form
     {
+        private static Models.ModelDeviceSetup SetupModel { get { return DeviceSetup.SetupModel; } }
+
         /// <summary>
         /// Fills the controls from the device settings. When those settings were not loaded, every
         /// control is disabled except Ok, so the window can still be closed.

@@ -17,7 +17,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
             set
             {
                 // Copies the name into the three-byte command buffer.
-                value.SetStringValue(_command);
+                SetStringValue(value, _command);
             }
         }
 
@@ -94,7 +94,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
             // this before writing the header.
             if (SpecifiesLength)
             {
-                ((short)returnValue).SetShort(_msgLen);
+                SetShort((short)returnValue, _msgLen);
             }
 
             return returnValue;
@@ -182,7 +182,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
             }
             foreach (var element in DataElements)
             {
-                element.ClearByteArray();
+                ClearByteArray(element);
             }
         }
         #endregion

@@ -510,7 +510,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
             var lrcString = new SensitiveString(Stx.ToInternalString());
             lrcString.Append(_currentMessage);
             lrcString.Append(Etx);
-            return lrcString.ComputeLrc() == lrc;
+            return Utility.ComputeLrc(lrcString) == lrc;
         }
 
         private SensitiveString GetNextMessage()
@@ -538,7 +538,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
         {
             // The message must already hold STX through ETX; the LRC is appended to the caller's
             // instance, so the same object cannot be sent twice.
-            message.Append(message.ComputeLrc());
+            message.Append(Utility.ComputeLrc(message));
             var byteMessage = new byte[message.Length];
             for (int i = 0; i < message.Length; i++)
             {
@@ -590,7 +590,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
             WaitHandle.WaitAny(new WaitHandle[] { manualEvent }, milliseconds);
         }
 
-        internal virtual SensitiveString WaitForMessage(int timeout, out bool timeOutReached, bool supportCancelation)
+        internal virtual SensitiveString WaitForMessage(int timeout, out bool timeOutReached, bool supportCancelation = false)
         {
             // Callers always get a non-null string; an empty one means a timeout, a cancel or an
             // out-of-sequence wake.

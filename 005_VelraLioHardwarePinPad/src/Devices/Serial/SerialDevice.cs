@@ -2,16 +2,14 @@ using Common.Utilities;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Settings;
 using Common.Utilities.Utilities;
-using Common.Utilities.Utilities.Extension;
 using VelraLio.Hardware.PinPad.Helper;
-using VelraLio.Hardware.PinPad.Helper.Enums;
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Reflection;
 using System.Threading;
 using System.Timers;
-using Log = VelraLio.Hardware.PinPad.Helper.Utility.Log;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 
 namespace VelraLio.Hardware.PinPad.Devices.Serial
 {
@@ -27,6 +25,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
         protected bool UseAlternateAcks;
         protected bool AsyncMessagesExpected;
         protected const int UserPromptWaitTime = 120000;
+        private const char StartMessage = STX;
+        private const char EndMessage = ETX;
         protected int DefaultReceiveDataWaitTime = 100;
         protected int DefaultMinimumSendDelay;
 
@@ -471,12 +471,12 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
         {
         }
 
-        protected bool SendSensitiveString(SensitiveString message, bool waitForResponse)
+        protected bool SendSensitiveString(SensitiveString message, bool waitForResponse = false)
         {
             return SendSensitiveString(message, waitForResponse, false, -1, -1);
         }
 
-        protected bool SendNonSensitiveString(string message, bool waitForResponse)
+        protected bool SendNonSensitiveString(string message, bool waitForResponse = false)
         {
             if (message == null)
                 return false;
@@ -484,7 +484,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
             return SendSensitiveString(new SensitiveString(message), waitForResponse, false, -1, -1);
         }
 
-        protected bool SendBufferAndPurge(byte[] buffer, bool waitForResponse, bool binaryResponse = false, int lengthOffset = -1, int numberOfLengthBytes = -1, bool asciiLength = false, bool p16Length = false)
+        protected bool SendBufferAndPurge(byte[] buffer, bool waitForResponse = false, bool binaryResponse = false, int lengthOffset = -1, int numberOfLengthBytes = -1, bool asciiLength = false, bool p16Length = false)
         {
             return SendSensitiveString(new SensitiveString(buffer), waitForResponse, binaryResponse,
                    lengthOffset, numberOfLengthBytes, asciiLength, p16Length);
@@ -512,7 +512,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
 
         }
 
-        protected SensitiveString WaitForSinglePacket(int timeout)
+        protected SensitiveString WaitForSinglePacket(int timeout = 5000)
         {
             return WaitForSinglePacket(timeout, false);
         }

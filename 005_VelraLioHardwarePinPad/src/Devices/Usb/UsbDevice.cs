@@ -3,7 +3,7 @@ using VelraLio.Hardware.PinPad.Devices.Virtual;
 
 namespace VelraLio.Hardware.PinPad.Devices.Usb
 {
-	using Helper.Utility;
+	using static Helper.Utility;
 
 	/// <summary>
     /// Base class for all Usb devices

@@ -19,7 +19,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
     using Common.Utilities.Utilities;
 
     using Helper;
-    using Helper.Utility;
+    using static Helper.Utility;
 
     /// <summary>
     /// The virtual device.

@@ -7,6 +7,7 @@ using Common.Utilities.CommonImplementations;
 using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Logging;
 using Common.Utilities.Security.Data;
+using Common.Utilities.Security.Data.EMV;
 using Common.Utilities.Utilities;
 using VelraLio.Hardware.PinPad.Emv;
 using VelraLio.Hardware.PinPad.Helper;

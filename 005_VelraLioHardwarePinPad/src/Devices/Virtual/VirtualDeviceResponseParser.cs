@@ -1,6 +1,6 @@
 using System.Security;
 using System.Xml;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 
 namespace VelraLio.Hardware.PinPad.Devices.Virtual
 {

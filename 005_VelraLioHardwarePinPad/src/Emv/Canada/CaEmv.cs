@@ -4,7 +4,6 @@ using VelraLio.Hardware.PinPad;
 using VelraLio.Hardware.PinPad.Emv;
 using VelraLio.Hardware.PinPad.Emv.Us;
 using VelraLio.Hardware.PinPad.Helper;
-using VelraLio.Hardware.PinPad.V2;
 
 namespace VelraLio.Hardware.PinPad.Emv.Canada
 {

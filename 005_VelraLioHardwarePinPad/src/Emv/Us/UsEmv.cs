@@ -1,6 +1,5 @@
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
-using VelraLio.Hardware.PinPad.V2;
 using VelraLio.Hardware.PinPad.Helper;
 using VelraLio.Hardware.PinPad.Emv;
 using VelraLio.Hardware.PinPad.Devices;

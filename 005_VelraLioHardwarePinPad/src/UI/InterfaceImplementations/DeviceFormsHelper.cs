@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Common.Utilities.Utilities.CrossPlatformUtilities;
+using static Common.Utilities.Utilities.CrossPlatformUtilities;
 using VelraLio.Hardware.PinPad.UI.Interfaces;
 
 namespace VelraLio.Hardware.PinPad.UI.InterfaceImplementations

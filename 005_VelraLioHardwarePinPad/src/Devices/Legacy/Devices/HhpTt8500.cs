@@ -1,6 +1,4 @@
 using VelraLio.Hardware.PinPad.Classes;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor.DeviceSetup;
 
 
 namespace VelraLio.Hardware.PinPad.Devices.Legacy.Devices
@@ -46,12 +44,12 @@ namespace VelraLio.Hardware.PinPad.Devices.Legacy.Devices
         /// </summary>
         public override ResponseCodes UpdateLogo()
         {
-            PinPadLegacy.LegacySetupFunction((int)DeviceSetup.SetupModel.Handle, 10);
+            PinPadLegacy.LegacySetupFunction((int)DeviceAccessor.DeviceSetup.SetupModel.Handle, 10);
             return ResponseCodes.Success;
         }
         public override ResponseCodes TestDevice()
         {
-            PinPadLegacy.LegacySetupFunction((int)DeviceSetup.SetupModel.Handle, 12);
+            PinPadLegacy.LegacySetupFunction((int)DeviceAccessor.DeviceSetup.SetupModel.Handle, 12);
             return ResponseCodes.Success;
         }
         /// <summary>
@@ -64,7 +62,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Legacy.Devices
         }
         public override ResponseCodes LogoTemplate()
         {
-            PinPadLegacy.LegacySetupFunction((int)DeviceSetup.SetupModel.Handle, 11);
+            PinPadLegacy.LegacySetupFunction((int)DeviceAccessor.DeviceSetup.SetupModel.Handle, 11);
             return ResponseCodes.Success;
         }
         public override ResponseCodes LoadScript()

@@ -1,6 +1,4 @@
 using VelraLio.Hardware.PinPad.Classes;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor.DeviceSetup;
 
 
 namespace VelraLio.Hardware.PinPad.Devices.Legacy.Devices
@@ -45,12 +43,12 @@ namespace VelraLio.Hardware.PinPad.Devices.Legacy.Devices
         /// </summary>
         public override ResponseCodes UpdateLogo()
         {
-            PinPadLegacy.LegacySetupFunction((int)DeviceSetup.SetupModel.Handle, 15);
+            PinPadLegacy.LegacySetupFunction((int)DeviceAccessor.DeviceSetup.SetupModel.Handle, 15);
             return ResponseCodes.Success;
         }
         public override ResponseCodes TestDevice()
         {
-            PinPadLegacy.LegacySetupFunction((int)DeviceSetup.SetupModel.Handle, 16);
+            PinPadLegacy.LegacySetupFunction((int)DeviceAccessor.DeviceSetup.SetupModel.Handle, 16);
             return ResponseCodes.Success;
         }
         public override ResponseCodes UpdateSlideSettings()
@@ -63,7 +61,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Legacy.Devices
         /// </summary>
         public override ResponseCodes LogoTemplate()
         {
-            PinPadLegacy.LegacySetupFunction((int)DeviceSetup.SetupModel.Handle, 11);
+            PinPadLegacy.LegacySetupFunction((int)DeviceAccessor.DeviceSetup.SetupModel.Handle, 11);
             return ResponseCodes.Success;
         }
         /// <summary>

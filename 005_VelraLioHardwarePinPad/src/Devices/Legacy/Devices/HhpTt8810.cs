@@ -1,6 +1,4 @@
 using VelraLio.Hardware.PinPad.Classes;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor.DeviceSetup;
 
 namespace VelraLio.Hardware.PinPad.Devices.Legacy.Devices
 {
@@ -40,12 +38,12 @@ namespace VelraLio.Hardware.PinPad.Devices.Legacy.Devices
         /// </summary>
         public override ResponseCodes UpdateLogo()
         {
-            PinPadLegacy.LegacySetupFunction((int)DeviceSetup.SetupModel.Handle, 19);
+            PinPadLegacy.LegacySetupFunction((int)DeviceAccessor.DeviceSetup.SetupModel.Handle, 19);
             return ResponseCodes.Success;
         }
         public override ResponseCodes TestDevice()
         {
-            PinPadLegacy.LegacySetupFunction((int)DeviceSetup.SetupModel.Handle, 21);
+            PinPadLegacy.LegacySetupFunction((int)DeviceAccessor.DeviceSetup.SetupModel.Handle, 21);
             return ResponseCodes.Success;
         }
         /// <summary>
@@ -58,7 +56,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Legacy.Devices
         }
         public override ResponseCodes LogoTemplate()
         {
-            PinPadLegacy.LegacySetupFunction((int)DeviceSetup.SetupModel.Handle, 20);
+            PinPadLegacy.LegacySetupFunction((int)DeviceAccessor.DeviceSetup.SetupModel.Handle, 20);
             return ResponseCodes.Success;
         }
     }

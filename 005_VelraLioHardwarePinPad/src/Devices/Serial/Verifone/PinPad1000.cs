@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
-using VelraLio.Hardware.PinPad.Helper.Utility;
-using VelraLio.Hardware.PinPad.Communications.Serial;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 using Common.Utilities.Security.Data;
 
 

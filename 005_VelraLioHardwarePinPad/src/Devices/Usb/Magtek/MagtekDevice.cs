@@ -1,8 +1,7 @@
 using System;
 using System.Drawing;
 using System.Text;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
-using VelraLio.Hardware.PinPad.Data;
+using static VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
 using VelraLio.Hardware.PinPad.Helper;
 using VelraLio.Hardware.PinPad.UI;
 

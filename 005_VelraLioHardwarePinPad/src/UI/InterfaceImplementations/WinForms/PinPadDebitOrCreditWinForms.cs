@@ -1,5 +1,5 @@
 using Common.Utilities.Helper;
-using Common.Utilities.Utilities.CrossPlatformUtilities;
+using static Common.Utilities.Utilities.CrossPlatformUtilities;
 
 namespace VelraLio.Hardware.PinPad.UI.InterfaceImplementations.WinForms
 {

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using Common.Utilities.Helper;
-using Common.Utilities.Utilities.CrossPlatformUtilities;
+using static Common.Utilities.Utilities.CrossPlatformUtilities;
 
 namespace VelraLio.Hardware.PinPad.UI.InterfaceImplementations.WinForms
 {

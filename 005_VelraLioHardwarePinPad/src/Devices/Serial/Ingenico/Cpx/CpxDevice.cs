@@ -6,7 +6,6 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
     using System.Reflection;
     using System.Text;
     using System.Threading;
-    using Common.Utilities.Extensions;
     using Common.Utilities.Security.Data;
     using Common.Utilities.Utilities;
     using Helper;

@@ -7,19 +7,21 @@ using System.Threading;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
 using Common.Utilities.Utilities;
-using Common.Utilities.Utilities.BerTlvUtilities;
+using static Common.Utilities.Utilities.BerTlvUtilities;
 using VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands;
 using VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands.F0Commands;
 using VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands.F1Commands;
 using VelraLio.Hardware.PinPad.Emv;
 using VelraLio.Hardware.PinPad.Emv.Canada;
 using VelraLio.Hardware.PinPad.Helper;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 using System.Drawing;
-using Common.Utilities.Utilities.CrossPlatformUtilities;
+using static Common.Utilities.Utilities.CrossPlatformUtilities;
 using Common.Data.Utilities.CaKeyFileHelper;
 using VelraLio.Hardware.PinPad.Devices.Virtual;
 using Common.Utilities.Settings;
 using Common.Data.Utilities;
+using CaKeyFileHelper = Common.Data.Utilities.CaKeyFileHelper;
 
 namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 {
@@ -1363,7 +1365,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
                 var tempBuffer = ack.GetBuffer();
                 var buffer = new SensitiveString(tempBuffer);
-                var lastBytes = Utility.ComputeLrc(new SensitiveString(tempBuffer));
+                var lastBytes = Helper.Utility.ComputeLrc(new SensitiveString(tempBuffer));
                 buffer.Append(lastBytes);
                 Log.LogDebug("Sending Alternate ACK for Sequence No: " + sequenceNo);
                 return SendAlternateAck(buffer);
@@ -1841,7 +1843,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
             _emvReadAttempted = false;
             CardSwipeAttempted = false;
 
-            if (_parameters.Model != EmvModels.Canada)
+            if (_parameters.Model != EmvModel.Canada)
             {
                 return ResponseCodes.NotSupportedByDevice;
             }
@@ -3429,7 +3431,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                     return ResponseCodes.Failure;
                 }
 
-                if (response.Status == SmartCardStatus.Successful)
+                if (response.Status == SmartCardStatus.Success)
                 {
                     return ResponseCodes.Success;
                 }
@@ -3483,7 +3485,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                     return ResponseCodes.Failure;
                 }
 
-                if (response.Status != SmartCardStatus.Successful)
+                if (response.Status != SmartCardStatus.Success)
                 {
                     return ResponseCodes.Failure;
                 }

@@ -44,6 +44,15 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
         EMV_DATA_AUTHENTICATION_FAIL = 187, /* Card authentication failed during the data authentication step */
         EMV_E2EE_ERROR = 188,
         EMV_ISP_FAIL = 189, /* ISP transaction has not been accepted */
+        /// <summary>
+        /// Other names the CPX code checks reasons by. A fallback the kernel refuses is not in
+        /// the list above; it is numbered after it.
+        /// </summary>
+        EMV_SMART_READER_ERROR = EMV_CHIP_DATA_INACCESSIBLE,
+        EMV_INCORRECT_PIN = EMV_INVALID_PIN,
+        EMV_INCORRECT_PIN_LAST_TRY = EMV_LAST_PIN_TRY,
+        EMV_INCORRECT_DATA = EMV_AUTH_INVALID_DATA,
+        EMV_INVALID_FALLBACK = 190,
         EMV_UNDEF = 255, // undefined
         /// <summary>
         /// Zero is the user-cancel reason, so a default or zero-initialised value reads as

@@ -15,15 +15,13 @@ using Common.Utilities.Logging;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Settings;
 using Common.Utilities.Utilities;
-using VelraLio.Hardware.PinPad.CommonImplementation;
-using VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba.Testing;
 using VelraLio.Hardware.PinPad.Helper;
-using VelraLio.Hardware.PinPad.Helper.SignatureFormatConversion;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Helper.SignatureFormatConversion;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 using VelraLio.Hardware.PinPad.UI;
 using Common.Utilities.Ioc;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
-using VelraLio.Hardware.PinPad.Helper.MessageUtilities;
+using static VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
+using static VelraLio.Hardware.PinPad.Helper.MessageUtilities;
 using Common.Data.Utilities.DeviceUpdateRequest;
 using DeviceAccessor = VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
 
@@ -472,7 +470,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             return ResponseCodes.Success;
         }
 
-        internal virtual List<string[]> PrepareDisableContactlessInterfaceConfig(ContactlessMode contactlessMode)
+        internal virtual List<string[]> PrepareDisableContactlessInterfaceConfig(ContactlessMode contactlessMode = ContactlessMode.Disable)
         {
             try
             {
@@ -2150,7 +2148,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                     }
                     else if (SupportsFeature(Features.UnattendedDevices))
                     {
-                        ((IUpdateRequestUtilities)new UpdateRequestUtilities()).ScheduleUpdate(UpdateType.Normal, DateTime.Now);
+                        ((IUpdateRequestUtilities)new UpdateRequestUtilities()).ScheduleUpdate(UpdateType.DeviceFirmware, DateTime.Now);
                         return ResponseCodes.DeviceUpdateInProgress;
                     }
 
@@ -2925,7 +2923,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             }
         }
 
-        internal virtual List<string[]> PrepareManualEntryModeConfiguration(ManualCardEntryOptions? manualCardEntryType)
+        internal virtual List<string[]> PrepareManualEntryModeConfiguration(ManualCardEntryOptions? manualCardEntryType = null)
         {
             StandardMethodEnter(MethodBase.GetCurrentMethod().Name);
             try
@@ -3426,9 +3424,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         internal virtual ResponseCodes GetDeviceInfoStringFromStorage()
         {
-            var deviceRbaVersion = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\deviceVersion", SettingScope.Computer);
-            var connectedDeviceName = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\deviceName", SettingScope.Computer);
-            var serialNumber = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\deviceSerialNumber", SettingScope.Computer);
+            var deviceRbaVersion = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\deviceVersion", SettingScope.Machine);
+            var connectedDeviceName = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\deviceName", SettingScope.Machine);
+            var serialNumber = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\deviceSerialNumber", SettingScope.Machine);
 
             if (string.IsNullOrWhiteSpace(deviceRbaVersion) || string.IsNullOrWhiteSpace(connectedDeviceName) || string.IsNullOrWhiteSpace(serialNumber))
             {
@@ -3445,9 +3443,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             ParseInfoString(out connectedDeviceName, out serialNumber, out rbaVersion);
 
             if (
-                SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\deviceVersion", rbaVersion, SettingScope.Computer, "string") &&
-                SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\deviceName", connectedDeviceName, SettingScope.Computer, "string") &&
-                SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\deviceSerialNumber", serialNumber, SettingScope.Computer, "string"))
+                SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\deviceVersion", rbaVersion, SettingScope.Machine, "string") &&
+                SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\deviceName", connectedDeviceName, SettingScope.Machine, "string") &&
+                SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\deviceSerialNumber", serialNumber, SettingScope.Machine, "string"))
             {
                 return ResponseCodes.Success;
             }
@@ -3456,7 +3454,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         internal virtual ResponseCodes SaveDeviceFormVersionToStorage()
         {
-            if (!SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\DeviceFormsVersion", DeviceFormsVersion, SettingScope.Computer, "string"))
+            if (!SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\DeviceFormsVersion", DeviceFormsVersion, SettingScope.Machine, "string"))
             {
                 return ResponseCodes.Failure;
             }
@@ -3465,7 +3463,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         internal virtual ResponseCodes GetDeviceFormVersionFromStorage(out string formsVersion)
         {
-            formsVersion = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\DeviceFormsVersion", SettingScope.Computer);
+            formsVersion = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\DeviceFormsVersion", SettingScope.Machine);
             return ResponseCodes.Success;
         }
 
@@ -3496,7 +3494,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         {
             bool result;
 
-            var stringResult = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\RefreshDeviceInfoOnNextRead", SettingScope.Computer);
+            var stringResult = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\RefreshDeviceInfoOnNextRead", SettingScope.Machine);
             if (bool.TryParse(stringResult, out result))
             {
                 return result;
@@ -3508,7 +3506,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         {
             bool result;
 
-            var stringResult = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\RefreshDeviceFormsVersionOnNextRead", SettingScope.Computer);
+            var stringResult = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\RefreshDeviceFormsVersionOnNextRead", SettingScope.Machine);
             if (bool.TryParse(stringResult, out result))
             {
                 return result;
@@ -3518,12 +3516,12 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         internal virtual bool SetRefreshDeviceInfoOnNextReadFlag(bool value)
         {
-            return SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\RefreshDeviceInfoOnNextRead", value.ToString(), SettingScope.Computer, "string");
+            return SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\RefreshDeviceInfoOnNextRead", value.ToString(), SettingScope.Machine, "string");
         }
 
         internal virtual bool SetRefreshDeviceFormsVersionOnNextReadFlag(bool value)
         {
-            return SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\RefreshDeviceFormsVersionOnNextRead", value.ToString(), SettingScope.Computer, "string");
+            return SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\RefreshDeviceFormsVersionOnNextRead", value.ToString(), SettingScope.Machine, "string");
         }
 
         internal bool ShouldReadDeviceInfoStringFromDevice()
@@ -3603,7 +3601,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         {
             DateTime result;
 
-            var stringResult = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\DeviceInformationRetrievedTime", SettingScope.Computer);
+            var stringResult = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\DeviceInformationRetrievedTime", SettingScope.Machine);
             if (DateTime.TryParseExact(stringResult, "o", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out result))
             {
                 return result;
@@ -3615,7 +3613,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         {
             DateTime result;
 
-            var stringResult = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\DeviceFormsVersionRetrievedTime", SettingScope.Computer);
+            var stringResult = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\DeviceFormsVersionRetrievedTime", SettingScope.Machine);
             if (DateTime.TryParseExact(stringResult, "o", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out result))
             {
                 return result;
@@ -3625,23 +3623,23 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         internal virtual bool SetTimeDeviceInfoWasRetrieved()
         {
-            return SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\DeviceInformationRetrievedTime", DateTime.UtcNow.ToString("o"), SettingScope.Computer, "string");
+            return SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\DeviceInformationRetrievedTime", DateTime.UtcNow.ToString("o"), SettingScope.Machine, "string");
         }
 
         internal virtual bool SetTimeDeviceFormsVersionWasRetrieved()
         {
-            return SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\DeviceFormsVersionRetrievedTime", DateTime.UtcNow.ToString("o"), SettingScope.Computer, "string");
+            return SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\DeviceFormsVersionRetrievedTime", DateTime.UtcNow.ToString("o"), SettingScope.Machine, "string");
         }
 
         internal virtual TimeSpan GetDeviceInfoRefreshInterval()
         {
             TimeSpan result;
-            var stringResult = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\DeviceInformationRetrievedTimeSpan", SettingScope.Computer);
+            var stringResult = SettingsAccess.Settings.Read("SOFTWARE\\PIN Pad Device\\DeviceInformationRetrievedTimeSpan", SettingScope.Machine);
             if (TimeSpan.TryParse(stringResult, out result))
             {
                 return result;
             }
-            SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\DeviceInformationRetrievedTimeSpan", TimeSpan.FromDays(1).ToString(), SettingScope.Computer, "string");
+            SettingsAccess.Settings.Write("SOFTWARE\\PIN Pad Device\\DeviceInformationRetrievedTimeSpan", TimeSpan.FromDays(1).ToString(), SettingScope.Machine, "string");
             return TimeSpan.FromDays(1);
         }
         #endregion

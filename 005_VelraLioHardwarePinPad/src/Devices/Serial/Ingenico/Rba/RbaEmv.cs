@@ -24,6 +24,7 @@ using VelraLio.Hardware.PinPad.Helper;
 using VelraLio.Hardware.PinPad.Interfaces;
 using static VelraLio.Hardware.PinPad.Helper.Utility;
 using static VelraLio.Hardware.PinPad.Helper.MessageUtilities;
+using static VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
 
 namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 {
@@ -1000,7 +1001,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
                     if (_cardStatus == RbaCardStatus.Inserted)
                     {
-                        response = ShowMessage(message.GetGenericMessage() + " " + Messages.RemoveCard.GetGenericMessage());
+                        response = ShowMessage(MessageUtilities.GetGenericMessage(message) + " " + MessageUtilities.GetGenericMessage(Messages.RemoveCard));
 
                         if (response != ResponseCodes.Success)
                         {
@@ -1012,7 +1013,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         WaitForCardRemoval(true);
                     }
                 }
-                return (ShowMessage(message.GetGenericMessage()));
+                return (ShowMessage(MessageUtilities.GetGenericMessage(message)));
 
             }
 
@@ -1032,7 +1033,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         {
             int contactlessTransactionLimit;
             if (!int.TryParse(SettingsAccess.Settings.Read(@"Software\TelriLin\XpressLink2\ContactlessTransactionLimit",
-                SettingScope.LocalMachine), out contactlessTransactionLimit))
+                SettingScope.Machine), out contactlessTransactionLimit))
             {
                 contactlessTransactionLimit = ContactlessTransactionLimit;
             }
@@ -1211,7 +1212,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         internal virtual ResponseCodes InternalEmvStartTransaction()
         {
-            PerformanceLogger.Logger.LogTimeStamp(TimingTags.StartEMVStartTransaction);
+            PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdRbaInternalStartEMVStart);
             try
             {
                 Log.LogDebug("Starting PrepareEmvTransaction");
@@ -1269,13 +1270,13 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             }
             finally
             {
-                PerformanceLogger.Logger.LogTimeStamp(TimingTags.EndEMVStartTransaction);
+                PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdRbaInternalStartEMVComplete);
             }
         }
 
         private ResponseCodes InternalEmvCompleteTransaction()
         {
-            PerformanceLogger.Logger.LogTimeStamp(TimingTags.StartEMVFinishTransaction);
+            PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdRbaInternalCompleteEMVStart);
             try
             {
                 // Validate the device IsOpen::IsInitialized and TransportLayer
@@ -1321,7 +1322,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             }
             finally
             {
-                PerformanceLogger.Logger.LogTimeStamp(TimingTags.EndEMVFinishTransaction);
+                PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdRbaInternalCompleteEMVComplete);
             }
         }
 
@@ -1683,7 +1684,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
                     if (!_card.Tags.ContainsKey(EmvTags.AuthorizationResponseCode))
                     {
-                        _card.Tags.Add(EmvTags.AuthorizationResponseCode, "Z1".GetRawBytesFromString());
+                        _card.Tags.Add(EmvTags.AuthorizationResponseCode, StringUtilities.GetRawBytesFromString("Z1"));
                     }
                     return ResponseCodes.Decline;
 
@@ -1699,7 +1700,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
                     if (errorResult == ResponseCodes.Decline && !_card.Tags.ContainsKey(EmvTags.AuthorizationResponseCode))
                     {
-                        _card.Tags.Add(EmvTags.AuthorizationResponseCode, "Z1".GetRawBytesFromString());
+                        _card.Tags.Add(EmvTags.AuthorizationResponseCode, StringUtilities.GetRawBytesFromString("Z1"));
                     }
                     return errorResult;
             }
@@ -1760,7 +1761,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             }
             else
             {
-                _cardResponse.FinalCardData = new UsEmvCardData();
+                _cardResponse.FinalCardData = new UsEmvCardData(null);
                 _cardResponse.FinalCardData.ErrorString = "Missing or invalid Encrypted Card Data.";
                 return ResponseCodes.Failure;
             }
@@ -2110,8 +2111,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         if (this is RbaIpp320CaEmv && currentLanguage == Languages.French)
                         {
                             response = DisplayFormWithCustomText(RbaForms.TipPrompt,
-                                (Messages.Amount.GetGenericMessage(Languages.French) + " " + strAmount + carriageReturn +
-                                 Messages.PromptAddTip.GetGenericMessage(Languages.French)));
+                                (MessageUtilities.GetGenericMessage(Messages.Amount, Languages.French) + " " + strAmount + carriageReturn +
+                                 MessageUtilities.GetGenericMessage(Messages.PromptAddTip, Languages.French)));
                         }
                         else
                         {
@@ -2297,7 +2298,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                     DeviceInteractions.StatusForm.EnableCancel();
                 }
 
-                PerformanceLogger.Logger.LogTimeStamp(TimingTags.StartReadCard);
+                PerformanceLogger.Logger.LogTimeStamp(TimingTags.CardInsertionStart);
 
                 TransactionStateUpdate?.Invoke(TransactionSessionStates.AwaitingCard);
 
@@ -2306,7 +2307,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
                 TransactionStateUpdate?.Invoke(TransactionSessionStates.Idle);
 
-                PerformanceLogger.Logger.LogTimeStamp(TimingTags.EndReadCard);
+                PerformanceLogger.Logger.LogTimeStamp(TimingTags.CardInsertionComplete);
                 SetClosing();
 
                 if (response == ResponseCodes.OutOfRange)
@@ -2706,7 +2707,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                     break;
 
                 case RbaEmvCustomTags.UserLanguage:
-                    switch (value.GetHexString())
+                    switch (StringUtilities.GetHexString(value))
                     {
                         case "en":
                             _card.PreferredLanguage = Languages.English;
@@ -3170,7 +3171,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         valueSelected = false;
 
                         SetVariable(RbaVariable.CashBackOtherMessage,
-                            Messages.CashbackLimitExceeded.GetGenericMessage(currentLanguage));
+                            MessageUtilities.GetGenericMessage(Messages.CashbackLimitExceeded, currentLanguage));
 
                         response = ResponseCodes.Failure;
                     }
@@ -3418,7 +3419,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         protected ResponseCodes SendTransactionTypeToDevice()
         {
-            PerformanceLogger.Logger.LogTimeStamp(TimingTags.SendTransactionTypeStarted);
+            PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdRbaSetTransactionType);
 
             string txType;
             switch (_parameters.TransactionType)
@@ -3457,7 +3458,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         protected virtual ResponseCodes SendTransactionAmountToDevice(bool SupressZeroAmount=true)
         {
-            PerformanceLogger.Logger.LogTimeStamp(TimingTags.SendTransactionAmountStarted);
+            PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdRbaSetAmount);
 
             var amtStr = StringUtilities.PenniesToAmountString(_amount, null, "F2");
 
@@ -3478,7 +3479,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         protected virtual ResponseCodes SendTransactionAmountToDevice(int amount)
         {
-            PerformanceLogger.Logger.LogTimeStamp(TimingTags.SendTransactionAmountStarted);
+            PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdRbaSetAmount);
 
             //set the total transaction amount for receipt printing
             SetVariable(
@@ -3495,7 +3496,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         protected ResponseCodes SetPaymentTypeOnDevice()
         {
-            PerformanceLogger.Logger.LogTimeStamp(TimingTags.SendPaymentTypeStarted);
+            PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdRbaSetPaymentType);
             string paymentType = "A";
             string amount = _amount.ToString(CultureInfo.InvariantCulture);
 
@@ -3558,7 +3559,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             switch (_cardEntryMethod)
             {
                 case CardEntryMethods.EmvChip:
-                    ShowMessage(processorResponse.Decision == HostDecision.Approve ? Messages.ApprovedRemoveCard : Messages.DeclinedRemoveCard);
+                    ShowMessage(MessageUtilities.GetGenericMessage(processorResponse.Decision == HostDecision.Approved ? Messages.Approved : Messages.Declined) + " " + MessageUtilities.GetGenericMessage(Messages.RemoveCard));
                     SpinWait(1000);
                     response = ResponseCodes.Success;
                     break;
@@ -3611,7 +3612,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
             switch (processorResponse.Decision)
             {
-                case HostDecision.Approve:
+                case HostDecision.Approved:
                     decision = "AP";
                     ifxnCode = "315";
                     break;
@@ -3641,7 +3642,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         private ResponseCodes CloseEmvSession(bool force = false)
         {
-            PerformanceLogger.Logger.LogTimeStamp(TimingTags.StartTransactionAbortSent);
+            PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdRbaCloseEMVSessionStart);
 
             if (EmvTransactionInProgress | force)
             {
@@ -3666,7 +3667,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                 EmvTransactionInProgress = false;
             }
 
-            PerformanceLogger.Logger.LogTimeStamp(TimingTags.EndTransactionAbortSent);
+            PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdRbaCloseEMVSessionComplete);
 
             return ResponseCodes.Success;
         }
@@ -3679,7 +3680,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             }
 
             // need to get the status of the card
-            if (_cardStatus == RbaCardStatus.CardStatusNotDetermined)
+            if (_cardStatus == RbaCardStatus.Unkown)
             {
                 SendMessageToDevice("00.", "0000");
                 bool timeOut;
@@ -3694,7 +3695,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             const int errorBuzzingfrequency1 = 10;
             var count = 0;
 
-            PerformanceLogger.Logger.LogTimeStamp(TimingTags.StartCardRemoval);
+            PerformanceLogger.Logger.LogTimeStamp(TimingTags.CardRemovalStart);
 
             Log.LogStatus("Wait For Card Removal Start");
 
@@ -3755,7 +3756,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             finally
             {
                 Log.LogStatus("Wait For Card Removal Complete");
-                PerformanceLogger.Logger.LogTimeStamp(TimingTags.EndCardRemoval);
+                PerformanceLogger.Logger.LogTimeStamp(TimingTags.CardRemovalComplete);
             }
         }
 

@@ -1,8 +1,6 @@
 using Common.Utilities;
-using Common.Utilities.Eventing;
 using Common.Utilities.Logging;
 using Common.Utilities.Security.Data;
-using Common.Utilities.Transactional;
 
 namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba {
 	/// <summary>

@@ -4,11 +4,7 @@ using System.Linq;
 using Common.Utilities;
 using Common.Utilities.CommonInterfaces;
 using VelraLio.Hardware.PinPad.Interfaces;
-using VelraLio.Hardware.PinPad.LocaleDefs;
-using VelraLio.Hardware.PinPad.Settings;
-using Common.Utilities.Data;
 using Common.Utilities.Logging;
-using Common.Utilities.Models.DeviceConfig;
 using Common.Utilities.Security.Data;
 
 namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba {

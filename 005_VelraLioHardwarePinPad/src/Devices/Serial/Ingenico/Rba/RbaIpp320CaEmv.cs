@@ -5,10 +5,8 @@ using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
 using Common.Utilities.Utilities;
-using VelraLio.Hardware.PinPad.Devices.HelperClasses;
 using VelraLio.Hardware.PinPad.Emv.Us;
 using VelraLio.Hardware.PinPad.Helper;
-using VelraLio.Hardware.PinPad.HelperClasses;
 using VelraLio.Hardware.PinPad.Interfaces;
 using System.Globalization;
 
@@ -436,7 +434,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         {
             CultureInfo currentCulture = GetDefaultLanguage() == Languages.FR ? new CultureInfo("fr-CA") : new CultureInfo("en-CA");
 
-            SetVariable(RbaVariable.TotalTransactionAmount, amount.PenniesToAmountString(currentCulture, "C2"));
+            SetVariable(RbaVariable.TotalTransactionAmount, StringUtilities.PenniesToAmountString(amount, currentCulture, "C2"));
             return SendMessageToDevice("13.", amount.ToString(CultureInfo.InvariantCulture));
         }
 
@@ -458,7 +456,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             if (!_isTransactionAmountSet)
             {
                 CultureInfo currentCulture = GetDefaultLanguage() == Languages.FR ? new CultureInfo("fr-CA") : new CultureInfo("en-CA");
-                string penniesToAmountString = _amount.PenniesToAmountString(currentCulture, "C2");
+                string penniesToAmountString = StringUtilities.PenniesToAmountString(_amount, currentCulture, "C2");
                 SetVariable(RbaVariable.TotalTransactionAmount, penniesToAmountString);
             }
 

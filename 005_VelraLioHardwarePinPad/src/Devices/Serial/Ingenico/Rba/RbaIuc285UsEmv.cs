@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Text;
 using Common.Utilities.Security.Data.EMV;
 using VelraLio.Hardware.PinPad.Classes;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 using VelraLio.Hardware.PinPad.Interfaces;
 using CommonInterfaces = Common.Utilities.CommonInterfaces;
 
@@ -66,9 +66,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
                 // The test command is framed between STX and ETX; the command text is sent exactly
                 // as written.
-                deviceTestMessage.Append((char)RbaChars.STX);
+                deviceTestMessage.Append((char)Helper.ControlCodeUtilities.STX);
                 deviceTestMessage.Append("24.DeviceTest.K3Z");
-                deviceTestMessage.Append((char)RbaChars.ETX);
+                deviceTestMessage.Append((char)Helper.ControlCodeUtilities.ETX);
 
                 if (!SendMessageToDevice(deviceTestMessage.ToString()))
                 {

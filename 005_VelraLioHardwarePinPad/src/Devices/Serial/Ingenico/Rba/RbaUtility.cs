@@ -4,10 +4,8 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Common.Utilities;
-using Common.Utilities.Eventing;
 using Common.Utilities.Logging;
 using Common.Utilities.Security.Data;
-using Common.Utilities.Transactional;
 using Common.Utilities.Utilities;
 
 namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Common.Utilities.Utilities;
-using VelraLio.Hardware.PinPad.Comm;
 using VelraLio.Hardware.PinPad.Helper;
 using Common.Utilities.Security.Data;
 using Utility = VelraLio.Hardware.PinPad.Helper.Utility;
@@ -39,7 +38,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
             string tempResponseHex, tempStr;
             BankAccountTypes tempBankAccountTypes;
             int tip;
-            var cardData1 = new SecureCardData
+            var cardData1 = new SecureCardData((string)null)
             {
                 Track2 = Utility.BasicXOrDecrypt(new SensitiveString("5507000B5743526A5F64721D11751500576A13146E54730670656772581C5B1E66625F55665F50"))
             };
@@ -383,7 +382,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
                 string purAmount;
                 SensitiveString response;
-                var trackData = Helper.SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2Data, cardData);
+                var trackData = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2Data, cardData);
                 if (trackData.IndexOf(';') != 0)
                 {
                     trackData.Prepend(";");
@@ -393,10 +392,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                     trackData += "?";
                 }
                 SensitiveString Track2data;
-                var cardData1 = new SecureCardData();
+                var cardData1 = new SecureCardData((string)null);
                 if (cardData1.ParseTrackData(trackData, false) == CardDataParseResult.Success)
                 {
-                    Track2data = Helper.SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CardNumber, cardData1);
+                    Track2data = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CardNumber, cardData1);
                 }
                 else
                 {
@@ -660,7 +659,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                 string midStr;
                 GetDeviceMid(out midStr);
                 var macDataToHash = Helper.CanadianUtility.ComputeRequestDataToMac(SupportsFeature(Features.Emv), transactionType, amount, accountType,
-                    posSequenceNo, Helper.SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2Data, cardData), midStr);
+                    posSequenceNo, SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2Data, cardData), midStr);
                 
                 var cmdStr = new SensitiveString();
                 cmdStr.Append((char) 2);

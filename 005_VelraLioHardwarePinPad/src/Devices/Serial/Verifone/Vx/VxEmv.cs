@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Common.Data.Utilities;
+using CaKeyFileHelper = Common.Data.Utilities.CaKeyFileHelper;
 using Common.Utilities;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
@@ -11,7 +12,7 @@ using VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx.VxEmvCommands;
 using VelraLio.Hardware.PinPad.Emv;
 using VelraLio.Hardware.PinPad.Emv.Canada;
 using VelraLio.Hardware.PinPad.Helper;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 
 
 namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
@@ -61,7 +62,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
         public override ResponseCodes EmvStartTransaction(EmvParameters parameters, out EmvCardData cardDataIn)
         {
-            if (parameters.Model != EmvDeviceModel.Vx805)
+            if (parameters.Model != EmvModel.Vx805)
             {
                 cardDataIn = null;
                 return ResponseCodes.NotSupportedByDevice;

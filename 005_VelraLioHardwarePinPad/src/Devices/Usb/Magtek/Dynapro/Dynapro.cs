@@ -4,9 +4,8 @@ using Common.Utilities.Security.Data;
 using Common.Utilities.Utilities;
 
 using IPADLib;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
-using VelraLio.Hardware.PinPad.Data;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 using VelraLio.Hardware.PinPad.UI;
 
 namespace VelraLio.Hardware.PinPad.Devices.Usb.Magtek.Dynapro

@@ -1,8 +1,7 @@
 using System.Windows.Forms;
 using Common.Utilities;
-using VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
-using VelraLio.Hardware.PinPad.Data;
-using VelraLio.Hardware.PinPad.Helper.Utility;
+using static VelraLio.Hardware.PinPad.Classes.DeviceAccessor;
+using static VelraLio.Hardware.PinPad.Helper.Utility;
 
 namespace VelraLio.Hardware.PinPad.Devices.Usb.Magtek.Ipad
 {

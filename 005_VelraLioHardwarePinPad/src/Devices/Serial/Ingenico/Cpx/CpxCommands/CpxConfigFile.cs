@@ -101,7 +101,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands
 
 				// The hex text of the RID is the dictionary key, and RebuildRidData and
 				// ReplaceKeys look entries up by it.
-				string key = rdf.Rid.GetHexString();
+				string key = StringUtilities.GetHexString(rdf.Rid);
 				index += 5;
 
 				// 2 byte lenth of key data

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using Common.Utilities.Utilities;
-using VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx.VxHelper;
 using VelraLio.Hardware.PinPad.Helper;
 
 #endregion

@@ -68,11 +68,11 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands.F0Com
 
             if (Mode.isDebugSecure)
             {
-                Utility.Log.LogDebug("Decoded: " + result.GetBytesAsCharString());
+                Utility.Log.LogDebug("Decoded: " + StringUtilities.GetBytesAsCharString(result));
                 Utility.Log.LogDebug("Message Length: " + MessageLength);
                 Utility.Log.LogDebug("Message Type: " + GetMessageTypeAsString(MessageType));
                 Utility.Log.LogDebug("Status: " + Status);
-                Utility.Log.LogDebug("Data: " + Data.GetBytesAsCharString());
+                Utility.Log.LogDebug("Data: " + StringUtilities.GetBytesAsCharString(Data));
 
                 // Tags are parsed only in secure debug mode, so TLVData stays empty otherwise.
                 if (Data != null && Data.Length > 0)

@@ -67,7 +67,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands.F0Com
         {
             if (Mode.isDebugSecure)
             {
-                var message = buffer.GetBytesAsCharString();
+                var message = StringUtilities.GetBytesAsCharString(buffer);
                 Utility.Log.LogDebug("Preparing to send:");
                 Utility.Log.LogDebug("Decoded: " + message);
                 // Offsets assume the framed buffer places the length at bytes 4 and 5 and the

@@ -23,7 +23,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands.F1Com
 			{
 				TagValueList tags = new TagValueList();
 				tags.Add(EmvTags.EMV_CONTACTLESS_TRANSACTION_TYPE, new byte[] { 0x03 });
-				return Initialize(sequenceNo, VegaServiceCode.EMV_CALL_BACK, VegaReasonCode.EMV_OK, tags.ToFixedLenghtByteArray().GetBytesAsCharString());
+				return Initialize(sequenceNo, VegaServiceCode.EMV_CALL_BACK, VegaReasonCode.EMV_OK, StringUtilities.GetBytesAsCharString(tags.ToFixedLenghtByteArray()));
 			}
 			else
 			{
@@ -271,7 +271,7 @@ class EmvAsyncPrepareContactless : EmvAsyncCommand
                 return false;
             }
 
-            return Initialize(sequenceNo, VegaServiceCode.EMV_SELECT_APPLICATION, VegaReasonCode.EMV_OK, data.RawData.GetBytesAsCharString());
+            return Initialize(sequenceNo, VegaServiceCode.EMV_SELECT_APPLICATION, VegaReasonCode.EMV_OK, StringUtilities.GetBytesAsCharString(data.RawData));
         }
     }
 	#endregion

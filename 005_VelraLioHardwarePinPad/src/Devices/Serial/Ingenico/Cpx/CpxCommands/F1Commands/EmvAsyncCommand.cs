@@ -99,7 +99,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands.F1Com
 
         protected override void PrintBufferForDebug(byte[] buffer)
         {
-            Utility.Log.LogDebug(buffer.GetBytesAsCharString());
+            Utility.Log.LogDebug(StringUtilities.GetBytesAsCharString(buffer));
             Utility.Log.LogDebug("---Outbound F1. Message Contents:---");
             // Indexes 6 to 8 assume the framed buffer places command type, sequence id and status
             // there.
@@ -109,7 +109,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands.F1Com
             Utility.Log.LogDebug("Service Code: " + (int)_serviceCode + " " + _serviceCode);
             Utility.Log.LogDebug("Reason Code: " + (int)_reasonCode + " " + _reasonCode);
             Utility.Log.LogDebug("Message Length: " + _length);
-            Utility.Log.LogDebug("Message: " + _data.GetBytesAsCharString());
+            Utility.Log.LogDebug("Message: " + StringUtilities.GetBytesAsCharString(_data));
         }
     }
 }
