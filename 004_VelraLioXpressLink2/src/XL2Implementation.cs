@@ -18,17 +18,10 @@ using Common.Utilities.Utilities;
 using CalraNix.Common.Classes;
 using VelraLio.Hardware.PinPad;
 using VelraLio.Hardware.PinPad.Devices;
-using GalviTra;
-using GalviTra.Helper;
+using VelraLio.Transactions.Helper;
 using VelraLio.Updater;
-using VelraLio.XpressLink2.Devices.Gilbarco;
-using VelraLio.XpressLink2.Devices.Gilbarco.Messages;
-using VelraLio.XpressLink2.Devices.Gilbarco.Messages.Responses;
-using VelraLio.XpressLink2.Devices.Verifone;
 using VelraLio.XpressLink2.Handlers;
 using VelraLio.XpressLink2.Handlers.Functions;
-using VelraLio.XpressLink2.Handlers.Gilbarco;
-using VelraLio.XpressLink2.Handlers.Verifone;
 using VelraLio.XpressLink2.Helper;
 using VelraLio.XpressLink2.UI.Interfaces;
 using EventLogger = VelraLio.XpressLink2.Helper.EventLogger;
@@ -482,7 +475,7 @@ namespace VelraLio.XpressLink2
                         }
                         else
                         {
-                            new PhoneHome().ReportHome(SupportedApps.DotNetHost, LibraryManager.Parameters["XWEBTERMINALID"]);
+                            new PhoneHome().ReportHome(SupportedApps.XpressLink2, LibraryManager.Parameters["XWEBTERMINALID"]);
                             PinPadDevice2.PpdPhoneHome(LibraryManager.Parameters["XWEBTERMINALID"]);
 
                             if (PhoneHomeUpdateIsInProgress())
@@ -747,7 +740,7 @@ namespace VelraLio.XpressLink2
                             break;
 
                         case "CREDITSALE":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.CreditSale);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.CreditPurchase);
                             break;
 
                         case "CREDITUPDATE":
@@ -755,7 +748,7 @@ namespace VelraLio.XpressLink2
                             break;
 
                         case "CREDITRETURN":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.CreditReturn);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.CreditRefund);
                             break;
 
                         case "CREDITVOID":
@@ -763,19 +756,19 @@ namespace VelraLio.XpressLink2
                             break;
 
                         case "DEBITSALE":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.DebitSale);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.DebitPurchase);
                             break;
 
                         case "DEBITRETURN":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.DebitReturn);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.DebitRefund);
                             break;
 
                         case "DEBITSALEVOID":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.DebitSaleVoid);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.DebitPurchaseVoid);
                             break;
 
                         case "DEBITRETURNVOID":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.DebitReturnVoid);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.DebitRefundVoid);
                             break;
 
                         case "DEBITVOID":
@@ -791,27 +784,27 @@ namespace VelraLio.XpressLink2
                             break;
 
                         case "DEBITRETURNCORRECTION":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.DebitReturnCorrection);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.DebitRefundCorrection);
                             break;
 
                         case "DEBITKEYCHANGE":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.DebitKeyChange);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.KeyChange);
                             break;
 
                         case "EBTSALETRANSACTION":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.EbtSaleTransaction);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.EbtSale);
                             break;
 
                         case "EBTRETURNTRANSACTION":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.EbtReturnTransaction);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.EbtReturn);
                             break;
 
                         case "EBTVOUCHERCLEARTRANSACTION":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.EbtVoucherClearTransaction);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.EbtVoucherClear);
                             break;
 
                         case "BATCHSETTLE":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.BatchSettle);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.BatchSettlemnt);
                             break;
 
                         case "BATCHINQUIRY":
@@ -819,26 +812,26 @@ namespace VelraLio.XpressLink2
                             break;
 
                         case "OFFLINEHEALTHAUDIT":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.OfflineHealthAudit);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.OfflineHealthAuditTransaction);
                             break;
                         case "GATEWAYHEALTHCHECKTRANSACTION":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.GatewayHealthCheckTransaction);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.GatewayHealthCheck);
                             break;
 
                         case "ALIASCREATE":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.AliasCreate);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.AliasCreateTransaction);
                             break;
 
                         case "ALIASDELETE":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.AliasDelete);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.AliasDeleteTransaction);
                             break;
 
                         case "ALIASUPDATE":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.AliasUpdate);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.AliasUpdateTransaction);
                             break;
 
                         case "ALIASLOOKUP":
-                            handlerObject.ConsolidatedTransaction(TransactionTypes.AliasLookup);
+                            handlerObject.ConsolidatedTransaction(TransactionTypes.AliasLookupTransaction);
                             break;
                         case "SALE":
                             handlerObject.ConsolidatedTransaction(TransactionTypes.Sale);
@@ -849,47 +842,47 @@ namespace VelraLio.XpressLink2
                         #region XWeb API commands
 
                         case "XWEBEMAILUSERID":
-                            handlerObject.ExecuteFunction(XWebFunctionType.XWebEmailUserId);
+                            handlerObject.ExecuteFunction(XWebFunctionType.EmailUserId);
                             break;
 
                         case "XWEBGETRECEIPT":
-                            handlerObject.ExecuteFunction(XWebFunctionType.XWebGetReceipt);
+                            handlerObject.ExecuteFunction(XWebFunctionType.GetReceipt);
                             break;
 
                         case "XWEBGETRECEIPTIDS":
-                            handlerObject.ExecuteFunction(XWebFunctionType.XWebGetReceiptIds);
+                            handlerObject.ExecuteFunction(XWebFunctionType.GetReceiptIds);
                             break;
 
                         case "XWEBGETSECURITYQUESTIONS":
-                            handlerObject.ExecuteFunction(XWebFunctionType.XWebGetSecurityQuestions);
+                            handlerObject.ExecuteFunction(XWebFunctionType.GetSecurityQuestions);
                             break;
 
                         case "XWEBOFFLINEPROCESSINGAGREEMENT":
-                            handlerObject.ExecuteFunction(XWebFunctionType.XWebOfflineProcessingAgreement);
+                            handlerObject.ExecuteFunction(XWebFunctionType.OfflineProcessingAgreement);
                             break;
 
                         case "XWEBQUERYUSER":
-                            handlerObject.ExecuteFunction(XWebFunctionType.XWebQueryUser);
+                            handlerObject.ExecuteFunction(XWebFunctionType.QueryUser);
                             break;
 
                         case "XWEBRESETPASSWORD":
-                            handlerObject.ExecuteFunction(XWebFunctionType.XWebResetPassword);
+                            handlerObject.ExecuteFunction(XWebFunctionType.ResetPassword);
                             break;
 
                         case "XWEBSETCOMPANYNICKNAME":
-                            handlerObject.ExecuteFunction(XWebFunctionType.XWebSetCompanyNickname);
+                            handlerObject.ExecuteFunction(XWebFunctionType.SetCompanyNickname);
                             break;
 
                         case "XWEBSETTERMINALNICKNAME":
-                            handlerObject.ExecuteFunction(XWebFunctionType.XWebSetTerminalNickname);
+                            handlerObject.ExecuteFunction(XWebFunctionType.SetTerminalNickname);
                             break;
 
                         case "XWEBUPDATEUSERCREDENTIALS":
-                            handlerObject.ExecuteFunction(XWebFunctionType.XWebUpdateUserCredentials);
+                            handlerObject.ExecuteFunction(XWebFunctionType.UpdateUserCredentials);
                             break;
 
                         case "GETCERTIFICATIONID":
-                            handlerObject.ExecuteFunction(XWebFunctionType.GetCertificationId);
+                            handlerObject.ExecuteFunction(XWebFunctionType.GetCertificationID);
                             break;
 
                         #endregion
@@ -973,7 +966,7 @@ namespace VelraLio.XpressLink2
         }
 
         /// <summary>
-        /// DeviceTypes.None means no pin pad is configured; any other type counts as configured.
+        /// DeviceTypes.NoDevice means no pin pad is configured; any other type counts as configured.
         /// </summary>
         private bool ValidDeviceConfigured()
         {
@@ -981,7 +974,7 @@ namespace VelraLio.XpressLink2
             var pinPadGetDev = new PinPadDevice2();
             pinPadGetDev.GetConfiguredDevice(out devType);
 
-            if (devType == DeviceTypes.None)
+            if (devType == DeviceTypes.NoDevice)
             {
                 return false;
             }

@@ -212,7 +212,11 @@ namespace VelraLio.Hardware.PinPad.Devices
         AccountExpirationCVV = 0,
         AccountExpiration = 1,
         AccountCVV = 2,
-        Account = 3
+        Account = 3,
+		Default,
+		SkipAvs,
+		SkipExpiry,
+		UseOption,
     }
 
     public enum DeviceTypes
@@ -335,13 +339,27 @@ namespace VelraLio.Hardware.PinPad.Devices
         PinPad2Devices = 1102,
         LogoTemplate = 2001,
         LoadScript = 2002,
+		Countdown,
+		DCC,
+		DevicePrompts,
+		EMV_KERNEL_4,
+		EmbeddedAmount,
+		EmvFallbacks,
+		EmvSettings,
+		MessageControl,
+		MsrPinPadRead,
+		MsrPinPadReadNoMac,
+		WirelessDataProtociolType2,
+		WirelessDataProtociolType6,
+		WorldTerminalBase,
     }
 
     public enum HostDecision
     {
         Approved = 0,
         Declined,
-        FailedToConnect
+        FailedToConnect,
+		Unknown,
     }
 
     public enum CanadianDebitOperations
@@ -365,13 +383,19 @@ namespace VelraLio.Hardware.PinPad.Devices
         Odometer,
         VehicleId,
         Id,
+		DisplayVehicleNumberDriverIDDisplayFuelOdometer,
+		DisplayVehicleNumberDriverIDPromptFuelOdometer,
+		DisplayVehicleNumberPromptDriverIdPromptFuelOdometer,
+		PromptVehicleNumberDriverIDDisplayFuelOdometer,
     }
 
     public enum ContactlessMode
     {
         Disable = 0,
         MSRContactless = 1,
-        EMVContactless = 9
+        EMVContactless = 9,
+		Enabled,
+		FastMode,
     }
 
     internal enum ConnectionTypes

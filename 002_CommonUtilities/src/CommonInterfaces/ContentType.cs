@@ -7,6 +7,10 @@ namespace Common.Utilities.CommonInterfaces
     {
         Xml,
         Json,
-        None
+        None,
+        /// <summary>
+        /// A form-encoded query (XpressLink2's RCM status polls, sent as GET).
+        /// </summary>
+        FormUrlEncoded
     }
 }

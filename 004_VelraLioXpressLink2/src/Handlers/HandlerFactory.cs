@@ -9,7 +9,6 @@ using Common.Utilities.CommonInterfaces;
 using Common.Utilities.IocClasses;
 using Common.Utilities.Logging;
 using Common.Utilities.Security.Data;
-using Common.Utilities.Utilities.CrossPlatformUtilities;
 using VelraLio.Hardware.PinPad;
 using VelraLio.Hardware.PinPad.Devices;
 using VelraLio.Hardware.PinPad.Devices.Virtual;
@@ -20,6 +19,7 @@ using VelraLio.XpressLink2.Interfaces;
 using VelraLio.XpressLink2.Models;
 using VelraLio.XpressLink2.UI;
 using VelraLio.XpressLink2.UI.Interfaces;
+using Ioc = Common.Utilities.Ioc;
 
 namespace VelraLio.XpressLink2.Handlers
 {
@@ -123,7 +123,7 @@ namespace VelraLio.XpressLink2.Handlers
 
       bool supportsMsr;
       // The CreditCardEmv result goes into supportsMsr, which drives the handler choice below.
-      _pinPadInterface.SupportsFeature(Features.CreditCardEmv, out supportsMsr);
+      _pinPadInterface.SupportsFeature(Features.Emv, out supportsMsr);
       bool suportsMsrPinPad;
       _pinPadInterface.SupportsFeature(Features.MsrPinPadRead, out suportsMsrPinPad);
       bool supportsMsrNoMac;
@@ -131,9 +131,9 @@ namespace VelraLio.XpressLink2.Handlers
       bool requiresUpgrade;
       bool forcedUpdate;
       bool supportsUnattendedUpdate;
-      _pinPadInterface.SupportsFeature(Features.AutomatedDeviceUpdates, out supportsUnattendedUpdate);
+      _pinPadInterface.SupportsFeature(Features.ScheduledUpdates, out supportsUnattendedUpdate);
       bool canadianTransaction;
-      _pinPadInterface.SupportsFeature(Features.CanadianTransactionSupported, out canadianTransaction);
+      _pinPadInterface.SupportsFeature(Features.CountryCanada, out canadianTransaction);
 
       ResponseCodes initResult;
 
@@ -255,7 +255,7 @@ namespace VelraLio.XpressLink2.Handlers
       // The next update time is worked out from the device's scheduled window start.
       _pinPadInterface.GetScheduledUpdateTimeWindow(out startUpdateTime);
       var timestamp = _dateTimeUtilities.GetNextTimeForUpdate(startUpdateTime);
-      _updateRequestUtilities.ScheduleUpdate(UpdateType.Forced, timestamp); // Will Always be a "FORCED" update for unattended devices             
+      _updateRequestUtilities.ScheduleUpdate(UpdateType.DeviceFirmware, timestamp); // Will Always be a "FORCED" update for unattended devices             
     }
 
     /// <summary>
@@ -264,7 +264,7 @@ namespace VelraLio.XpressLink2.Handlers
     /// </summary>
     internal void PromptFormsUpdateNeeded()
     {
-      if (!_updateRequestUtilities.UserShouldBePrompted(UpdateType.Optional))
+      if (!_updateRequestUtilities.UserShouldBePrompted(UpdateType.DeviceForms))
       {
         return;  // Skip this prompt
       }
@@ -278,8 +278,8 @@ namespace VelraLio.XpressLink2.Handlers
           return;
         }
       }
-      var postponeCount = _updateRequestUtilities.PostponeCount(UpdateType.Optional);
-      var formsModel = new PostponeUpdatePromptModel(postponeCount, UpdateType.Optional);
+      var postponeCount = _updateRequestUtilities.PostponeCount(UpdateType.DeviceForms);
+      var formsModel = new PostponeUpdatePromptModel(postponeCount, UpdateType.DeviceForms);
       var prompt = _uiFactory.ReturnPostponeUpdatePrompt(formsModel);
       var thread = new Thread(() => prompt.ShowDialog());
       // The WPF/Forms dialog needs a single-threaded apartment, which the calling thread may not
@@ -290,22 +290,22 @@ namespace VelraLio.XpressLink2.Handlers
 
       if (prompt.UpdateAfterTransChecked)
       {
-        _updateRequestUtilities.ScheduleUpdate(UpdateType.Optional, DateTime.Now); // Update After Next Transaction!!!
+        _updateRequestUtilities.ScheduleUpdate(UpdateType.DeviceForms, DateTime.Now); // Update After Next Transaction!!!
       }
       else if (prompt.UpdateOnDateChecked)
       {
-        _updateRequestUtilities.ScheduleUpdate(UpdateType.Optional, prompt.UpdateScheduleDateTime);
+        _updateRequestUtilities.ScheduleUpdate(UpdateType.DeviceForms, prompt.UpdateScheduleDateTime);
       }
       else if (prompt.UpdateManuallyChecked)
       {
         // Each manual postponement uses up one of the remaining allowed postpones.
         postponeCount -= 1;
-        _updateRequestUtilities.SetPostponeCount(UpdateType.Optional, postponeCount);
+        _updateRequestUtilities.SetPostponeCount(UpdateType.DeviceForms, postponeCount);
       }
 
       // Stored even when the dialog is closed with no choice, so the next prompt is timed from
       // now.
-      _updateRequestUtilities.SetLastPromptTime(UpdateType.Optional, DateTime.Now);
+      _updateRequestUtilities.SetLastPromptTime(UpdateType.DeviceForms, DateTime.Now);
 
     }
 

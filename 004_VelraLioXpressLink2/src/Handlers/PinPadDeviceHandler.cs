@@ -223,7 +223,7 @@ namespace VelraLio.XpressLink2.Handlers
                             return TrackResult(MethodBase.GetCurrentMethod().Name, response,
                                 "Invalid Supported Feature");
                         }
-                        TrackResult(MethodBase.GetCurrentMethod().Name, ResponseCodes.Cancel);
+                        TrackResult(MethodBase.GetCurrentMethod().Name, ResponseCodes.Cancelled);
                     }
                 }
             }
@@ -338,11 +338,11 @@ namespace VelraLio.XpressLink2.Handlers
 
             // BMP is the default. Only "PNG" in any case switches format; any other value keeps
             // BMP.
-            SignatureFileFormat fileFormat = SignatureFileFormat.BMP;
+            SignatureFileFormat fileFormat = SignatureFileFormat.Bmp;
             if (LibraryManager.Parameters.ContainsKey("SIGNATUREFILEFORMAT") && 
-                (LibraryManager.Parameters["SIGNATUREFILEFORMAT"].ToUpper() == SignatureFileFormat.PNG.ToString().ToUpper()))
+                (LibraryManager.Parameters["SIGNATUREFILEFORMAT"].ToUpper() == SignatureFileFormat.Png.ToString().ToUpper()))
             {
-                fileFormat = SignatureFileFormat.PNG;
+                fileFormat = SignatureFileFormat.Png;
             }
 
             // Only BASE64 and FILEPATH_BASE64, in any case, change the format; unknown values keep
@@ -356,7 +356,7 @@ namespace VelraLio.XpressLink2.Handlers
                         returnFormat = ReturnSignatureFormat.Base64;
                         break;
                     case "FILEPATH_BASE64":
-                        returnFormat = ReturnSignatureFormat.FilePath_Base64;
+                        returnFormat = ReturnSignatureFormat.FilePath_And_Base64;
                         break;
                 }
             }
@@ -586,9 +586,9 @@ namespace VelraLio.XpressLink2.Handlers
                     LibraryManager.Results.ReportSuccess(methodName, extendedDescription);
                     return true;
                 }
-                case ResponseCodes.Cancel:
+                case ResponseCodes.Cancelled:
                     return LibraryManager.Results.ReportGenericResponse("1", methodName);
-                case ResponseCodes.Timeout:
+                case ResponseCodes.TimeOut:
                 case ResponseCodes.TipNotSupported:
                     return LibraryManager.Results.ReportGenericResponse("3", methodName);
                 case ResponseCodes.DataNotAvailable:
@@ -657,7 +657,7 @@ namespace VelraLio.XpressLink2.Handlers
                 bool isRefund = LibraryManager.GetBooleanParameterValue("DISPLAYREFUND");
                 response = Ppd.PromptCardSwipeExtended2(null, out track1, out track2, out track3, out name,
                     out pan, out expMonth, out expYear,
-                    out encyrptedData, out cardType, out additionalDetails, transactionAmount, isRefund);
+                    out encyrptedData, out cardType, out additionalDetails, transactionAmount, isRefund, TransactionTypes.Unknown);
             }
             else
             {
@@ -677,15 +677,15 @@ namespace VelraLio.XpressLink2.Handlers
 
                 // cardType arrives as an enum name string. Any value not listed here, including
                 // null, is reported as "Swiped".
-                if (cardType == CardEntryMethods.SmartCard.ToString())
+                if (cardType == CardEntryMethods.ChipReader.ToString())
                 {
                     LibraryManager.Results.AddResult("EntryType", "Chip");
                 }
-                else if (cardType == CardEntryMethods.KeyEntered.ToString() || cardType == CardEntryMethods.KeyEnteredEncrypted.ToString())
+                else if (cardType == CardEntryMethods.ManuallyEntered.ToString() || cardType == CardEntryMethods.ManuallyEntered.ToString())
                 {
                     LibraryManager.Results.AddResult("EntryType", "Keyed");
                 }
-                else if (cardType == CardEntryMethods.ContactLess.ToString() || cardType == CardEntryMethods.ContactlessReader.ToString())
+                else if (cardType == CardEntryMethods.ProximityReader.ToString() || cardType == CardEntryMethods.ProximityReader.ToString())
                 {
                     LibraryManager.Results.AddResult("EntryType", "Proximity");
                 }

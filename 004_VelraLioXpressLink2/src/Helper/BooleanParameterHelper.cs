@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Common.Utilities;
 using Common.Utilities.Logging;
 using Ninject;
+using Ioc = Common.Utilities.Ioc;
 
 namespace VelraLio.XpressLink2.Helper
 {

@@ -173,10 +173,10 @@ namespace VelraLio.XpressLink2.Helper
                         EmvUtilities.GetPrintableValue(EmvTags.ApplicationCryptogram, cardData.Tags[EmvTags.ApplicationCryptogram]));
                 }
 
-                if (cardData.Tags.ContainsKey(EmvTags.TerminalVerificationResult))
+                if (cardData.Tags.ContainsKey(EmvTags.TerminalVerificationResults))
                 {
                      _terminalVerificationResults = new KeyValuePair<string, string>("TVR",
-                        EmvUtilities.GetPrintableValue(EmvTags.TerminalVerificationResult, cardData.Tags[EmvTags.TerminalVerificationResult]));
+                        EmvUtilities.GetPrintableValue(EmvTags.TerminalVerificationResults, cardData.Tags[EmvTags.TerminalVerificationResults]));
                 }
 
                 if (cardData.Tags.ContainsKey(EmvTags.TransactionStatusInformation))
@@ -432,12 +432,12 @@ namespace VelraLio.XpressLink2.Helper
                             cardData.Tags[EmvTags.CryptogramInformationData]));
                 }
 
-                if (cardData.Tags.ContainsKey(EmvTags.CardholderVerificationMethodResults))
+                if (cardData.Tags.ContainsKey(EmvTags.CardholderVerificationMethodCVMResults))
                 {
                     this._tag9F34 = new KeyValuePair<string, string>(
                         "Tag 9F34:",
-                        EmvUtilities.GetPrintableValue(EmvTags.CardholderVerificationMethodResults,
-                                                       cardData.Tags[EmvTags.CardholderVerificationMethodResults]));
+                        EmvUtilities.GetPrintableValue(EmvTags.CardholderVerificationMethodCVMResults,
+                                                       cardData.Tags[EmvTags.CardholderVerificationMethodCVMResults]));
                 }
 
                 if (cardData.Tags.ContainsKey(EmvTags.IssuerAuthenticationData))
@@ -456,12 +456,12 @@ namespace VelraLio.XpressLink2.Helper
                                                        cardData.Tags[EmvTags.ApplicationTransactionCounter]));
                 }
 
-                if (cardData.Tags.ContainsKey(EmvTags.TerminalVerificationResult))
+                if (cardData.Tags.ContainsKey(EmvTags.TerminalVerificationResults))
                 {
                     this._tag95 = new KeyValuePair<string, string>(
                         "Tag 95:",
-                        EmvUtilities.GetPrintableValue(EmvTags.TerminalVerificationResult,
-                                                       cardData.Tags[EmvTags.TerminalVerificationResult]));
+                        EmvUtilities.GetPrintableValue(EmvTags.TerminalVerificationResults,
+                                                       cardData.Tags[EmvTags.TerminalVerificationResults]));
                 }
 
                 if (cardData.Tags.ContainsKey(EmvTags.TransactionType))
@@ -496,12 +496,12 @@ namespace VelraLio.XpressLink2.Helper
                                                        cardData.Tags[EmvTags.TerminalCountryCode]));
                 }
 
-                if (cardData.Tags.ContainsKey(EmvTags.PanSequenceNumber))
+                if (cardData.Tags.ContainsKey(EmvTags.ApplicationPrimaryAccountNumberSequenceNumber))
                 {
                     this._tag5F34 = new KeyValuePair<string, string>(
                         "Tag 5F34:",
-                        EmvUtilities.GetPrintableValue(EmvTags.PanSequenceNumber,
-                                                       cardData.Tags[EmvTags.PanSequenceNumber]));
+                        EmvUtilities.GetPrintableValue(EmvTags.ApplicationPrimaryAccountNumberSequenceNumber,
+                                                       cardData.Tags[EmvTags.ApplicationPrimaryAccountNumberSequenceNumber]));
                 }
 
                 if (cardData.Tags.ContainsKey(EmvTags.UnpredictableNumber))

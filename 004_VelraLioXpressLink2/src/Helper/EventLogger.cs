@@ -1,4 +1,3 @@
-using VelraLio.XpressLink2.Entities;
 using VelraLio.XpressLink2.Helper;
 using VelraLio.XpressLink2.Properties;
 

@@ -1,5 +1,4 @@
 using Common.Utilities.Logging;
-using Common.Utilities.Providers;
 using VelraLio.Transactions.Helper;
 
 namespace VelraLio.XpressLink2.Helper

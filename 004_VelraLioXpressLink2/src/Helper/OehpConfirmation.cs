@@ -3,6 +3,7 @@ using System.Xml;
 using Common.Utilities.CommonInterfaces;
 using Newtonsoft.Json;
 using VelraLio.Transactions.XWeb.Common;
+using VelraLio.Transactions.XWeb.OehpConfirmation;
 
 namespace VelraLio.XpressLink2.Helper
 {

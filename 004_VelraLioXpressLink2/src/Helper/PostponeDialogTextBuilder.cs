@@ -1,6 +1,7 @@
 using System;
 using Common.Data.Utilities;
 using VelraLio.XpressLink2.Models;
+using DeviceUpdateRequest = Common.Data.Utilities.DeviceUpdateRequest;
 
 namespace VelraLio.XpressLink2.Helper
 {
@@ -43,22 +44,22 @@ namespace VelraLio.XpressLink2.Helper
             {
                 // NoUpdate leaves every text empty, so HeaderText then comes out with blanks where
                 // the subtexts go.
-                case DeviceUpdateRequest.UpdateType.NoUpdate:
+                case DeviceUpdateRequest.UpdateType.NoUpdateAvailable:
                     break;
-                case DeviceUpdateRequest.UpdateType.EmvSecurityUpdate:
+                case DeviceUpdateRequest.UpdateType.CaKeyFile:
                     _title = "CA Key File Upload";
                     _showEmv = true;
                     _subtext1 = "A new EMV security file";
                     _subtext2 = "1 to 2 minutes";
                     _subtext3 = "security file";
                     break;
-                case DeviceUpdateRequest.UpdateType.FormsUpdate:
+                case DeviceUpdateRequest.UpdateType.DeviceForms:
                     _title = "Device Forms Update";
                     _subtext1 = "New device forms";
                     _subtext2 = "1 to 2 minutes";
                     _subtext3 = "device forms";
                     break;
-                case DeviceUpdateRequest.UpdateType.DeviceFirmwareUpdate:
+                case DeviceUpdateRequest.UpdateType.DeviceFirmware:
                     _title = "Device Firmware Update";
                     _subtext1 = "New device firmware";
                     _subtext2 = "several minutes";

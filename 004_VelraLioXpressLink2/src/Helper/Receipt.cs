@@ -5,9 +5,6 @@ using System.Reflection;
 using System.Resources;
 using System.Text;
 using System.Threading;
-using VelraLio.XpressLink2.Data.DataReceipt;
-using VelraLio.XpressLink2.Helpers;
-using VelraLio.XpressLink2.Utilities;
 
 namespace VelraLio.XpressLink2.Helper
 {

@@ -20,10 +20,10 @@ namespace VelraLio.XpressLink2.Helper
             // newlines for receipt layout.
             if (isWirelessAVLPinPad && isWirelessType2)
             {
-                device.SupportsFeature(Features.GetDeviceMID, out result);
+                device.SupportsFeature(Features.DeviceMid, out result);
                 if (result)
                 {
-                    device.GetDeviceMid(ref merchantId);
+                    device.GetDeviceMid(out merchantId);
                 }
                 else
                 {
@@ -50,18 +50,18 @@ namespace VelraLio.XpressLink2.Helper
                 || paramTranType.ToUpper() == "DEBITRETURNVOID"
                 || paramTranType.ToUpper() == "DEBITSALE")
             {
-                device.SupportsFeature(Features.GetDeviceMID, out result);
+                device.SupportsFeature(Features.DeviceMid, out result);
                 if (result)
                 {
-                    device.GetDeviceMid(ref merchantId);
+                    device.GetDeviceMid(out merchantId);
                 }
             }
             else
             {
-                device.SupportsFeature(Features.GetDeviceCreditMID, out result);
+                device.SupportsFeature(Features.DeviceCreditMid, out result);
                 if (result)
                 {
-                    device.GetDeviceCreditMid(ref merchantId);
+                    device.GetDeviceCreditMid(out merchantId);
                 }
             }
             // Stays empty when the device lacks the matching MID feature.
@@ -135,7 +135,7 @@ namespace VelraLio.XpressLink2.Helper
         public static string ConvertReceiptTag(string tag, ReceiptType alterationType)
         {
             // Return the default tag since no alterations are required
-            if (alterationType == ReceiptType.Default)
+            if (alterationType == ReceiptType.Standard)
             {
                 return tag;
             }

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Ioc = Common.Utilities.Ioc;
 
 namespace VelraLio.XpressLink2.Helper
 {
@@ -640,7 +641,7 @@ namespace VelraLio.XpressLink2.Helper
         {
             // GetApiVersion falls back to Version_1 when the value is missing or unparseable. Such
             // requests therefore lose these parameters.
-            if (GetApiVersion() < GalviTra.Helper.APIVersions.Version_2)
+            if (GetApiVersion() < VelraLio.Transactions.Helper.APIVersions.Version_2)
             {
                 LibraryManager.Parameters.Remove(XLParam.PromptCashBack);
                 LibraryManager.Parameters.Remove(XLParam.CashBackOption1);
@@ -650,18 +651,18 @@ namespace VelraLio.XpressLink2.Helper
             }
         }
 
-        internal static GalviTra.Helper.APIVersions GetApiVersion()
+        internal static VelraLio.Transactions.Helper.APIVersions GetApiVersion()
         {
             string APIVersion = GetInputValueIfExists(XLParam.APIVersion);
-            GalviTra.Helper.APIVersions retVal;
+            VelraLio.Transactions.Helper.APIVersions retVal;
 
             // This TryParse is case-sensitive. A numeric string such as "2" parses to the enum
             // value with that number.
-            if (Enum.TryParse<GalviTra.Helper.APIVersions>(APIVersion, out retVal))
+            if (Enum.TryParse<VelraLio.Transactions.Helper.APIVersions>(APIVersion, out retVal))
             {
                 return retVal;
             }
-            return GalviTra.Helper.APIVersions.Version_1;
+            return VelraLio.Transactions.Helper.APIVersions.Version_1;
         }
 
         /// <summary>
@@ -787,7 +788,7 @@ namespace VelraLio.XpressLink2.Helper
         /// </summary>
         internal static bool VerifyEbtTypes()
         {
-            if (GetApiVersion() >= GalviTra.Helper.APIVersions.Version_2)
+            if (GetApiVersion() >= VelraLio.Transactions.Helper.APIVersions.Version_2)
             {
                 string transactionType = GetInputValueIfExists(XLParam.TransactionType).ToUpper();
                 string ebtType = GetInputValueIfExists(XLParam.EbtType).ToUpper();
@@ -796,14 +797,14 @@ namespace VelraLio.XpressLink2.Helper
                 // must name an XWebEbtType value.
                 if (transactionType == "EbtSaleTransaction".ToUpper() || transactionType == "EbtReturnTransaction".ToUpper() || transactionType == "EbtVoucherClearTransaction".ToUpper())
                 {
-                    if (!InternalValidateType<GalviTra.Helper.XWebEbtType>(XLParam.EbtType, true))
+                    if (!InternalValidateType<VelraLio.Transactions.Helper.XWebEbtType>(XLParam.EbtType, true))
                     {
                         return false;
                     }
                     int.TryParse(GetInputValueIfExists(XLParam.CashBackAmount), out int cashBackAmount);
                     // ebtType was upper-cased above, so the enum name is upper-cased for the
                     // comparison.
-                    if (ebtType == GalviTra.Helper.XWebEbtType.FoodStamp.ToString().ToUpper())
+                    if (ebtType == VelraLio.Transactions.Helper.XWebEbtType.FoodStamp.ToString().ToUpper())
                     {
                         // Food-stamp EBT allows no cash back, neither as a fixed amount above zero
                         // nor as a prompt.
@@ -819,7 +820,7 @@ namespace VelraLio.XpressLink2.Helper
                 // the type was confirmed to be present.
                 if (transactionType == "EbtReturnTransaction".ToUpper() || transactionType == "EbtVoucherClearTransaction".ToUpper())
                 {
-                    if (ebtType != GalviTra.Helper.XWebEbtType.FoodStamp.ToString().ToUpper())
+                    if (ebtType != VelraLio.Transactions.Helper.XWebEbtType.FoodStamp.ToString().ToUpper())
                     {
                         LibraryManager.Results.ReportDataValidationError("EBTTYPE must be FOODSTAMP with transaction type: " + transactionType);
                         return false;

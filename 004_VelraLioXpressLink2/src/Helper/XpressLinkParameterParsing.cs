@@ -184,7 +184,7 @@ namespace VelraLio.XpressLink2.Helper
                             string msg = null;
                             // These three values arrive encrypted and are stored decrypted. The
                             // msg output is ignored.
-                            retVal.Add(parameterName,util.DecryptStringWithPassPhraseAes256(parameterValue, XlConstants.ReturnXl2EncryptionKey(),ref msg));
+                            retVal.Add(parameterName,util.DecryptStringWithPassPhraseAes256(parameterValue, XlConstants.ReturnXl2EncryptionKey(),out msg));
                         }
                         continue;
                     }

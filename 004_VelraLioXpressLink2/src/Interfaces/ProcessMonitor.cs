@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 using Common.Utilities;
 using Common.Utilities.CommonImplementations;
 using Common.Utilities.CommonInterfaces;
-using Common.Utilities.Extensions;
+using Common.PhoneHomeService;
 using Common.Utilities.TransactionSessions;
 using Common.Utilities.TransactionSessions.UpdateRequests;
 using VelraLio.Hardware.PinPad;
@@ -102,13 +102,13 @@ namespace VelraLio.XpressLink2.Interfaces
                 // then report Accepted or Rejected from the pad's result.
                 if (status.SessionCancelationState == TransactionSessionCancelationStates.Requested)
                 {
-                    ITransactionSessionUpdateRequest cancelUpdate = new SessionStatusUpdate(SessionId) { SessionState = TransactionSessionStates.Cancelling };
+                    ITransactionSessionUpdateRequest cancelUpdate = new SessionStatusUpdate(SessionId) { SessionState = TransactionSessionStates.Canceling };
                     SendUpdate(cancelUpdate);
 
                     var result =  _ppd.SetCancel();
 
                     ITransactionSessionUpdateRequest cancelationUpdate = new SessionCancelationUpdate(SessionId)
-                    { CancelationState = result ? TransactionSessionCancelationStates.Accepted : TransactionSessionCancelationStates.Rejected };
+                    { CancelationState = result ? TransactionSessionCancelationStates.Confirmed : TransactionSessionCancelationStates.Failed };
                     SendUpdate(cancelationUpdate);
                 }
             }

@@ -39,7 +39,7 @@ namespace XL2Impl
             {
                 // Any configuration text that is not a BuildFlags name falls back to Debug rather
                 // than failing startup.
-                newBuildFlag = BuildFlags.Debug;
+                newBuildFlag = BuildFlags.Alpha;
             }
             // Keyed by the short assembly name, so two assemblies with the same name would
             // register under one key.

@@ -125,6 +125,22 @@ namespace VelraLio.Hardware.PinPad.Devices
 		/// <summary>
 		/// There was not enough cash in the salse transaction for the cash back request.
 		/// </summary>
-		CashBackError					= 105
+		CashBackError					= 105,
+		CardReadError,
+		CardReadNotCompleted,
+		DataNotAvailable,
+		EXCEPTION,
+		EmvDeclined,
+		EmvOnline,
+		HostDeclined,
+		InvalidData,
+		InvalidResponseFromDevice,
+		LookupFailure,
+		MSDRead,
+		SwipeConflict,
+		TipNotSupported,
+		Unsupported,
+		ValidationFailed,
+		WritingConfigurationFailure,
 	}
 }

@@ -163,6 +163,31 @@ namespace VelraLio.Hardware.PinPad.Devices
 		/// <summary>
 		/// A Canadian debit transaction the MAC uses debit-or-credit code "00" for.
 		/// </summary>
-		Credit					= 37
+		Credit					= 37,
+		ClearBatch,
+		CreditChargeSale,
+		CreditVoidByRetRef,
+		CreditVoidByTransNo,
+		CreditVoidByTransactionId,
+		DebitAuthorizationCompletion,
+		DebitAuthorizationCompletionForot,
+		DebitMagstripeReversal,
+		DebitVoidLast,
+		ForceCredit,
+		GiftCredit,
+		GiftSale,
+		IccGetCertificate,
+		IccPinUpdate,
+		IncrementalAuth,
+		ManageParameters,
+		PreAuthCompleteCop,
+		PreAuthCompleteInquiry,
+		PreAuthCompleteInquiryCop,
+		PreAuthCompleteVoidInquiry,
+		PreAuthCompleteVoidInquiryCop,
+		RawDeviceDataRequest,
+		RecurringSale,
+		UsDebitForceReturn,
+		UsDebitForceSale,
 	}
 }

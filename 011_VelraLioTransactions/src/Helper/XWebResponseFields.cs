@@ -149,5 +149,26 @@ namespace VelraLio.Transactions.Helper
         TransactionReferenceNumber,
         ValidationCode,
         CallIssuer,
+        /// <summary>
+        /// Response fields XpressLink2 reads.
+        /// </summary>
+        ApprovedAmount,
+        AuthAmount,
+        AuthResponse,
+        AuthStatus,
+        ContactlessIndicator,
+        Debit_OriginalKey,
+        Debit_PosSequenceNumber,
+        Debit_TransactionID,
+        GMTTransactionDate,
+        GMTTransactionTime,
+        GatewayValidateStatusCode,
+        GatewayValidateStatusMessage,
+        IssuerAuthDataResponse,
+        IssuerResponse,
+        OriginalResponse,
+        OriginalResult,
+        ResponseAction,
+        resultCode,
     }
 }

@@ -48,6 +48,13 @@ namespace VelraLio.Transactions.Helper
         CheckAliasCreateTransaction,
         CheckAliasDeleteTransaction,
         CheckAliasLookupTransaction,
-		LookupTransaction
+		LookupTransaction,
+        /// <summary>
+        /// Gift card types XpressLink2 compares TRANSACTIONTYPE with; they have no entry in
+        /// XWebTypeStrings and are never sent.
+        /// </summary>
+        GiftActivation,
+        GiftBalanceInquiry,
+        GiftDeactivation
     }
 }

@@ -18,6 +18,16 @@ namespace VelraLio.Transactions.Helper
         /// <summary>
         /// Unknown is last, so an unset value defaults to CreditPurchaseCustomerCanceled.
         /// </summary>
-        Unknown
+        Unknown,
+        /// <summary>
+        /// Reasons XpressLink2 gives for its own voids; they have no code in XWebTypeStrings, so
+        /// no reason code is sent for them.
+        /// </summary>
+        AmountCorrection,
+        AmountIncorrect,
+        IncompleteTransaction,
+        Mac_NotReceived,
+        SystemMalfunction,
+        Void
     }
 }

@@ -113,6 +113,12 @@ namespace VelraLio.Transactions.Helper
         Checking,
         Savings,
         Default,
+        /// <summary>
+        /// Canadian Visa Debit account types, sent by name like the others.
+        /// </summary>
+        Visa_Checking,
+        Visa_Savings,
+        Non_Visa,
     }
 
     /// <summary>

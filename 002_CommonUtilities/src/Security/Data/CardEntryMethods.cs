@@ -18,6 +18,12 @@ namespace Common.Utilities.Security.Data
         /// (consumer device CVM, contact chip decline or a decline).
         /// </summary>
         ContactlessMagSwipe = 8,
+        /// <summary>
+        /// A chip read with no PIN (XpressLink2's Canadian handler), and a voice-authorised
+        /// post (XpressLink2's US handler).
+        /// </summary>
+        PinlessEmv = 9,
+        VoicePost = 10,
 
         // The names the pin pad devices (VelraLio.Hardware.PinPad) give the same entry methods.
         Undefined = Unknown,

@@ -38,6 +38,15 @@ namespace Common.Utilities.Security.Data
 
         TabletWithRemovableSecureElementNotControlledByMno = 0xc,
 
-        TabletWithFixedSecureElementNotControlledByMno = 0xd
+        TabletWithFixedSecureElementNotControlledByMno = 0xd,
+
+        /// <summary>
+        /// Device kinds XpressLink2 reports as a phone; no form-factor code is read into them.
+        /// </summary>
+        MobilePhone = 0x10,
+
+        Tablet = 0x11,
+
+        Watch2 = 0x12
     }
 }

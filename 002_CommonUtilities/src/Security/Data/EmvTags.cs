@@ -263,6 +263,16 @@ namespace Common.Utilities.Security.Data
         EMV_CONTACTLESS_TRANSACTION_TYPE,
         WorkingKeySerialNumber,
         TerminalVerificationResultsLast,
+        /// <summary>
+        /// Values XpressLink2 keeps in a card's or a host response's tag list: the name printed on
+        /// the receipt, the cardholder's name parts, and the host's response and result.
+        /// </summary>
+        ApplicationPreferredNameOrLabel,
+        CardholderFirstName,
+        CardholderLastName,
+        IssuerResponse,
+        TransactionAmount,
+        TransactionResult,
 
         // The names the pin pad devices give tags listed above.
         Aid = ApplicationIdentifierCard,

@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using Common.Data.Utilities.DeviceUpdateRequest;
 using Common.Utilities.Auxiliary;
 using Common.Utilities.CommonInterfaces;
-using Common.Utilities.FileIo;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
 using Common.Utilities.Settings;
@@ -22,7 +21,9 @@ using VelraLio.Transactions.XWeb.Common;
 using VelraLio.XpressLink2.Helper;
 using VelraLio.XpressLink2.Interfaces;
 using VelraLio.XpressLink2.UI.Interfaces;
-using VelraLio.XpressLink2.UI.ViewModels;
+using VelraLio.Transactions.XWeb.GatewayHealthCheck;
+using VelraLio.Transactions.XWeb.OfflineHealthAudit;
+using Utility = VelraLio.XpressLink2.Helper.Utility;
 
 namespace VelraLio.XpressLink2.Handlers.Canada
 {
@@ -64,9 +65,9 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
       // Each EMV field is copied only when the card holds that tag, so absent tags stay unset in
       // the request rather than becoming empty.
-      if (cardData.Tags.ContainsKey(EmvTags.IssuerScriptResults))
+      if (cardData.Tags.ContainsKey(EmvTags.InternalIssuerScriptResults))
       {
-        transaction.EMVIssuerScriptResults = StringUtilities.GetHexString(GetTagValue(cardData, EmvTags.IssuerScriptResults));
+        transaction.EMVIssuerScriptResults = StringUtilities.GetHexString(GetTagValue(cardData, EmvTags.InternalIssuerScriptResults));
       }
 
       if (cardData.Tags.ContainsKey(EmvTags.IssuerApplicationData))
@@ -80,10 +81,10 @@ namespace VelraLio.XpressLink2.Handlers.Canada
           EmvTags.ApplicationCryptogram));
       }
 
-      if (cardData.Tags.ContainsKey(EmvTags.CryptogramInfoData))
+      if (cardData.Tags.ContainsKey(EmvTags.CryptogramInformationData))
       {
         transaction.EMVCryptogramInformationData = StringUtilities.GetHexString(GetTagValue(cardData,
-          EmvTags.CryptogramInfoData));
+          EmvTags.CryptogramInformationData));
       }
 
       if (cardData.Tags.ContainsKey(EmvTags.TerminalVerificationResults))
@@ -99,14 +100,14 @@ namespace VelraLio.XpressLink2.Handlers.Canada
       }
 
       // A credit void built here always uses the Timeout reason, whatever caused the void.
-      transaction.ReasonCode = XWebVoidReasonCode.Timeout;
+      transaction.ReasonCode = XWebVoidReasonCode.CreditTimeout;
       transaction.TransactionGeneration = 1;
 
       string gatewayResponseXml;
 
       if (ProcessTransaction(transaction, out gatewayResponseXml))
       {
-        string cardHolderName = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CardHolderName,
+        string cardHolderName = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CardholderName,
           gatewayResponseXml);
 
         if (!string.IsNullOrEmpty(cardHolderName))
@@ -165,9 +166,9 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
       transaction.TransactionGeneration = 1;
 
-      if (cardData.Tags.ContainsKey(EmvTags.IssuerScriptResults))
+      if (cardData.Tags.ContainsKey(EmvTags.InternalIssuerScriptResults))
       {
-        transaction.EmvData.EMVIssuerScriptResults = StringUtilities.GetHexString(GetTagValue(cardData, EmvTags.IssuerScriptResults));
+        transaction.EmvData.EMVIssuerScriptResults = StringUtilities.GetHexString(GetTagValue(cardData, EmvTags.InternalIssuerScriptResults));
       }
 
       string responseXml;
@@ -243,10 +244,10 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         return result;
       }
 
-      if (cardData.Tags.ContainsKey(EmvTags.IssuerScriptResults))
+      if (cardData.Tags.ContainsKey(EmvTags.InternalIssuerScriptResults))
       {
         transaction.EMVIssuerScriptResults = StringUtilities.GetHexString(GetTagValue(cardData,
-          EmvTags.IssuerScriptResults));
+          EmvTags.InternalIssuerScriptResults));
       }
 
       if (cardData.Tags.ContainsKey(EmvTags.IssuerApplicationData))
@@ -261,10 +262,10 @@ namespace VelraLio.XpressLink2.Handlers.Canada
           EmvTags.ApplicationCryptogram));
       }
 
-      if (cardData.Tags.ContainsKey(EmvTags.CryptogramInfoData))
+      if (cardData.Tags.ContainsKey(EmvTags.CryptogramInformationData))
       {
         transaction.EMVCryptogramInformationData = StringUtilities.GetHexString(GetTagValue(cardData,
-          EmvTags.CryptogramInfoData));
+          EmvTags.CryptogramInformationData));
       }
 
       if (cardData.Tags.ContainsKey(EmvTags.TerminalVerificationResults))
@@ -317,7 +318,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         SetDeclinedByHostResultFields(gatewayResponseXml, cardData, true);
       }
 
-      return InternalTransactionResult.Error;
+      return InternalTransactionResult.Failure;
     }
 
     /// <summary>
@@ -457,7 +458,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
     {
       if (tran == null)
       {
-        return InternalTransactionResult.Error;
+        return InternalTransactionResult.Failure;
       }
 
       InternalTransactionResult result = base.AssignBaseFields(tran, cardData);
@@ -489,10 +490,10 @@ namespace VelraLio.XpressLink2.Handlers.Canada
           (tran as IEmvTransaction).EmvData.EMVApplicationInterchangeProfile = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationInterchangeProfile));
           (tran as IEmvTransaction).EmvData.EMVApplicationTransactionCounter = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationTransactionCounter));
           (tran as IEmvTransaction).EmvData.EMVApplicationVersionNumber = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationVersionNumber));
-          (tran as IEmvTransaction).EmvData.EMVCardSequenceNumber = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationPanSeqNumber));
-          (tran as IEmvTransaction).EmvData.EMVCardholderVerificationMethodResults = StringUtilities.GetHexString(GetTagValue(card, EmvTags.CardholderVerificationMethodResults));
+          (tran as IEmvTransaction).EmvData.EMVCardSequenceNumber = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationPrimaryAccountNumberSequenceNumber));
+          (tran as IEmvTransaction).EmvData.EMVCardholderVerificationMethodResults = StringUtilities.GetHexString(GetTagValue(card, EmvTags.CardholderVerificationMethodCVMResults));
           (tran as IEmvTransaction).EmvData.EMVCryptogramCurrencyCode = StringUtilities.GetHexString(GetTagValue(card, EmvTags.TransactionCurrencyCode)).TrimStart("0".ToCharArray());
-          (tran as IEmvTransaction).EmvData.EMVCryptogramInformationData = StringUtilities.GetHexString(GetTagValue(card, EmvTags.CryptogramInfoData));
+          (tran as IEmvTransaction).EmvData.EMVCryptogramInformationData = StringUtilities.GetHexString(GetTagValue(card, EmvTags.CryptogramInformationData));
           (tran as IEmvTransaction).EmvData.EMVIssuerApplicationData = StringUtilities.GetHexString(GetTagValue(card, EmvTags.IssuerApplicationData));
           (tran as IEmvTransaction).EmvData.EMVTerminalCapabilityProfile = StringUtilities.GetHexString(GetTagValue(card, EmvTags.TerminalCapabilities));
           (tran as IEmvTransaction).EmvData.EMVTerminalCountryCode = StringUtilities.GetHexString(GetTagValue(card, EmvTags.TerminalCountryCode)).TrimStart("0".ToCharArray());
@@ -500,7 +501,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
           (tran as IEmvTransaction).EmvData.EMVTerminalVerificationResults = StringUtilities.GetHexString(GetTagValue(card, EmvTags.TerminalVerificationResults));
           (tran as IEmvTransaction).EmvData.EMVTransactionDate = StringUtilities.GetHexString(GetTagValue(card, EmvTags.TransactionDate));
           (tran as IEmvTransaction).EmvData.EMVTransactionType = StringUtilities.GetHexString(GetTagValue(card, EmvTags.TransactionType));
-          (tran as IEmvTransaction).EmvData.EMVUnpredictableNumber = StringUtilities.GetHexString(GetTagValue(card, EmvTags.TerminalUnpredictableNumber));
+          (tran as IEmvTransaction).EmvData.EMVUnpredictableNumber = StringUtilities.GetHexString(GetTagValue(card, EmvTags.UnpredictableNumber));
           (tran as IEmvTransaction).EmvData.EMVFormFactorIndicator = StringUtilities.GetHexString(GetTagValue(card, EmvTags.FormFactorIndicator));
           (tran as IEmvTransaction).EmvData.EMVCustomerExclusiveData = StringUtilities.GetHexString(GetTagValue(card, EmvTags.CustomerExclusiveData));
         }
@@ -522,18 +523,18 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         (tran as IEmvTransaction).EmvData.EMVResponseCode = EmvUtilities.GetPrintableValue(EmvTags.TransactionResult, card.Tags[EmvTags.TransactionResult]);
       }
 
-      if (card.Tags.ContainsKey(EmvTags.Df_Name))
+      if (card.Tags.ContainsKey(EmvTags.DedicatedFileName))
       {
-        (tran as IEmvTransaction).EmvData.EMVDedicatedFileName = StringUtilities.GetHexString(GetTagValue(card, EmvTags.Df_Name));
+        (tran as IEmvTransaction).EmvData.EMVDedicatedFileName = StringUtilities.GetHexString(GetTagValue(card, EmvTags.DedicatedFileName));
       }
 
       if (card.Tags.ContainsKey(EmvTags.CardholderName))
       {
         string name = StringUtilities.GetBytesAsCharString(card.Tags[EmvTags.CardholderName]);
 
-        if (card.Tags.ContainsKey(EmvTags.CardholderName_Ext))
+        if (card.Tags.ContainsKey(EmvTags.CardholderNameExtended))
         {
-          name += StringUtilities.GetBytesAsCharString(card.Tags[EmvTags.CardholderName_Ext]);
+          name += StringUtilities.GetBytesAsCharString(card.Tags[EmvTags.CardholderNameExtended]);
         }
 
         (tran as IEmvTransaction).EmvData.EMVCardholderName = name;
@@ -558,18 +559,18 @@ namespace VelraLio.XpressLink2.Handlers.Canada
       // The follow-up is cancelled only when all three hold: the card was not read by chip, and
       // the response is neither Debit nor Credit. A chip read, or any Debit or Credit response,
       // always continues to build the issuer tags below.
-      if (cardData.CardEntryMethod != CardEntryMethods.Emv && pr.TransactionType != TransactionTypes.Debit && pr.TransactionType != TransactionTypes.Credit)
+      if (cardData.CardEntryMethod != CardEntryMethods.Emv && pr.TransactionType != TransactionTypes.DebitPurchase && pr.TransactionType != TransactionTypes.DebitRefund)
       {
         tran.SendFollowupTransaction = false;
 
         return;
       }
      
-      string issuerAuthData = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.IssuerAuthenticationData,
+      string issuerAuthData = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.EMVIssuerAuthenticationData,
           gatewayResponseXml);
-      string issuerScriptOne = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.IssuerScriptOne,
+      string issuerScriptOne = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.EMVIssuerScriptTemplate1,
           gatewayResponseXml);
-      string issuerScriptTwo = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.IssuerScriptTwo,
+      string issuerScriptTwo = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.EMVIssuerScriptTemplate2,
           gatewayResponseXml);
 
       //HACK Manipulates issuer script tags so terminal will generate a second gen AC failure.
@@ -612,12 +613,12 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
       if (issuerScriptOne != null)
       {
-        pr.Tags.Add(EmvTags.IssuerScript1Results, StringUtilities.GetBytesFromHexString(issuerScriptOne));
+        pr.Tags.Add(EmvTags.IssuerScriptTemplate1, StringUtilities.GetBytesFromHexString(issuerScriptOne));
       }
 
       if (issuerScriptTwo != null)
       {
-        pr.Tags.Add(EmvTags.IssuerScript2Results, StringUtilities.GetBytesFromHexString(issuerScriptTwo));
+        pr.Tags.Add(EmvTags.IssuerScriptTemplate2, StringUtilities.GetBytesFromHexString(issuerScriptTwo));
       }
 
       // This runs last, after the issuer data and scripts have been added to pr.Tags.
@@ -630,7 +631,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
       if (!(parameters is CaEmvParameters))
       {
         cardData = null;
-        return ResponseCodes.ErErrorCommunicating;
+        return ResponseCodes.CommunicationError;
       }
 
       // PIN update and certificate requests skip the credit/debit prompt and the cash-back prompt.
@@ -654,7 +655,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
       {
         LibraryManager.Results.ReportCancellation();
         cardData = null;
-        return ResponseCodes.ErErrorCommunicating;
+        return ResponseCodes.CommunicationError;
       }
 
       ResponseCodes emvResult;
@@ -672,7 +673,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
           {
             var savedCardData = (CaEmvCardData) ds.ReadObject(stream);
 
-            if (parameters.TransactionType == TransactionTypes.Debit)
+            if (parameters.TransactionType == TransactionTypes.DebitPurchase)
             {
               string debugSerial;
               emvResult = Ppd.GetDeviceMid(out debugSerial);
@@ -726,7 +727,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
           (parameters as CaEmvParameters).PosSequenceNo);
       }
 
-      if (cardData is CaEmvCardData && (cardData as CaEmvCardData).BankAccountType != DebitAccountTypes.Unknown)
+      if (cardData is CaEmvCardData && (cardData as CaEmvCardData).BankAccountType != BankAccountTypes.Unknown)
       {
         LibraryManager.Results.AddResult("#BankAccountType", (cardData as CaEmvCardData).BankAccountType);
       }
@@ -751,12 +752,12 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
       if (processorResponse == null)
       {
-        return ResponseCodes.ErErrorCommunicating;
+        return ResponseCodes.CommunicationError;
       }
 
       // Uses the same three-part test as PrepareProcessorResponseData, so only responses that got
       // issuer tags there reach EmvFinishTransaction below.
-      if (card.CardEntryMethod != CardEntryMethods.Emv && processorResponse.TransactionType != TransactionTypes.Debit && processorResponse.TransactionType != TransactionTypes.Credit)
+      if (card.CardEntryMethod != CardEntryMethods.Emv && processorResponse.TransactionType != TransactionTypes.DebitPurchase && processorResponse.TransactionType != TransactionTypes.DebitRefund)
       {
         return base.CompleteDeviceInteraction(processorResponse, card);
       }
@@ -845,9 +846,9 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
       // A POS sequence number is drawn only for debit-style transactions and debit reversals and
       // completions. Credit sales leave it unset.
-      if (tranType == TransactionTypes.Credit || tranType == TransactionTypes.Debit ||
-          tranType == TransactionTypes.DebitAuthorizationReversal ||
-          tranType == TransactionTypes.DebitAuthorizationReversalForot ||
+      if (tranType == TransactionTypes.DebitRefund || tranType == TransactionTypes.DebitPurchase ||
+          tranType == TransactionTypes.DebitReversal ||
+          tranType == TransactionTypes.DebitVoid ||
           tranType == TransactionTypes.DebitAuthorizationCompletion ||
           tranType == TransactionTypes.DebitAuthorizationCompletionForot)
       {
@@ -862,7 +863,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
     protected override InternalTransactionResult GetTransaction(TransactionTypes tranType, SecureCardData cardData, out TransactionBase tran)
     {
       // If the card was neither read by chip nor by chip fallback, use the base transaction.
-      if (cardData == null || (cardData.CardEntryMethod != CardEntryMethods.Emv && cardData.CardEntryMethod != CardEntryMethods.EmvFallback))
+      if (cardData == null || (cardData.CardEntryMethod != CardEntryMethods.Emv && cardData.CardEntryMethod != CardEntryMethods.FallbackSwiped))
       {
         return base.GetTransaction(tranType, cardData, out tran);
       }
@@ -872,43 +873,43 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
       switch (tranType)
       {
-        case TransactionTypes.CreditReturn:
+        case TransactionTypes.CreditRefund:
           tran = new CreditReturnEmvCa(Processor);
           break;
-        case TransactionTypes.CreditSale:
+        case TransactionTypes.CreditPurchase:
           tran = new CreditSaleEmvCa(Processor);
           break;
-        case TransactionTypes.CreditAuthorization:
+        case TransactionTypes.CreditAuth:
           tran = new CreditAuthEmvCa(Processor);
           break;
-        case TransactionTypes.Debit:
+        case TransactionTypes.DebitPurchase:
           tran = new DebitSaleEmvCa(Processor);
           break;
-        case TransactionTypes.Credit:
+        case TransactionTypes.DebitRefund:
           tran = new DebitReturnEmvCa(Processor);
           break;
-        case TransactionTypes.DebitAuthorizationReversal:
-        case TransactionTypes.DebitAuthorizationReversalForot:
+        case TransactionTypes.DebitReversal:
+        case TransactionTypes.DebitVoid:
           tran = new DebitVoidEmvCa(Processor);
           break;
-        case TransactionTypes.CreditAuthorizationCompletion:
+        case TransactionTypes.CreditOfflineCapture:
           tran = new CreditOfflineCaptureEmvCa(Processor);
           break;
-        case TransactionTypes.CreditAuthorizationCompletionForot:
+        case TransactionTypes.CreditOnlineCapture:
           tran = new CreditOnlineCaptureEmvCa(Processor);
           break;
-        case TransactionTypes.CreditAuthorizationReversal:
+        case TransactionTypes.CreditVoid:
           tran = new CreditVoidEmvCa(Processor);
           break;
-        case TransactionTypes.NcrHealthAudit:
+        case TransactionTypes.OfflineHealthAuditTransaction:
           tran = new OfflineHealthAuditTransaction(Processor);
           break;
-        case TransactionTypes.GatewayHealthAudit:
+        case TransactionTypes.GatewayHealthCheck:
           tran = new GatewayHealthCheckTransaction(Processor);
           break;
         // Any type not listed returns Error with tran left null.
         default:
-          return InternalTransactionResult.Error;
+          return InternalTransactionResult.Failure;
       }
 
       return InternalTransactionResult.Success;

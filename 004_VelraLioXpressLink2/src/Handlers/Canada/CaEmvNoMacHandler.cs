@@ -16,6 +16,8 @@ using VelraLio.XpressLink2.Handlers.US;
 using VelraLio.XpressLink2.Helper;
 using VelraLio.XpressLink2.Interfaces;
 using VelraLio.XpressLink2.UI.Interfaces;
+using VelraLio.Transactions.XWeb.GatewayHealthCheck;
+using VelraLio.Transactions.XWeb.OfflineHealthAudit;
 
 namespace VelraLio.XpressLink2.Handlers.Canada
 {
@@ -68,11 +70,11 @@ namespace VelraLio.XpressLink2.Handlers.Canada
       (tran as DebitCardBasedTransactionCa).CanadianDebitData.POSSequenceNumber = GetPosSequenceNumber();
 
       var emvCardData = (UsEmvCardData)cardData;
-      (tran as DebitCardBasedTransactionCa).PartialApprovals = XWebEnablePartialApprovals.Supported;
+      (tran as DebitCardBasedTransactionCa).PartialApprovals = XWebEnablePartialApprovals.Enable;
       // Only checking and savings map to an account type; any other value is sent as unspecified.
       if (emvCardData.BankAccountType == BankAccountTypes.Checking)
       {
-        (tran as DebitCardBasedTransactionCa).CanadianDebitData.BankAccountType = XWebDebitAccountType.Chequing;
+        (tran as DebitCardBasedTransactionCa).CanadianDebitData.BankAccountType = XWebDebitAccountType.Checking;
       }
       else if (emvCardData.BankAccountType == BankAccountTypes.Savings)
       {
@@ -80,7 +82,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
       }
       else
       {
-        (tran as DebitCardBasedTransactionCa).CanadianDebitData.BankAccountType = XWebDebitAccountType.Unspecified;
+        (tran as DebitCardBasedTransactionCa).CanadianDebitData.BankAccountType = XWebDebitAccountType.Default;
       }
 
       (tran as DebitCardBasedTransactionCa).CanadianDebitData.MessageAuthenticationCode = "00000000";
@@ -136,7 +138,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
       // Null card data, swiped, tapped and keyed entry all use the non-chip requests; only contact
       // chip and pinless chip entry reach the chip switch below.
       if (cardData == null ||
-          (cardData.CardEntryMethod != CardEntryMethods.Contact && cardData.CardEntryMethod != CardEntryMethods.PinlessEmv))
+          (cardData.CardEntryMethod != CardEntryMethods.ChipReader && cardData.CardEntryMethod != CardEntryMethods.PinlessEmv))
       {
         switch (tranType)
         {
@@ -144,11 +146,11 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             tran = new CreditUpdateCa(Processor);
             return InternalTransactionResult.Success;
 
-          case TransactionTypes.CreditReturn:
+          case TransactionTypes.CreditRefund:
             tran = new CreditReturnCa(Processor);
             return InternalTransactionResult.Success;
 
-          case TransactionTypes.CreditSale:
+          case TransactionTypes.CreditPurchase:
             tran = new CreditSaleCa(Processor);
             return InternalTransactionResult.Success;
 
@@ -156,11 +158,11 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             tran = new CreditAuthCa(Processor);
             return InternalTransactionResult.Success;
 
-          case TransactionTypes.DebitSale:
+          case TransactionTypes.DebitPurchase:
             tran = new DebitSaleCa(Processor);
             return InternalTransactionResult.Success;
 
-          case TransactionTypes.DebitReturn:
+          case TransactionTypes.DebitRefund:
             tran = new DebitReturnCa(Processor);
             return InternalTransactionResult.Success;
 
@@ -168,7 +170,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             tran = new CreditOfflineCaptureCa(Processor);
             return InternalTransactionResult.Success;
 
-          case TransactionTypes.BatchSettlement:
+          case TransactionTypes.BatchSettlemnt:
             tran = new BatchSettlementCa(Processor);
             return InternalTransactionResult.Success;
 
@@ -176,7 +178,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             tran = new BatchInquiryCa(Processor);
             return InternalTransactionResult.Success;
 
-          case TransactionTypes.DebitKeyChange:
+          case TransactionTypes.KeyChange:
             tran = new DebitKeyChangeCa(Processor);
             return InternalTransactionResult.Success;
 
@@ -204,31 +206,31 @@ namespace VelraLio.XpressLink2.Handlers.Canada
           case TransactionTypes.CreditVoid:
             tran = new CreditVoidCa(Processor);
             return InternalTransactionResult.Success;
-          case TransactionTypes.HealthAudit:
+          case TransactionTypes.OfflineHealthAuditTransaction:
             tran = new OfflineHealthAuditTransaction(Processor);
             return InternalTransactionResult.Success;
-          case TransactionTypes.OnlineHealth:
+          case TransactionTypes.GatewayHealthCheck:
             tran = new GatewayHealthCheckTransaction(Processor);
             return InternalTransactionResult.Success;
 
-          case TransactionTypes.AliasCreate:
+          case TransactionTypes.AliasCreateTransaction:
             tran = new AliasCreate(Processor);
             return InternalTransactionResult.Success;
-          case TransactionTypes.AliasDelete:
+          case TransactionTypes.AliasDeleteTransaction:
             tran = new AliasDelete(Processor);
             return InternalTransactionResult.Success;
-          case TransactionTypes.AliasUpdate:
+          case TransactionTypes.AliasUpdateTransaction:
             tran = new AliasUpdate(Processor);
             return InternalTransactionResult.Success;
-          case TransactionTypes.AliasLookup:
+          case TransactionTypes.AliasLookupTransaction:
             tran = new AliasLookup(Processor);
             return InternalTransactionResult.Success;
-          case TransactionTypes.Lookup:
+          case TransactionTypes.LookupTransaction:
             tran = new LookupTransaction(Processor);
             return InternalTransactionResult.Success;
           default:
             tran = null;
-            return InternalTransactionResult.NotSupported;
+            return InternalTransactionResult.Failure;
         }
       }
 
@@ -237,11 +239,11 @@ namespace VelraLio.XpressLink2.Handlers.Canada
       tran = null;
       switch (tranType)
       {
-        case TransactionTypes.CreditReturn:
+        case TransactionTypes.CreditRefund:
           tran = new CreditReturnEmvCa(Processor);
           return InternalTransactionResult.Success;
 
-        case TransactionTypes.CreditSale:
+        case TransactionTypes.CreditPurchase:
           tran = new CreditSaleEmvCa(Processor);
           return InternalTransactionResult.Success;
 
@@ -249,11 +251,11 @@ namespace VelraLio.XpressLink2.Handlers.Canada
           tran = new CreditAuthEmvCa(Processor);
           return InternalTransactionResult.Success;
 
-        case TransactionTypes.DebitSale:
+        case TransactionTypes.DebitPurchase:
           tran = new DebitSaleEmvCa(Processor);
           return InternalTransactionResult.Success;
 
-        case TransactionTypes.DebitReturn:
+        case TransactionTypes.DebitRefund:
           tran = new DebitReturnEmvCa(Processor);
           return InternalTransactionResult.Success;
 
@@ -282,12 +284,12 @@ namespace VelraLio.XpressLink2.Handlers.Canada
           return InternalTransactionResult.Success;
 
         default:
-          return InternalTransactionResult.NotSupported;
+          return InternalTransactionResult.Failure;
       }
     }
     protected override Languages GetDefaultLanguage()
     {
-      Languages result = Languages.Unspecified;
+      Languages result = Languages.Unknown;
       string language = "";
       AssignValueIfExists(ref language, "DEFAULTLANGUAGE");
 
@@ -305,12 +307,12 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         }
         else
         {
-          result = Languages.Unspecified;
+          result = Languages.Unknown;
         }
       }
       else
       {
-        result = Languages.Unspecified;
+        result = Languages.Unknown;
       }
 
       return result;
@@ -345,10 +347,10 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
       LibraryManager.Results.ResultsCardData = card;
 
-      var language = Languages.Unspecified;
+      var language = Languages.Unknown;
       // The language the card prefers wins; the configured default is used only when the card
       // gives none.
-      if (card != null && card.PreferredLanguage != Languages.Unspecified)
+      if (card != null && card.PreferredLanguage != Languages.Unknown)
       {
         language = card.PreferredLanguage;
       }
@@ -357,20 +359,20 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         language = GetDefaultLanguage();
       }
 
-      if (processorResponse.Decision == HostDecision.Decline)
+      if (processorResponse.Decision == HostDecision.Declined)
       {
         // The decline message stays on screen for three seconds, but only if the pin pad showed
         // it.
-        if (Ppd.ShowMessage(MessageUtilities.Messages.TransactionDeclined, language) == ResponseCodes.Success)
+        if (Ppd.ShowMessage(MessageUtilities.Messages.Declined, language) == ResponseCodes.Success)
         {
           ProcessHelper.ThreadSleep(3000);
         }
 
         // A decline overrides whatever code the finish step returned.
-        responseCode = ResponseCodes.DeclinedTransaction;
+        responseCode = ResponseCodes.Decline;
       }
 
-      if (processorResponse.Decision == HostDecision.Approve)
+      if (processorResponse.Decision == HostDecision.Approved)
       {
         // A signature is taken before the approval message is shown, so the approval screen does
         // not replace the signature prompt.
@@ -380,7 +382,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         }
 
         PerformanceLogger.Logger.LogTimeStamp(TimingTags.MiddlewareTranResCannisterWrBegin);
-        if (Ppd.ShowMessage(MessageUtilities.Messages.TransactionApproved, language) == ResponseCodes.Success)
+        if (Ppd.ShowMessage(MessageUtilities.Messages.Approved, language) == ResponseCodes.Success)
         {
           ProcessHelper.ThreadSleep(2000);
         }
@@ -408,9 +410,9 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
       // Only debit sale, return, void, void-last and key change move the sequence number; every
       // other transaction type leaves it alone.
-      if (tranType != TransactionTypes.DebitSale && tranType != TransactionTypes.DebitReturn &&
+      if (tranType != TransactionTypes.DebitPurchase && tranType != TransactionTypes.DebitRefund &&
           tranType != TransactionTypes.DebitVoid && tranType != TransactionTypes.DebitVoidLast &&
-          tranType != TransactionTypes.DebitKeyChange)
+          tranType != TransactionTypes.KeyChange)
       {
         return;
       }
@@ -455,7 +457,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
       // A debit return skips the base start and goes straight to a chip start with manual entry
       // turned off, using the amount from the AMOUNT parameter in cents; AMOUNT must be present or
       // the indexer throws.
-      if (parameters.TransactionType == TransactionTypes.DebitReturn)
+      if (parameters.TransactionType == TransactionTypes.DebitRefund)
       {
         Ppd.DisableManualEntry = true;
         parameters.Amount = StringUtilities.StringAmountToPennies(LibraryManager.Parameters["AMOUNT"]);
@@ -472,18 +474,18 @@ namespace VelraLio.XpressLink2.Handlers.Canada
       base.PrepareProcessorResponseData(tran, gatewayResponseXml, cardData, ref pr);
       if (tran is DebitReturnEmvCa)
       {
-        pr.TransactionType = TransactionTypes.DebitReturn;
+        pr.TransactionType = TransactionTypes.DebitRefund;
       }
       if (tran is DebitSaleEmvCa)
       {
-        pr.TransactionType = TransactionTypes.DebitSale;
+        pr.TransactionType = TransactionTypes.DebitPurchase;
       }
       if (tran is DebitVoidEmvCa)
       {
         pr.TransactionType = TransactionTypes.DebitReversal;
         // Only an approved response with code "006" rewrites the amount tag; every other reversal
         // outcome keeps the tags from the gateway response.
-        if (pr.ResponseCode == "006" && pr.Decision == HostDecision.Approve)
+        if (pr.ResponseCode == "006" && pr.Decision == HostDecision.Approved)
         {
           // A "006" approval on a chip reversal replaces any transaction amount tag with this
           // fixed two-byte value before the response goes back to the card, so the card never sees
@@ -506,7 +508,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         // The type passed is always DebitSale, whatever the actual transaction, so every Canadian
         // debit passes the type filter in UpdatePosSequenceNumber and the bank response code alone
         // decides whether the sequence number moves.
-        UpdatePosSequenceNumber(TransactionTypes.DebitSale, pr.BankResponseCode, pr.PosSequenceNumber);
+        UpdatePosSequenceNumber(TransactionTypes.DebitPurchase, pr.BankResponseCode, pr.PosSequenceNumber);
       }
 
       // The sequence number is updated before the base handling runs, so anything in the base that

@@ -1,14 +1,10 @@
 using System;
-using Common.Data.Enums;
 using Common.Data.Utilities;
 using Common.Utilities;
-using Common.Utilities.AppUtilities;
 using Common.Utilities.Auxiliary;
 using Common.Utilities.CommonInterfaces;
-using Common.Utilities.Debugging;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
-using Common.Utilities.UpdaterClient;
 using Common.Utilities.Utilities;
 using VelraLio.Hardware.PinPad;
 using VelraLio.Hardware.PinPad.Devices;
@@ -21,9 +17,11 @@ using VelraLio.Transactions.XWeb.Common;
 using VelraLio.XpressLink2.Handlers.Common;
 using VelraLio.XpressLink2.Helper;
 using VelraLio.XpressLink2.Interfaces;
-using VelraLio.XpressLink2.Logger;
 using VelraLio.XpressLink2.UI.Interfaces;
 using Common.Data.Utilities.DeviceUpdateRequest;
+using VelraLio.Transactions.XWeb.GatewayHealthCheck;
+using VelraLio.Transactions.XWeb.OfflineHealthAudit;
+using Utility = VelraLio.XpressLink2.Helper.Utility;
 
 namespace VelraLio.XpressLink2.Handlers.Canada 
 {
@@ -45,7 +43,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         protected override InternalTransactionResult AssignTranSpecificFields(TransactionBase tran, SecureCardData cardData)
         {
             InternalTransactionResult result = base.AssignTranSpecificFields(tran, cardData);
-            if (result != InternalTransactionResult.Approved)
+            if (result != InternalTransactionResult.Success)
                 return result;
 
             // Do Debit or payICC specific transaction fields here
@@ -58,19 +56,19 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 else
                 {
                     LibraryManager.Results.ReportDataValidationError("Missing Reversal Code");
-                    return InternalTransactionResult.ErrorFunct;
+                    return InternalTransactionResult.Failure;
                 }
 
                 // verify transaction id has been set
                 if (!parameters.ContainsKey("TRANSACTIONID"))
                 {
                     LibraryManager.Results.ReportDataValidationError("Missing Transaction ID");
-                    return InternalTransactionResult.ErrorFunct;
+                    return InternalTransactionResult.Failure;
                 }
             }
 
             // If it's not a Debit Transaction we are done in base class
-            if (!(tran is ICanadianDebitTransaction)) return InternalTransactionResult.Approved;
+            if (!(tran is ICanadianDebitTransaction)) return InternalTransactionResult.Success;
 
             // Canadian Debit Specific
             if (tran is DebitSaleCa)
@@ -88,39 +86,39 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 (tran as DebitSaleCorrectionEmvCa).MessageAuthenticationCode = ccdd.MacValue;
             }
 
-            return InternalTransactionResult.Approved;
+            return InternalTransactionResult.Success;
         }
 
 	    protected internal override InternalTransactionResult AssignCardBasedFields(CardBasedTransaction tran, SecureCardData cardData)
 	    {
             InternalTransactionResult result = base.AssignCardBasedFields(tran, cardData);
-            if (result != InternalTransactionResult.Approved)
+            if (result != InternalTransactionResult.Success)
                 return result;
 
             if (LibraryManager.Parameters.ContainsKey("PARTIALAPPROVALSUPPORT") && Utility.StringToBool(LibraryManager.Parameters["PARTIALAPPROVALSUPPORT"]))
-                tran.PartialApprovals = XWebEnablePartialApprovals.Enabled;
+                tran.PartialApprovals = XWebEnablePartialApprovals.Enable;
             else
-                tran.PartialApprovals = XWebEnablePartialApprovals.Disabled;
+                tran.PartialApprovals = XWebEnablePartialApprovals.Disable;
             tran.ContactlessType = GetContactlessType(cardData);
 
             bool contactlessIsSupported;
-            Ppd.SupportsFeature(Features.ContactlessEmv, out contactlessIsSupported);
+            Ppd.SupportsFeature(Features.ContactlessSupported, out contactlessIsSupported);
             if (contactlessIsSupported)
             {
                 tran.ContactlessCapabilities = "TRUE";
                 // Contactless credit requires partial approvals to be enabled. Debit is exempt,
                 // and below it always has partial approvals disabled.
-                if ((tran.PartialApprovals == XWebEnablePartialApprovals.Disabled) && !(tran is DebitCardBasedTransactionCa))
+                if ((tran.PartialApprovals == XWebEnablePartialApprovals.Disable) && !(tran is DebitCardBasedTransactionCa))
                 {
                     LibraryManager.Results.AddResult("RESULT", "100");
                     LibraryManager.Results.AddResult("RESULTMSG", "Error: Partial approvals must be enabled with contactless devices on Credit Transactions");
-                    return InternalTransactionResult.ErrorFunct;
+                    return InternalTransactionResult.Failure;
                 }
             }
 
             // If it's not a Debit Transaction we are done
             if (!(tran is DebitCardBasedTransactionCa) || !(cardData is CaEmvCardData))
-                return InternalTransactionResult.Approved;
+                return InternalTransactionResult.Success;
 
             var sds = (CaEmvCardData)cardData;
             // The debug key replaces the request MAC with zeros so the host rejects it. This
@@ -131,7 +129,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 (tran as DebitCardBasedTransactionCa).CanadianDebitData.MessageAuthenticationCode = sds.MacValue;
             (tran as DebitCardBasedTransactionCa).CanadianDebitData.POSSequenceNumber = GetPosSequenceNumber();
             (tran as DebitCardBasedTransactionCa).PinDataBlock = cardData.PinBlock;
-            (tran as DebitCardBasedTransactionCa).PartialApprovals = XWebEnablePartialApprovals.Disabled;
+            (tran as DebitCardBasedTransactionCa).PartialApprovals = XWebEnablePartialApprovals.Disable;
             // Only Checking and Savings map to the Visa account types. Any other account
             // selection, including None, is sent as Non_Visa.
             if (sds.BankAccountType == BankAccountTypes.Checking)
@@ -140,7 +138,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 (tran as DebitCardBasedTransactionCa).CanadianDebitData.BankAccountType = XWebDebitAccountType.Visa_Savings;
             else
                 (tran as DebitCardBasedTransactionCa).CanadianDebitData.BankAccountType = XWebDebitAccountType.Non_Visa;
-            return InternalTransactionResult.Approved;
+            return InternalTransactionResult.Success;
 	    }
 
         protected override bool PrepareForTransaction(TransactionTypes tranType, DeviceParameters parameters)
@@ -150,10 +148,10 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
             switch (tranType)
             {
-                case TransactionTypes.DebitSale:
-                case TransactionTypes.DebitSaleCorrection:
-                case TransactionTypes.DebitReturn:
-                case TransactionTypes.DebitReturnCorrection:
+                case TransactionTypes.DebitPurchase:
+                case TransactionTypes.DebitPurchaseCorrection:
+                case TransactionTypes.DebitRefund:
+                case TransactionTypes.DebitRefundCorrection:
                     string autoKeyChangeToken;
                     // Debit transactions first check whether the stored key-change token matches
                     // the current device and terminal. When it does not, keys are exchanged before
@@ -187,31 +185,31 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         {
             switch (tranType)
             {
-                case TransactionTypes.CreditReturn:
+                case TransactionTypes.CreditRefund:
                     tran = new CreditReturnCa(Processor);
                     break;
-                case TransactionTypes.CreditSale:
+                case TransactionTypes.CreditPurchase:
                     tran = new CreditSaleCa(Processor);
                     break;
                 case TransactionTypes.CreditAuth:
                     tran = new CreditAuthCa(Processor);
                     break;
-                case TransactionTypes.DebitSale:
+                case TransactionTypes.DebitPurchase:
                     tran = new DebitSaleCa(Processor);
                     break;
-                case TransactionTypes.DebitReturn:
+                case TransactionTypes.DebitRefund:
                     tran = new DebitReturnCa(Processor);
                     break;
                 case TransactionTypes.CreditOfflineCapture:
                     tran = new CreditOfflineCaptureCa(Processor);
                     break;
-                case TransactionTypes.BatchSettlement:
+                case TransactionTypes.BatchSettlemnt:
                     tran = new BatchSettlementCa(Processor);
                     break;
                 case TransactionTypes.BatchInquiry:
                     tran = new BatchInquiryCa(Processor);
                     break;
-                case TransactionTypes.DebitKeyChange:
+                case TransactionTypes.KeyChange:
                     tran = new DebitKeyChangeCa(Processor);
                     break;
                 case TransactionTypes.CreditOnlineCapture:
@@ -227,29 +225,29 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 case TransactionTypes.CreditVoidByTransactionId:
                     tran = new CreditVoidCa(Processor);
                     break;
-                case TransactionTypes.OfflineHealthAudit:
+                case TransactionTypes.OfflineHealthAuditTransaction:
                     tran = new OfflineHealthAuditTransaction(Processor);
                     break;
                 case TransactionTypes.GatewayHealthCheck:
                     tran = new GatewayHealthCheckTransaction(Processor);
                     break;
-                case TransactionTypes.AliasCreate:
+                case TransactionTypes.AliasCreateTransaction:
                     tran = new Transactions.XWeb.US.AliasCreate(Processor);
                     break;
-                case TransactionTypes.AliasDelete:
+                case TransactionTypes.AliasDeleteTransaction:
                     tran = new AliasDelete(Processor);
                     break;
-                case TransactionTypes.AliasUpdate:
+                case TransactionTypes.AliasUpdateTransaction:
                     tran = new AliasUpdate(Processor);
                     break;
-                case TransactionTypes.AliasLookup:
+                case TransactionTypes.AliasLookupTransaction:
                     tran = new AliasLookup(Processor);
                     break;
                 default:
                     tran = null;
-                    return InternalTransactionResult.ErrorFunct;
+                    return InternalTransactionResult.Failure;
             }
-            return InternalTransactionResult.Approved;
+            return InternalTransactionResult.Success;
         }
 
         protected override bool GetDeviceSpecificParameters(string publicKey, out DeviceParameters parameters)
@@ -271,7 +269,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
             TransactionTypes debitTransactionType;
             string pinBlock = null, macRequest;
-            BankAccountTypes bankAccountType = BankAccountTypes.None;
+            BankAccountTypes bankAccountType = BankAccountTypes.Unknown;
             string serialNo = null;
             int debitTipAmount = 0, tipSupportValue;
 
@@ -287,12 +285,12 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             // tip prompt. A missing TRANSACTIONTYPE key throws here.
             if (LibraryManager.Parameters["TRANSACTIONTYPE"] == "DEBITSALE")
             {
-                debitTransactionType = TransactionTypes.DebitSale;
+                debitTransactionType = TransactionTypes.DebitPurchase;
                 tipSupportValue = GetTipSupportValue();
             }
             else
             {
-                debitTransactionType = TransactionTypes.DebitReturn;
+                debitTransactionType = TransactionTypes.DebitRefund;
                 tipSupportValue = 0;
             }
 
@@ -313,12 +311,12 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             // stops after one read.
             for (int i = 1; i <= NumberOfCardReadAttempts; i++)
             {
-                localResponseCode = Ppd.PromptSecureCardSwipe(cardData, ref cardData);
+                localResponseCode = Ppd.PromptSecureCardSwipe(cardData, out cardData);
 
                 if (localResponseCode != ResponseCodes.SwipeConflict
                     || i == NumberOfCardReadAttempts
-                    || (parameters.TransactionType != TransactionTypes.DebitSale
-                        && parameters.TransactionType != TransactionTypes.CreditSale))
+                    || (parameters.TransactionType != TransactionTypes.DebitPurchase
+                        && parameters.TransactionType != TransactionTypes.CreditPurchase))
                     break;
             }
 
@@ -326,17 +324,17 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
             // Perform Card Prompt
             if (localResponseCode == ResponseCodes.SwipeConflict && 
-                (TransactionUtilities.IsCreditTransaction(parameters.TransactionType)) && parameters.TransactionType == TransactionTypes.CreditSale)
+                (TransactionUtilities.IsCreditTransaction(parameters.TransactionType)) && parameters.TransactionType == TransactionTypes.CreditPurchase)
             {
                 localResponseCode = Ppd.PromptSecureManualCardData(0, cardData);
             }
 
-            if (parameters.TransactionType == TransactionTypes.AliasCreate ||
-                parameters.TransactionType == TransactionTypes.AliasUpdate)
+            if (parameters.TransactionType == TransactionTypes.AliasCreateTransaction ||
+                parameters.TransactionType == TransactionTypes.AliasUpdateTransaction)
             {
                 // Alias create and update fall back to keyed entry after a swipe timeout. The
                 // entry method is forced to Keyed whatever the prompt returns.
-                if (localResponseCode == ResponseCodes.Timeout)
+                if (localResponseCode == ResponseCodes.TimeOut)
                 {
                     localResponseCode = Ppd.PromptSecureManualCardData(0, cardData);
                     cardData.CardEntryMethod = CardEntryMethods.Keyed;
@@ -346,8 +344,8 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 			// card was successfully read
 			if (localResponseCode == ResponseCodes.Success)
 			{
-                if (parameters.TransactionType == TransactionTypes.AliasCreate ||
-                    parameters.TransactionType == TransactionTypes.AliasUpdate)
+                if (parameters.TransactionType == TransactionTypes.AliasCreateTransaction ||
+                    parameters.TransactionType == TransactionTypes.AliasUpdateTransaction)
 				{
                     // Alias transactions stop after the encrypted swipe is built. They never reach
                     // PIN, tip or MAC handling.
@@ -360,7 +358,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
 				if (ValidCardForCaDebitTransaction(cardData))
 				{
-					localResponseCode = Ppd.PromptSecureCanadianDebitPin(cardData, amount, cardData.PreferredLanguage, debitTransactionType, tipSupportValue, ref pinBlock, ref bankAccountType, ref serialNo, ref debitTipAmount);
+					localResponseCode = Ppd.PromptSecureCanadianDebitPin(cardData, amount, cardData.PreferredLanguage, debitTransactionType, tipSupportValue, out pinBlock, out bankAccountType, out serialNo, out debitTipAmount);
 					if (localResponseCode == ResponseCodes.Success)
 					{
 						cardData.PinBlock = pinBlock;
@@ -387,7 +385,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 						if (localResponseCode == ResponseCodes.Success)
 						{
 							((CaEmvCardData) cardData).MacValue = macRequest;
-							Ppd.CanadianDebitOperation(CanadianDebitOperations.Display, cardData.PreferredLanguage, "6", "0");
+							Ppd.CanadianDebitOperation(CanadianDebitOperations.DisplayMessage, cardData.PreferredLanguage, "6", "0");
 						}
 					}
 				}
@@ -404,30 +402,30 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         {
             LibraryManager.Results.ResultsCardData = card;
             // Manage device end state
-            if (card.CardEntryMethod == CardEntryMethods.SwipedScanned || card.CardEntryMethod == CardEntryMethods.SwipedFallback)
+            if (card.CardEntryMethod == CardEntryMethods.Swiped || card.CardEntryMethod == CardEntryMethods.FallbackSwiped)
             {
                 // Only swiped cards get the device end-state screen here. Failure shows message
                 // "38" for three seconds, success shows "37" for two, and then the device is
                 // reset.
-                if (processorResponse.Decision == HostDecision.Failure)
+                if (processorResponse.Decision == HostDecision.Declined)
                 {
-                    Ppd.CanadianDebitOperation(CanadianDebitOperations.Display, card.PreferredLanguage, "38", "0");
+                    Ppd.CanadianDebitOperation(CanadianDebitOperations.DisplayMessage, card.PreferredLanguage, "38", "0");
                     ProcessHelper.ThreadSleep(3000);
 
                 }
-                else if (processorResponse.Decision == HostDecision.Success)
+                else if (processorResponse.Decision == HostDecision.Approved)
                 {
-                    Ppd.CanadianDebitOperation(CanadianDebitOperations.Display, card.PreferredLanguage, "37", "0");
+                    Ppd.CanadianDebitOperation(CanadianDebitOperations.DisplayMessage, card.PreferredLanguage, "37", "0");
                     ProcessHelper.ThreadSleep(2000);
                 }
                 Ppd.Reset();
             }
 
             // Handle non-debit transactions
-            if (processorResponse != null && processorResponse.TransactionType != TransactionTypes.DebitSale && processorResponse.TransactionType != TransactionTypes.DebitReturn &&
-                 processorResponse.TransactionType != TransactionTypes.DebitReturnCorrection && processorResponse.TransactionType != TransactionTypes.DebitSaleCorrection)
+            if (processorResponse != null && processorResponse.TransactionType != TransactionTypes.DebitPurchase && processorResponse.TransactionType != TransactionTypes.DebitRefund &&
+                 processorResponse.TransactionType != TransactionTypes.DebitRefundCorrection && processorResponse.TransactionType != TransactionTypes.DebitPurchaseCorrection)
             {
-                if (processorResponse.Decision == HostDecision.Failure)
+                if (processorResponse.Decision == HostDecision.Declined)
                     return ResponseCodes.EmvOnline;
                 else
                     return ResponseCodes.Success;
@@ -455,14 +453,14 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 processorResponse.PinKey, processorResponse.MacKey, processorResponse.IsoResponseCode,
                 processorResponse.BankResponseCode, "", "", debitDate,
                 processorResponse.TransactionTime, processorResponse.TransactionType, processorResponse.ApprovalCode,
-                processorResponse.PosSequenceNo, ref macValidationResults, processorResponse.NewFieldKey, processorResponse.NewPinKey, processorResponse.NewMacKey);
+                processorResponse.PosSequenceNo, out macValidationResults, processorResponse.NewFieldKey, processorResponse.NewPinKey, processorResponse.NewMacKey);
 
             // A host decline with a valid MAC becomes EmvOnline. An invalid MAC that the device
             // did not itself flag as ValidationFailed becomes SwipeConflict.
-            if (processorResponse.Decision == HostDecision.Failure &&
-                macValidationResults == MacValidationResults.Passed)
+            if (processorResponse.Decision == HostDecision.Declined &&
+                macValidationResults == MacValidationResults.Success)
                 validationResult = ResponseCodes.EmvOnline;
-            else if (macValidationResults != MacValidationResults.Passed && validationResult != ResponseCodes.ValidationFailed)
+            else if (macValidationResults != MacValidationResults.Success && validationResult != ResponseCodes.ValidationFailed)
                 validationResult = ResponseCodes.SwipeConflict;
 
             return validationResult;
@@ -472,7 +470,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             string output, CaEmvProcessorResponse pr, CaEmvCardData cardData, bool transactionSuccessful)
         {
             MacValidationResults macValidationResults = default(MacValidationResults);
-            InternalTransactionResult localResponseCode = InternalTransactionResult.ErrorFunct;
+            InternalTransactionResult localResponseCode = InternalTransactionResult.Failure;
             // Unlike CompleteDeviceInteraction, this makes no null or length check on
             // TransactionDate. A null or short date throws from Substring.
             var debitDate = pr.TransactionDate.Substring(4, 2) + pr.TransactionDate.Substring(0, 4);
@@ -485,15 +483,15 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 		    if (Ppd.GetCanadianDebitResponseValidation(cardData.PreferredLanguage, pr.MacValue,
                 pr.BalanceEncryption, pr.FieldKey, pr.PinKey, pr.MacKey, pr.IsoResponseCode, pr.BankResponseCode,
                 "", "", debitDate, pr.TransactionTime, pr.TransactionType,
-                pr.ApprovalCode, pr.PosSequenceNo, ref macValidationResults, 
+                pr.ApprovalCode, pr.PosSequenceNo, out macValidationResults, 
                 pr.NewFieldKey, pr.NewPinKey, pr.NewMacKey) == ResponseCodes.Success
                 || !transactionSuccessful)
 				{
                     // When the transaction was not successful, the MAC result is ignored and the
                     // host response is shown regardless.
-                    if (macValidationResults == MacValidationResults.Passed || !transactionSuccessful)
+                    if (macValidationResults == MacValidationResults.Success || !transactionSuccessful)
                     {
-					    Ppd.CanadianDebitOperation(CanadianDebitOperations.DisplayResponse, cardData.PreferredLanguage, pr.BankResponseCode, pr.IsoResponseCode);
+					    Ppd.CanadianDebitOperation(CanadianDebitOperations.DisplayBankResponse, cardData.PreferredLanguage, pr.BankResponseCode, pr.IsoResponseCode);
 					    // Bank code "899" counts as approved only when the gateway returned a
 					    // debit transaction ID.
 					    if (pr.BankResponseCode == "899")
@@ -501,35 +499,35 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                             string debitTransactionId = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_TransactionID, output);
                             if (!String.IsNullOrEmpty(debitTransactionId))
                             {
-                                localResponseCode = InternalTransactionResult.Approved;
+                                localResponseCode = InternalTransactionResult.Success;
                             }
                             else
                             {
-                                localResponseCode = InternalTransactionResult.ErrorFunct;
+                                localResponseCode = InternalTransactionResult.Failure;
                             }
 					    }
 					    else if (pr.BankResponseCode == "000" || pr.BankResponseCode == "001" || pr.BankResponseCode == "002" || pr.BankResponseCode == "003" || pr.BankResponseCode == "004" || pr.BankResponseCode == "005" ||
                             pr.BankResponseCode == "006" || pr.BankResponseCode == "007" || pr.BankResponseCode == "008" || pr.BankResponseCode == "009")
 					    {
-						    localResponseCode = InternalTransactionResult.Approved;
+						    localResponseCode = InternalTransactionResult.Success;
 						    LibraryManager.Results.AddResult("TRANSACTIONID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_TransactionID, output));
 					    }
 					    else
 					    {
-						    localResponseCode = InternalTransactionResult.ErrorFunct;
+						    localResponseCode = InternalTransactionResult.Failure;
 						    // On an invalid MAC, the transaction ID is kept in Parameters so a
 						    // later void can reference it. Parameters.Add throws if TRANSACTIONID
 						    // is already present.
-						    if (macValidationResults != MacValidationResults.Passed)
+						    if (macValidationResults != MacValidationResults.Success)
 							    LibraryManager.Parameters.Add("TRANSACTIONID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_TransactionID, output));
 					    }
                     }
-                    else if (macValidationResults != MacValidationResults.Passed)
+                    else if (macValidationResults != MacValidationResults.Success)
 					{
-						Ppd.CanadianDebitOperation(CanadianDebitOperations.DisplayResponse, cardData.PreferredLanguage, "050", "06");
+						Ppd.CanadianDebitOperation(CanadianDebitOperations.DisplayBankResponse, cardData.PreferredLanguage, "050", "06");
 						LibraryManager.Parameters.Add("TRANSACTIONID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_TransactionID, output));
                         SetValidationFailedResultFields(output, cardData, false, true, false);
-						localResponseCode = InternalTransactionResult.ErrorFunct;
+						localResponseCode = InternalTransactionResult.Failure;
 					}
 				}
 				else
@@ -537,7 +535,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 					// Host MAC check failed
 					LibraryManager.Parameters.Add("TRANSACTIONID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_TransactionID, output));
                     SetValidationFailedResultFields(output, cardData, false, true, false);
-					localResponseCode = InternalTransactionResult.ErrorFunct;
+					localResponseCode = InternalTransactionResult.Failure;
 				}
 
             return localResponseCode;
@@ -571,7 +569,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             HandleProcessorDecision(tran, output, processorResponse, localResponseCode, ccdd);
 	        // Always Approved. The real outcome is carried in the Results set by
 	        // HandleProcessorDecision.
-	        return InternalTransactionResult.Approved;
+	        return InternalTransactionResult.Success;
 
 	    }
 
@@ -582,12 +580,12 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             pr.ResponseCode = GetGlobalProcessorResponseCode(gatewayResponseXml);
             pr.TransactionType = GetTransactionType(tran);
             pr.EncryptedCardData = cardData.EncryptedCardData;
-            pr.ApprovalCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.AuthCode, gatewayResponseXml);
+            pr.ApprovalCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ApprovalCode, gatewayResponseXml);
             pr.BankResponseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.OriginalResponse, gatewayResponseXml);
 			pr.FieldKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.FieldKey, gatewayResponseXml);
 			pr.IsoResponseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ISOResponseCode, gatewayResponseXml);
-			pr.MacKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MacKey, gatewayResponseXml);
-			pr.MacValue = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Mac_Response, gatewayResponseXml);
+			pr.MacKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MACKey, gatewayResponseXml);
+			pr.MacValue = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MessageAuthenticationCode, gatewayResponseXml);
 			pr.PinKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_OriginalKey, gatewayResponseXml);
 			pr.PosSequenceNo = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_PosSequenceNumber, gatewayResponseXml);
 			pr.TransactionDate = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.GMTTransactionDate, gatewayResponseXml);
@@ -609,14 +607,14 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         {
             // Check if POS Sequence Number needs to be updated
             if (tran is ICanadianDebitTransaction)
-                UpdatePosSequenceNumber(TransactionTypes.DebitReturn, pr.BankResponseCode, pr.PosSequenceNo);
+                UpdatePosSequenceNumber(TransactionTypes.DebitRefund, pr.BankResponseCode, pr.PosSequenceNo);
 
             // The gateway's debit transaction ID is stored only if the caller did not already
             // supply one.
             if (!LibraryManager.Parameters.ContainsKey("TRANSACTIONID"))
                 LibraryManager.Parameters.Add("TRANSACTIONID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_TransactionID, output));
 
-            if (pr.Decision == HostDecision.Success && deviceResponseCode == ResponseCodes.Success)
+            if (pr.Decision == HostDecision.Approved && deviceResponseCode == ResponseCodes.Success)
             {
                 SetCommonResults(output, cardData.CardEntryMethod == CardEntryMethods.ManuallyEntered, false);
 
@@ -630,9 +628,9 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                     {
                         InternalDebitUpdate(cardData);
                         // we need to reset the device here and notify the user of the results.
-                        if(cardData.CardEntryMethod == CardEntryMethods.SwipedScanned || cardData.CardEntryMethod == CardEntryMethods.SwipedFallback)
+                        if(cardData.CardEntryMethod == CardEntryMethods.Swiped || cardData.CardEntryMethod == CardEntryMethods.FallbackSwiped)
                         {
-                            Ppd.CanadianDebitOperation(CanadianDebitOperations.Display, cardData.PreferredLanguage, "37", "0");
+                            Ppd.CanadianDebitOperation(CanadianDebitOperations.DisplayMessage, cardData.PreferredLanguage, "37", "0");
                             ProcessHelper.ThreadSleep(2000);
                             Ppd.Reset();
                         }
@@ -649,7 +647,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 }
                 return;
             }
-            else if (pr.Decision == HostDecision.Failure)
+            else if (pr.Decision == HostDecision.Declined)
             {
                 SetDeclinedByHostResultFields(output, cardData, cardData.CardEntryMethod == CardEntryMethods.ManuallyEntered);
                 LibraryManager.Results.AddResult("TRANSACTIONID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_TransactionID, output));
@@ -685,7 +683,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 bool usesDisplay;
                 Ppd.SupportsFeature(Features.MessageControl, out usesDisplay);
                 if(usesDisplay)
-                    Ppd.CanadianDebitOperation(CanadianDebitOperations.DisplayResponse, cardData.PreferredLanguage, "050", "06");
+                    Ppd.CanadianDebitOperation(CanadianDebitOperations.DisplayBankResponse, cardData.PreferredLanguage, "050", "06");
                 return;
             }
             else if (pr.Decision != HostDecision.Approved)
@@ -698,7 +696,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                     {
                         if (deviceResponseCode == ResponseCodes.ValidationFailed)
                         {
-                            InternalDebitVoid(cardData, XWebVoidReasonCode.Mac_Invalid);
+                            InternalDebitVoid(cardData, XWebVoidReasonCode.DebitCardMACError);
                         }
                         else
                         {
@@ -722,9 +720,9 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             }
 
             // Last Chance to handle destination specific end state
-            if (cardData.CardEntryMethod == CardEntryMethods.SwipedScanned || cardData.CardEntryMethod == CardEntryMethods.SwipedFallback)
+            if (cardData.CardEntryMethod == CardEntryMethods.Swiped || cardData.CardEntryMethod == CardEntryMethods.FallbackSwiped)
             {
-                Ppd.CanadianDebitOperation(CanadianDebitOperations.Display, cardData.PreferredLanguage, "38", "0");
+                Ppd.CanadianDebitOperation(CanadianDebitOperations.DisplayMessage, cardData.PreferredLanguage, "38", "0");
                 ProcessHelper.ThreadSleep(3000);
                 Ppd.Reset();
             }
@@ -738,20 +736,20 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         private static TransactionTypes GetTransactionType(TransactionBase tran)
         {
             if (tran is DebitReturnCa)
-                return TransactionTypes.DebitReturn;
+                return TransactionTypes.DebitRefund;
             if (tran is DebitSaleCa)
-                return TransactionTypes.DebitSale;
+                return TransactionTypes.DebitPurchase;
             if (tran is CreditSale)
-                return TransactionTypes.CreditSale;
+                return TransactionTypes.CreditPurchase;
             if (tran is CreditReturn)
-                return TransactionTypes.CreditReturn;
+                return TransactionTypes.CreditRefund;
             if (tran is CreditAuth)
                 return TransactionTypes.CreditAuth;
             if (tran is CreditOfflineCapture)
                 return TransactionTypes.CreditOfflineCapture;
 
             // Any transaction not listed here is reported to the device as DebitKeyChange.
-            return TransactionTypes.DebitKeyChange;
+            return TransactionTypes.KeyChange;
         }
 
         protected override string GetEmvCertificationId(SecureCardData card)
@@ -779,15 +777,15 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         {
             if (String.IsNullOrEmpty(pr.PinKey))
             {
-                XLSettings.GetPinKey(ref pr.PinKey, GetDebitMidForDevice());
+                XLSettings.GetPinKey(out pr.PinKey, GetDebitMidForDevice());
             }
             if (String.IsNullOrEmpty(pr.FieldKey))
             {
-                XLSettings.GetFieldKey(ref pr.FieldKey, GetDebitMidForDevice());
+                XLSettings.GetFieldKey(out pr.FieldKey, GetDebitMidForDevice());
             }
             if (String.IsNullOrEmpty(pr.MacKey))
             {
-                XLSettings.GetMacKey(ref pr.MacKey, GetDebitMidForDevice());
+                XLSettings.GetMacKey(out pr.MacKey, GetDebitMidForDevice());
             }
         }
 
@@ -801,11 +799,11 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             if (string.IsNullOrEmpty(bankResponseCode) || bankResponseCode == "898")
                 return;
 
-            if (tranType != TransactionTypes.DebitSale &&
-                tranType != TransactionTypes.DebitReturn &&
-                tranType != TransactionTypes.DebitSaleCorrection &&
-                tranType != TransactionTypes.DebitReturnCorrection &&
-                tranType != TransactionTypes.DebitKeyChange)
+            if (tranType != TransactionTypes.DebitPurchase &&
+                tranType != TransactionTypes.DebitRefund &&
+                tranType != TransactionTypes.DebitPurchaseCorrection &&
+                tranType != TransactionTypes.DebitRefundCorrection &&
+                tranType != TransactionTypes.KeyChange)
                 return;
 
             // Key not available or settlement in progress, the host wants the old pos sequence number
@@ -898,10 +896,10 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         {
             var tran = new DebitVoidCa(Processor);
             InternalTransactionResult result = AssignBaseFields(tran, cardData);
-            if (result != InternalTransactionResult.Approved)
+            if (result != InternalTransactionResult.Success)
                 return result;
             result = AssignTranSpecificFields(tran, cardData);
-            if (result != InternalTransactionResult.Approved)
+            if (result != InternalTransactionResult.Success)
                 return result;
             tran.ReasonCode = reason;
 
@@ -929,21 +927,21 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 if (tran.TransactionSuccessful(responseStatus))
                 {
                     SetReceiptResult(false, output);
-                    return InternalTransactionResult.Approved;
+                    return InternalTransactionResult.Success;
                 }
                 SetDeclinedByHostResultFields(output, cardData, false);
             }
-            return InternalTransactionResult.ErrorFunct;
+            return InternalTransactionResult.Failure;
         }
 
         protected virtual InternalTransactionResult InternalDebitUpdate(CaEmvCardData cardData)
 	    {
 	        var tran = new DebitUpdateCa(Processor);
 		    InternalTransactionResult result = AssignBaseFields(tran, cardData);
-            if (result != InternalTransactionResult.Approved)
+            if (result != InternalTransactionResult.Success)
 	            return result;
             result = AssignTranSpecificFields(tran, cardData);
-            if (result != InternalTransactionResult.Approved)
+            if (result != InternalTransactionResult.Success)
                 return result;
  
 			tran.TransactionGeneration = 1;
@@ -963,17 +961,17 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
             // Always Approved after sending. Failures of the update surface only through the error
             // results.
-            return InternalTransactionResult.Approved;
+            return InternalTransactionResult.Success;
 	    }
 
         protected virtual InternalTransactionResult InternalCreditVoid(CaEmvCardData cardData)
 	    {
             var tran = new CreditVoidCa(Processor);
             InternalTransactionResult result = AssignBaseFields(tran, cardData);
-            if (result != InternalTransactionResult.Approved)
+            if (result != InternalTransactionResult.Success)
                 return result;
             result = AssignTranSpecificFields(tran, cardData);
-            if (result != InternalTransactionResult.Approved)
+            if (result != InternalTransactionResult.Success)
                 return result;
             tran.ReasonCode = XWebVoidReasonCode.Unknown;
             tran.TransactionGeneration = 1;
@@ -998,17 +996,17 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
             // Returns Approved even when the void fails. Callers learn the outcome from Results,
             // where a successful void is still reported as the failure "Transaction Reversed".
-            return InternalTransactionResult.Approved;
+            return InternalTransactionResult.Success;
         }
 
         protected virtual InternalTransactionResult InternalCreditUpdate(CaEmvCardData cardData)
 		{
             var tran = new CreditUpdateCa(Processor);
             InternalTransactionResult result = AssignBaseFields(tran, cardData);
-            if (result != InternalTransactionResult.Approved)
+            if (result != InternalTransactionResult.Success)
                 return result;
             result = AssignTranSpecificFields(tran, cardData);
-            if (result != InternalTransactionResult.Approved)
+            if (result != InternalTransactionResult.Success)
                 return result;
 			tran.InternalUpdate = true;
             tran.TransactionGeneration = 1;
@@ -1031,7 +1029,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             //Check if we need to prompt the user for a signature
 			PromptTransactionSignature(output);
 
-            return InternalTransactionResult.Approved;
+            return InternalTransactionResult.Success;
 		}
 
         public override InternalTransactionResult DebitKeyChange()
@@ -1061,13 +1059,13 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                     if (XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.OriginalResult, gatewayResponse) != "028")
                     {
                         SetCommonResults(gatewayResponse, (SecureCardData)null, false, false);
-                        return InternalTransactionResult.ErrorFunct;
+                        return InternalTransactionResult.Failure;
                     }
 
                     string mid;
                     localResponseCode = Ppd.GetDeviceMid(out mid);
                     if (localResponseCode != ResponseCodes.Success)
-                        return InternalTransactionResult.ErrorFunct;
+                        return InternalTransactionResult.Failure;
 
                     string date = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.GMTTransactionDate, gatewayResponse);
                     string time = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.GMTTransactionTime, gatewayResponse);
@@ -1090,14 +1088,14 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                         time = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "Eastern Standard Time").ToString("HHmmss");
                     }
                     string pinKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_OriginalKey, gatewayResponse);
-                    string macValue = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Mac_Response, gatewayResponse);
+                    string macValue = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MessageAuthenticationCode, gatewayResponse);
                     string fieldKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.FieldKey, gatewayResponse);
-                    string macKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MacKey, gatewayResponse);
+                    string macKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MACKey, gatewayResponse);
 
                     //Key Exchange does not use these values during Response MAC validation.  Required field only.
                     CaEmvProcessorResponse pr = new CaEmvProcessorResponse();
                     pr.FieldKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.FieldKey, gatewayResponse);
-                    pr.MacKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MacKey, gatewayResponse);
+                    pr.MacKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MACKey, gatewayResponse);
                     pr.PinKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_OriginalKey, gatewayResponse);
                     SaveReceivedKeyValues(pr);
                     
@@ -1108,7 +1106,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                     localResponseCode = Ppd.GetCanadianDebitResponseValidation(
                         Languages.English, macValue, response,
                         fieldKey, pinKey, macKey, "00", "007",
-                        null, mid, date, time, TransactionTypes.DebitKeyChange, null, null, ref macValidationResults,
+                        null, mid, date, time, TransactionTypes.KeyChange, null, null, out macValidationResults,
                         false, false, false);
 
                     if (localResponseCode == ResponseCodes.Success)
@@ -1128,7 +1126,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                     // The pr built above never sets BankResponseCode. UpdatePosSequenceNumber
                     // therefore returns at its empty-code check, and the sequence number is left
                     // unchanged.
-                    UpdatePosSequenceNumber(TransactionTypes.DebitKeyChange, pr.BankResponseCode, pr.PosSequenceNo);
+                    UpdatePosSequenceNumber(TransactionTypes.KeyChange, pr.BankResponseCode, pr.PosSequenceNo);
                     LibraryManager.Results.AddResult("#GatewayResponse", gatewayResponse);
                     LibraryManager.Results.AddResult("Results", localResponseCode.ToString());
                 }
@@ -1138,13 +1136,13 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 }
 
                 if (localResponseCode == ResponseCodes.Success)
-                    return InternalTransactionResult.Approved;
+                    return InternalTransactionResult.Success;
 
-                return InternalTransactionResult.ErrorFunct;
+                return InternalTransactionResult.Failure;
             }
             catch
             {
-                return InternalTransactionResult.ErrorFunct;
+                return InternalTransactionResult.Failure;
             }
         }
 	}

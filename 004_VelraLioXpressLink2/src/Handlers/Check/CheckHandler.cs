@@ -53,7 +53,7 @@ namespace VelraLio.XpressLink2.Handlers.Check
 				// building is attempted.
 				if (!XLParam.VerifyRequiredFields(null,"XWEBID", "XWEBTERMINALID"))
 				{
-					return InternalTransactionResult.Fatal;
+					return InternalTransactionResult.Failure;
 				}
 
 				string rsaKeyModulus;
@@ -62,7 +62,7 @@ namespace VelraLio.XpressLink2.Handlers.Check
 				// data.
 				if (!GetRsaKey(out rsaKeyModulus))
 				{
-					return InternalTransactionResult.Fatal;
+					return InternalTransactionResult.Failure;
 				}
 
 				// GetCheckTransaction returns null for any type it does not handle, which ends the
@@ -71,7 +71,7 @@ namespace VelraLio.XpressLink2.Handlers.Check
 				if (tran == null)
 				{
 					//error already set and reported
-					return InternalTransactionResult.Fatal;
+					return InternalTransactionResult.Failure;
 				}
 
 				// Base fields are assigned before the check-specific ones. No card data is passed
@@ -93,14 +93,14 @@ namespace VelraLio.XpressLink2.Handlers.Check
 				string xml;
 				if (ProcessTransaction(tran, out xml))
 				{
-					string hostResponseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ProcessorResponseCode, xml);
+					string hostResponseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ProcessorResponse, xml);
 					// Even when the gateway exchange succeeded, the processor code decides the
 					// outcome, so a host decline is reported separately from a transport or
 					// gateway error.
 					if (CheckResponseIsFailure(hostResponseCode))
 					{
 						SetDeclinedByHostResultFields(xml, null, false);
-						return InternalTransactionResult.Fatal;
+						return InternalTransactionResult.Failure;
 					}
 
 					SetApprovedResultFields(xml, null);
@@ -109,7 +109,7 @@ namespace VelraLio.XpressLink2.Handlers.Check
 				// This is reached when ProcessTransaction returns false, so xml may hold whatever
 				// error response came back rather than an approval.
 				SetErrorResults(xml, null, false, true);
-				return InternalTransactionResult.Fatal;
+				return InternalTransactionResult.Failure;
 			}
 			catch (Exception ex)
 			{
@@ -117,7 +117,7 @@ namespace VelraLio.XpressLink2.Handlers.Check
 				EventLogger.Log.LogMessage(errorMessage);
 				EventLogger.Log.LogException(ex, false);
 				LibraryManager.Results.ReportGeneralError(errorMessage);
-				return InternalTransactionResult.Fatal;
+				return InternalTransactionResult.Failure;
 			}
 			finally
 			{
@@ -191,7 +191,7 @@ namespace VelraLio.XpressLink2.Handlers.Check
 			if (LibraryManager.Parameters.ContainsKey("ROUTINGNUMBER") && !string.IsNullOrWhiteSpace(LibraryManager.Parameters["ROUTINGNUMBER"]))
 				routingNumber = new SensitiveString(LibraryManager.Parameters["ROUTINGNUMBER"]);
 
-			CheckEntryClasses entryClass = CheckEntryClasses.Point_of_Purchase;
+			CheckEntryClasses entryClass = CheckEntryClasses.POP;
 			bool parseEntry = false;
 			if (LibraryManager.Parameters.ContainsKey("ENTRYCLASS"))
 			{
@@ -203,7 +203,7 @@ namespace VelraLio.XpressLink2.Handlers.Check
 				if (!parseEntry)
 				{
 					EventLogger.Log.LogError("Invalid Entry Class");
-					return InternalTransactionResult.Fatal;
+					return InternalTransactionResult.Failure;
 				}
 			}
 
@@ -218,7 +218,7 @@ namespace VelraLio.XpressLink2.Handlers.Check
 						((CheckAliasCreate)tran).RoutingNumber = routingNumber;
 						AssignValueIfExists(ref ((CheckAliasCreate)tran).NameOnAccount, "NAMEONACCOUNT");
 					}
-					else return InternalTransactionResult.Fatal;
+					else return InternalTransactionResult.Failure;
 					break;
 				//These are checkaliasdelete transactions
 				case TransactionTypes.CheckAliasDelete:
@@ -226,7 +226,7 @@ namespace VelraLio.XpressLink2.Handlers.Check
 					{
 						AssignValueIfExists(ref ((CheckAliasDelete)tran).Alias, "ALIAS");
 					}
-					else return InternalTransactionResult.Fatal;
+					else return InternalTransactionResult.Failure;
 					break;
 				//These are checkaliaslookup transactions
 				case TransactionTypes.CheckAliasLookup:
@@ -234,7 +234,7 @@ namespace VelraLio.XpressLink2.Handlers.Check
 					{
 						AssignValueIfExists(ref ((CheckAliasLookup)tran).Alias, "ALIAS");
 					}
-					else return InternalTransactionResult.Fatal;
+					else return InternalTransactionResult.Failure;
 					break;
 				//These are the checksale, checkcredit and checkverification transactions, they are all related.
 				case TransactionTypes.CheckSale:
@@ -263,7 +263,7 @@ namespace VelraLio.XpressLink2.Handlers.Check
 						if (LibraryManager.GetBooleanParameterValue("CREATECHECKALIAS"))
 							((CheckBasedTransaction)tran).CreateAlias = true;
 					}
-					else return InternalTransactionResult.Fatal;
+					else return InternalTransactionResult.Failure;
 					break;
 				// An unsupported type is only logged here and the method still returns Success. In
 				// practice GetCheckTransaction has already returned null for such a type, so
@@ -316,6 +316,23 @@ namespace VelraLio.XpressLink2.Handlers.Check
 					break;
 			}
 			return tran;
+		}
+
+		#endregion
+
+		#region Device interaction and transaction building
+
+		// Check transactions never read a card, and ConsolidatedTransaction above builds them itself.
+		protected override ResponseCodes StartDeviceInteraction(DeviceParameters parameters, out SecureCardData cardData)
+		{
+			cardData = null;
+			return ResponseCodes.NotSupportedByDevice;
+		}
+
+		protected override InternalTransactionResult GetTransaction(TransactionTypes tranType, SecureCardData cardData, out TransactionBase tran)
+		{
+			tran = null;
+			return InternalTransactionResult.Failure;
 		}
 
 		#endregion

@@ -17,20 +17,15 @@ using Common.Utilities;
 using Common.Utilities.Auxiliary;
 using Common.Utilities.CommonImplementations;
 using Common.Utilities.CommonInterfaces;
-using Common.Utilities.HardwareModels;
 using Common.Utilities.Ioc;
 using Common.Utilities.IocClasses;
 using Common.Utilities.Logging;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
-using Common.Utilities.Security.Data.EMV.Tags.Values;
-using Common.Utilities.Security.Legacy;
 using Common.Utilities.Settings;
 using Common.Utilities.TransactionSessions;
 using Common.Utilities.TransactionSessions.UpdateRequests;
 using Common.Utilities.Utilities;
-using Common.Utilities.Utilities.ExceptionHelper;
-using Common.Utilities.VirtualIngenico.Data.Xml;
 using VelraLio.Hardware.PinPad;
 using VelraLio.Hardware.PinPad.Devices;
 using VelraLio.Hardware.PinPad.Devices.Virtual;
@@ -41,7 +36,6 @@ using VelraLio.Hardware.PinPad.Helper;
 using VelraLio.Transactions.Helper;
 using VelraLio.Transactions.XWeb.Canada;
 using VelraLio.Transactions.XWeb.Common;
-using VelraLio.Transactions.XWeb.Models.Configurations;
 using VelraLio.Transactions.XWeb.US;
 using VelraLio.XpressLink2.Handlers.Canada;
 using VelraLio.XpressLink2.Handlers.US;
@@ -50,6 +44,9 @@ using VelraLio.XpressLink2.Helper.VirtualTesting;
 using VelraLio.XpressLink2.Interfaces;
 using VelraLio.XpressLink2.Models;
 using VelraLio.XpressLink2.UI.Interfaces;
+using CaKeyFileHelper = Common.Data.Utilities.CaKeyFileHelper;
+using VelraLio.Transactions.XWeb;
+using Utility = VelraLio.XpressLink2.Helper.Utility;
 
 namespace VelraLio.XpressLink2.Handlers.Common
 {
@@ -146,7 +143,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
         public virtual InternalTransactionResult ConsolidatedTransaction(TransactionTypes tranType)
         {
 	        CommonMethodEntry();
-            PerformanceLogger.Logger.LogTimeStamp(TimingTags.StartTransaction);
+            PerformanceLogger.Logger.LogTimeStamp(TimingTags.Xl2TransactionStart);
             PerformanceLogger.Logger.LogMessage("TransactionType " + tranType);
             // XWEBID and XWEBTERMINALID are required before anything else, because the RSA key
             // lookup and gateway fields depend on them.
@@ -157,7 +154,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
 
             // A debit key change skips all amount, tip and device steps. The base implementation
             // reports the type as unsupported.
-            if (tranType == TransactionTypes.DebitKeyChange)
+            if (tranType == TransactionTypes.KeyChange)
             {
                 return DebitKeyChange();
             }
@@ -183,7 +180,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             }
             // Manual entry on the device is turned off for every debit transaction, whatever
             // DISABLEDEVICEMANUALENTRY says.
-            Ppd.DisableManualEntry = ((LibraryManager.Parameters.ContainsKey("DISABLEDEVICEMANUALENTRY") && Utility.StringToBool(LibraryManager.Parameters["DISABLEDEVICEMANUALENTRY"])) || tranType.IsDebitTransaction());
+            Ppd.DisableManualEntry = ((LibraryManager.Parameters.ContainsKey("DISABLEDEVICEMANUALENTRY") && Utility.StringToBool(LibraryManager.Parameters["DISABLEDEVICEMANUALENTRY"])) || TransactionUtilities.IsDebitTransaction(tranType));
 
             if (!CheckForDebitVoidAmount(tranType))
             {
@@ -279,24 +276,24 @@ namespace VelraLio.XpressLink2.Handlers.Common
                     // TRANSACTIONTYPE parameter. PromptSaleCreditOrDebit rewrites that parameter
                     // to CREDITSALE or DEBITSALE, and anything other than CREDITSALE is treated as
                     // debit.
-                    if (tranType == TransactionTypes.GenericSale &&
+                    if (tranType == TransactionTypes.Sale &&
                         rc == ResponseCodes.Success)
                     {
                         // The indexer throws KeyNotFoundException if TRANSACTIONTYPE is absent.
                         // The outer catch turns that into a failure result.
                         if (LibraryManager.Parameters["TRANSACTIONTYPE"] == "CREDITSALE")
                         {
-                            tranType = TransactionTypes.SaleCredit;
+                            tranType = TransactionTypes.CreditPurchase;
                             LibraryManager.Results.AddResult("TRANSACTIONTYPE", "CREDITSALE");
                         }
                         else
                         {
-                            tranType = TransactionTypes.SaleDebit;
+                            tranType = TransactionTypes.DebitPurchase;
                             LibraryManager.Results.AddResult("TRANSACTIONTYPE", "DEBITSALE");
                         }
                     }
 
-                    if (finalCardData != null && finalCardData.PreferredLanguage != Languages.NoPreference)
+                    if (finalCardData != null && finalCardData.PreferredLanguage != Languages.Unknown)
                     {
                         LibraryManager.Results.AddResult("LANGUAGE", finalCardData.PreferredLanguage.ToString().ToUpper());
                     }
@@ -334,7 +331,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 {
                     if (finalCardData.CardEntryMethod == CardEntryMethods.EmvChip ||
                         finalCardData.CardEntryMethod == CardEntryMethods.EmvContactless ||
-                        finalCardData.CardEntryMethod == CardEntryMethods.MsrContactless)
+                        finalCardData.CardEntryMethod == CardEntryMethods.ProximityReaderMsd)
                     {
                         // check is for the case were the card was declined by the terminal not the host    
                         if (finalCardData is EmvCardData)
@@ -367,12 +364,12 @@ namespace VelraLio.XpressLink2.Handlers.Common
                     LibraryManager.Results.ReportFailure("Invalid Card Type for " + tranType, "Function");
                     return InternalTransactionResult.Failure;
                 }
-                if (rc == ResponseCodes.Cancel || rc == ResponseCodes.Timeout)
+                if (rc == ResponseCodes.Cancelled || rc == ResponseCodes.TimeOut)
                 {
                     LibraryManager.Results.ReportCancellation();
                     return InternalTransactionResult.Failure;
                 }
-                if (rc == ResponseCodes.BlockedCard)
+                if (rc == ResponseCodes.CardBlocked)
                 {
                     LibraryManager.Results.AddResult("RESULT", "3");
                     LibraryManager.Results.AddResult("RESULTMSG", "Transaction Cancelled : Card Blocked");
@@ -453,7 +450,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 Ppd.TransactionStateUpdate -= TransactionStateUpdate;
                 ReorderTheResultDictionary();
                 DeviceUpdateAppStarter.StartUpdateMonitor();
-                PerformanceLogger.Logger.LogTimeStamp(TimingTags.EndTransaction);
+                PerformanceLogger.Logger.LogTimeStamp(TimingTags.Xl2TransactionComplete);
             }
         }
 
@@ -648,14 +645,14 @@ namespace VelraLio.XpressLink2.Handlers.Common
         private bool TranTypeWillReturnBatteryStatus(TransactionTypes tranType)
         {
             
-            return  tranType == TransactionTypes.GenericSale || 
-                    tranType == TransactionTypes.SaleCredit ||
-                     tranType == TransactionTypes.ReturnCredit ||
+            return  tranType == TransactionTypes.Sale || 
+                    tranType == TransactionTypes.CreditPurchase ||
+                     tranType == TransactionTypes.CreditRefund ||
                      tranType == TransactionTypes.ForceCredit ||
-                     tranType == TransactionTypes.AuthCredit ||
+                     tranType == TransactionTypes.CreditAuth ||
                      tranType == TransactionTypes.PreAuthCompleteInquiryCop ||
-                     tranType == TransactionTypes.SaleDebit ||
-                     tranType == TransactionTypes.CaDebitCredit ||
+                     tranType == TransactionTypes.DebitPurchase ||
+                     tranType == TransactionTypes.DebitRefund ||
                      tranType == TransactionTypes.EbtSale ||
                      tranType == TransactionTypes.GiftSale ||
                      tranType == TransactionTypes.GiftCredit ||
@@ -718,7 +715,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 {
                     string responseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ResponseCode, output);
                     string responseDescription = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ResponseDescription, output);
-                    string rsaKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.RsaPublicKey, output);
+                    string rsaKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.PublicKeyModulus, output);
                     // rsaKey is tested for null rather than empty, so an empty element returned by
                     // the gateway would be saved and used as the key.
                     if (rsaKey != null)
@@ -752,9 +749,9 @@ namespace VelraLio.XpressLink2.Handlers.Common
             {
                 switch (tranType)
                 {
-                    case TransactionTypes.SaleCredit:
-                    case TransactionTypes.AuthCredit:
-                    case TransactionTypes.ReturnCredit:
+                    case TransactionTypes.CreditPurchase:
+                    case TransactionTypes.CreditAuth:
+                    case TransactionTypes.CreditRefund:
                     case TransactionTypes.RecurringSale:
                     case TransactionTypes.IncrementalAuth:
                     case TransactionTypes.ForceCredit:
@@ -777,7 +774,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
         /// </summary>
         private bool DependentRefund(TransactionTypes tranType)
         {
-            if (tranType == TransactionTypes.ReturnCredit)
+            if (tranType == TransactionTypes.CreditRefund)
             {
                 if ((LibraryManager.Parameters.ContainsKey("TRANSACTIONID") &&
                      !string.IsNullOrWhiteSpace(LibraryManager.Parameters["TRANSACTIONID"])) ||
@@ -828,8 +825,8 @@ namespace VelraLio.XpressLink2.Handlers.Common
             // Without AMOUNT, or for debit voids and alias creation, the parameters are left
             // unchanged. In that case parameters.Amount keeps its default, and only TipSupport is
             // set.
-            if (!LibraryManager.Parameters.ContainsKey("AMOUNT") || tranType == TransactionTypes.CaDebitVoid ||
-                tranType == TransactionTypes.CaDebitVoid2 || tranType == TransactionTypes.CheckAliasCreate)
+            if (!LibraryManager.Parameters.ContainsKey("AMOUNT") || tranType == TransactionTypes.DebitVoid ||
+                tranType == TransactionTypes.DebitVoidLast || tranType == TransactionTypes.CheckAliasCreate)
             {
                 return InternalTransactionResult.Success;
             }
@@ -843,7 +840,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             // is ignored here and AMOUNT is unchanged.
             if (LibraryManager.Parameters.ContainsKey("AMOUNT") && LibraryManager.Parameters.ContainsKey("CASHBACKAMOUNT"))
             {
-                if (tranType == TransactionTypes.SaleDebit || tranType == TransactionTypes.EbtSale)
+                if (tranType == TransactionTypes.DebitPurchase || tranType == TransactionTypes.EbtSale)
                 {
                     string cashBack = "0";
                     if (AssignValueIfExists(ref cashBack, "CASHBACKAMOUNT"))
@@ -1004,7 +1001,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 return;
             }
 
-            string signatureLine = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ReceiptSignatureLine, output);
+            string signatureLine = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.SignatureLine, output);
             bool promptForSignature = ShouldPromptForSignature();
             string signatureFileName = null;
             string signatureImage = null;
@@ -1012,7 +1009,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             // and PROMPTSIGNATURE is true.
             if (!string.IsNullOrEmpty(signatureLine) && promptForSignature)
             {
-                PerformanceLogger.Logger.LogTimeStamp(TimingTags.StartSignature);
+                PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdSignatureStart);
                 string title = "";
                 AssignValueIfExists(ref title, "TITLE");
                 string displayCapturedSignature = "";
@@ -1042,22 +1039,22 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 }
                 else if (returnFormatParameter.ToUpper() == "FILEPATH_BASE64")
                 {
-                    returnFormat = ReturnSignatureFormat.FilePathBase64;
+                    returnFormat = ReturnSignatureFormat.FilePath_And_Base64;
                 }
                 else
                 {
                     returnFormat = ReturnSignatureFormat.FilePath;
                 }
 
-                if (Ppd.PromptSignatureEx(title, displaySignature, fileFormat, returnFormat, ref signatureFileName,
-                        ref signatureImage) == ResponseCodes.Success)
+                if (Ppd.PromptSignatureEx(title, displaySignature, fileFormat, returnFormat, out signatureFileName,
+                        out signatureImage) == ResponseCodes.Success)
                 {
                     LibraryManager.Results.AddResult("SIGNATUREFILENAME", signatureFileName);
                     LibraryManager.Results.AddResult("SIGNATUREFORMAT", fileFormat.ToString().ToUpper());
                     LibraryManager.Results.AddResult("SIGNATUREIMAGE", signatureImage);
                 }
                 _SignatureAlreadyCollected = true;
-                PerformanceLogger.Logger.LogTimeStamp(TimingTags.EndSignature);
+                PerformanceLogger.Logger.LogTimeStamp(TimingTags.PpdSignatureComplete);
             }
         }
 
@@ -1138,7 +1135,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             }
 
             // With no track capability, PIN capability is forced off.
-            if (tran.TrackCapabilities == XWebTrackCapabilities.None)
+            if (tran.TrackCapabilities == XWebTrackCapabilities.NONE)
             {
                 tran.PinCapable = false;
             }
@@ -1246,7 +1243,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             // and terminal.
             if (success)
             {
-                string rsaKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.RsaPublicKey, output);
+                string rsaKey = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.PublicKeyModulus, output);
                 if (rsaKey != null)
                 {
                     string xWebId = "";
@@ -1332,7 +1329,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             LibraryManager.Results.AddResult("HOSTRESPONSEDESCRIPTION", responseDescription);
 
             string cardholderName = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CardholderName, output);
-            string batchNo = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.BatchNo, output);
+            string batchNo = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.BatchNum, output);
             string batchAmount = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.BatchAmount, output);
             string maskedAccount = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MaskedAcctNum, output);
             string expDate = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ExpDate, output);
@@ -1340,14 +1337,14 @@ namespace VelraLio.XpressLink2.Handlers.Common
             string approvalCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ApprovalCode, output);
             string approvedAmount = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ApprovedAmount, output);
             string cardBalance = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CardBalance, output);
-            string orderId = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.OrderId, output);
-            string returnId = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ReturnId, output);
+            string orderId = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.OrderID, output);
+            string returnId = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ReturnID, output);
             string cardType = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CardType, output);
             string cardBrand = MapXWebAccountTypeToXc(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CardBrand, output));
             string cardBrandShort = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CardBrandShort, output);
             string language = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Language, output);
             string alias = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Alias, output);
-            string tipAmount = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.TipAmount, output);
+            string tipAmount = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.GratuityAmount, output);
             string acctNumSource = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.AcctNumSource, output);
             string avsResponseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.AVSResponseCode, output);
             string cardCodeResponse = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CardCodeResponse, output);
@@ -1421,12 +1418,12 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 LibraryManager.Results.ResultsCardData = finalCardData;
             }
             LibraryManager.Results.AddResult("DEDICATEDFILENAME",
-                XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.DedicatedFileName, output));
+                XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.EMVDedicatedFileName, output));
             SetDateTimeResults(output);
             SetReceiptResult(finalCardData != null && finalCardData.CardEntryMethod == CardEntryMethods.EmvChip, output);
         }
 
-        protected void SetDeclinedByHostResultFields(string output, SecureCardData finalCardData, bool isEmvReceipt)
+        protected void SetDeclinedByHostResultFields(string output, SecureCardData finalCardData, bool isEmvReceipt = false)
         {
             string responseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ResponseCode, output);
             LibraryManager.Results.AddResult("HOSTRESPONSECODE", responseCode);
@@ -1443,7 +1440,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             LibraryManager.Results.AddResult("CARDTYPE", cardType);
             LibraryManager.Results.AddResult("CARDBRAND", cardBrand);
             LibraryManager.Results.AddResult("DEDICATEDFILENAME",
-                XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.DedicatedFileName, output));
+                XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.EMVDedicatedFileName, output));
             LibraryManager.Results.AddResult("TRANSACTIONID",
                 XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.TransactionID, output));
             SetEntryTypeResult(acctNumSource, finalCardData, output);
@@ -1462,7 +1459,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 return;
             }
 
-            if (finalCardData.PreferredLanguage != Languages.NoPreference)
+            if (finalCardData.PreferredLanguage != Languages.Unknown)
             {
                 LibraryManager.Results.AddResult("LANGUAGE", finalCardData.PreferredLanguage.ToString().ToUpper());
             }
@@ -1475,14 +1472,14 @@ namespace VelraLio.XpressLink2.Handlers.Common
             if (finalCardData.Tags != null && finalCardData.Tags.ContainsKey(EmvTags.DedicatedFileName))
             {
                 LibraryManager.Results.AddResult("DEDICATEDFILENAME",
-                    XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.DedicatedFileName,
+                    XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.EMVDedicatedFileName,
                         StringUtilities.GetHexString(finalCardData.Tags[EmvTags.DedicatedFileName])));
             }
             SetEntryTypeResult("", finalCardData, "");
             SetReceiptResult(true, null);
         }
 
-        protected void SetErrorResults(string output, SecureCardData finalCardData, bool isEmvReceipt, bool createOfflineErrorReceipt)
+        protected void SetErrorResults(string output, SecureCardData finalCardData = null, bool isEmvReceipt = false, bool createOfflineErrorReceipt = false)
         {
             string errorMessage = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ResponseDescription, output);
             if (string.IsNullOrEmpty(errorMessage))
@@ -1624,15 +1621,15 @@ namespace VelraLio.XpressLink2.Handlers.Common
             // A single gateway receipt replaces RECEIPTTEXT. When only separate merchant and
             // customer receipts are returned, RECEIPTTEXT is removed. A locally built receipt is
             // used only when the gateway sent neither.
-            if (!string.IsNullOrEmpty(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ReceiptText, output)))
+            if (!string.IsNullOrEmpty(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Receipt, output)))
             {
                 LibraryManager.Results.DeleteResult("RECEIPTTEXT");
-                receiptText = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ReceiptText, output);
+                receiptText = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Receipt, output);
                 LibraryManager.Results.AddResult("RECEIPTTEXT", receiptText);
                 EventLogger.Log.LogDebug("Gateway receipt received.");
             }
-            else if (!string.IsNullOrEmpty(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MerchantReceiptText, output)) &&
-                     !string.IsNullOrEmpty(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CustomerReceiptText, output)))
+            else if (!string.IsNullOrEmpty(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MerchantReceipt, output)) &&
+                     !string.IsNullOrEmpty(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CustomerReceipt, output)))
             {
                 LibraryManager.Results.DeleteResult("RECEIPTTEXT");
                 EventLogger.Log.LogDebug("Gateway receipts received.");
@@ -1656,8 +1653,8 @@ namespace VelraLio.XpressLink2.Handlers.Common
             // Trailing spaces are ignored when comparing the copy label with "BOTH".
             if (receiptCopyLabel != null && receiptCopyLabel.TrimEnd() == "BOTH")
             {
-                string merchantReceipt = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MerchantReceiptText, output);
-                string customerReceipt = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CustomerReceiptText, output);
+                string merchantReceipt = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MerchantReceipt, output);
+                string customerReceipt = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CustomerReceipt, output);
                 if (!string.IsNullOrWhiteSpace(merchantReceipt))
                 {
                     LibraryManager.Results.DeleteResult(ReceiptUtilities.ConvertReceiptTag("RECEIPTTEXT", ReceiptType.Merchant));
@@ -1770,56 +1767,56 @@ namespace VelraLio.XpressLink2.Handlers.Common
 
             // Only the copy label, entry legend, entry method and line items are read from the
             // copy's own section. Every other field comes from the whole response.
-            addField("Receipt_AccountType", XWebResponseFields.ReceiptAccountType, output);
-            addField("Receipt_ApplicationIdentifier", XWebResponseFields.ReceiptApplicationIdentifier, output);
-            addField("Receipt_ApplicationLabel", XWebResponseFields.ReceiptApplicationLabel, output);
-            addField("Receipt_ApplicationPreferredName", XWebResponseFields.ReceiptApplicationPreferredName, output);
+            addField("Receipt_AccountType", XWebResponseFields.AccountType, output);
+            addField("Receipt_ApplicationIdentifier", XWebResponseFields.ApplicationIdentifier, output);
+            addField("Receipt_ApplicationLabel", XWebResponseFields.ApplicationLabel, output);
+            addField("Receipt_ApplicationPreferredName", XWebResponseFields.ApplicationPreferredName, output);
             addField("Receipt_ApprovalCode", XWebResponseFields.ApprovalCode, output);
-            addField("Receipt_AuthorizationAgreement", XWebResponseFields.ReceiptAuthorizationAgreement, output);
-            addField("Receipt_AuthorizationResponseCode", XWebResponseFields.ReceiptAuthorizationResponseCode, output);
-            addField("Receipt_BatchNumber", XWebResponseFields.ReceiptBatchNumber, output);
+            addField("Receipt_AuthorizationAgreement", XWebResponseFields.AuthorizationAgreement, output);
+            addField("Receipt_AuthorizationResponseCode", XWebResponseFields.AuthorizationResponseCode, output);
+            addField("Receipt_BatchNumber", XWebResponseFields.BatchNumber, output);
             addField("Receipt_CardBalance", XWebResponseFields.CardBalance, output);
-            addField("Receipt_CardNumber", XWebResponseFields.ReceiptCardNumber, output);
+            addField("Receipt_CardNumber", XWebResponseFields.CardNumber, output);
             addField("Receipt_CardType", XWebResponseFields.CardBrand, output);
-            addField("Receipt_CashbackAmount", XWebResponseFields.ReceiptCashbackAmount, output);
-            addField("Receipt_Clerk", XWebResponseFields.ReceiptClerk, output);
-            addField("Receipt_CopyLabel", XWebResponseFields.ReceiptCopyLabel, receiptXml);
-            addField("Receipt_Duplicate", XWebResponseFields.ReceiptDuplicate, output);
-            addField("Receipt_EMVTags", XWebResponseFields.ReceiptEmvTags, output);
-            addField("Receipt_EntryLegend", XWebResponseFields.ReceiptEntryLegend, receiptXml);
-            addField("Receipt_EntryMethod", XWebResponseFields.ReceiptEntryMethod, receiptXml);
-            addField("Receipt_LineItems", XWebResponseFields.ReceiptLineItems, receiptXml);
-            addField("Receipt_MerchantAddress", XWebResponseFields.ReceiptMerchantAddress, output);
-            addField("Receipt_MerchantFooter", XWebResponseFields.ReceiptMerchantFooter, output);
-            addField("Receipt_MerchantHeader", XWebResponseFields.ReceiptMerchantHeader, output);
-            addField("Receipt_MerchantID", XWebResponseFields.ReceiptMerchantId, output);
-            addField("Receipt_MerchantName", XWebResponseFields.ReceiptMerchantName, output);
-            addField("Receipt_MerchantPhone", XWebResponseFields.ReceiptMerchantPhone, output);
-            addField("Receipt_MerchantPolicy", XWebResponseFields.ReceiptMerchantPolicy, output);
-            addField("Receipt_OriginalAuthCode", XWebResponseFields.ReceiptOriginalAuthCode, output);
+            addField("Receipt_CashbackAmount", XWebResponseFields.CashbackAmount, output);
+            addField("Receipt_Clerk", XWebResponseFields.Clerk, output);
+            addField("Receipt_CopyLabel", XWebResponseFields.CopyLabel, receiptXml);
+            addField("Receipt_Duplicate", XWebResponseFields.Duplicate, output);
+            addField("Receipt_EMVTags", XWebResponseFields.EMVTags, output);
+            addField("Receipt_EntryLegend", XWebResponseFields.EntryLegend, receiptXml);
+            addField("Receipt_EntryMethod", XWebResponseFields.EntryMethod, receiptXml);
+            addField("Receipt_LineItems", XWebResponseFields.LineItems, receiptXml);
+            addField("Receipt_MerchantAddress", XWebResponseFields.MerchantAddress, output);
+            addField("Receipt_MerchantFooter", XWebResponseFields.MerchantFooter, output);
+            addField("Receipt_MerchantHeader", XWebResponseFields.MerchantHeader, output);
+            addField("Receipt_MerchantID", XWebResponseFields.MerchantID, output);
+            addField("Receipt_MerchantName", XWebResponseFields.MerchantName, output);
+            addField("Receipt_MerchantPhone", XWebResponseFields.MerchantPhone, output);
+            addField("Receipt_MerchantPolicy", XWebResponseFields.MerchantPolicy, output);
+            addField("Receipt_OriginalAuthCode", XWebResponseFields.OriginalAuthCode, output);
             addField("Receipt_ReceiptNumber", XWebResponseFields.ReceiptNumber, output);
-            addField("Receipt_SalesTax", XWebResponseFields.ReceiptSalesTax, output);
-            addField("Receipt_SequenceNumber", XWebResponseFields.ReceiptSequenceNumber, output);
-            addField("Receipt_SignatureLine", XWebResponseFields.ReceiptSignatureLine, output);
-            addField("Receipt_SignatureText", XWebResponseFields.ReceiptSignatureText, output);
-            addField("Receipt_Subtotal", XWebResponseFields.ReceiptSubtotal, output);
-            addField("Receipt_TerminalVerificationResults", XWebResponseFields.ReceiptTerminalVerificationResults, output);
-            addField("Receipt_Tip", XWebResponseFields.ReceiptTip, output);
-            addField("Receipt_TotalAmount", XWebResponseFields.ReceiptTotalAmount, output);
-            addField("Receipt_TransactionDateTime", XWebResponseFields.ReceiptTransactionDateTime, output);
+            addField("Receipt_SalesTax", XWebResponseFields.SalesTax, output);
+            addField("Receipt_SequenceNumber", XWebResponseFields.SequenceNumber, output);
+            addField("Receipt_SignatureLine", XWebResponseFields.SignatureLine, output);
+            addField("Receipt_SignatureText", XWebResponseFields.SignatureText, output);
+            addField("Receipt_Subtotal", XWebResponseFields.Subtotal, output);
+            addField("Receipt_TerminalVerificationResults", XWebResponseFields.TerminalVerificationResults, output);
+            addField("Receipt_Tip", XWebResponseFields.Tip, output);
+            addField("Receipt_TotalAmount", XWebResponseFields.TotalAmount, output);
+            addField("Receipt_TransactionDateTime", XWebResponseFields.TransactionDateTime, output);
             addField("Receipt_TransactionID", XWebResponseFields.TransactionID, output);
-            addField("Receipt_TransactionType", XWebResponseFields.ReceiptTransactionType, output);
-            addField("Receipt_Verbiage", XWebResponseFields.ReceiptVerbiage, output);
-            addField("Receipt_ApplicationCryptogram", XWebResponseFields.ReceiptApplicationCryptogram, output);
-            addField("Receipt_ApplicationTransactionCounter", XWebResponseFields.ReceiptApplicationTransactionCounter, output);
-            addField("Receipt_MerchantLineItems", XWebResponseFields.ReceiptMerchantLineItems, output);
-            addField("Receipt_OrderId", XWebResponseFields.OrderId, output);
-            addField("Receipt_ReturnID", XWebResponseFields.ReturnId, output);
-            addField("Receipt_TransactionStatusInformation", XWebResponseFields.ReceiptTransactionStatusInformation, output);
-            addField("Receipt_PinVerificationText", XWebResponseFields.ReceiptPinVerificationText, output);
-            addField("Receipt_TransactionReferenceNumber", XWebResponseFields.ReceiptTransactionReferenceNumber, output);
-            addField("Receipt_ValidationCode", XWebResponseFields.ReceiptValidationCode, output);
-            addField("Receipt_CallIssuer", XWebResponseFields.ReceiptCallIssuer, output);
+            addField("Receipt_TransactionType", XWebResponseFields.TransactionType, output);
+            addField("Receipt_Verbiage", XWebResponseFields.Verbiage, output);
+            addField("Receipt_ApplicationCryptogram", XWebResponseFields.ApplicationCryptogram, output);
+            addField("Receipt_ApplicationTransactionCounter", XWebResponseFields.ApplicationTransactionCounter, output);
+            addField("Receipt_MerchantLineItems", XWebResponseFields.MerchantLineItems, output);
+            addField("Receipt_OrderId", XWebResponseFields.OrderID, output);
+            addField("Receipt_ReturnID", XWebResponseFields.ReturnID, output);
+            addField("Receipt_TransactionStatusInformation", XWebResponseFields.TransactionStatusInformation, output);
+            addField("Receipt_PinVerificationText", XWebResponseFields.PinVerificationText, output);
+            addField("Receipt_TransactionReferenceNumber", XWebResponseFields.TransactionReferenceNumber, output);
+            addField("Receipt_ValidationCode", XWebResponseFields.ValidationCode, output);
+            addField("Receipt_CallIssuer", XWebResponseFields.CallIssuer, output);
 
             //Fall back to the locally built receipt for anything the gateway did not return.
             Action<string, object> addIfMissing = (tag, value) =>
@@ -1861,8 +1858,8 @@ namespace VelraLio.XpressLink2.Handlers.Common
 
         protected void SetDateTimeResults(string output)
         {
-            string date = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.TransactionDate, output);
-            string time = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.TransactionTime, output);
+            string date = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.LocalDate, output);
+            string time = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.LocalTime, output);
             if (string.IsNullOrEmpty(date))
             {
                 // When the gateway sends no date or time, the current time in the Windows "Eastern
@@ -1896,7 +1893,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             }
             if (string.IsNullOrWhiteSpace(responseCode))
             {
-                pr.Decision = HostDecision.NoResponse;
+                pr.Decision = HostDecision.FailedToConnect;
                 return;
             }
             pr.Decision = HostDecision.Declined;
@@ -1911,7 +1908,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             }
             if (string.IsNullOrWhiteSpace(responseCode))
             {
-                pr.Decision = HostDecision.NoResponse;
+                pr.Decision = HostDecision.FailedToConnect;
                 return;
             }
             pr.Decision = HostDecision.Declined;
@@ -1949,13 +1946,13 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 {
                     LibraryManager.Results.AddResult("EntryType", "Chip");
                 }
-                else if (finalCardData.CardEntryMethod == CardEntryMethods.ManualOnDevice ||
+                else if (finalCardData.CardEntryMethod == CardEntryMethods.ManuallyEntered ||
                          finalCardData.CardEntryMethod == CardEntryMethods.Manual)
                 {
                     LibraryManager.Results.AddResult("EntryType", "Keyed");
                 }
                 else if (finalCardData.CardEntryMethod == CardEntryMethods.EmvContactless ||
-                         finalCardData.CardEntryMethod == CardEntryMethods.MsrContactless)
+                         finalCardData.CardEntryMethod == CardEntryMethods.ProximityReaderMsd)
                 {
                     LibraryManager.Results.AddResult("EntryType", "Proximity");
                 }
@@ -1968,7 +1965,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
 
             if (!string.IsNullOrEmpty(gateWayResponse))
             {
-                string entryMethod = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ReceiptEntryMethod, gateWayResponse);
+                string entryMethod = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.EntryMethod, gateWayResponse);
                 if (string.IsNullOrEmpty(entryMethod))
                 {
                     return;
@@ -1997,9 +1994,9 @@ namespace VelraLio.XpressLink2.Handlers.Common
         {
             if (LibraryManager.GetBooleanParameterValue("ALLOWDUPLICATES"))
             {
-                return XWebDuplicateMode.AllowDuplicates;
+                return XWebDuplicateMode.CHECKING_OFF;
             }
-            return XWebDuplicateMode.CheckDuplicates;
+            return XWebDuplicateMode.CHECKING_ON;
         }
        
         protected virtual string GetEmvCertificationId(SecureCardData card)
@@ -2030,11 +2027,11 @@ namespace VelraLio.XpressLink2.Handlers.Common
             // A missing or unknown TRANSACTIONTYPE becomes GenericTransaction, which falls through
             // to Track1 unless the alias or industry rule applies first.
             if (!Enum.TryParse(transType, true, out tranType))
-                tranType = XWebTranType.GenericTransaction;
+                tranType = XWebTranType.Unknown;
 
             string indParam;
             // Initialize the industry type to be Unknown
-            XWebIndustry industryType = XWebIndustry.Unknown;
+            XWebIndustry industryType = XWebIndustry.UNDEFINED;
             if (LibraryManager.Parameters.TryGetValue("XWEBINDUSTRY", out indParam))
                 industryType = GetIndustryValue(indParam);
 
@@ -2042,14 +2039,14 @@ namespace VelraLio.XpressLink2.Handlers.Common
             // unknown method, send no track capability. Gift balance, activation and deactivation
             // need both tracks, and everything else uses Track1.
             if (AliasTransaction ||
-                ((industryType == XWebIndustry.MOTO || industryType == XWebIndustry.Ecommerce) &&
+                ((industryType == XWebIndustry.MOTO || industryType == XWebIndustry.ECOMMERCE) &&
                 (cardEntryMethod == CardEntryMethods.Manual || cardEntryMethod == CardEntryMethods.Unknown)))
-                return XWebTrackCapabilities.None;
+                return XWebTrackCapabilities.NONE;
             if (tranType == XWebTranType.GiftBalanceInquiry ||
                 tranType == XWebTranType.GiftActivation ||
                 tranType == XWebTranType.GiftDeactivation)
-                return XWebTrackCapabilities.BothTracksRequired;
-            return XWebTrackCapabilities.Track1;
+                return XWebTrackCapabilities.BOTH;
+            return XWebTrackCapabilities.TRACK1;
         }
 
         /// <summary>
@@ -2074,7 +2071,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
 
         protected string GetGlobalProcessorResponseCode(string output)
         {
-            var responseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ProcessorResponseCode, output);
+            var responseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ProcessorResponse, output);
             // Processor response codes longer than three characters are cut to their first three.
             // Example: "05512" becomes "055", which matches the 055 exception above.
             if (!string.IsNullOrEmpty(responseCode) && responseCode.Length > 3)
@@ -2093,14 +2090,14 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 // Swiped card fallback logic
                 if (cardData != null && cardData.HasTrackData())
                 {
-                    if (cardData.ServiceCode.IsEmvServiceCode() &&
-                        cardData.CardEntryMethod == CardEntryMethods.EmvFallbackSwipe)
+                    if (CardDataUtilities.IsEmvServiceCode(cardData.ServiceCode) &&
+                        cardData.CardEntryMethod == CardEntryMethods.FallbackSwiped)
                         return true;
                 }
                 // Manually entered card fallback prompt logic
                 else if (cardData != null && cardData.HasCardNumber()
                     &&
-                    cardData.CardEntryMethod == CardEntryMethods.ManualOnDevice &&
+                    cardData.CardEntryMethod == CardEntryMethods.ManuallyEntered &&
                     PromptIsManualAccountEmvFallback())
                 {
                     return true;
@@ -2120,7 +2117,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
         {
             bool result;
             Ppd.SupportsFeature(Features.WorldTerminalBase, out result);
-            return result ? Countries.Canada : Countries.USA;
+            return result ? Countries.Canada : Countries.Us;
         }
 
         protected Currencies GetCurrency()
@@ -2135,17 +2132,17 @@ namespace VelraLio.XpressLink2.Handlers.Common
             switch (industryParam.ToUpper())
             {
                 case "RETAIL":
-                    return XWebIndustry.Retail;
+                    return XWebIndustry.RETAIL;
                 case "RESTAURANT":
-                    return XWebIndustry.Restaurant;
+                    return XWebIndustry.RESTAURANT;
                 case "ECOMMERCE":
-                    return XWebIndustry.Ecommerce;
+                    return XWebIndustry.ECOMMERCE;
                 case "MOTO":
                     return XWebIndustry.MOTO;
                 case "PETROLEUM":
-                    return XWebIndustry.Petrol;
+                    return XWebIndustry.PETROLEUM;
                 default:
-                    return XWebIndustry.Unknown;
+                    return XWebIndustry.UNDEFINED;
             }
         }
 
@@ -2251,7 +2248,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             // We might have a legacy device.
             // We need to make sure a debit card hasn't been read in a credit transaction.
             bool supportsCaDebit;
-            Ppd.SupportsFeature(Features.CaDebitProcessing, out supportsCaDebit);
+            Ppd.SupportsFeature(Features.CanadianDebit, out supportsCaDebit);
             return (supportsCaDebit && cardData.IsCanadianDebitCard()) ? false : true;
         }
 
@@ -2306,14 +2303,14 @@ namespace VelraLio.XpressLink2.Handlers.Common
 
         protected virtual ResponseCodes PromptSaleCreditOrDebit(ref DeviceParameters parameters, out CardTypes cardtype)
         {
-            cardtype = CardTypes.NotSet;
+            cardtype = CardTypes.Undefined;
             // Only a generic sale prompts. The choice rewrites both the device parameters and
             // TRANSACTIONTYPE, which ConsolidatedTransaction later reads. Cancel is reported as a
             // cancellation and returned as Unsupported.
-            if (parameters.TransactionType == TransactionTypes.GenericSale)
+            if (parameters.TransactionType == TransactionTypes.Sale)
             {
-                ResponseCodes responseCode = Ppd.PromptDebitOrCredit(ref cardtype);
-                if (responseCode == ResponseCodes.Cancel)
+                ResponseCodes responseCode = Ppd.PromptDebitOrCredit(out cardtype);
+                if (responseCode == ResponseCodes.Cancelled)
                 {
                     LibraryManager.Results.ReportCancellation();
                     return ResponseCodes.Unsupported;
@@ -2325,19 +2322,19 @@ namespace VelraLio.XpressLink2.Handlers.Common
 
                 switch (cardtype)
                 {
-                    case CardTypes.CreditCard:
-                        parameters.TransactionType = TransactionTypes.SaleCredit;
+                    case CardTypes.Credit:
+                        parameters.TransactionType = TransactionTypes.CreditPurchase;
                         LibraryManager.Parameters.Remove("TRANSACTIONTYPE");
                         LibraryManager.Parameters.Add("TRANSACTIONTYPE", "CREDITSALE");
                         // Fast contactless mode is set only when credit is chosen.
                         Ppd.ContactlessMode = Hardware.PinPad.Devices.ContactlessMode.FastMode;
                         return ResponseCodes.Success;
-                    case CardTypes.DebitCard:
-                        parameters.TransactionType = TransactionTypes.SaleDebit;
+                    case CardTypes.Debit:
+                        parameters.TransactionType = TransactionTypes.DebitPurchase;
                         LibraryManager.Parameters.Remove("TRANSACTIONTYPE");
                         LibraryManager.Parameters.Add("TRANSACTIONTYPE", "DEBITSALE");
                         return ResponseCodes.Success;
-                    case CardTypes.NotSet:
+                    case CardTypes.Undefined:
                         return ResponseCodes.Unsupported;
                 }
             }
@@ -2441,7 +2438,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 return "";
             }
 
-            if (card.CardEntryMethod == CardEntryMethods.EmvContactless || card.CardEntryMethod == CardEntryMethods.MsrContactless)
+            if (card.CardEntryMethod == CardEntryMethods.EmvContactless || card.CardEntryMethod == CardEntryMethods.ProximityReaderMsd)
             {
                 switch (card.ContactlessDeviceType)
                 {
@@ -2452,11 +2449,11 @@ namespace VelraLio.XpressLink2.Handlers.Common
                         {
                             return "PHONE";
                         }
-                    case ContactlessDeviceTypes.KeyChain:
+                    case ContactlessDeviceTypes.KeyFob:
                         {
                             return "KEY_FOB";
                         }
-                    case ContactlessDeviceTypes.SquareStyleCard:
+                    case ContactlessDeviceTypes.Card:
                         {
                             return "CARD";
                         }
@@ -2543,9 +2540,9 @@ namespace VelraLio.XpressLink2.Handlers.Common
             }
 
             //If any one of these tran types is not in play here, then we don't care if the pos sequence number was updated.
-            if (tranType != TransactionTypes.SaleDebit && tranType != TransactionTypes.CaDebitCredit &&
-                tranType != TransactionTypes.CaDebitVoid && tranType != TransactionTypes.CaDebitVoid2 &&
-                tranType != TransactionTypes.DebitKeyChange)
+            if (tranType != TransactionTypes.DebitPurchase && tranType != TransactionTypes.DebitRefund &&
+                tranType != TransactionTypes.DebitVoid && tranType != TransactionTypes.DebitVoidLast &&
+                tranType != TransactionTypes.KeyChange)
             {
                 return;
             }
@@ -2630,17 +2627,17 @@ namespace VelraLio.XpressLink2.Handlers.Common
             {
                 // Reason codes not listed here map to Unspecified.
                 case "4002":
-                    return XWebVoidReasonCode.DidNotConnect;
+                    return XWebVoidReasonCode.DebitCardErrorAtTerminalReversal;
                 case "4007":
-                    return XWebVoidReasonCode.Unavailable;
+                    return XWebVoidReasonCode.DebitCardMACError;
                 case "4013":
-                    return XWebVoidReasonCode.Honor;
+                    return XWebVoidReasonCode.DebitCardConcentrator;
                 case "4012":
                     return XWebVoidReasonCode.SystemMalfunction;
                 case "4000":
-                    return XWebVoidReasonCode.AmountVariance;
+                    return XWebVoidReasonCode.DebitPurchaseCustomerCanceled;
                 default:
-                    return XWebVoidReasonCode.Unspecified; //4004, 4019 and 4006 are unspecified
+                    return XWebVoidReasonCode.Unknown; //4004, 4019 and 4006 are unspecified
             }
         }
 
@@ -2676,7 +2673,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 ITransactionSessionUpdateRequest request =
                     new SessionStatusUpdate(LibraryManager.Parameters["RCMSESSIONID"])
                     {
-                        SessionState = TransactionSessionStates.Completing
+                        SessionState = TransactionSessionStates.Finalizing
                     };
                 ProcessMonitor.SendUpdate(request);
             }
@@ -2684,7 +2681,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
 
         protected virtual void SetCaKeyFileResults(string output)
         {
-            string serverCaKeyFileVersion = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CaKeyFileVersion, output);
+            string serverCaKeyFileVersion = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CAKeyVersion, output);
             bool suppressUIprompts = false;
             bool suppressUI = false;
 
@@ -2718,7 +2715,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
                     string keyOutput;
                     if (transaction.Process(out keyOutput))
                     {
-                        string coeKeyFile = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.KeyFileData, keyOutput);
+                        string coeKeyFile = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CAKeyFileContents, keyOutput);
                         if (XLCAKeyFile.SaveCaKeyCsvData(serverCaKeyFileVersion, coeKeyFile))
                         {
                             XLCAKeyFile.SaveSetting("CaKeyFileVersionCurrent", serverCaKeyFileVersion);
@@ -2856,7 +2853,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             if (LibraryManager.Parameters.ContainsKey("PROMPTCASHBACK") &&
                 Utility.StringToBool(LibraryManager.Parameters["PROMPTCASHBACK"]))
             {
-                if (tranType == TransactionTypes.SaleDebit ||
+                if (tranType == TransactionTypes.DebitPurchase ||
                     tranType == TransactionTypes.EbtSale)
                 {
                     parameters.CashBackPrompt = true;

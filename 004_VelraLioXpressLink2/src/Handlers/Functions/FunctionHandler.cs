@@ -37,24 +37,24 @@ namespace VelraLio.XpressLink2.Handlers.Functions
                 FunctionBase function;
                 // An unmapped type makes GetFunction return XWeb with a null function, so both
                 // checks below cover the same case.
-                if (this.GetFunction(functionType, out function) != InternalTransactionResult.XDevice)
+                if (this.GetFunction(functionType, out function) != InternalTransactionResult.Success)
                 {
-                    return InternalTransactionResult.XWeb;
+                    return InternalTransactionResult.Failure;
                 }
 
                 if (function == null)
                 {
-                    return InternalTransactionResult.XWeb;
+                    return InternalTransactionResult.Failure;
                 }
 
                 InternalTransactionResult result = this.AssignFunctionBaseFields(function);
-                if (result != InternalTransactionResult.XDevice)
+                if (result != InternalTransactionResult.Success)
                 {
                     return result;
                 }
 
                 result = this.AssignFunctionSpecificFields(function);
-                if (result != InternalTransactionResult.XDevice)
+                if (result != InternalTransactionResult.Success)
                 {
                     return result;
                 }
@@ -68,7 +68,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
                     // ParseResponse handles its own exceptions, so reaching it always yields
                     // XDevice, even when the parsed result is Failed.
                     this.ParseResponse(function, output);
-                    return InternalTransactionResult.XDevice;
+                    return InternalTransactionResult.Success;
                 }
             }
             catch (System.Exception ex)
@@ -85,7 +85,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
                 }                
             }
 
-            return InternalTransactionResult.XWeb;
+            return InternalTransactionResult.Failure;
         }
 
         public static void ShowAboutMenu()
@@ -104,7 +104,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
         /// </summary>
         internal static void GetCurrentUserRcmPort()
         {
-            string x = global::Common.Utilities.Settings.SettingsAccess.Settings.Read(@"Software\TelriLin\RCM\CurrentUserPort", global::Common.Utilities.Settings.SettingScope.HKCU);
+            string x = global::Common.Utilities.Settings.SettingsAccess.Settings.Read(@"Software\TelriLin\RCM\CurrentUserPort", global::Common.Utilities.Settings.SettingScope.User);
             LibraryManager.Results.AddResult("RCMPORT", x);
             LibraryManager.Results.ReportSuccess("Function", "Success");
         }
@@ -124,13 +124,13 @@ namespace VelraLio.XpressLink2.Handlers.Functions
                 case XWebFunctionType.GetReceipt:
                     function = new GetReceipt(this.Processor);
                     break;
-                case XWebFunctionType.GetReceiptIDs:
+                case XWebFunctionType.GetReceiptIds:
                     function = new GetReceiptIds(this.Processor);
                     break;
                 case XWebFunctionType.GetSecurityQuestions:
                     function = new GetSecurityQuestions(this.Processor);
                     break;
-                case XWebFunctionType.OfflineProcessignAgreement:
+                case XWebFunctionType.OfflineProcessingAgreement:
                     function = new OfflineProcessignAgreement(this.Processor);
                     break;
                 case XWebFunctionType.QueryUser:
@@ -151,9 +151,9 @@ namespace VelraLio.XpressLink2.Handlers.Functions
 
                 default:
                     function = null;
-                    return InternalTransactionResult.XWeb;
+                    return InternalTransactionResult.Failure;
             }
-            return InternalTransactionResult.XDevice;
+            return InternalTransactionResult.Success;
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
             this.AssignValueIfExists(ref function.UserId, "USERID");
             this.AssignValueIfExists(ref function.Password, "PASSWORD");
 
-            return InternalTransactionResult.XDevice;
+            return InternalTransactionResult.Success;
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
             if (function is EmailUserId)
             {
                 this.AssignValueIfExists(ref (function as EmailUserId).EmailAddress, "EMAILADDRESS");
-                return InternalTransactionResult.XDevice;
+                return InternalTransactionResult.Success;
             }
             #endregion
 
@@ -207,7 +207,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
                 // second, so it decides the value when both are given.
                 this.AssignValueIfExists(ref function.OrderID, "ORDERID");
                 this.AssignValueIfExists(ref function.OrderID, "REFERENCEORDERID");
-                return InternalTransactionResult.XDevice;
+                return InternalTransactionResult.Success;
             }
             #endregion
 
@@ -215,7 +215,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
             if (function is GetReceiptIds)
             {
                 this.AssignValueIfExists(ref (function as GetReceiptIds).TransactionId, "TRANSACTIONID");
-                return InternalTransactionResult.XDevice;
+                return InternalTransactionResult.Success;
             }
             #endregion
 
@@ -235,7 +235,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
                 this.AssignValueIfExists(ref (function as QueryUser).ApplicationVersion, "APPLICATIONVERSION");
                 this.AssignValueIfExists(ref (function as QueryUser).ApplicationPassword, "APPLICATIONPASSWORD");
                 this.AssignValueIfExists(ref (function as QueryUser).ReturnAuthKeys, "RETURNAUTHKEYS");
-                return InternalTransactionResult.XDevice;
+                return InternalTransactionResult.Success;
             }
             #endregion
 
@@ -243,7 +243,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
             if (function is ResetPassword)
             {
                 this.AssignValueIfExists(ref (function as ResetPassword).SecurityAnswer, "SECURITYANSWER");
-                return InternalTransactionResult.XDevice;
+                return InternalTransactionResult.Success;
             }
             #endregion
 
@@ -251,7 +251,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
             if (function is SetCompanyNickname)
             {
                 this.AssignValueIfExists(ref (function as SetCompanyNickname).CompanyNickname, "COMPANYNICKNAME");
-                return InternalTransactionResult.XDevice;
+                return InternalTransactionResult.Success;
             }
             #endregion
 
@@ -259,7 +259,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
             if (function is SetTerminalNickname)
             {
                 this.AssignValueIfExists(ref (function as SetTerminalNickname).TerminalNickname, "TERMINALNICKNAME");
-                return InternalTransactionResult.XDevice;
+                return InternalTransactionResult.Success;
             }
             #endregion
 
@@ -269,11 +269,11 @@ namespace VelraLio.XpressLink2.Handlers.Functions
                 this.AssignValueIfExists(ref (function as UpdateUserCredentials).NewPassword, "NEWPASSWORD");
                 this.AssignValueIfExists(ref (function as UpdateUserCredentials).NewSecurityQuestionId, "NEWSECURITYQUESTIONID");
                 this.AssignValueIfExists(ref (function as UpdateUserCredentials).NewSecurityAnswer, "NEWSECURITYANSWER");
-                return InternalTransactionResult.XDevice;
+                return InternalTransactionResult.Success;
             }
             #endregion
 
-            return InternalTransactionResult.XDevice;
+            return InternalTransactionResult.Success;
         }
 
         /// <summary>
@@ -461,24 +461,24 @@ namespace VelraLio.XpressLink2.Handlers.Functions
         {
             // When ReceiptIdList is absent the count is zero and no indexed fields are added. Text
             // that is not numeric throws, which lands in ParseResponse's catch.
-            int numReceipts = Convert.ToInt32(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ReceiptIdList, output) ?? "0");
+            int numReceipts = Convert.ToInt32(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.NumberOfReceipts, output) ?? "0");
             LibraryManager.Results.AddResult("NUMBEROFRECEIPTS", numReceipts);
             
 
             // All three lists use the same count. With 2 receipts this reads ReceiptId1 and
             // ReceiptId2 into RECEIPTID1 and RECEIPTID2, then TRANSACTIONTYPE1-2 and
             // HASSIGNATURE1-2.
-            foreach (KeyValuePair<string,string> entry in BuildDynamicFieldNames(XWebResponseFields.ReceiptId.ToString(), "RECEIPTID", numReceipts))
+            foreach (KeyValuePair<string,string> entry in BuildDynamicFieldNames(XWebResponseFields.ReceiptID.ToString(), "RECEIPTID", numReceipts))
             {
                 LibraryManager.Results.AddResult(entry.Value, XmlResponseUtilities.GetResponseValueByName(entry.Key, output));
             }
 
-            foreach (KeyValuePair<string, string> entry in BuildDynamicFieldNames(XWebResponseFields.DynamicTransactionType.ToString(), "TRANSACTIONTYPE", numReceipts))
+            foreach (KeyValuePair<string, string> entry in BuildDynamicFieldNames(XWebResponseFields.TransactionType.ToString(), "TRANSACTIONTYPE", numReceipts))
             {
                 LibraryManager.Results.AddResult(entry.Value, XmlResponseUtilities.GetResponseValueByName(entry.Key, output));
             }
 
-            foreach (KeyValuePair<string, string> entry in BuildDynamicFieldNames(XWebResponseFields.DynamicHasSignatureImage.ToString(), "HASSIGNATURE", numReceipts))
+            foreach (KeyValuePair<string, string> entry in BuildDynamicFieldNames(XWebResponseFields.HasSignature.ToString(), "HASSIGNATURE", numReceipts))
             {
                 LibraryManager.Results.AddResult(entry.Value, XmlResponseUtilities.GetResponseValueByName(entry.Key, output));
             }
@@ -489,18 +489,18 @@ namespace VelraLio.XpressLink2.Handlers.Functions
         {
             // An absent count gives zero questions, but SECURITYQUESTIONID is still reported
             // below.
-            int numSecurityQuestions = Convert.ToInt32(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.NumSecurityQuestions, output) ?? "0");
+            int numSecurityQuestions = Convert.ToInt32(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.NumberOfSecurityQuestions, output) ?? "0");
             LibraryManager.Results.AddResult("NUMBEROFSECURITYQUESTIONS", numSecurityQuestions);
             foreach (KeyValuePair<string, string> entry in BuildDynamicFieldNames(XWebResponseFields.SecurityQuestion.ToString(), "SECURITYQUESTION", numSecurityQuestions))
             {
                 LibraryManager.Results.AddResult(entry.Value, XmlResponseUtilities.GetResponseValueByName(entry.Key, output));
             }
-            LibraryManager.Results.AddResult("SECURITYQUESTIONID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.SecurityQuestionId, output));
+            LibraryManager.Results.AddResult("SECURITYQUESTIONID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.SecurityQuestionID, output));
         }
 
         private static void ParseOfflineProcessingAgreement(string output)
         {
-            LibraryManager.Results.AddResult("OFFLINEENROLLED", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.OfflineProcessingEnrolled, output));
+            LibraryManager.Results.AddResult("OFFLINEENROLLED", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.OfflineEnrolled, output));
             LibraryManager.Results.AddResult("GATEWAYOFFLINEAMOUNTLIMIT", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.GatewayOfflineAmountLimit, output));
             LibraryManager.Results.AddResult("VOICEAUTHNUMBER", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.VoiceAuthNumber, output));
         }
@@ -509,15 +509,15 @@ namespace VelraLio.XpressLink2.Handlers.Functions
         {
             LibraryManager.Results.AddResult("DAYSTOPASSWORDEXPIRATION", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.DaysToPasswordExpiration, output));
             LibraryManager.Results.AddResult("USERROLE", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.UserRole, output));
-            LibraryManager.Results.AddResult("XWEBID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.XWebId, output));
+            LibraryManager.Results.AddResult("XWEBID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.XWebID, output));
             LibraryManager.Results.AddResult("COMPANYNAME", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CompanyName, output));
             LibraryManager.Results.AddResult("COMPANYNICKNAME", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CompanyNickname, output));
             // Every per-terminal list below is indexed 1..NUMBEROFTERMINALS. A response listing
             // fewer entries yields whatever GetResponseValueByName returns for the missing names.
-            int numTerminal = Convert.ToInt32(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.NumAvailableTerminals, output) ?? "0");
+            int numTerminal = Convert.ToInt32(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.NumberOfTerminals, output) ?? "0");
             LibraryManager.Results.AddResult("NUMBEROFTERMINALS", numTerminal);
 
-            foreach (KeyValuePair<string, string> entry in BuildDynamicFieldNames(XWebResponseFields.TerminalId.ToString(), "TERMINALID", numTerminal))
+            foreach (KeyValuePair<string, string> entry in BuildDynamicFieldNames(XWebResponseFields.TerminalID.ToString(), "TERMINALID", numTerminal))
             {
                 LibraryManager.Results.AddResult(entry.Value, XmlResponseUtilities.GetResponseValueByName(entry.Key, output));
             }
@@ -542,7 +542,7 @@ namespace VelraLio.XpressLink2.Handlers.Functions
                 LibraryManager.Results.AddResult(entry.Value, XmlResponseUtilities.GetResponseValueByName(entry.Key, output));
             }
 
-            foreach (KeyValuePair<string, string> entry in BuildDynamicFieldNames(XWebResponseFields.ProcessorTerminalId.ToString(), "PROCESSORTID", numTerminal))
+            foreach (KeyValuePair<string, string> entry in BuildDynamicFieldNames(XWebResponseFields.ProcessorTID.ToString(), "PROCESSORTID", numTerminal))
             {
                 LibraryManager.Results.AddResult(entry.Value, XmlResponseUtilities.GetResponseValueByName(entry.Key, output));
             }
@@ -553,9 +553,9 @@ namespace VelraLio.XpressLink2.Handlers.Functions
                 LibraryManager.Results.AddResult(entry.Value, XmlResponseUtilities.GetResponseValueByName(entry.Key, output));
             }
 
-            LibraryManager.Results.AddResult("ADDRESS1", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CompanyAddress1, output));
-            LibraryManager.Results.AddResult("ADDRESS2", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.CompanyAddress2, output));
-            LibraryManager.Results.AddResult("MASKEDFEDERALTAXID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MaskedFederalTaxId, output));
+            LibraryManager.Results.AddResult("ADDRESS1", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Address1, output));
+            LibraryManager.Results.AddResult("ADDRESS2", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Address2, output));
+            LibraryManager.Results.AddResult("MASKEDFEDERALTAXID", XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.MaskedFederalTaxID, output));
         }
 
         private static void ParseSetCompanyNickname(string output)
@@ -589,6 +589,23 @@ namespace VelraLio.XpressLink2.Handlers.Functions
 
             return fieldNames;
         }
+        #endregion
+
+        #region Device interaction and transaction building
+
+        // XWeb functions use neither the pin pad nor a transaction; ExecuteFunction does the work.
+        protected override ResponseCodes StartDeviceInteraction(DeviceParameters parameters, out SecureCardData cardData)
+        {
+            cardData = null;
+            return ResponseCodes.NotSupportedByDevice;
+        }
+
+        protected override InternalTransactionResult GetTransaction(TransactionTypes tranType, SecureCardData cardData, out TransactionBase tran)
+        {
+            tran = null;
+            return InternalTransactionResult.Failure;
+        }
+
         #endregion
     }
 }

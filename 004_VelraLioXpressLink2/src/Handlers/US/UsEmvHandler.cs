@@ -3,18 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Windows;
-using Common.Data.Constants;
-using Common.Data.Data.Common;
-using Common.Data.Settings;
 using Common.Data.Utilities.DeviceUpdateRequest;
-using Common.Utilities.Audit;
 using Common.Utilities.Auxiliary;
 using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Logging;
-using Common.Utilities.Processor;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
-using Common.Utilities.Security.Entries;
 using Common.Utilities.Settings;
 using Common.Utilities.Utilities;
 using VelraLio.Hardware.PinPad.Devices;
@@ -26,17 +20,19 @@ using VelraLio.Transactions;
 using VelraLio.Transactions.Helper;
 using VelraLio.Transactions.XWeb.Common;
 using VelraLio.Transactions.XWeb.US;
-using VelraLio.XpressLink2.Forms.US.EMV;
 using VelraLio.XpressLink2.Helper;
-using VelraLio.XpressLink2.Helper.HandlerSupport.WarningPrompts;
 using VelraLio.XpressLink2.Interfaces;
 using VelraLio.XpressLink2.UI.Interfaces;
-using VelraLio.XpressLink2.UI.Popups;
 using VelraLio.Hardware.PinPad;
 using VelraLio.XpressLink2.Handlers.Canada;
+using VelraLio.Transactions.XWeb.GatewayHealthCheck;
+using VelraLio.Transactions.XWeb.OfflineHealthAudit;
+using Utility = VelraLio.XpressLink2.Helper.Utility;
 
 namespace VelraLio.XpressLink2.Handlers.US
 {
+    using Common = global::Common;
+
     /// <summary>
     ///     US EMV Handler
     /// </summary>
@@ -55,7 +51,7 @@ namespace VelraLio.XpressLink2.Handlers.US
         /// </summary>
         protected override InternalTransactionResult InternalCreditVoid(UsEmvCardData cardData)
         {
-            if (cardData.CardEntryMethod != CardEntryMethods.Contactless)
+            if (cardData.CardEntryMethod != CardEntryMethods.ProximityReader)
             {
                 return base.InternalCreditVoid(cardData);
             }
@@ -77,9 +73,9 @@ namespace VelraLio.XpressLink2.Handlers.US
 
             // Each tag is copied only when the card returned it. A missing tag leaves the
             // transaction field unset rather than setting it to an empty hex string.
-            if (cardData.Tags.ContainsKey(EmvTags.IssuerScriptResults))
+            if (cardData.Tags.ContainsKey(EmvTags.InternalIssuerScriptResults))
             {
-                tran.EMVIssuerScriptResults = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(cardData, EmvTags.IssuerScriptResults));
+                tran.EMVIssuerScriptResults = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(cardData, EmvTags.InternalIssuerScriptResults));
             }
 
             if (cardData.Tags.ContainsKey(EmvTags.IssuerApplicationData))
@@ -120,7 +116,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 // as contactless, so later steps treat this read as a tap.
                 if (!string.IsNullOrEmpty(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ContactlessIndicator, transactionResponse)))
                 {
-                    cardData.CardEntryMethod = CardEntryMethods.Contactless;
+                    cardData.CardEntryMethod = CardEntryMethods.ProximityReader;
                 }
                 string transactionResult = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ResponseAction, transactionResponse);
                 if (tran.TransactionSuccessful(transactionResult))
@@ -148,7 +144,7 @@ namespace VelraLio.XpressLink2.Handlers.US
         /// </summary>
         protected override InternalTransactionResult InternalCreditUpdate(UsEmvCardData cardData)
         {
-            if (cardData.CardEntryMethod != CardEntryMethods.Contactless)
+            if (cardData.CardEntryMethod != CardEntryMethods.ProximityReader)
             {
                 return base.InternalCreditUpdate(cardData);
             }
@@ -173,16 +169,16 @@ namespace VelraLio.XpressLink2.Handlers.US
 
             // Issuer script results go into the EMV data block here, not onto the transaction
             // itself as they do for voids.
-            if (cardData.Tags.ContainsKey(EmvTags.IssuerScriptResults))
+            if (cardData.Tags.ContainsKey(EmvTags.InternalIssuerScriptResults))
             {
-                tran.EmvData.EMVIssuerScriptResults = Common.Utilities.Utilities.StringUtilities.GetHexString(GetTagValue(cardData, EmvTags.IssuerScriptResults));
+                tran.EmvData.EMVIssuerScriptResults = Common.Utilities.Utilities.StringUtilities.GetHexString(GetTagValue(cardData, EmvTags.InternalIssuerScriptResults));
             }
             string updateResponse;
             bool success = false;
             // Debug switch that acts as if the gateway could not be reached before anything is
             // sent. The request is never transmitted, and the error path below runs with this text
             // as the response.
-            if (LibraryManager.Parameters.ContainsKey(LPMParameters.DEBUGFAILBEFOREGATEWAYCOMMAFTER2NDGENAC))
+            if (LibraryManager.Parameters.ContainsKey(XLParam.DebugFailBeforeGatewayCommAfterSecondGenAc))
             {
                 updateResponse = "Error Communicating with Host";
             }
@@ -192,7 +188,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 // Debug switch that sends the update for real and then throws away the answer. The
                 // handler acts as if communication failed after the host may already have recorded
                 // the update.
-                if (LibraryManager.Parameters.ContainsKey(LPMParameters.DEBUGFAILAFTERGATEWAYCOMMAFTER2NDGENAC))
+                if (LibraryManager.Parameters.ContainsKey(XLParam.DebugFailAfterGatewayCommAfterSecondGenAc))
                 {
                     updateResponse = "";
                     success = false;
@@ -228,7 +224,7 @@ namespace VelraLio.XpressLink2.Handlers.US
         /// </summary>
         protected override InternalTransactionResult InternalDebitVoid(UsEmvCardData cardData, XWebVoidReasonCode reason)
         {
-            if (cardData.CardEntryMethod != CardEntryMethods.Contactless)
+            if (cardData.CardEntryMethod != CardEntryMethods.ProximityReader)
             {
                 return base.InternalDebitVoid(cardData, reason);
             }
@@ -249,9 +245,9 @@ namespace VelraLio.XpressLink2.Handlers.US
                 return initResponse;
             }
 
-            if (cardData.Tags.ContainsKey(EmvTags.IssuerScriptResults))
+            if (cardData.Tags.ContainsKey(EmvTags.InternalIssuerScriptResults))
             {
-                tran.EMVIssuerScriptResults = Common.Utilities.Utilities.StringUtilities.GetHexString(GetTagValue(cardData, EmvTags.IssuerScriptResults));
+                tran.EMVIssuerScriptResults = Common.Utilities.Utilities.StringUtilities.GetHexString(GetTagValue(cardData, EmvTags.InternalIssuerScriptResults));
             }
 
             if (cardData.Tags.ContainsKey(EmvTags.IssuerApplicationData))
@@ -300,7 +296,7 @@ namespace VelraLio.XpressLink2.Handlers.US
             }
 
             // A communication failure sets no result fields here. The caller only sees Failed.
-            return InternalTransactionResult.Failed;
+            return InternalTransactionResult.Failure;
         }
 
         /// <summary>
@@ -308,7 +304,7 @@ namespace VelraLio.XpressLink2.Handlers.US
         /// </summary>
         protected override InternalTransactionResult InternalDebitUpdate(UsEmvCardData cardData, bool isPartialEmv = false)
         {
-            if ((cardData.CardEntryMethod != CardEntryMethods.Contactless) || isPartialEmv)
+            if ((cardData.CardEntryMethod != CardEntryMethods.ProximityReader) || isPartialEmv)
             {
                 return base.InternalDebitUpdate(cardData);
             }
@@ -335,14 +331,14 @@ namespace VelraLio.XpressLink2.Handlers.US
             bool success = false;
             // Same debug failure switches as the credit update. Either one forces the error
             // branch.
-            if (LibraryManager.Parameters.ContainsKey(LPMParameters.DEBUGFAILBEFOREGATEWAYCOMMAFTER2NDGENAC))
+            if (LibraryManager.Parameters.ContainsKey(XLParam.DebugFailBeforeGatewayCommAfterSecondGenAc))
             {
                 updateResponse = "Error Communicating with Host";
             }
             else
             {
                 success = ProcessTransaction(tran, out updateResponse);
-                if (LibraryManager.Parameters.ContainsKey(LPMParameters.DEBUGFAILAFTERGATEWAYCOMMAFTER2NDGENAC))
+                if (LibraryManager.Parameters.ContainsKey(XLParam.DebugFailAfterGatewayCommAfterSecondGenAc))
                 {
                     updateResponse = "";
                     success = false;
@@ -463,7 +459,7 @@ namespace VelraLio.XpressLink2.Handlers.US
         {
             if (tran == null)
             {
-                return InternalTransactionResult.Failed;
+                return InternalTransactionResult.Failure;
             }
             InternalTransactionResult initResponse = base.AssignBaseFields(tran, cardData);
             if (initResponse != InternalTransactionResult.Success)
@@ -481,10 +477,10 @@ namespace VelraLio.XpressLink2.Handlers.US
                 return InternalTransactionResult.Success;
             }
             UsEmvCardData emvCardData = (UsEmvCardData)cardData;
-            AssignValueIfExists(ref tran.ClientTitle, LPMParameters.CLIENTTITLE);
-            AssignValueIfExists(ref tran.SuppressUi, LPMParameters.SUPPRESSUI);
-            AssignValueIfExists(ref tran.SuppressUiPrompts, LPMParameters.SUPPRESSUIPROMPTS);
-            AssignValueIfExists(ref tran.CustomUrl, LPMParameters.CLIENT_CUSTOMURL);
+            AssignValueIfExists(ref tran.ClientTitle, XLParam.ClientTitle);
+            AssignValueIfExists(ref tran.SuppressUi, XLParam.SuppressUi);
+            AssignValueIfExists(ref tran.SuppressUiPrompts, XLParam.SuppressUiPrompts);
+            AssignValueIfExists(ref tran.CustomUrl, XLParam.Client_CustomURL);
 
             // for EMV transactions flagged as ReceiptOnly, the card's cryptogram data is not sent
             if (!(tran as IEmvTransaction).EmvData.ReceiptOnly)
@@ -494,7 +490,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 (tran as IEmvTransaction).EmvData.EMVApplicationTransactionCounter = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.ApplicationTransactionCounter));
                 (tran as IEmvTransaction).EmvData.EMVApplicationVersionNumber = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.ApplicationVersionNumber));
                 (tran as IEmvTransaction).EmvData.EMVCardSequenceNumber = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.CardSequenceNumber));
-                (tran as IEmvTransaction).EmvData.EMVCardholderVerificationMethodResults = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.CVMResults));
+                (tran as IEmvTransaction).EmvData.EMVCardholderVerificationMethodResults = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.CardholderVerificationMethodCVMResults));
                 (tran as IEmvTransaction).EmvData.EMVCryptogramCurrencyCode = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.TransactionCurrencyCode)).TrimStart("0".ToCharArray());
                 (tran as IEmvTransaction).EmvData.EMVCryptogramInformationData = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.CryptogramInformationData));
                 (tran as IEmvTransaction).EmvData.EMVIssuerApplicationData = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.IssuerApplicationData));
@@ -531,13 +527,13 @@ namespace VelraLio.XpressLink2.Handlers.US
             // The PIN block goes both into the EMV data and, for US debit transactions, into the
             // debit data. It is flagged as EMV PIN data so it is not handled as a separately
             // captured PIN.
-            if (emvCardData.Tags.ContainsKey(EmvTags.PINBlock))
+            if (emvCardData.Tags.ContainsKey(EmvTags.TransactionPersonalIdentificationNumber))
             {
-                (tran as IEmvTransaction).EmvData.EMVTransactionPINData = Common.Utilities.Utilities.EmvUtilities.GetPrintableValue(EmvTags.PINBlock, emvCardData.Tags[EmvTags.PINBlock]);
+                (tran as IEmvTransaction).EmvData.EMVTransactionPINData = Common.Utilities.Utilities.EmvUtilities.GetPrintableValue(EmvTags.TransactionPersonalIdentificationNumber, emvCardData.Tags[EmvTags.TransactionPersonalIdentificationNumber]);
 
                 if (tran is DebitCardBasedTransactionUs)
                 {
-                    (tran as DebitCardBasedTransactionUs).UsDebitData.PinDataBlock = Common.Utilities.Utilities.EmvUtilities.GetPrintableValue(EmvTags.PINBlock, emvCardData.Tags[EmvTags.PINBlock]);
+                    (tran as DebitCardBasedTransactionUs).UsDebitData.PinDataBlock = Common.Utilities.Utilities.EmvUtilities.GetPrintableValue(EmvTags.TransactionPersonalIdentificationNumber, emvCardData.Tags[EmvTags.TransactionPersonalIdentificationNumber]);
                     (tran as DebitCardBasedTransactionUs).UsDebitData.IsEmvPinData = true;
                 }
             }
@@ -602,18 +598,18 @@ namespace VelraLio.XpressLink2.Handlers.US
         protected override void PrepareProcessorResponseData(TransactionBase tran, string gatewayResponseXml, UsEmvCardData cardData, ref UsEmvProcessorResponse pr)
         {
             base.PrepareProcessorResponseData(tran, gatewayResponseXml, cardData, ref pr);
-            if ((pr.TransactionType != TransactionTypes.UsEmvDebitSale) && (pr.TransactionType != TransactionTypes.UsEmvDebitReturn))
+            if ((pr.TransactionType != TransactionTypes.DebitPurchase) && (pr.TransactionType != TransactionTypes.DebitRefund))
             {
                 switch (cardData.CardEntryMethod)
                 {
-                    case CardEntryMethods.Contactless:
-                    case CardEntryMethods.Chip:
+                    case CardEntryMethods.ProximityReader:
+                    case CardEntryMethods.ChipReader:
                         break;
                     default:
                         tran.SendFollowupTransaction = false;
                         return;
                 }
-                if (cardData.CardEntryMethod == CardEntryMethods.Chip)
+                if (cardData.CardEntryMethod == CardEntryMethods.ChipReader)
                     tran.SendFollowupTransaction = false;
             }
             // A tag missing from the XML is passed on as returned by GetResponseValueByTag. Only
@@ -621,14 +617,14 @@ namespace VelraLio.XpressLink2.Handlers.US
             // added.
             string issuerAuthDataResult = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.IssuerAuthDataResponse, gatewayResponseXml);
             string issuerResponse = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.IssuerResponse, gatewayResponseXml);
-            string issuerScript2 = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.IssuerScript2, gatewayResponseXml);
+            string issuerScript2 = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.EMVIssuerScriptTemplate2, gatewayResponseXml);
 
             // Debug switches that replace issuer scripts with a configured value, or with "00000"
             // if the parameter is empty, to test how the card handles bad scripts.
-            if (LibraryManager.Parameters.ContainsKey(LPMParameters.DEBUGCORRUPTISSUERSCRIPT1))
+            if (LibraryManager.Parameters.ContainsKey(XLParam.DebugCorruptIssuerScript1))
             {
                 string issuerScript1Debug = "";
-                this.AssignValueIfExists(ref issuerScript1Debug, LPMParameters.DEBUGCORRUPTISSUERSCRIPT1);
+                this.AssignValueIfExists(ref issuerScript1Debug, XLParam.DebugCorruptIssuerScript1);
                 if (string.IsNullOrEmpty(issuerScript1Debug))
                 {
                     issuerResponse = "00000";
@@ -638,10 +634,10 @@ namespace VelraLio.XpressLink2.Handlers.US
                     issuerResponse = issuerScript1Debug;
                 }
             }
-            if (LibraryManager.Parameters.ContainsKey(LPMParameters.DEBUGCORRUPTISSUERSCRIPT2))
+            if (LibraryManager.Parameters.ContainsKey(XLParam.DebugCorruptIssuerScript2))
             {
                 string issuerScript2Debug = "";
-                this.AssignValueIfExists(ref issuerScript2Debug, LPMParameters.DEBUGCORRUPTISSUERSCRIPT2);
+                this.AssignValueIfExists(ref issuerScript2Debug, XLParam.DebugCorruptIssuerScript2);
                 if (string.IsNullOrEmpty(issuerScript2Debug))
                 {
                     issuerScript2 = "00000";
@@ -652,14 +648,14 @@ namespace VelraLio.XpressLink2.Handlers.US
                 }
             }
 
-            pr.Tags.Add(EmvTags.IssuerAuthData, Common.Utilities.Utilities.StringUtilities.GetBytesFromHexString(issuerAuthDataResult));
+            pr.Tags.Add(EmvTags.IssuerAuthenticationData, Common.Utilities.Utilities.StringUtilities.GetBytesFromHexString(issuerAuthDataResult));
             if (issuerResponse != null)
             {
                 pr.Tags.Add(EmvTags.IssuerResponse, Common.Utilities.Utilities.StringUtilities.GetBytesFromHexString(issuerResponse));
             }
             if (issuerScript2 != null)
             {
-                pr.Tags.Add(EmvTags.IssuerScript2Results, Common.Utilities.Utilities.StringUtilities.GetBytesFromHexString(issuerScript2));
+                pr.Tags.Add(EmvTags.IssuerScriptTemplate2, Common.Utilities.Utilities.StringUtilities.GetBytesFromHexString(issuerScript2));
             }
 
             // Must run last, and only once per response, because it adds a tag to the same
@@ -689,7 +685,7 @@ namespace VelraLio.XpressLink2.Handlers.US
 
             CardTypes cardType;
             ResponseCodes tranTypeResult = this.PromptSaleCreditOrDebit(ref parameters, out cardType); 
-            if (tranTypeResult != ResponseCodes.APPROVED)
+            if (tranTypeResult != ResponseCodes.Success)
             {
                 cardData = null;
                 return tranTypeResult;
@@ -709,7 +705,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 cardData = null;
                 return ResponseCodes.EXCEPTION;
             }
-            if (parameters.TransactionType == TransactionTypes.UsEmvDebitCorrection || parameters.TransactionType == TransactionTypes.UsEmvCreditCorrection)
+            if (parameters.TransactionType == TransactionTypes.DebitPurchaseCorrection || parameters.TransactionType == TransactionTypes.DebitRefundCorrection)
             {
                 LibraryManager.Results.ReportFailure("US PIN Debit Correction Not supported", "Function");
                 cardData = null;
@@ -728,7 +724,7 @@ namespace VelraLio.XpressLink2.Handlers.US
             // EBT and debit returns use the base read. The card is marked factory-only, and cash
             // back is reset to zero when the read was not approved, so no cash back is recorded.
             if (TransactionUtilities.IsEbtTransaction(parameters.TransactionType) ||
-                parameters.TransactionType == TransactionTypes.UsEmvDebitReturn
+                parameters.TransactionType == TransactionTypes.DebitRefund
                 )
             {
                 ResponseCodes ebtResult = base.StartDeviceInteraction(parameters, out cardData);
@@ -738,7 +734,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                     // This indicates the Device is on the default CAKey file
                     (cardData as UsEmvCardData).EmvCertifiedDevice = EmvCertifiedDevices.FactoryOnly;
                 }
-                if (ebtResult != ResponseCodes.APPROVED)
+                if (ebtResult != ResponseCodes.Success)
                 {
                     parameters.CashBackAmount = 0;
                 }
@@ -751,7 +747,7 @@ namespace VelraLio.XpressLink2.Handlers.US
             UseManualEntryOption(ref parameters);
 
             ResponseCodes updateAmountResult = UpdateAmounts(parameters);
-            if (updateAmountResult != ResponseCodes.APPROVED)
+            if (updateAmountResult != ResponseCodes.Success)
             {
                 cardData = null;
                 return updateAmountResult;
@@ -762,9 +758,9 @@ namespace VelraLio.XpressLink2.Handlers.US
             if (Common.Utilities.Settings.Mode.isDebugSecure)
             {
                 // DEBUG - read saved card data from file
-                if (LibraryManager.Parameters.ContainsKey(LPMParameters.DEBUGUSESAVEDCARDDATA))
+                if (LibraryManager.Parameters.ContainsKey(XLParam.DebugUseSavedCardData))
                 {
-                    result = ResponseCodes.APPROVED;
+                    result = ResponseCodes.Success;
                     DataContractSerializer ds = new DataContractSerializer(typeof(UsEmvCardData));
                     using (FileStream fs = new FileStream(_debugFilePrefix + "SavedCardData.xml", FileMode.Open))
                     {
@@ -778,7 +774,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                     result = Ppd.EmvStartTransaction((parameters as UsEmvParameters), out newCardData);
 
                     // DEBUG - save card data results to file
-                    if (LibraryManager.Parameters.ContainsKey(LPMParameters.DEBUGWRITESAVEDCARDDATA) && newCardData != null)
+                    if (LibraryManager.Parameters.ContainsKey(XLParam.DebugWriteSavedCardData) && newCardData != null)
                     {
                         DataContractSerializer ds = new DataContractSerializer(typeof(UsEmvCardData));
                         using (FileStream fs = new FileStream(_debugFilePrefix + "SavedCardData.xml", FileMode.OpenOrCreate))
@@ -825,16 +821,16 @@ namespace VelraLio.XpressLink2.Handlers.US
         {
             try
             {
-                if (parameters.TransactionType == TransactionTypes.UsEmvCreditSale ||
-                parameters.TransactionType == TransactionTypes.UsEmvCreditAuth)
+                if (parameters.TransactionType == TransactionTypes.CreditPurchase ||
+                parameters.TransactionType == TransactionTypes.CreditAuth)
                 {
                     if (!Ppd.DisableManualEntry)
                     {
                         int temp = -1;
                         //verify that the Parameter key exists
-                        if (LibraryManager.Parameters.ContainsKey(LPMParameters.MANUALENTRYOPTION))
+                        if (LibraryManager.Parameters.ContainsKey(XLParam.PpdManualEntryOption))
                         {
-                            Int32.TryParse(LibraryManager.Parameters[LPMParameters.MANUALENTRYOPTION], out temp);
+                            Int32.TryParse(LibraryManager.Parameters[XLParam.PpdManualEntryOption], out temp);
                             ManualCardEntryOptions manualOption;
                             switch (temp)
                             {
@@ -875,20 +871,20 @@ namespace VelraLio.XpressLink2.Handlers.US
             {
                 return ResponseCodes.EXCEPTION;
             }
-            if (card.CardEntryMethod != CardEntryMethods.Contactless && card.CardEntryMethod != CardEntryMethods.Chip)
+            if (card.CardEntryMethod != CardEntryMethods.ProximityReader && card.CardEntryMethod != CardEntryMethods.ChipReader)
             {
                 return base.CompleteDeviceInteraction(processorResponse, card, output);
             }
 
             //Check to see if Debug setting for bad issuer data exists.
-            if (LibraryManager.Parameters.ContainsKey(LPMParameters.DEBUGCORRUPTISSUERAUTHDATA))
+            if (LibraryManager.Parameters.ContainsKey(XLParam.DebugCorruptIssuerAuthData))
             {
                 byte[] issuerAuthData = new byte[10];
 
-                if (processorResponse.Tags.ContainsKey(EmvTags.IssuerAuthData))
+                if (processorResponse.Tags.ContainsKey(EmvTags.IssuerAuthenticationData))
                 {
-                    processorResponse.Tags.Remove(EmvTags.IssuerAuthData);
-                    processorResponse.Tags.Add(EmvTags.IssuerAuthData, issuerAuthData);
+                    processorResponse.Tags.Remove(EmvTags.IssuerAuthenticationData);
+                    processorResponse.Tags.Add(EmvTags.IssuerAuthenticationData, issuerAuthData);
 
                 }
             }
@@ -898,9 +894,9 @@ namespace VelraLio.XpressLink2.Handlers.US
             if (Common.Utilities.Settings.Mode.isDebugSecure)
             {
                 // DEBUG - use saved card results from file instead of calling EmvFinishTransaction
-                if (LibraryManager.Parameters.ContainsKey(LPMParameters.DEBUGUSESAVEDCARDDATA))
+                if (LibraryManager.Parameters.ContainsKey(XLParam.DebugUseSavedCardData))
                 {
-                    completeResult = ResponseCodes.APPROVED;
+                    completeResult = ResponseCodes.Success;
                     DataContractSerializer ds = new DataContractSerializer(typeof(EmvCardResponse));
                     using (FileStream fs = new FileStream(_debugFilePrefix + "SavedCardResponse.xml", FileMode.Open))
                     {
@@ -912,7 +908,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                     completeResult = Ppd.EmvFinishTransaction(processorResponse, out response);
 
                     // DEBUG - save card results to file
-                    if (LibraryManager.Parameters.ContainsKey(LPMParameters.DEBUGWRITESAVEDCARDDATA))
+                    if (LibraryManager.Parameters.ContainsKey(XLParam.DebugWriteSavedCardData))
                     {
                         DataContractSerializer ds = new DataContractSerializer(typeof(EmvCardResponse));
                         using (FileStream fs = new FileStream(_debugFilePrefix + "SavedCardResponse.xml", FileMode.OpenOrCreate))
@@ -938,7 +934,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 card.Tags = response.FinalCardData.Tags;
             }
             // to indicate that this handler has a special handler for contactless
-            if (card.CardEntryMethod == CardEntryMethods.Contactless)
+            if (card.CardEntryMethod == CardEntryMethods.ProximityReader)
             {
                 return completeResult;
             }
@@ -975,7 +971,7 @@ namespace VelraLio.XpressLink2.Handlers.US
             // Swiped or keyed reads, missing card data, and credit auths for zero cents all use
             // the base transaction. For example, an AMOUNT of "0.00" on a credit auth uses the
             // base auth.
-            if (cardData == null || ((cardData.CardEntryMethod != CardEntryMethods.Contactless && cardData.CardEntryMethod != CardEntryMethods.Chip) || (tranType == TransactionTypes.UsEmvCreditAuth && Common.Utilities.Utilities.StringUtilities.StringAmountToPennies(LibraryManager.Parameters[LPMParameters.AMOUNT]) == 0)))
+            if (cardData == null || ((cardData.CardEntryMethod != CardEntryMethods.ProximityReader && cardData.CardEntryMethod != CardEntryMethods.ChipReader) || (tranType == TransactionTypes.CreditAuth && Common.Utilities.Utilities.StringUtilities.StringAmountToPennies(LibraryManager.Parameters[XLParam.Amount]) == 0)))
             {
                 return base.GetTransaction(tranType, cardData, out tran);
             }
@@ -983,31 +979,31 @@ namespace VelraLio.XpressLink2.Handlers.US
             tran = null;
             switch (tranType)
             {
-                case TransactionTypes.UsEmvCreditReturn:
+                case TransactionTypes.CreditRefund:
                     tran = new CreditReturnEmvUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsEmvCreditSale:
+                case TransactionTypes.CreditPurchase:
                     tran = new CreditSaleEmvUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsEmvCreditAuth:
+                case TransactionTypes.CreditAuth:
                     tran = new CreditAuthEmvUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsEmvDebitSale:
+                case TransactionTypes.DebitPurchase:
                     tran = new DebitSaleEmvUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsEmvDebitReturn:
+                case TransactionTypes.DebitRefund:
                     tran = new DebitReturnEmvUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsEmvCreditOfflineCapture:
+                case TransactionTypes.CreditOfflineCapture:
                     tran = new CreditOfflineCaptureEmvUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsEmvCreditOnlineCapture:
+                case TransactionTypes.CreditOnlineCapture:
                     tran = new CreditOnlineCaptureEmvUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsEmvCreditVoid:
+                case TransactionTypes.CreditVoid:
                     tran = new CreditVoidEmvUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.OfflineHealthAudit:
+                case TransactionTypes.OfflineHealthAuditTransaction:
                     tran = new OfflineHealthAuditTransaction(Processor);
                     return InternalTransactionResult.Success;
                 case TransactionTypes.GatewayHealthCheck:

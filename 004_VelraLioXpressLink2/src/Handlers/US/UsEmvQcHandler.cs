@@ -1,9 +1,7 @@
 using Common.Data.Utilities.DeviceUpdateRequest;
 using Common.Utilities.Auxiliary;
 using Common.Utilities.CommonInterfaces;
-using Common.Utilities.Extensions;
 using Common.Utilities.Logging;
-using Common.Utilities.Security.Constants;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
 using VelraLio.Hardware.PinPad;
@@ -11,18 +9,14 @@ using VelraLio.Hardware.PinPad.Devices;
 using VelraLio.Hardware.PinPad.Emv;
 using VelraLio.Hardware.PinPad.Emv.Us;
 using VelraLio.Hardware.PinPad.Helper;
-using VelraLio.Hardware.PinPad.Helper.MessageUtilities;
 using VelraLio.Transactions.Helper;
 using VelraLio.Transactions.XWeb.Common;
 using VelraLio.Transactions.XWeb.US;
-using VelraLio.XpressLink2.Handlers.CA;
-using VelraLio.XpressLink2.Handlers.CA.Old;
 using VelraLio.XpressLink2.Helper;
 using VelraLio.XpressLink2.Interfaces;
-using VelraLio.XpressLink2.Interfaces.License;
 using VelraLio.XpressLink2.Properties;
-using VelraLio.XpressLink2.UI.Enums;
 using VelraLio.XpressLink2.UI.Interfaces;
+using static VelraLio.Hardware.PinPad.Helper.MessageUtilities;
 
 namespace VelraLio.XpressLink2.Handlers.US
 {
@@ -58,7 +52,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 //This is to handle the scenario where the Debit card is physical when credential on file at the same time.
                 tran.SendFollowupTransaction = true;
             }
-            else if ((cardData != null && cardData.RanAsQuickChip) || ((cardData != null && cardData.CardEntryMethod != CardEntryMethods.EmvContact) || tran is CreditReturnEmv))
+            else if ((cardData != null && cardData.RanAsQuickChip) || ((cardData != null && cardData.CardEntryMethod != CardEntryMethods.ChipReader) || tran is CreditReturnEmv))
             {
                 tran.SendFollowupTransaction = false;
             }
@@ -82,7 +76,7 @@ namespace VelraLio.XpressLink2.Handlers.US
 
             // The cast assumes contact EMV card data is always UsEmvCardData; any other type with
             // contact entry would throw a null reference here.
-            if (tran is IEmvTransaction && cardData != null && cardData.CardEntryMethod == CardEntryMethods.EmvContact && (cardData as UsEmvCardData).RanAsQuickChip)
+            if (tran is IEmvTransaction && cardData != null && cardData.CardEntryMethod == CardEntryMethods.ChipReader && (cardData as UsEmvCardData).RanAsQuickChip)
             {
                 (tran as IEmvTransaction).EmvData.QuickChip = true;
             }
@@ -100,7 +94,7 @@ namespace VelraLio.XpressLink2.Handlers.US
         /// </summary>
         protected override InternalTransactionResult HandleTransactionResult(TransactionBase tran, string output, SecureCardData cardData)
         {
-            if (!(cardData is UsEmvCardData) || cardData.CardEntryMethod != CardEntryMethods.EmvContact
+            if (!(cardData is UsEmvCardData) || cardData.CardEntryMethod != CardEntryMethods.ChipReader
                 || (cardData as UsEmvCardData).RanAsQuickChip == false)
             {
                 return base.HandleTransactionResult(tran, output, cardData);
@@ -127,16 +121,16 @@ namespace VelraLio.XpressLink2.Handlers.US
             string resultCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.resultCode, output);
             // Operator precedence groups the && chain first, so this reads as (contact quick-chip
             // EMV transaction) or (non-EMV CreditAuthUs).
-            if (cardData.CardEntryMethod == CardEntryMethods.EmvContact && tran is IEmvTransaction && (tran as IEmvTransaction).EmvData != null && (tran as IEmvTransaction).EmvData.QuickChip || !(tran is IEmvTransaction) && tran is CreditAuthUs)
+            if (cardData.CardEntryMethod == CardEntryMethods.ChipReader && tran is IEmvTransaction && (tran as IEmvTransaction).EmvData != null && (tran as IEmvTransaction).EmvData.QuickChip || !(tran is IEmvTransaction) && tran is CreditAuthUs)
             {
-                SetCommonResults(output, cardData, cardData.CardEntryMethod == CardEntryMethods.EmvContact, false);
+                SetCommonResults(output, cardData, cardData.CardEntryMethod == CardEntryMethods.ChipReader, false);
                 if (tran.TransactionSuccessful(resultCode))
                 {
                     PerformanceLogger.Logger.LogTimeStamp(TimingTags.ApprovedBeforeQuickChipFinish);
 
                     // The pause happens only when the finish command succeeded, giving the removal
                     // message time on screen: 1500 ms after approval, 3000 ms after a decline.
-                    if (Ppd.QuickChipFinishTransaction(Messages.QuickChipYesRemove) == ResponseCodes.Success)
+                    if (Ppd.QuickChipFinishTransaction(Messages.Approved) == ResponseCodes.Success)
                     {
                         ProcessHelper.ThreadSleep(1500);
                     }
@@ -152,7 +146,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 }
                 else
                 {
-                    if (Ppd.QuickChipFinishTransaction(Messages.QuickChipNoTerminate) == ResponseCodes.Success)
+                    if (Ppd.QuickChipFinishTransaction(Messages.Declined) == ResponseCodes.Success)
                     {
                         ProcessHelper.ThreadSleep(3000);
                     }
@@ -162,7 +156,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 // overwrite the common results set above.
                 if (string.IsNullOrEmpty(resultCode))
                 {
-                    SetErrorResults(output, cardData, setCardValues: true, emv: true);
+                    SetErrorResults(output, cardData, true, true);
                 }
             }
         }

@@ -5,26 +5,22 @@ using Common.Utilities.Logging;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
 using Common.Utilities.Utilities;
-using CrossPlatformUtilities;
 using VelraLio.Hardware.PinPad;
 using VelraLio.Hardware.PinPad.Devices;
-using VelraLio.Hardware.PinPad.Devices.MPIU.Devices.MPIU;
 using VelraLio.Hardware.PinPad.Emv;
 using VelraLio.Hardware.PinPad.Emv.Us;
 using VelraLio.Hardware.PinPad.Helper;
 using VelraLio.Transactions.Helper;
-using VelraLio.Transactions.MWS;
-using VelraLio.Transactions.XWeb.CA;
 using VelraLio.Transactions.XWeb.Common;
-using VelraLio.Transactions.XWeb.Common.Validation.FieldValidation;
 using VelraLio.Transactions.XWeb.US;
-using VelraLio.XpressLink2.Engine;
 using VelraLio.XpressLink2.Handlers.Common;
 using VelraLio.XpressLink2.Helper;
 using VelraLio.XpressLink2.Interfaces;
-using VelraLio.XpressLink2.Languages;
 using VelraLio.XpressLink2.UI.Interfaces;
-using XmlDataConfigUtilities;
+using VelraLio.Transactions.XWeb.GatewayHealthCheck;
+using VelraLio.Transactions.XWeb.OfflineHealthAudit;
+using static VelraLio.Hardware.PinPad.Helper.MessageUtilities;
+using Utility = VelraLio.XpressLink2.Helper.Utility;
 
 namespace VelraLio.XpressLink2.Handlers.US
 {
@@ -156,17 +152,17 @@ namespace VelraLio.XpressLink2.Handlers.US
             if (LibraryManager.Parameters.ContainsKey("PARTIALAPPROVALSUPPORT") &&
                 Utility.StringToBool(LibraryManager.Parameters["PARTIALAPPROVALSUPPORT"]))
             {
-                tran.PartialApprovals = XWebEnablePartialApprovals.Enabled;
+                tran.PartialApprovals = XWebEnablePartialApprovals.Enable;
             }
             else
             {
-                tran.PartialApprovals = XWebEnablePartialApprovals.Disabled;
+                tran.PartialApprovals = XWebEnablePartialApprovals.Disable;
             }
 
             tran.ContactlessType = GetContactlessType(cardData);
 
             bool hasContactless;
-            Ppd.SupportsFeature(Features.ContactlessSupport, out hasContactless);
+            Ppd.SupportsFeature(Features.ContactlessSupported, out hasContactless);
             // ContactlessCapabilities is set only when the device supports contactless; otherwise
             // it keeps its earlier value.
             if (hasContactless)
@@ -234,11 +230,11 @@ namespace VelraLio.XpressLink2.Handlers.US
             bool tipSupport;
             int tip = 0;
 
-            Ppd.SupportsFeature(Features.TipSupport, out tipSupport);
+            Ppd.SupportsFeature(Features.PromptTip, out tipSupport);
 
             bool hasAutoConfirmAmount;
             bool hasEmbeddedAmount;
-            Ppd.SupportsFeature(Features.AutoConfirmAmount, out hasAutoConfirmAmount);
+            Ppd.SupportsFeature(Features.ConfirmAmount, out hasAutoConfirmAmount);
             Ppd.SupportsFeature(Features.EmbeddedAmount, out hasEmbeddedAmount);
 
             // Keeps the device from returning to its idle prompt while this interaction runs.
@@ -324,7 +320,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                     {
                         if (!isCorrect)
                         {
-                            return ResponseCodes.Cancel;
+                            return ResponseCodes.Cancelled;
                         }
                     }
                     else
@@ -349,7 +345,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 int cashbackAmount = 0;
 
                 response = Ppd.PromptCashback(cardData.PreferredLanguage, parameters as UsEmvParameters,
-                    ref cashbackAmount);
+                    out cashbackAmount);
                 if (response == ResponseCodes.Success)
                 {
                     // Cashback is added after the tip, so the amount shown at swipe and PIN is
@@ -370,17 +366,17 @@ namespace VelraLio.XpressLink2.Handlers.US
             {
                 if (hasEmbeddedAmount)
                 {
-                    response = Ppd.PromptSecureCardSwipeWithAmount(cardData, ref cardData, amount.StringAmountToPennies(), isRetTran, parameters.TransactionType);
+                    response = Ppd.PromptSecureCardSwipeWithAmount(cardData, out cardData, StringUtilities.StringAmountToPennies(amount), isRetTran, parameters.TransactionType);
                 }
                 else
                 {
-                    response = Ppd.PromptSecureCardSwipe(cardData, ref cardData);
+                    response = Ppd.PromptSecureCardSwipe(cardData, out cardData);
                 }
 
                 switch (response)
                 {
                     case ResponseCodes.Success:
-                    case ResponseCodes.Cancel:
+                    case ResponseCodes.Cancelled:
                     case ResponseCodes.MSDRead:
                         break;
                     default:
@@ -402,12 +398,12 @@ namespace VelraLio.XpressLink2.Handlers.US
 
             // Only credit falls back to manual entry after a cancel or failed read. Create and
             // update alias pass 1 as the first argument and every other credit type passes 0.
-            if ((response == ResponseCodes.Cancel) || (response == ResponseCodes.CardReadError))
+            if ((response == ResponseCodes.Cancelled) || (response == ResponseCodes.CardReadError))
             {
                 if (TransactionUtilities.IsCreditTransaction(parameters.TransactionType))
                 {
-                    if (parameters.TransactionType == TransactionTypes.UsCreateAlias ||
-                        parameters.TransactionType == TransactionTypes.UsUpdateAlias)
+                    if (parameters.TransactionType == TransactionTypes.AliasCreateTransaction ||
+                        parameters.TransactionType == TransactionTypes.AliasUpdateTransaction)
                     {
                         response = Ppd.PromptSecureManualCardData(1, cardData);
                     }
@@ -420,7 +416,7 @@ namespace VelraLio.XpressLink2.Handlers.US
 
             // EBT falls back to manual entry only after a cancel, and only when the device allows
             // manual entry. A CardReadError for EBT is returned unchanged.
-            if (response == ResponseCodes.Cancel)
+            if (response == ResponseCodes.Cancelled)
             {
                 if (parameters.TransactionType == TransactionTypes.EbtVoucherClear ||
                     parameters.TransactionType == TransactionTypes.EbtSale || parameters.TransactionType == TransactionTypes.EbtReturn)
@@ -456,7 +452,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                             CrossPlatformMessageBoxIcon.Asterik, CrossPlatformMessageBoxButtons.OK);
                         return ResponseCodes.EmvDeclined;
                     }
-                    response = Ppd.PromptSecureDebitPin("Please Enter Pin", cardData, ref cardData, amount);
+                    response = Ppd.PromptSecureDebitPin("Please Enter Pin", cardData, out cardData, amount);
                     if (response == ResponseCodes.Success)
                     {
                         LibraryManager.Results.AddResult("TIPAMOUNT",
@@ -473,7 +469,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 if (LibraryManager.Parameters["TRANSACTIONTYPE"] == "EBTSALETRANSACTION" ||
                     LibraryManager.Parameters["TRANSACTIONTYPE"] == "EBTRETURNTRANSACTION")
                 {
-                    response = Ppd.PromptSecureDebitPin("Please Enter Pin", cardData, ref cardData, amount);
+                    response = Ppd.PromptSecureDebitPin("Please Enter Pin", cardData, out cardData, amount);
                     if (response == ResponseCodes.Success)
                     {
                         LibraryManager.Results.AddResult("TIPAMOUNT",
@@ -507,7 +503,7 @@ namespace VelraLio.XpressLink2.Handlers.US
             {
                 // The pause runs only if the message was shown, so a device that cannot show it
                 // does not make the user wait.
-                var result = Ppd.ShowMessage(Messages.EMV_DECLINED);
+                var result = Ppd.ShowMessage(Messages.Declined);
                 if (result == ResponseCodes.Success)
                 {
                     ProcessHelper.ThreadSleep(3000);
@@ -524,13 +520,13 @@ namespace VelraLio.XpressLink2.Handlers.US
                     PromptTransactionSignature(output);
                 }
 
-                PerformanceLogger.Logger.LogTimeStamp(TimingTags.PinPadVisitEnd);
-                var result = Ppd.ShowMessage(Messages.APPROVED);
+                PerformanceLogger.Logger.LogTimeStamp(TimingTags.ApprovalMessageStart);
+                var result = Ppd.ShowMessage(Messages.Approved);
                 if (result == ResponseCodes.Success)
                 {
                     ProcessHelper.ThreadSleep(2000);
                 }
-                PerformanceLogger.Logger.LogTimeStamp(TimingTags.PinPadVisitEnd_Done);
+                PerformanceLogger.Logger.LogTimeStamp(TimingTags.ApprovalMessageComplete);
             }
 
             return response;
@@ -573,14 +569,14 @@ namespace VelraLio.XpressLink2.Handlers.US
             if (!LibraryManager.Parameters.ContainsKey("TRANSACTIONID"))
             {
                 LibraryManager.Parameters.Add("TRANSACTIONID",
-                    XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.TransactionId, output));
+                    XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.TransactionID, output));
             }
 
             if (pr.Decision == HostDecision.Approved && deviceResponseCode == ResponseCodes.Success)
             {
                 // A zero-amount credit auth needs no follow-up, so the update is turned off before
                 // the follow-up check below.
-                if (tran is CreditAuth && ((tran as CreditAuth).Amount.StringAmountToPennies() == 0))
+                if (tran is CreditAuth && (StringUtilities.StringAmountToPennies((tran as CreditAuth).Amount) == 0))
                 {
                     tran.SendFollowupTransaction = false;
                     SetCommonResults(output, false);
@@ -599,13 +595,13 @@ namespace VelraLio.XpressLink2.Handlers.US
                         // The approved message for swiped or MSD debit appears here, after the
                         // debit update. The early return below skips the shared swiped or MSD
                         // decline message.
-                        if (cardData.CardEntryMethod == CardEntryMethods.Swiped || cardData.CardEntryMethod == CardEntryMethods.Msd)
+                        if (cardData.CardEntryMethod == CardEntryMethods.Swiped || cardData.CardEntryMethod == CardEntryMethods.ProximityReaderMsd)
                         {
-                            PerformanceLogger.Logger.LogTimeStamp(TimingTags.PinPadVisitEnd);
-                            Ppd.ShowMessage(Messages.APPROVED);
+                            PerformanceLogger.Logger.LogTimeStamp(TimingTags.ApprovalMessageStart);
+                            Ppd.ShowMessage(Messages.Approved);
                             ProcessHelper.ThreadSleep(2000);
                             Ppd.Reset();
-                            PerformanceLogger.Logger.LogTimeStamp(TimingTags.PinPadVisitEnd_Done);
+                            PerformanceLogger.Logger.LogTimeStamp(TimingTags.ApprovalMessageComplete);
                         }
                     }
                     else
@@ -631,7 +627,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 {
                     SetDeclinedByHostResultFields(output, cardData, cardData.CardEntryMethod == CardEntryMethods.VoicePost);
                     LibraryManager.Results.AddResult("TRANSACTIONID",
-                        XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.TransactionId, output));
+                        XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.TransactionID, output));
 
                     var responseText = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ResponseCode, output);
 
@@ -649,15 +645,15 @@ namespace VelraLio.XpressLink2.Handlers.US
                     // generic EMV decline.
                     if (pr.ResponseCode == "075")
                     {
-                        Ppd.ShowMessage(Messages.PIN_LIMIT_EXCEEDED);
+                        Ppd.ShowMessage(Messages.MaxPinRetries);
                     }
                     else if (pr.ResponseCode == "055")
                     {
-                        Ppd.ShowMessage(Messages.INVALID_PIN);
+                        Ppd.ShowMessage(Messages.InvalidPin);
                     }
                     else
                     {
-                        Ppd.ShowMessage(Messages.EMV_DECLINED);
+                        Ppd.ShowMessage(Messages.Declined);
                     }
 
                     ProcessHelper.ThreadSleep(3000);
@@ -702,9 +698,9 @@ namespace VelraLio.XpressLink2.Handlers.US
             // Reached only for decisions other than approved-with-device-success or declined.
             // Swiped or MSD cards then also show the decline message and reset the device.
             if ((cardData.CardEntryMethod == CardEntryMethods.Swiped) ||
-                (cardData.CardEntryMethod == CardEntryMethods.Msd))
+                (cardData.CardEntryMethod == CardEntryMethods.ProximityReaderMsd))
             {
-                Ppd.ShowMessage(Messages.EMV_DECLINED);
+                Ppd.ShowMessage(Messages.Declined);
                 ProcessHelper.ThreadSleep(3000);
                 Ppd.Reset();
             }
@@ -743,10 +739,10 @@ namespace VelraLio.XpressLink2.Handlers.US
             pr.ApprovalCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ApprovalCode, gatewayResponseXml);
             pr.BankResponseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.BankResponseCode, gatewayResponseXml);
 
-            pr.IsoResponseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.IsoResponseCode, gatewayResponseXml);
-            pr.PosSequenceNumber = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.PosSequenceNumber, gatewayResponseXml);
-            pr.TransactionDate = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.TransactionDate, gatewayResponseXml);
-            pr.TransactionTime = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.TransactionTime, gatewayResponseXml);
+            pr.IsoResponseCode = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.ISOResponseCode, gatewayResponseXml);
+            pr.PosSequenceNumber = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.POSSequenceNumber, gatewayResponseXml);
+            pr.TransactionDate = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.LocalDate, gatewayResponseXml);
+            pr.TransactionTime = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.LocalTime, gatewayResponseXml);
 
             if (!string.IsNullOrEmpty(pr.TransactionDate))
             {
@@ -764,62 +760,62 @@ namespace VelraLio.XpressLink2.Handlers.US
             switch (tranType)
             {
 
-                case TransactionTypes.UsCreditReturn:
+                case TransactionTypes.CreditRefund:
                     tran = new CreditReturnUs(Processor);
                     return InternalTransactionResult.Success;
 
-                case TransactionTypes.UsCreditPurchase:
+                case TransactionTypes.CreditPurchase:
                     tran = new CreditSaleUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsCreditAuth:
+                case TransactionTypes.CreditAuth:
                     tran = new CreditAuthUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsCreditCompletion:
+                case TransactionTypes.CreditUpdate:
                     tran = new CreditUpdateUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsDebitPurchase:
+                case TransactionTypes.DebitPurchase:
                     tran = new DebitSaleUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsDebitReturn:
+                case TransactionTypes.DebitRefund:
                     tran = new DebitReturnUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsCreditOfflineSale:
+                case TransactionTypes.CreditOfflineCapture:
                     tran = new CreditOfflineCaptureUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsDebitSettlement:
+                case TransactionTypes.BatchSettlemnt:
                     tran = new BatchSettlementUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsDebitSelectAcctType:
+                case TransactionTypes.BatchInquiry:
                     tran = new BatchInquiryUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsDebitKeyChangeRequest:
+                case TransactionTypes.KeyChange:
                     tran = new DebitKeyChangeUs(Processor);
                     return InternalTransactionResult.Success;
                 // UsDebitOnlineCapture creates a credit online capture object.
-                case TransactionTypes.UsDebitOnlineCapture:
+                case TransactionTypes.CreditOnlineCapture:
                     tran = new CreditOnlineCaptureUs(Processor);
                     return InternalTransactionResult.Success;
 
-                case TransactionTypes.UsCreditVoid:
+                case TransactionTypes.CreditVoid:
                     tran = new CreditVoidUs(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsOfflineHealthAudit:
+                case TransactionTypes.OfflineHealthAuditTransaction:
                     tran = new OfflineHealthAuditTransaction(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsGatewayHealthCheck:
+                case TransactionTypes.GatewayHealthCheck:
                     tran = new GatewayHealthCheckTransaction(Processor);
                     return InternalTransactionResult.Success;
 
-                case TransactionTypes.UsCreateAlias:
+                case TransactionTypes.AliasCreateTransaction:
                     tran = new AliasCreate(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsDeleteAlias:
+                case TransactionTypes.AliasDeleteTransaction:
                     tran = new AliasDelete(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsUpdateAlias:
+                case TransactionTypes.AliasUpdateTransaction:
                     tran = new AliasUpdate(Processor);
                     return InternalTransactionResult.Success;
-                case TransactionTypes.UsLookupAlias:
+                case TransactionTypes.AliasLookupTransaction:
                     tran = new AliasLookup(Processor);
                     return InternalTransactionResult.Success;
                 case TransactionTypes.EbtSale:
@@ -849,7 +845,7 @@ namespace VelraLio.XpressLink2.Handlers.US
         {
             if (tran is DebitReturnUs || tran is DebitReturnEmvUs)
             {
-                return TransactionTypes.UsDebitReturn;
+                return TransactionTypes.DebitRefund;
             }
             else if (tran is EbtReturnUs)
             {
@@ -857,27 +853,27 @@ namespace VelraLio.XpressLink2.Handlers.US
             }
             else if (tran is DebitSaleUs)
             {
-                return TransactionTypes.UsDebitPurchase;
+                return TransactionTypes.DebitPurchase;
             }
             else if (tran is CreditSale)
             {
-                return TransactionTypes.UsCreditPurchase;
+                return TransactionTypes.CreditPurchase;
             }
             else if (tran is CreditReturn)
             {
-                return TransactionTypes.UsCreditReturn;
+                return TransactionTypes.CreditRefund;
             }
             else if (tran is CreditAuth)
             {
-                return TransactionTypes.UsCreditAuth;
+                return TransactionTypes.CreditAuth;
             }
             else if (tran is CreditOfflineCapture)
             {
-                return TransactionTypes.UsCreditOfflineSale;
+                return TransactionTypes.CreditOfflineCapture;
             }
             else
             {
-                return TransactionTypes.UsDebitKeyChangeRequest;
+                return TransactionTypes.KeyChange;
             }
         }
 

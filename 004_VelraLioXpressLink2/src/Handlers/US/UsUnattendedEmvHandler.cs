@@ -2,7 +2,6 @@ using System;
 using Common.Data.Utilities.DeviceUpdateRequest;
 using Common.Utilities.Auxiliary;
 using Common.Utilities.CommonInterfaces;
-using Common.Utilities.Extensions;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
 using Common.Utilities.Utilities;
@@ -12,7 +11,6 @@ using VelraLio.Hardware.PinPad.Emv;
 using VelraLio.Hardware.PinPad.Emv.Us;
 using VelraLio.Hardware.PinPad.Helper;
 using VelraLio.Transactions;
-using VelraLio.XpressLink2.Handlers.CA.Old;
 using VelraLio.XpressLink2.Helper;
 using VelraLio.XpressLink2.Interfaces;
 using VelraLio.XpressLink2.UI.Interfaces;
@@ -20,6 +18,7 @@ using TimingTags = Common.Utilities.Logging.TimingTags;
 using TransactionBase = VelraLio.Transactions.XWeb.Common.TransactionBase;
 using XWeb = VelraLio.Transactions.XWeb.US;
 using XWebCommon = VelraLio.Transactions.XWeb.Common;
+using Utility = VelraLio.XpressLink2.Helper.Utility;
 
 namespace VelraLio.XpressLink2.Handlers.US
 {
@@ -43,8 +42,8 @@ namespace VelraLio.XpressLink2.Handlers.US
 
             // These library parameters are set at construction and apply to every transaction
             // while they stay in place, not just to this handler's calls.
-            LibraryManager.Parameters.AddOrSet("SUPPRESSUI", "TRUE");
-            LibraryManager.Parameters.AddOrSet("SUPPRESSUIPROMPTS", "TRUE");
+            LibraryManager.AddOrSetParameter("SUPPRESSUI", "TRUE");
+            LibraryManager.AddOrSetParameter("SUPPRESSUIPROMPTS", "TRUE");
         }
 
         protected override InternalTransactionResult AssignBaseFields(TransactionBase tran, SecureCardData cardData)
@@ -81,15 +80,15 @@ namespace VelraLio.XpressLink2.Handlers.US
                 // Only these types pass through; every other type is reported as a failure before
                 // any device work starts.
                 case TransactionTypes.Sale:
-                case TransactionTypes.Return:
-                case TransactionTypes.Authorization:
-                case TransactionTypes.Update:
-                case TransactionTypes.OfflineCapture:
-                case TransactionTypes.OnlineCapture:
-                case TransactionTypes.AliasCreate:
-                case TransactionTypes.AliasDelete:
-                case TransactionTypes.AliasUpdate:
-                case TransactionTypes.AliasLookup:
+                case TransactionTypes.CreditRefund:
+                case TransactionTypes.CreditAuth:
+                case TransactionTypes.CreditUpdate:
+                case TransactionTypes.CreditOfflineCapture:
+                case TransactionTypes.CreditOnlineCapture:
+                case TransactionTypes.AliasCreateTransaction:
+                case TransactionTypes.AliasDeleteTransaction:
+                case TransactionTypes.AliasUpdateTransaction:
+                case TransactionTypes.AliasLookupTransaction:
 
                     break;
                 default:
@@ -134,14 +133,14 @@ namespace VelraLio.XpressLink2.Handlers.US
             Ppd.SuppressUiPrompts = true;
             // Token create and update calls turn contactless off and then use the base card-read
             // flow.
-            if (parameters.TransactionType == TransactionTypes.AliasCreate || parameters.TransactionType == TransactionTypes.AliasUpdate)
+            if (parameters.TransactionType == TransactionTypes.AliasCreateTransaction || parameters.TransactionType == TransactionTypes.AliasUpdateTransaction)
             {
-                Ppd.ContactlessMode = ContactlessMode.Disallowed;
+                Ppd.ContactlessMode = ContactlessMode.Disable;
                 return base.StartDeviceInteraction(parameters, out cardData);
             }
             else
             {
-                Ppd.ContactlessMode = ContactlessMode.FullEmv;
+                Ppd.ContactlessMode = ContactlessMode.EMVContactless;
                 // The amounts must reach the pad before the EMV start; if that fails, nothing is
                 // started and no card data is returned.
                 var amountSetResult = UpdateAmounts(parameters);
@@ -166,40 +165,40 @@ namespace VelraLio.XpressLink2.Handlers.US
         {
             // A null card, or any entry other than contact or contactless chip, selects the
             // non-EMV transaction classes.
-            bool emv = cardData != null && (cardData.CardEntryMethod == CardEntryMethods.EmvContact
+            bool emv = cardData != null && (cardData.CardEntryMethod == CardEntryMethods.ChipReader
                 || cardData.CardEntryMethod == CardEntryMethods.EmvContactless);
 
             switch (tranType)
             {
-                case TransactionTypes.Return:
+                case TransactionTypes.CreditRefund:
                     tran = emv ? (TransactionBase)new XWeb.CreditReturnEmvUs(Processor) : new XWeb.CreditReturnUs(Processor);
                     break;
                 case TransactionTypes.Sale:
                     tran = emv ? (TransactionBase)new XWeb.CreditSaleEmvUs(Processor) : new XWeb.CreditSaleUs(Processor);
                     break;
-                case TransactionTypes.Authorization:
+                case TransactionTypes.CreditAuth:
                     tran = emv ? (TransactionBase)new XWeb.CreditAuthEmvUs(Processor) : new XWeb.CreditAuthUs(Processor);
                     break;
-                case TransactionTypes.Update:
+                case TransactionTypes.CreditUpdate:
                     tran = emv ? (TransactionBase)new XWeb.CreditUpdateEmvUs(Processor) : new XWeb.CreditUpdateUs(Processor);
                     break;
-                case TransactionTypes.OfflineCapture:
+                case TransactionTypes.CreditOfflineCapture:
                     tran = emv ? (TransactionBase)new XWeb.CreditOfflineCaptureEmvUs(Processor) : new XWeb.CreditOfflineCaptureUs(Processor);
                     break;
-                case TransactionTypes.OnlineCapture:
+                case TransactionTypes.CreditOnlineCapture:
                     tran = emv ? (TransactionBase)new XWeb.CreditOnlineCaptureEmvUs(Processor) : new XWeb.CreditOnlineCaptureUs(Processor);
                     break;
                 // Alias types are built the same way whether or not the card data is EMV.
-                case TransactionTypes.AliasCreate:
+                case TransactionTypes.AliasCreateTransaction:
                     tran = new XWeb.AliasCreate(Processor);
                     break;
-                case TransactionTypes.AliasDelete:
+                case TransactionTypes.AliasDeleteTransaction:
                     tran = new XWebCommon.AliasDelete(Processor);
                     break;
-                case TransactionTypes.AliasUpdate:
+                case TransactionTypes.AliasUpdateTransaction:
                     tran = new XWebCommon.AliasUpdate(Processor);
                     break;
-                case TransactionTypes.AliasLookup:
+                case TransactionTypes.AliasLookupTransaction:
                     tran = new XWebCommon.AliasLookup(Processor);
                     break;
                 default:

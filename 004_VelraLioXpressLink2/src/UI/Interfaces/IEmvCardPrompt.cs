@@ -1,5 +1,4 @@
 using Common.Data;
-using Common.Data.Constants;
 using Common.Data.Utilities.DeviceUpdateRequest;
 using System;
 

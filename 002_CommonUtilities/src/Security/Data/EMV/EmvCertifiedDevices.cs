@@ -13,6 +13,16 @@ namespace Common.Utilities.Security.Data.EMV
         Emv65,
         Emv70,
         IngenicoIuc285Us,
+        /// <summary>
+        /// The devices XpressLink2 gives certification IDs for; FactoryOnly is a device still on
+        /// the CA key file it left the factory with.
+        /// </summary>
+        FactoryOnly,
+        Ingenico150,
+        Ingenico350,
+        Pax900,
+        Pre1C3,
+        RBA3500,
         Undefined = Unknown,
         UnknownCertifiedDevice = Unknown
     }
