@@ -83,7 +83,9 @@ namespace Norneza.Services
             if (WebOperationContext.Current != null && WebOperationContext.Current.IncomingRequest.ContentType != null && WebOperationContext.Current.IncomingRequest.ContentType.ToUpper() == "APPLICATION/XML")
             {
                 returnType = RcmReturnType.Xml;
-                WebOperationContext.Current.OutgoingResponse.Format = System.ServiceModel.Web.WebMessageFormat.Xml;
+                // Set through reflection: Mono's OutgoingWebResponseContext has no Format, and naming it
+                // would keep this method from compiling there; under Mono the reply stays JSON.
+                typeof(OutgoingWebResponseContext).GetProperty("Format")?.SetValue(WebOperationContext.Current.OutgoingResponse, (WebMessageFormat?)WebMessageFormat.Xml);
             }
 
             return _rcmCore.Initialize(xl2Parameters, returnType);

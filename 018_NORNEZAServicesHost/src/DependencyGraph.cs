@@ -108,6 +108,11 @@ namespace NORNEZA.Services.Host
             {
                 Container.Bind<IRcmDnsAwareness, RcmDnsAwareness>();
             }
+
+            if (!Container.IsBound<IRcmWebServiceSetup>())
+            {
+                Container.Bind<IRcmWebServiceSetup, RcmWebServiceSetup>();
+            }
         }
     }
 }

@@ -10,11 +10,7 @@ using System.Windows;
 using System.Windows.Forms;
 using Common.Utilities.CommonImplementations;
 using Common.Utilities.CommonInterfaces;
-using Common.Utilities.Config;
-using Common.Utilities.Constants;
 using Common.Utilities.Controls.Notification;
-using Common.Utilities.Definitions.Constants;
-using Common.Utilities.FileSecurity;
 using Common.Utilities.Ioc;
 using Common.Utilities.Settings;
 using Common.Utilities.Utilities;
@@ -23,7 +19,6 @@ using NORNEZA.Services.Host.Helpers;
 using NORNEZA.Services.Host.Interfaces;
 using NORNEZA.Services.Host.Properties;
 using NORNEZA.Services.Interfaces;
-using Common.Utilities.Utilities.Extensions;
 
 namespace NORNEZA.Services.Host
 {
@@ -112,8 +107,8 @@ namespace NORNEZA.Services.Host
             _rcmServiceHost = rcmServiceHost;
             _rcmController = rcmController;
             _communications = communications;
-            _fileUtilities = Container.Get<Common.Utilities.Utilities.IFileUtilities>();
-            _httpUtilities = Container.Get<IHttpUtilities>();
+            _fileUtilities = Common.Utilities.Ioc.Container.Get<Common.Utilities.Utilities.IFileUtilities>();
+            _httpUtilities = Common.Utilities.Ioc.Container.Get<IHttpUtilities>();
             _rcmDnsAwareness = new RcmDnsAwareness();
 
             deviceUpdateAppStarter.StartUpdateMonitor();
@@ -154,7 +149,7 @@ namespace NORNEZA.Services.Host
             var version = "Version " + versionData[0] + "." + (versionData.Length > 1 ? versionData[1] : "0") + " Release " + (versionData.Length > 2 ? versionData[2] : "0") + " Build " + (versionData.Length > 3 ? versionData[3] : "0");
             version += "\nTelriLin\nCopyright 2018";
 
-            if (Container.Get<IBuildFlagTracker>().IsAlpha)
+            if (Common.Utilities.Ioc.Container.Get<IBuildFlagTracker>().IsAlpha)
             {
                 version = "RCM - Alpha Version Installed\n" + version;
             }
@@ -234,7 +229,7 @@ namespace NORNEZA.Services.Host
 
         private void toolStripMenuItemSystemWideSettings_Click(Object sender, EventArgs e)
         {
-            _sharedSettingsConfiguration.SetScopeForUserSettings(SettingScope.System);
+            _sharedSettingsConfiguration.SetScopeForUserSettings(SettingScope.Machine);
             UpdateSharedUserSettingsUiElements();
         }
 
@@ -348,7 +343,7 @@ namespace NORNEZA.Services.Host
         {
             if (_rcmServiceHost.ServiceIsRunning)
             {
-                if (Container.Get<IBuildFlagTracker>().IsAlpha)
+                if (Common.Utilities.Ioc.Container.Get<IBuildFlagTracker>().IsAlpha)
                 {
                     Icon = Resources.RCM_Logo_Alpha;
                     notifyIcon.Icon = Resources.RCM_Logo_Alpha;
@@ -397,7 +392,7 @@ namespace NORNEZA.Services.Host
             }
 
             // Check marks always follow the stored scope, whatever CheckOnClick toggled.
-            toolStripMenuItemSystemWideSettings.Checked = _sharedSettingsConfiguration.ScopeForUserSettings == SettingScope.System;
+            toolStripMenuItemSystemWideSettings.Checked = _sharedSettingsConfiguration.ScopeForUserSettings == SettingScope.Machine;
             toolStripMenuItemUserSpecificSettings.Checked = _sharedSettingsConfiguration.ScopeForUserSettings == SettingScope.User;
         }
 

@@ -50,7 +50,7 @@ namespace NORNEZA.Services.Host
             // Setting Checked to true fires dynamicPorts_CheckedChanged. Because the box then
             // matches the stored mode, the handler only refreshes the text and writes no setting.
             // Setting false on an unchecked box fires nothing.
-            if (_rcmSettings.GetCurrentPortConfiguration() == RcmPortConfiguration.DYNAMIC)
+            if (_rcmSettings.GetCurrentPortConfiguration() == RcmPortConfiguration.Dynamic)
             {
                 dynamicPortsCheckBox.Checked = true;
             }
@@ -69,7 +69,7 @@ namespace NORNEZA.Services.Host
             {
                 // In dynamic mode the text box can hold "No Port Assigned", so it is parsed only
                 // in static mode.
-                if (_rcmSettings.GetCurrentPortConfiguration() == RcmPortConfiguration.STATIC)
+                if (_rcmSettings.GetCurrentPortConfiguration() == RcmPortConfiguration.Static)
                 {
                     _portConfigure.SpecifiyNewCurrentUserPort(int.Parse(currentPortTextBox.Text));
                 }
@@ -129,12 +129,12 @@ namespace NORNEZA.Services.Host
  
                 // The mode is written to settings as soon as the box is toggled, not on Save, and
                 // Cancel does not undo it.
-                if (_rcmSettings.GetCurrentPortConfiguration() == RcmPortConfiguration.STATIC)
+                if (_rcmSettings.GetCurrentPortConfiguration() == RcmPortConfiguration.Static)
                 {
                     // Cleared on every mode switch, so the dynamic view shows "No Port Assigned"
                     // until it is set again.
                     HostForm.DynamicPortAssigned = false;
-                    _rcmSettings.SetCurrentPortConfiguration(RcmPortConfiguration.DYNAMIC);
+                    _rcmSettings.SetCurrentPortConfiguration(RcmPortConfiguration.Dynamic);
                     currentPortTextBox.Text = "No Port Assigned";
                     MessageBox.Show("All users must restart the RCM for the new range to take effect.");
                 }
@@ -153,10 +153,10 @@ namespace NORNEZA.Services.Host
                 currentPortTextBox.Enabled = true;        
                 currentPortTextBox.Text = _rcmSettings.GetCurrentUserPort().ToString();
 
-                if (_rcmSettings.GetCurrentPortConfiguration() == RcmPortConfiguration.DYNAMIC)
+                if (_rcmSettings.GetCurrentPortConfiguration() == RcmPortConfiguration.Dynamic)
                 {
                     HostForm.DynamicPortAssigned = false;
-                    _rcmSettings.SetCurrentPortConfiguration(RcmPortConfiguration.STATIC);
+                    _rcmSettings.SetCurrentPortConfiguration(RcmPortConfiguration.Static);
                 }
             }
         }

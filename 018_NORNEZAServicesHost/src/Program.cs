@@ -49,7 +49,7 @@ namespace Norneza.Services.Host
             Application.SetCompatibleTextRenderingDefault(false);
 
             // Bindings must be registered before the first Container.Get call below.
-            DependencyGraph.Load();
+            NORNEZA.Services.Host.DependencyGraph.Load();
 
             // Supplies the "settings" constructor argument whenever IRcmSettings is resolved.
             var settingsConstructor = new ConstructorArguments();

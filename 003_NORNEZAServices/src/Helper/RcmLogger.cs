@@ -42,7 +42,7 @@ namespace NORNEZA.Services.Helper
 
         public void Open()
         {
-            Open(AppUtilities.GetAppName(SupportedApps.RcmService), LogWrapFrequency.Name);
+            Open(AppUtilities.GetAppName(SupportedApps.RCM), LogWrapFrequency.Never);
             CurrentLevel = LoggingLevel.Debug;
         }
 

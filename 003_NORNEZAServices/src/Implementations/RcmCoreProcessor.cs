@@ -40,10 +40,10 @@ namespace NORNEZA.Services.Implementations
 			_sessionManager = sessionManager;
 		}
 
-		public TransactionResponse Initialize(string xl2Parameters, RcmReturnType returnType = RcmReturnType.JSON)
+		public TransactionResponse Initialize(string xl2Parameters, RcmReturnType returnType = RcmReturnType.Json)
 		{
 			string result = "Unexpected error occured. Please try again.";
-			PerformanceLogger.Logger.LogTimeStamp(TimingTags.StartRequest);
+			PerformanceLogger.Logger.LogTimeStamp(TimingTags.RcmTransactionStart);
 			PerformanceLogger.Logger.LogApplicationStart("RCM");
 
 			//Get RCM Info
@@ -103,7 +103,7 @@ namespace NORNEZA.Services.Implementations
 
 					transactionResponse.IsSuccessful = true;
 					transactionResponse.Description = "OK";
-					if (returnType == RcmReturnType.XML)
+					if (returnType == RcmReturnType.Xml)
 					{
 						// The utf-16 declaration is removed before parsing the result string.
 						transactionResponse.XmlRcmResponse = XElement.Parse(result.Replace("<?xml version=\"1.0\" encoding=\"utf-16\"?>", ""), LoadOptions.PreserveWhitespace);
@@ -122,7 +122,7 @@ namespace NORNEZA.Services.Implementations
 					transactionResponse.IsSuccessful = false;
 					transactionResponse.Description = "ERROR";
 					isException = true;
-					if (returnType == RcmReturnType.XML)
+					if (returnType == RcmReturnType.Xml)
 					{
 						// If result or the request contains markup characters, this parse can
 						// throw from inside the catch block.
@@ -143,7 +143,7 @@ namespace NORNEZA.Services.Implementations
 				transactionResponse.IsSuccessful = false;
 				transactionResponse.Description = "ERROR";
 				isAnotherTransactionRunning = true;
-                if (returnType == RcmReturnType.XML)
+                if (returnType == RcmReturnType.Xml)
 				{
 					transactionResponse.XmlRcmResponse = XElement.Parse("<Response><RESULT>" + 4 + "</RESULT><RESULTMSG>Another transaction is already in process</RESULTMSG></Response>");
 				}
@@ -157,7 +157,7 @@ namespace NORNEZA.Services.Implementations
 				}
 			}
 			PerformanceLogger.Logger.LogApplicationComplete("RCM");
-			PerformanceLogger.Logger.LogTimeStamp(TimingTags.EndRequest);
+			PerformanceLogger.Logger.LogTimeStamp(TimingTags.RcmTransactionComplete);
 			LogRCMResponse(transactionResponse, returnType);
 			ValidateResponse(transactionResponse, returnType);
 			return transactionResponse;
@@ -174,7 +174,7 @@ namespace NORNEZA.Services.Implementations
 				result = new TransactionSessionStatus
 				{
 					SessionId = "Session-Not-Found",
-					SessionState = TransactionSessionStates.Unknown,
+					SessionState = TransactionSessionStates.NotFound,
 					SessionCancelationState = TransactionSessionCancelationStates.None
 				};
 			}
@@ -197,7 +197,7 @@ namespace NORNEZA.Services.Implementations
 		public void LogRCMResponse(TransactionResponse transactionResponse, RcmReturnType returnType)
 		{
 			string logResponse = "";
-			if (returnType == RcmReturnType.XML)
+			if (returnType == RcmReturnType.Xml)
 			{
 				// Get the Type of the object  
 				Type objectType = transactionResponse.GetType();
@@ -236,7 +236,7 @@ namespace NORNEZA.Services.Implementations
 			{
 				UpdateErrorResponse(transactionResponse, returnType);
 			} else if (!isAnotherTransactionRunning) {
-				if (returnType == RcmReturnType.XML)
+				if (returnType == RcmReturnType.Xml)
 				{
 					var res = transactionResponse.XmlRcmResponse.ToString();
 					if (reg.IsMatch(res))
@@ -277,7 +277,7 @@ namespace NORNEZA.Services.Implementations
 		public void UpdateErrorResponse(TransactionResponse transactionResponse, RcmReturnType returnType)
 		{
 			string errorResponse = "<RESPONSE><RESULT>" + 4 + "</RESULT><RESULTMSG>Unexpected error occured. Please try again.</RESULTMSG></RESPONSE>";
-			if (returnType == RcmReturnType.XML)
+			if (returnType == RcmReturnType.Xml)
 			{
 				transactionResponse.XmlRcmResponse = XElement.Parse(errorResponse);
 			}

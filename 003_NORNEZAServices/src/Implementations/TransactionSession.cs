@@ -108,7 +108,7 @@ namespace NORNEZA.Services.Implementations
             _sessionStatus = new TransactionSessionStatus()
                              {
                                  SessionCancelationState = TransactionSessionCancelationStates.None,
-                                 SessionState = TransactionSessionStates.New,
+                                 SessionState = TransactionSessionStates.Initializing,
                                  SessionId = _sessionId
                              };
         }
@@ -119,7 +119,7 @@ namespace NORNEZA.Services.Implementations
         /// </summary>
         private void _sessionWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            _sessionStatus.SessionState = TransactionSessionStates.InProgress;
+            _sessionStatus.SessionState = TransactionSessionStates.Processing;
             _sessionResults = _xpressLink2Processor.Process(_xpressLinkParams);
             _sessionStatus.SessionState = TransactionSessionStates.Completed;
             e.Result = SessionStatus;

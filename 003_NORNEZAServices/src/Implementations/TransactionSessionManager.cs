@@ -94,9 +94,9 @@ namespace NORNEZA.Services.Implementations
 			var cancelationUpdate = updateRequest as SessionCancelationUpdate;
 			if (cancelationUpdate != null)
 			{
-				if (transactionSession.SessionStatus.SessionState == TransactionSessionStates.Complete)
+				if (transactionSession.SessionStatus.SessionState == TransactionSessionStates.Completed)
 				{
-					transactionSession.SessionStatus.SessionCancelationState = TransactionSessionCancelationStates.Canceled;
+					transactionSession.SessionStatus.SessionCancelationState = TransactionSessionCancelationStates.Confirmed;
 					return false;
 				}
 				transactionSession.SessionStatus.SessionCancelationState = cancelationUpdate.CancelationState;

@@ -4,7 +4,6 @@ using NORNEZA.Services.Host.Interfaces;
 using Common.Utilities.CommonInterfaces;
 using Common.Utilities.IocClasses;
 using Common.Utilities.Settings;
-using RcmServiceSetup.Setup;
 
 namespace NORNEZA.Services.Host.Classes
 {

@@ -91,7 +91,7 @@ namespace NORNEZA.Services.Host.Dependancies
         {
             var portMode = _rcmSettings.GetCurrentPortConfiguration();
 
-            if (portMode != RcmPortConfiguration.DynamicPortAssignment)
+            if (portMode != RcmPortConfiguration.Dynamic)
             {
                 return true;
             }

@@ -222,6 +222,52 @@ namespace NORNEZA.Services.Host.Dependancies
             _settings.Write(RegPath + @"\RcmPortConfiguration", value.ToString());
         }
 
+        public void UpdateCertificateSerialNumber(string certificateSerialNumber)
+        {
+            _certificateSerialNumber = certificateSerialNumber;
+            _settings.Write(RegPath + @"\CertificateSerialNumber", certificateSerialNumber);
+        }
+
+        /// <summary>
+        /// How long a generated certificate is valid; a stored TimeSpan ("365.00:00:00") replaces
+        /// the default of a year.
+        /// </summary>
+        public TimeSpan GetCertificateExpirySpan()
+        {
+            return ReadTimeSpan("CertificateExpirySpan", TimeSpan.FromDays(365));
+        }
+
+        /// <summary>
+        /// How long before expiry a new certificate is due; 30 days unless stored.
+        /// </summary>
+        public TimeSpan GetCertificateExpiryLeadTime()
+        {
+            return ReadTimeSpan("CertificateExpiryLeadTime", TimeSpan.FromDays(30));
+        }
+
+        /// <summary>
+        /// How often the certificate's expiry is checked; daily unless stored.
+        /// </summary>
+        public TimeSpan GetCertificateCheckInterval()
+        {
+            return ReadTimeSpan("CertificateCheckInterval", TimeSpan.FromDays(1));
+        }
+
+        /// <summary>
+        /// How long to wait for the RCM single-instance mutex; 0 (Program does not wait) unless stored.
+        /// </summary>
+        public long GetRcmMutexTimeOutMillisecs()
+        {
+            long milliseconds;
+            return Int64.TryParse(_settings.Read(RegPath + @"\RcmMutexTimeOutMillisecs"), out milliseconds) ? milliseconds : 0;
+        }
+
+        private TimeSpan ReadTimeSpan(string name, TimeSpan defaultValue)
+        {
+            TimeSpan value;
+            return TimeSpan.TryParse(_settings.Read(RegPath + @"\" + name), CultureInfo.InvariantCulture, out value) ? value : defaultValue;
+        }
+
         public void UpdatePortRangeRegistry(int portRangeBegin, int portRangeEnd)
         {
             _settings.Write(RegPath + @"\PortRangeBegin", portRangeBegin.ToString(CultureInfo.InvariantCulture));

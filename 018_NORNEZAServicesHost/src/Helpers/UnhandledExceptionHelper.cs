@@ -64,7 +64,7 @@ namespace NORNEZA.Services.Host.Helpers
             try
             {
                 _logger.Open(AppUtilities.GetAppName(SupportedApps.RCM), FileNamePrefix, LogWrapFrequency.Daily);
-                _logger.CurrentLevel = LoggingLevel.Debugging;
+                _logger.CurrentLevel = LoggingLevel.Debug;
                 LogException(e, ErrorLogMessageLevel1);
 
                 // Known exceptions restart without asking; the prompt is only shown for unknown

@@ -4,7 +4,6 @@ using NORNEZA.Services.Host.Dependancies;
 using NORNEZA.Services.Host.Interfaces;
 using Common.Utilities.Settings;
 using Common.Utilities.Utilities;
-using Common.Utilities.Utilities.UserUtilities;
 using RcmInstallHelper.Settings;
 using RcmInstallHelper.UI;
 using RcmInstallHelper.Utilities;
