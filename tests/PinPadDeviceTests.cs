@@ -185,7 +185,7 @@ namespace RCM.Tests
         public void EmvFinishUpdatesTheCardTheStartRead()
         {
             var ppd = Device(Supported("Emv", "EmvStartTransaction", "EmvCompleteTransaction", "CountryUs"),
-                Response("EmvStartTransaction", "<EmvStart><CardEntryMethod>ContactlessIcc</CardEntryMethod><CountryCode>840</CountryCode>"
+                Response("EmvStartTransaction", "<EmvStart><CardEntryMethod>ProximityReader</CardEntryMethod><CountryCode>840</CountryCode>"
                     + "<TrackData>;4111111111111111=25121010000000000000?</TrackData><VirtualEmvData>"
                     + "<EMVApplicationCryptogram>0102030405060708</EMVApplicationCryptogram>"
                     + "<EMVTerminalVerificationResults>0000008000</EMVTerminalVerificationResults>"

@@ -12,6 +12,5 @@ internal enum CrossPlatformDialogResults
     Retry,
     Yes,
     /// <summary>The operator chose credit (the debit-or-credit dialog).</summary>
-    Credit,
-    OK = Ok
+    Credit
 }

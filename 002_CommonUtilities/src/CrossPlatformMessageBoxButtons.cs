@@ -8,6 +8,5 @@ internal enum CrossPlatformMessageBoxButtons
     OkCancel,
     RetryCancel,
     YesNo,
-    YesNoCancel,
-    OK = Ok
+    YesNoCancel
 }

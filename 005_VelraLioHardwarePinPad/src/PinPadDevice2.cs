@@ -465,7 +465,7 @@ namespace VelraLio.Hardware.PinPad
 
             CheckForDeviceUpdate(out deviceUpdate, out deviceDowngrade);
 
-            if (deviceUpdate && !deviceDowngrade && Hs.DeviceUpdateHelper.DelayedOptionalPrompt() == CrossPlatformDialogResults.OK)
+            if (deviceUpdate && !deviceDowngrade && Hs.DeviceUpdateHelper.DelayedOptionalPrompt() == CrossPlatformDialogResults.Ok)
             {
                 var updateResults = MyPinPad.DeviceUpdate();
                 Hs.DeviceUpdateHelper.DisplayResults(updateResults == Ed.ResponseCodes.Success, GetResultMessage(updateResults));
@@ -485,7 +485,7 @@ namespace VelraLio.Hardware.PinPad
 
                 CrossPlatformDialogResults updatePath = Hs.DeviceUpdateHelper.PromptForRequiredUpdate(signatureSupported);
 
-                if (updatePath == CrossPlatformDialogResults.OK)
+                if (updatePath == CrossPlatformDialogResults.Ok)
                 {
                     var updateResults = MyPinPad.DeviceUpdate();
                     Hs.DeviceUpdateHelper.DisplayResults(updateResults == Ed.ResponseCodes.Success, GetResultMessage(updateResults));
@@ -500,7 +500,7 @@ namespace VelraLio.Hardware.PinPad
 
                 CrossPlatformDialogResults updatePath = Hs.DeviceUpdateHelper.DelayedRequiredPrompt(signatureSupported);
 
-                if (updatePath == CrossPlatformDialogResults.OK)
+                if (updatePath == CrossPlatformDialogResults.Ok)
                 {
                     var updateResults = MyPinPad.DeviceUpdate();
                     Hs.DeviceUpdateHelper.DisplayResults(updateResults == Ed.ResponseCodes.Success, GetResultMessage(updateResults));
@@ -1937,13 +1937,13 @@ namespace VelraLio.Hardware.PinPad
                     name = cardDetails.Name.ToString();
                 }
 
-                Sd.SensitiveString catdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.CardDataInputData, cardDetails);
-                Sd.SensitiveString track1atdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track1DataInput, cardDetails);
-                Sd.SensitiveString track2atdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track2DataInput, cardDetails);
-                Sd.SensitiveString track3atdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track3DataInput, cardDetails);
-                Sd.SensitiveString expmonatdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.ExpirationMonth, cardDetails);
-                Sd.SensitiveString expyeatdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.ExpirationYear, cardDetails);
-                Sd.SensitiveString accountatdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Account, cardDetails);
+                Sd.SensitiveString catdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.TrackData, cardDetails);
+                Sd.SensitiveString track1atdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track1, cardDetails);
+                Sd.SensitiveString track2atdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track2, cardDetails);
+                Sd.SensitiveString track3atdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.Track3, cardDetails);
+                Sd.SensitiveString expmonatdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.ExpMonth, cardDetails);
+                Sd.SensitiveString expyeatdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.ExpYear, cardDetails);
+                Sd.SensitiveString accountatdata = SecureCardDataInternalValueUtility.GetValue(Sd.InternalDataTypeToReturn.CcNumber, cardDetails);
 
                 trackData = catdata == null ? string.Empty : catdata.ToString(); 
                 track1 =track1atdata == null? string.Empty: track1atdata.ToString();
@@ -2261,7 +2261,7 @@ namespace VelraLio.Hardware.PinPad
 
             // The signature is always shown back to the customer here, saved uncompressed, and the
             // image is not returned to the caller.
-            return PromptSignatureEx(title, true, Sd.SignatureFileFormat.Uncompressed, Sd.ReturnSignatureFormat.None, out fileName, out imageBase64);
+            return PromptSignatureEx(title, true, Sd.SignatureFileFormat.Bmp, Sd.ReturnSignatureFormat.FilePath, out fileName, out imageBase64);
         }
 
         public Ed.ResponseCodes PromptSignatureEx(
@@ -3082,7 +3082,7 @@ namespace VelraLio.Hardware.PinPad
             out Sd.BankAccountTypes bankAccountType, out string serialNo, out int tipAmount)
         {
             pinBlock = serialNo = "";
-            bankAccountType = Sd.BankAccountTypes.NullEnum;
+            bankAccountType = Sd.BankAccountTypes.Unknown;
             tipAmount = 0;
 
             try
@@ -3160,7 +3160,7 @@ namespace VelraLio.Hardware.PinPad
             bool newPinKey = false,
             bool newMacKey = false)
         {
-            macResult = Sd.MacValidationResults.Unchecked;
+            macResult = Sd.MacValidationResults.NotValidated;
 
             try
             {

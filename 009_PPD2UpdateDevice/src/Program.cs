@@ -128,7 +128,7 @@ namespace PPD2UpdateDevice
 
                 if (!_suppressUiElements)
                 {
-                    Utility.GenerateMessageBox(message, "HARDWARE DEVICE UPDATE HAS FAILED", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.OK);
+                    Utility.GenerateMessageBox(message, "HARDWARE DEVICE UPDATE HAS FAILED", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.Ok);
                 }
 
                 // Set even when silent so no later error tries to show the box.

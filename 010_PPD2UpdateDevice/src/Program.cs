@@ -222,7 +222,7 @@ namespace PPD2UpdateDevice
                 if (!_suppressUiElements)
                 {
                     CrossPlatformUtilities.GenerateMessageBox(messageToShow, "HARDWARE DEVICE UPDATE HAS FAILED",
-                        CrossPlatformMessageBoxIcon.Warning, CrossPlatformMessageBoxButtons.OK, true, false);
+                        CrossPlatformMessageBoxIcon.Warning, CrossPlatformMessageBoxButtons.Ok, true, false);
                 }
 
                 _errorMessageShown = true;

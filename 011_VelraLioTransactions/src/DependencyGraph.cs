@@ -22,7 +22,7 @@ namespace VelraLio.Transactions
             if (!Enum.TryParse(((AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(
                            Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute))).Configuration,
                    out buildFlag))
-                buildFlag = BuildFlags.NONE;
+                buildFlag = BuildFlags.None;
 
             Container.Get<IBuildFlagTracker>().RegisterBuildFlag(assemblyName, buildFlag);
         }

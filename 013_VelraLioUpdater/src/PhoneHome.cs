@@ -67,16 +67,16 @@ namespace VelraLio.Updater
                 // Get the PhoneHome Url. If the value is null, use the ProductionPhoneHomeUrl
                 _phoneHomeUrl = ProductionPhoneHomeUrl;
                 _phoneHomeFileLocation = ProductionPhoneHomeFileLocation;
-                var urlSetting = SettingsAccess.Settings.Read("Software\\PhoneHome\\PhoneHomeSite", SettingScope.LocalMachine);
+                var urlSetting = SettingsAccess.Settings.Read("Software\\PhoneHome\\PhoneHomeSite", SettingScope.Machine);
                 if (!String.IsNullOrEmpty(urlSetting))
                     _phoneHomeUrl = urlSetting;
-                var downloadSiteSetting = SettingsAccess.Settings.Read("Software\\PhoneHome\\DownloadSite", SettingScope.LocalMachine);
+                var downloadSiteSetting = SettingsAccess.Settings.Read("Software\\PhoneHome\\DownloadSite", SettingScope.Machine);
                 if (!String.IsNullOrEmpty(downloadSiteSetting))
                     _phoneHomeFileLocation = downloadSiteSetting;
 
                 _app = app;
                 _currentVersion = Assembly.GetCallingAssembly().GetName().Version.ToString();
-                if (app == SupportedApps.PPD)
+                if (app == SupportedApps.PinPadDevice)
                 {
                     _currentVersion = GetPpdVersion();
                 }
@@ -109,7 +109,7 @@ namespace VelraLio.Updater
 
         private void LogPhoneHomeError(string message)
         {
-            var genLog = new GenericLogger {CurrentLevel = LoggingLevel.Errors};
+            var genLog = new GenericLogger {CurrentLevel = LoggingLevel.Error};
             genLog.Open(Common.Utilities.Utilities.AppUtilities.GetAppName(Common.Utilities.Utilities.SupportedApps.Updater), "PhoneHome", LogWrapFrequency.Daily);
             genLog.LogMessage(message);
             genLog.Close();
@@ -140,14 +140,14 @@ namespace VelraLio.Updater
 
         private string GetAppName()
         {
-            if (_app == SupportedApps.XLink2Client)
-                return AppUtilities.GetAppName(SupportedApps.XLink2Client);
+            if (_app == SupportedApps.XpressLink2)
+                return AppUtilities.GetAppName(SupportedApps.XpressLink2);
             if (_app == SupportedApps.Updater)
                 return AppUtilities.GetAppName(SupportedApps.Updater);
             if (_app == SupportedApps.Auro)
                 return AppUtilities.GetAppName(SupportedApps.Auro);
-            if (_app == SupportedApps.PPD)
-                return AppUtilities.GetAppName(SupportedApps.PPD).Replace('\\', CrossPlatformUtilities.GetCrossPlatformPathSlitterCharacter());
+            if (_app == SupportedApps.PinPadDevice)
+                return AppUtilities.GetAppName(SupportedApps.PinPadDevice).Replace('\\', CrossPlatformUtilities.GetCrossPlatformPathSlitterCharacter());
             return "Unknown";
         }
 
@@ -178,7 +178,7 @@ namespace VelraLio.Updater
                 var updatedVersionInfo = string.Empty;
                 var shouldUpdateVersionConfig = true;
 
-                if(_app != SupportedApps.PPD) {
+                if(_app != SupportedApps.PinPadDevice) {
                     var versionDirectory = Path.Combine(GetDir(), _upgradeVersion);
 
                     if (!Directory.Exists(versionDirectory)) {
@@ -196,7 +196,7 @@ namespace VelraLio.Updater
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 #pragma warning restore 618
 
-                    if (_app == SupportedApps.PPD)
+                    if (_app == SupportedApps.PinPadDevice)
                     {
                         client.DownloadFile(_upgradeUrl + filename, GetPpdFile());
                     } else

@@ -69,7 +69,7 @@ namespace CalraNix.Common {
             string text1;
             text1 = global::System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
             if ((global::System.Enum.TryParse(((global::System.Reflection.AssemblyConfigurationAttribute)(global::System.Attribute.GetCustomAttribute(global::System.Reflection.Assembly.GetExecutingAssembly(), typeof(global::System.Reflection.AssemblyConfigurationAttribute), false))).Configuration, out buildFlags) == false)) {
-                buildFlags = global::Common.Utilities.Settings.BuildFlags.Release;
+                buildFlags = global::Common.Utilities.Settings.BuildFlags.GeneralRelease;
             }
 
             global::Common.Utilities.Ioc.Container.Get<global::Common.Utilities.CommonInterfaces.IBuildFlagTracker>().RegisterBuildFlag(text1, buildFlags);

@@ -197,12 +197,12 @@ namespace NORNEZA.Services.Host
                 }
                 else
                 {
-                    Utility.GenerateMessageBox("Unable to launch help.", "Help", CrossPlatformMessageBoxIcon.Warning, CrossPlatformMessageBoxButtons.OK);
+                    Utility.GenerateMessageBox("Unable to launch help.", "Help", CrossPlatformMessageBoxIcon.Warning, CrossPlatformMessageBoxButtons.Ok);
                 }
             }
             catch
             {
-                Utility.GenerateMessageBox("Unable to launch help.", "Help", CrossPlatformMessageBoxIcon.Warning, CrossPlatformMessageBoxButtons.OK);
+                Utility.GenerateMessageBox("Unable to launch help.", "Help", CrossPlatformMessageBoxIcon.Warning, CrossPlatformMessageBoxButtons.Ok);
             }
             finally
             {
@@ -277,7 +277,7 @@ namespace NORNEZA.Services.Host
                 // A failed allocation still falls through to the DNS check and a start attempt.
                 if (allocationResult == false)
                 {
-                    Utility.GenerateMessageBox("No ports available.  Please increase the allowed port range.", "Error", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.OK);
+                    Utility.GenerateMessageBox("No ports available.  Please increase the allowed port range.", "Error", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.Ok);
                 }
 
                 // The service starts and the timer is armed only if the first DNS check passes;

@@ -10,14 +10,6 @@ namespace Common.Utilities.Settings
         /// <summary>
         /// A configuration name that parses as no flag; BuildFlagTracker takes only 0 and 1, so it counts as Alpha.
         /// </summary>
-        None = 0,
-        /// <summary>
-        /// The "Release" configuration name: a general release.
-        /// </summary>
-        Release = GeneralRelease,
-        /// <summary>
-        /// None under the name VelraLio.Transactions' DependencyGraph uses.
-        /// </summary>
-        NONE = None
+        None = 0
     }
 }

@@ -8,10 +8,6 @@ namespace Common.Utilities.Settings
         Machine = 0,
         User = 1,
         /// <summary>
-        /// The machine scope (HKLM) under the name the updater code uses.
-        /// </summary>
-        LocalMachine = Machine,
-        /// <summary>
         /// The application's own settings file (XmlSettings keeps one set of values, whatever the scope).
         /// </summary>
         Application = 2

@@ -18,8 +18,6 @@ namespace Common.Utilities.TransactionSessions
         /// <summary>
         /// The session has left RCM's active list and is kept only in its completed history.
         /// </summary>
-        Removed,
-        AwaitingCard = PromptingForCard,
-        AwaitingCardRemoval = PromptingForCardRemoval
+        Removed
     }
 }

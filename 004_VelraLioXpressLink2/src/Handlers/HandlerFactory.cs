@@ -140,7 +140,7 @@ namespace VelraLio.XpressLink2.Handlers
       if (LibraryManager.Parameters.ContainsKey("DEFAULTLANGUAGE"))
       {
         // A DEFAULTLANGUAGE that is present but not English or French is passed as
-        // Languages.Invalid.
+        // Languages.Unknown.
         initResult = _pinPadInterface.SilentInit(GetDefaultLanguage());
       }
       else
@@ -320,7 +320,7 @@ namespace VelraLio.XpressLink2.Handlers
     /// <returns></returns>
     private Languages GetDefaultLanguage()
     {
-      Languages chosenLanguage = Languages.Invalid;
+      Languages chosenLanguage = Languages.Unknown;
       var language = ""; 
       if (LibraryManager.Parameters.ContainsKey("DEFAULTLANGUAGE"))
       {
@@ -340,12 +340,12 @@ namespace VelraLio.XpressLink2.Handlers
         }
         else
         {
-          chosenLanguage = Languages.Invalid;
+          chosenLanguage = Languages.Unknown;
         }
       }
       else
       {
-        chosenLanguage = Languages.Invalid;
+        chosenLanguage = Languages.Unknown;
       }
       return chosenLanguage; 
     }

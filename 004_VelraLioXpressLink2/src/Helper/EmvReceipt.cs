@@ -149,10 +149,10 @@ namespace VelraLio.XpressLink2.Helper
                         break;
                 }
 
-                if (cardData.Tags.ContainsKey(EmvTags.ApplicationIdentifier))
+                if (cardData.Tags.ContainsKey(EmvTags.ApplicationIdentifierCard))
                 {
                      _applicationIdentifier = new KeyValuePair<string, string>("AID",
-                        EmvUtilities.GetPrintableValue(EmvTags.ApplicationIdentifier, cardData.Tags[EmvTags.ApplicationIdentifier]));
+                        EmvUtilities.GetPrintableValue(EmvTags.ApplicationIdentifierCard, cardData.Tags[EmvTags.ApplicationIdentifierCard]));
                 }
                 else
                 {
@@ -472,12 +472,12 @@ namespace VelraLio.XpressLink2.Helper
                                                        cardData.Tags[EmvTags.TransactionType]));
                 }
 
-                if (cardData.Tags.ContainsKey(EmvTags.AmountAuthorized))
+                if (cardData.Tags.ContainsKey(EmvTags.AmountAuthorisedNumeric))
                 {
                     this._tag9F03 = new KeyValuePair<string, string>(
                         "Tag 9F03:",
-                        EmvUtilities.GetPrintableValue(EmvTags.AmountAuthorized,
-                                                       cardData.Tags[EmvTags.AmountAuthorized]));
+                        EmvUtilities.GetPrintableValue(EmvTags.AmountAuthorisedNumeric,
+                                                       cardData.Tags[EmvTags.AmountAuthorisedNumeric]));
                 }
 
                 if (cardData.Tags.ContainsKey(EmvTags.ApplicationInterchangeProfile))

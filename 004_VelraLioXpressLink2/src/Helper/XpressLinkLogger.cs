@@ -146,7 +146,7 @@ namespace VelraLio.XpressLink2.Helper
                 }
 
                 // Open the logger.
-                Open(AppUtilities.GetAppName(SupportedApps.XL2), LogWrapFrequency.Never);
+                Open(AppUtilities.GetAppName(SupportedApps.XpressLink2), LogWrapFrequency.Never);
 
                 // Any failure, including path lookup or masking, is swallowed. Log then returns
                 // false, and Close is still called.

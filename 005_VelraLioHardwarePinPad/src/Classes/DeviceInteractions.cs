@@ -1201,7 +1201,7 @@ namespace VelraLio.Hardware.PinPad.Classes
 
             imageBase64 = "";
 
-            if (retSignatureFormat == Common.Utilities.Security.Data.ReturnSignatureFormat.Base64 || retSignatureFormat == Common.Utilities.Security.Data.ReturnSignatureFormat.Both)
+            if (retSignatureFormat == Common.Utilities.Security.Data.ReturnSignatureFormat.Base64 || retSignatureFormat == Common.Utilities.Security.Data.ReturnSignatureFormat.FilePath_And_Base64)
             {
                 //get file and return in base 64 string
                 var imageFile = File.ReadAllBytes(fileName);

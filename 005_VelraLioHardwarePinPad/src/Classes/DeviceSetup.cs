@@ -71,7 +71,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
                     // Init runs after SaveSettings, so the device opens with the values just
                     // saved.
                     if (SetupModel.Ppd.Init() != ResponseCodes.Success) {
-                        Utility.GenerateMessageBox("Unable to Initialize device", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.OK);
+                        Utility.GenerateMessageBox("Unable to Initialize device", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.Ok);
                         return;
                     }
 
@@ -84,15 +84,15 @@ namespace VelraLio.Hardware.PinPad.Classes {
                         // session.
                         SetupModel.Ppd.Init();
                         SetupModel.Ppd.ShowLogo();
-                        Utility.GenerateMessageBox("All forms loaded successfully", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        Utility.GenerateMessageBox("All forms loaded successfully", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                     }
                     else {
-                        Utility.GenerateMessageBox("Failed to load images", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        Utility.GenerateMessageBox("Failed to load images", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                     }
                 }
             }
             catch {
-                Utility.GenerateMessageBox("Error loading images to device.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                Utility.GenerateMessageBox("Error loading images to device.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
             }
             finally {
                 // The finally block also runs after the early returns above and after the user
@@ -111,7 +111,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
                     SaveSettings();
 
                     if (SetupModel.Ppd.Init() != ResponseCodes.Success) {
-                        Utility.GenerateMessageBox("Unable to initialize device", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.OK);
+                        Utility.GenerateMessageBox("Unable to initialize device", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.Ok);
                         return;
                     }
 
@@ -120,15 +120,15 @@ namespace VelraLio.Hardware.PinPad.Classes {
                     if (SetupModel.Ppd.UpdateLogo() == ResponseCodes.Success) {
                         SetupModel.Ppd.Init();
                         SetupModel.Ppd.ShowLogo();
-                        Utility.GenerateMessageBox("Logo updated successfully", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        Utility.GenerateMessageBox("Logo updated successfully", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                     }
                     else {
-                        Utility.GenerateMessageBox("Failed to load new logo", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        Utility.GenerateMessageBox("Failed to load new logo", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                     }
                 }
             }
             catch {
-                Utility.GenerateMessageBox("Error loading new logo to device.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                Utility.GenerateMessageBox("Error loading new logo to device.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
             }
             finally {
                 // Runs on every exit, including a declined prompt, so the slide show is always
@@ -164,7 +164,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
             // Settings are saved before the device is validated and checked, so those checks run
             // against the values the operator just entered. Any later failure reverts them.
             if (!SaveSettings()) {
-                Utility.GenerateMessageBox("Error saving device settings to registry.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                Utility.GenerateMessageBox("Error saving device settings to registry.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                 return false;
             }
 
@@ -286,7 +286,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
 
                 if (Utility.GenerateMessageBox("Loading settings to the device may take several minutes.    Continue?", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Warning, CrossPlatformMessageBoxButtons.YesNo) == CrossPlatformDialogResults.Yes) {
                     if (SetupModel.Ppd == null) {
-                        Utility.GenerateMessageBox("No device selected", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        Utility.GenerateMessageBox("No device selected", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                         return;
                     }
 
@@ -303,7 +303,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
 
                     var pinpad = new PinPadDevice2();
                     if (pinpad.Init() != ResponseCodes.Success) {
-                        Utility.GenerateMessageBox("Unable to initialize device", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        Utility.GenerateMessageBox("Unable to initialize device", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                         return;
                     }
 
@@ -311,9 +311,9 @@ namespace VelraLio.Hardware.PinPad.Classes {
                     pinpad.Close();
 
                     if (response == ResponseCodes.Success)
-                        Utility.GenerateMessageBox("Successfully loaded settings to device.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        Utility.GenerateMessageBox("Successfully loaded settings to device.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                     else
-                        Utility.GenerateMessageBox("Failed to load settings to device:  " + PinPadBaseClass.GetResponseMessage(response), SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        Utility.GenerateMessageBox("Failed to load settings to device:  " + PinPadBaseClass.GetResponseMessage(response), SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
 
                     // The configured name and values are restored whatever the load result was. An
                     // early return after a failed Init skips this step.
@@ -322,7 +322,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
                 }
             }
             catch (Exception) {
-                Utility.GenerateMessageBox("Error loading settings to device.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                Utility.GenerateMessageBox("Error loading settings to device.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
             }
         }
 
@@ -440,9 +440,9 @@ namespace VelraLio.Hardware.PinPad.Classes {
             pinpad.Close();
 
             if (response == ResponseCodes.Success)
-                Utility.GenerateMessageBox("The test was successful", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                Utility.GenerateMessageBox("The test was successful", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
             else
-                Utility.GenerateMessageBox("The test was unsuccessful:  " + PinPadBaseClass.GetResponseMessage(response), SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                Utility.GenerateMessageBox("The test was unsuccessful:  " + PinPadBaseClass.GetResponseMessage(response), SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
 
             PinPadDevice2.DeviceSettingRepository.SaveConfiguredDeviceName(origionalConfiguredDeviceName);
             PinPadDevice2.DeviceSettingRepository.SaveDeviceValues(deviceKey, originalDeviceValues);
@@ -515,7 +515,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
         /// This always returns false, so validation can show a message and fail in one statement.
         /// </summary>
         internal bool ShowMessageAndReturnFalse(string msg) {
-            Utility.GenerateMessageBox(msg, SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+            Utility.GenerateMessageBox(msg, SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
             return false;
         }
 
@@ -630,7 +630,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
             PinPadDevice2 pinpad = null;
             try {
                 if (SetupModel.Ppd == null) {
-                    Utility.GenerateMessageBox("No device selected", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                    Utility.GenerateMessageBox("No device selected", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                     return false;
                 }
 
@@ -662,7 +662,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
                 }
 
                 if (initResponse != ResponseCodes.Success) {
-                    Utility.GenerateMessageBox("Unable to initialize device", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                    Utility.GenerateMessageBox("Unable to initialize device", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                     return false;
                 }
 
@@ -676,7 +676,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
                 // Returning false when no update is available lets callers tell "nothing applied"
                 // apart from success.
                 if (!required) {
-                    Utility.GenerateMessageBox("There are no updates available for this device", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                    Utility.GenerateMessageBox("There are no updates available for this device", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                     return false;
                 }
 
@@ -691,7 +691,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
                     // not applied.
                     response = pinpad.CheckForDeviceUpdate(out required, out reboot);
                     if (required) {
-                        Utility.GenerateMessageBox("Error loading update to device. Update Not applied", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        Utility.GenerateMessageBox("Error loading update to device. Update Not applied", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                         return false;
                     }
                     DeviceUpdateHelper.DisplayResults(response == ResponseCodes.Success, pinpad.GetResultMessage(response));
@@ -703,7 +703,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
                 PinPadDevice2.DeviceSettingRepository.SaveDeviceValues(SetupModel.Ppd.MyDeviceName, originalDeviceValues);
             }
             catch (Exception) {
-                Utility.GenerateMessageBox("Error loading update to device.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                Utility.GenerateMessageBox("Error loading update to device.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
             }
             finally {
                 if (pinpad != null)
@@ -753,7 +753,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
             }
             catch (Exception e) {
                 Helper.Utility.Log.LogStatus("Could not load bluetooth devices:\r\n" + e.Message);
-                Utility.GenerateMessageBox("Error loading " + deviceNameStartsWith + " devices.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                Utility.GenerateMessageBox("Error loading " + deviceNameStartsWith + " devices.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
             }
 
             // With no devices, the placeholder entry is returned with an empty COM port, and
@@ -791,7 +791,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
             SetupModel.Ppd.GetDeviceRBAVersion(out deviceRBAVersion);
 
             var msg = string.Format("Error loading update to device. Update not applied.\n\nCurrent device RBA version is higher than the supported version.\n\nSupported RBA Version: {0} Device RBA Version: {1}", DeviceMinimumRBAVersion, deviceRBAVersion);
-            Utility.GenerateMessageBox(msg, SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.OK);
+            Utility.GenerateMessageBox(msg, SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.Ok);
             
         }
 

@@ -105,7 +105,7 @@ namespace VelraLio.Hardware.PinPad.Classes
                 if (DeviceAccessor.DeviceSetup.SetupModel.SlideShowSetup.FilesChanged | turnOffSlideShowAfterTest)
                 {
                     Utility.GenerateMessageBox("Main Slide Show Settings have changed, files will be copied to the device now.", "Load forms to device:",
-                        CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                     if (DeviceAccessor.DeviceSetup.SetupModel.Ppd.LoadSlides() != ResponseCodes.Success)
                         ShowErrorToUserAndLog("Error Updating Device With Slides");
 
@@ -139,7 +139,7 @@ namespace VelraLio.Hardware.PinPad.Classes
                 }
                 // Waits for the user to click OK before the preview starts.
                 Utility.GenerateMessageBox("Slide Show Settings Updated\nClick Ok to Start Preview", "Slide Show",
-                    CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                    CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
 
                 DeviceAccessor.DeviceSetup.SetupModel.Ppd.UnlockSlideShow();
                 if (DeviceAccessor.DeviceSetup.SetupModel.Ppd.StartSlideShow() != ResponseCodes.Success)
@@ -175,7 +175,7 @@ namespace VelraLio.Hardware.PinPad.Classes
             if (DeviceAccessor.DeviceSetup.SetupModel.SlideShowSetup.FilesChanged | turnOffSlideShowAfterFileUpdate)
             {
                 Utility.GenerateMessageBox("Main Slide Show Settings have changed, files will be copied to the device now.", "Load forms to device:",
-                    CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                    CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                 if (DeviceAccessor.DeviceSetup.SetupModel.Ppd.LoadSlides() != ResponseCodes.Success)
                 {
                     ShowErrorToUserAndLog("Error Updating Device With Slides");
@@ -206,7 +206,7 @@ namespace VelraLio.Hardware.PinPad.Classes
         {
             if (selectedItem == null)
             {
-                Utility.GenerateMessageBox("No File Selected", "Notice:", CrossPlatformMessageBoxIcon.Asterisk, CrossPlatformMessageBoxButtons.OK);
+                Utility.GenerateMessageBox("No File Selected", "Notice:", CrossPlatformMessageBoxIcon.Asterisk, CrossPlatformMessageBoxButtons.Ok);
                 return false;
             }
 
@@ -246,7 +246,7 @@ namespace VelraLio.Hardware.PinPad.Classes
             if (slideNum > DeviceAccessor.DeviceSetup.SetupModel.SlideShowSetup.MaxNumberOfSlides)
                 return false;
 
-            if (result == CrossPlatformDialogResults.OK)
+            if (result == CrossPlatformDialogResults.Ok)
             {
                 if (selectedFile != null)
                 {
@@ -369,7 +369,7 @@ namespace VelraLio.Hardware.PinPad.Classes
         internal void ShowErrorToUserAndLog(string error)
         {
             Log.LogError(error);
-            Utility.GenerateMessageBox(error, "Error:", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.OK);
+            Utility.GenerateMessageBox(error, "Error:", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.Ok);
         }
         /// <summary>
         /// Closes the gaps after a delete so slides are numbered 1..n with no holes.

@@ -100,16 +100,16 @@ namespace VelraLio.Hardware.PinPad.Classes
 
                     if (rc == ResponseCodes.Success)
                     {
-                        Common.Utilities.Utilities.CrossPlatformUtilities.Utility.GenerateMessageBox("Successfully applied restart schedule to the device.", DeviceAccessor.DeviceSetup.SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        Common.Utilities.Utilities.CrossPlatformUtilities.Utility.GenerateMessageBox("Successfully applied restart schedule to the device.", DeviceAccessor.DeviceSetup.SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                     }
                     else
                     {
-                        Common.Utilities.Utilities.CrossPlatformUtilities.Utility.GenerateMessageBox("Failed to apply restart schedule to the device:  " + PinPadBaseClass.GetResponseMessage(rc), DeviceAccessor.DeviceSetup.SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                        Common.Utilities.Utilities.CrossPlatformUtilities.Utility.GenerateMessageBox("Failed to apply restart schedule to the device:  " + PinPadBaseClass.GetResponseMessage(rc), DeviceAccessor.DeviceSetup.SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                     }
                 }
                 else
                 {
-                    Common.Utilities.Utilities.CrossPlatformUtilities.Utility.GenerateMessageBox("Unable to initialize device", DeviceAccessor.DeviceSetup.SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK);
+                    Common.Utilities.Utilities.CrossPlatformUtilities.Utility.GenerateMessageBox("Unable to initialize device", DeviceAccessor.DeviceSetup.SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
                 }
             }
             catch (Exception ex)

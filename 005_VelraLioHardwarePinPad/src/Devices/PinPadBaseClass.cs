@@ -65,7 +65,7 @@ namespace VelraLio.Hardware.PinPad.Devices
         /// <summary>
         /// Invalid means no language has been chosen yet.
         /// </summary>
-        public static Languages CurrentLanguage = Languages.Invalid;
+        public static Languages CurrentLanguage = Languages.Unknown;
 
         public int HParentHandle;
 
@@ -256,7 +256,7 @@ namespace VelraLio.Hardware.PinPad.Devices
             TransactionTypes transactionType, string approvalCode, string posSequenceNo, out MacValidationResults macResult,
             bool newFieldKey = false, bool newPinKey = false, bool newMacKey = false)
         {
-            macResult = MacValidationResults.Failure;
+            macResult = MacValidationResults.Unsuccessful;
             return ResponseCodes.NotSupportedByDevice;
         }
 
@@ -333,7 +333,7 @@ namespace VelraLio.Hardware.PinPad.Devices
         {
             tipAmount = 0;
             pinBlock = serialNo = "";
-            bankAccountType = BankAccountTypes.Invalid;
+            bankAccountType = BankAccountTypes.Unknown;
             return ResponseCodes.NotSupportedByDevice;
         }
 
@@ -1342,7 +1342,7 @@ namespace VelraLio.Hardware.PinPad.Devices
 
             string pinBlock, encryption;
             var result = PromptDebitPin(title, 
-                SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.TrackDataOnly, cardData), 
+                SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.TrackData, cardData), 
                 amount, 
                 out pinBlock, 
                 out encryption);

@@ -17,15 +17,10 @@ namespace VelraLio.Hardware.PinPad.Emv
 		/// </summary>
 		ChipAndPin = 0,
 		/// <summary>
-		/// The model the US handlers ask for: chip and PIN.
-		/// </summary>
-		Default = ChipAndPin,
-		/// <summary>
 		/// Canadian EMV on an Ingenico CPX (Vega) pad, which the Canadian handlers name by the
 		/// iPP350; the CPX devices refuse any other model.
 		/// </summary>
 		Ipp350 = 1,
-		Canada = Ipp350,
 		/// <summary>
 		/// Canadian EMV on a VeriFone Vx pad; the Vx devices refuse any other model.
 		/// </summary>
@@ -33,6 +28,6 @@ namespace VelraLio.Hardware.PinPad.Emv
 		/// <summary>
 		/// The model the Canadian no-MAC handler asks for.
 		/// </summary>
-		ValorV22Plus = 3,
+		ValorV22Plus = 3
 	}
 }

@@ -189,11 +189,11 @@ namespace VelraLio.Hardware.PinPad.Helper
         {
             if (success)
             {
-                Common.Utilities.Utilities.CrossPlatformUtilities.Utility.GenerateMessageBox("Successfully loaded update to device.", "Device Update", CrossPlatformMessageBoxIcon.Question, CrossPlatformMessageBoxButtons.OK);
+                Common.Utilities.Utilities.CrossPlatformUtilities.Utility.GenerateMessageBox("Successfully loaded update to device.", "Device Update", CrossPlatformMessageBoxIcon.Question, CrossPlatformMessageBoxButtons.Ok);
             }
             else
             {
-                Common.Utilities.Utilities.CrossPlatformUtilities.Utility.GenerateMessageBox("Failed to load update to device:  " + errorMessage, "Device Update", CrossPlatformMessageBoxIcon.Question, CrossPlatformMessageBoxButtons.OK);
+                Common.Utilities.Utilities.CrossPlatformUtilities.Utility.GenerateMessageBox("Failed to load update to device:  " + errorMessage, "Device Update", CrossPlatformMessageBoxIcon.Question, CrossPlatformMessageBoxButtons.Ok);
             }
         }
 

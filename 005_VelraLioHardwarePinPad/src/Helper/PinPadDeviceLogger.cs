@@ -8,7 +8,7 @@ namespace VelraLio.Hardware.PinPad.Helper
 	{
 		public void Open()
 		{
-			Open(AppUtilities.GetAppName(SupportedApps.PinPad), "PinPadDevice2", LogWrapFrequency.Daily);
+			Open(AppUtilities.GetAppName(SupportedApps.PinPadDevice), "PinPadDevice2", LogWrapFrequency.Daily);
             CurrentLevel = LoggingLevel.DebugDetail;
 		}
 
@@ -25,7 +25,7 @@ namespace VelraLio.Hardware.PinPad.Helper
 				message = string.Empty;
 			}
 
-			if (!LogFileExists(AppUtilities.GetAppName(SupportedApps.PinPad), "PinPadDevice2", LogWrapFrequency.Daily))
+			if (!LogFileExists(AppUtilities.GetAppName(SupportedApps.PinPadDevice), "PinPadDevice2", LogWrapFrequency.Daily))
 			{
 				Open();
 			}

@@ -49,7 +49,7 @@ namespace LansaTia.MeetInCloud
                 {
                     _logger.LogMessage(new SensitiveString("Prompting user, Failed to retrieve new Token Set"));
                     _crossPlatformUtilities.GenerateMessageBox($"RCM was unable to obtain a new token set. Please retry", "Error",
-                        CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.OK);
+                        CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.Ok);
                 }
             }
         }

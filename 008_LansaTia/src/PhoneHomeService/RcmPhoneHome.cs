@@ -191,12 +191,12 @@ namespace LansaTia.PhoneHomeService
                 var client = Container.Get<IRestClient>(constructorParamters);
 
                 request.AddHeader("Accept", "*/*");
-                _logger?.Log(new SensitiveString($"Obtaining Package File..."), LoggingLevel.Verbose);
-                _logger?.Log(new SensitiveString($"Contacting Server :{path}"), LoggingLevel.Verbose);
+                _logger?.Log(new SensitiveString($"Obtaining Package File..."), LoggingLevel.Debug);
+                _logger?.Log(new SensitiveString($"Contacting Server :{path}"), LoggingLevel.Debug);
                 // The server is contacted twice: Execute checks the status, then DownloadData
                 // fetches the body.
                 var response = client.Execute(request);
-                _logger?.Log(new SensitiveString($"Contacted Server - Status Code:{response?.StatusCode}"), LoggingLevel.Verbose);
+                _logger?.Log(new SensitiveString($"Contacted Server - Status Code:{response?.StatusCode}"), LoggingLevel.Debug);
                 if (response?.StatusCode != HttpStatusCode.OK)
                 {
                     _logger?.Log(new SensitiveString($"Invalid response from Apigee - file download"), LoggingLevel.Error);
@@ -205,13 +205,13 @@ namespace LansaTia.PhoneHomeService
                     throw new HttpException((int) response.StatusCode,
                             $"Error downloading package - Status Code {response.StatusCode}");
                 }
-                _logger?.Log(new SensitiveString($"Contacted Server - Downloading file..."), LoggingLevel.Verbose);
+                _logger?.Log(new SensitiveString($"Contacted Server - Downloading file..."), LoggingLevel.Debug);
                 var file = client.DownloadData(request);
-                _logger?.Log(new SensitiveString($"Contacted Server - File downloaded..."), LoggingLevel.Verbose);
-                _logger?.Log(new SensitiveString($"Downloaded file : {targetFileName}"), LoggingLevel.Verbose);
-                _logger?.Log(new SensitiveString("Downloaded file - Saving to Disk..."), LoggingLevel.Verbose);
+                _logger?.Log(new SensitiveString($"Contacted Server - File downloaded..."), LoggingLevel.Debug);
+                _logger?.Log(new SensitiveString($"Downloaded file : {targetFileName}"), LoggingLevel.Debug);
+                _logger?.Log(new SensitiveString("Downloaded file - Saving to Disk..."), LoggingLevel.Debug);
                 _file.WriteAllBytes(targetFileName, file);
-                _logger?.Log(new SensitiveString("Downloaded file - Saved to Disk."), LoggingLevel.Verbose);
+                _logger?.Log(new SensitiveString("Downloaded file - Saved to Disk."), LoggingLevel.Debug);
 
                 // fileName is set only on success. Callers must ignore it when false is returned.
                 fileName = targetFileName;

@@ -85,11 +85,11 @@ namespace BravaTo.Utilities
             restRequest.AddHeader("X-GP-Request-Id", requestId);
             restRequest.AddHeader("X-GP-Version", "2021-10-07");
 
-            _logger.Log($"Obtaining Package Data...", LoggingLevel.Verbose);
-            _logger.Log($"Contacting Server :{_restClient.BaseUrl}packages/{packageId}/descriptor", LoggingLevel.Verbose);
-            _logger.Log($"X-GP-Request-Id   :{requestId}", LoggingLevel.Verbose);
+            _logger.Log($"Obtaining Package Data...", LoggingLevel.Debug);
+            _logger.Log($"Contacting Server :{_restClient.BaseUrl}packages/{packageId}/descriptor", LoggingLevel.Debug);
+            _logger.Log($"X-GP-Request-Id   :{requestId}", LoggingLevel.Debug);
             var response = _restClient.Execute(restRequest);
-            _logger.Log($"Contacted Server - Status Code:{response?.StatusCode}", LoggingLevel.Verbose);
+            _logger.Log($"Contacted Server - Status Code:{response?.StatusCode}", LoggingLevel.Debug);
 
             // Only 200 passes. Other 2xx codes are treated as failures too.
             if (response.StatusCode != HttpStatusCode.OK)
@@ -103,8 +103,8 @@ namespace BravaTo.Utilities
             // An empty body yields null, and that null is returned as is. The log lines below use
             // ?. so they still work when it is null.
             metaData = JsonConvert.DeserializeObject<InstallerPackageDetails>(response.Content);
-            _logger.Log($"MetaData signature : {metaData?.signature}", LoggingLevel.Verbose);
-            _logger.Log($"MetaData package name  : {metaData?.package?.name}", LoggingLevel.Verbose);
+            _logger.Log($"MetaData signature : {metaData?.signature}", LoggingLevel.Debug);
+            _logger.Log($"MetaData package name  : {metaData?.package?.name}", LoggingLevel.Debug);
 
             return metaData;
         }
@@ -140,11 +140,11 @@ namespace BravaTo.Utilities
                 restRequest.AddHeader("X-GP-Request-Id", requestId);
                 restRequest.AddHeader("X-GP-Version", "2021-10-07");
 
-                _logger.Log($"Obtaining Package File...", LoggingLevel.Verbose);
-                _logger.Log($"Contacting Server :{downloadUri}", LoggingLevel.Verbose);
-                _logger.Log($"X-GP-Request-Id   :{requestId}", LoggingLevel.Verbose);
+                _logger.Log($"Obtaining Package File...", LoggingLevel.Debug);
+                _logger.Log($"Contacting Server :{downloadUri}", LoggingLevel.Debug);
+                _logger.Log($"X-GP-Request-Id   :{requestId}", LoggingLevel.Debug);
                 var response = restClientDownload.Execute(restRequest);
-                _logger.Log($"Contacted Server - Status Code:{response?.StatusCode}", LoggingLevel.Verbose);
+                _logger.Log($"Contacted Server - Status Code:{response?.StatusCode}", LoggingLevel.Debug);
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
                     _logger.Log("Invalid response from Apigee - file download", LoggingLevel.Error);
@@ -155,16 +155,16 @@ namespace BravaTo.Utilities
                         $"Error downloading package - Status Code {response.StatusCode}");
                 }
                 
-                _logger.Log($"Contacted Server - Downloading file...", LoggingLevel.Verbose);
+                _logger.Log($"Contacted Server - Downloading file...", LoggingLevel.Debug);
                 // The bytes come from a second send of the same restRequest, so it reuses the
                 // token and request id checked above.
                 var downloadFileAsByteArray = restClientDownload.DownloadData(restRequest);
-                _logger.Log($"Contacted Server - File downloaded...", LoggingLevel.Verbose);
+                _logger.Log($"Contacted Server - File downloaded...", LoggingLevel.Debug);
 
-                _logger.Log($"Downloaded file : {fileToDownload}", LoggingLevel.Verbose);
-                _logger.Log($"Downloaded file - Saving to Disk...", LoggingLevel.Verbose);
+                _logger.Log($"Downloaded file : {fileToDownload}", LoggingLevel.Debug);
+                _logger.Log($"Downloaded file - Saving to Disk...", LoggingLevel.Debug);
                 _file.WriteAllBytes(fileToDownload, downloadFileAsByteArray);
-                _logger.Log($"Downloaded file - Saved to Disk.", LoggingLevel.Verbose);
+                _logger.Log($"Downloaded file - Saved to Disk.", LoggingLevel.Debug);
                 return fileToDownload;
             }
             catch (Exception exception)

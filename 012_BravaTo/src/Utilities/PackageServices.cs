@@ -36,11 +36,11 @@ namespace BravaTo.Utilities
                 Arguments = ProcessArguments
             };
 
-            _logger.Log("HandleEzUpdatePush - Sending outgoing message to tray application", LoggingLevel.Info);
+            _logger.Log("HandleEzUpdatePush - Sending outgoing message to tray application", LoggingLevel.Message);
             // The warning is sent before the process starts, so it goes out even if the start then
             // fails.
             _trayAppMessage.SendMessageToTrayApp(_message);
-            _logger.Log("HandleEzUpdatePush - Message Sent", LoggingLevel.Info);
+            _logger.Log("HandleEzUpdatePush - Message Sent", LoggingLevel.Message);
 
             return _processHelper.StartNewProcess(processInfo).Id;
         }

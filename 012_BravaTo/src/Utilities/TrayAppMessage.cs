@@ -24,7 +24,7 @@ namespace BravaTo.Utilities
             var messageNotification = new ModelMessageNotification()
             {
                 MessageContent = message,
-                MessageType = MessageType.Notification
+                MessageType = MessageType.DisplayMessage
             };
 
             _messagingUtilitiesOutgoing.SendModelMessageNotificationMessage(messageNotification);

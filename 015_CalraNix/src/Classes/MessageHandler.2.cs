@@ -193,7 +193,7 @@ namespace CalraNix.Classes
         {
             if (!Directory.Exists(message.Path))
             {
-                _logger.Log("Downloaded package path does not exist - " + message.Path, LoggingLevel.Warn);
+                _logger.Log("Downloaded package path does not exist - " + message.Path, LoggingLevel.Warning);
                 return;
             }
 

@@ -133,7 +133,7 @@ namespace CalraNix.Classes
                 // The acknowledgement depends on the ClosedByUser event, not on the popup being
                 // shown.
                 customPopup.ClosedByUser += (sender, args) =>
-                    SendMessageAcknowledgment(message.MessageId, ReportingInType.MessageDisplayed);
+                    SendMessageAcknowledgment(message.MessageId, ReportingInType.AcknowledgmentRequest);
                 NotificationPopupHelper.StyleNotificationPop(ref customPopup);
                 customPopup.Show();
                 _logger.Log($"OEU notification message displayed as - {message.MessageContent}");
@@ -170,7 +170,7 @@ namespace CalraNix.Classes
 
                 // Dismissing reports NotificationClosed. Clicking the link runs the update, which
                 // reports MessageDisplayed only when the package folder exists.
-                customPopup.ClosedByUser += (sender, args) => SendMessageAcknowledgment(message.MessageId, ReportingInType.NotificationClosed);
+                customPopup.ClosedByUser += (sender, args) => SendMessageAcknowledgment(message.MessageId, ReportingInType.PostponeRequest);
                 customPopup.HyperlinkClicked += (sender, args) =>
                 {
                     HandelUpdateExecution(message);
@@ -214,7 +214,7 @@ namespace CalraNix.Classes
             var dataOut = new ModelMessageReportingIn
             {
                 MessageId = message.MessageId,
-                ReportingInType = ReportingInType.MessageReceived,
+                ReportingInType = ReportingInType.DownloadRequest,
                 Path = message.Path,
                 MessageContent = message.MessageContent,
                 MessageProduct = message.MessageProduct
@@ -231,7 +231,7 @@ namespace CalraNix.Classes
             {
                 _utilities.ExecuteUpdate(message);
                 _logger.Log($"Downloaded package path exists and executing update : {message.MessageContent}");
-                SendMessageAcknowledgment(message.MessageId, ReportingInType.MessageDisplayed);
+                SendMessageAcknowledgment(message.MessageId, ReportingInType.AcknowledgmentRequest);
             }
             else
             {

@@ -41,7 +41,7 @@ namespace CalraNix.Common.Classes
         /// </summary>
         internal int Count()
         {
-            _logger.Log(String.Concat(@"Number of installed applications to check: ", _installedApplications.Count), LoggingLevel.Trace);
+            _logger.Log(String.Concat(@"Number of installed applications to check: ", _installedApplications.Count), LoggingLevel.DebugDetail);
             return _installedApplications.Count;
         }
 
@@ -88,7 +88,7 @@ namespace CalraNix.Common.Classes
                 _logger.Log(String.Concat(@"Not a known application: ", product), LoggingLevel.Error);
                 return null;
             }
-            _logger.Log(String.Concat(@"Known application: ", product), LoggingLevel.Trace);
+            _logger.Log(String.Concat(@"Known application: ", product), LoggingLevel.DebugDetail);
             return _installedApplications.
                 FirstOrDefault(
                     app => app.WhatsPhoningHome == product
@@ -127,7 +127,7 @@ namespace CalraNix.Common.Classes
                     ManualPhoneHome = application.ManualPhoneHome
                 });
 
-                _logger.Log(String.Concat(@"Phone home data for product: ", application.WhatsPhoningHome), LoggingLevel.Trace);
+                _logger.Log(String.Concat(@"Phone home data for product: ", application.WhatsPhoningHome), LoggingLevel.DebugDetail);
             }
             
             return data;
@@ -140,7 +140,7 @@ namespace CalraNix.Common.Classes
         {
             var data = _installedApplications.OrderBy(app => app.RowId).ToList().FirstOrDefault(install => !String.IsNullOrWhiteSpace(install.Id1));
 
-            _logger.Log(String.Concat(@"Application to upgrade: ", data?.WhatsPhoningHome, @""), LoggingLevel.Trace);
+            _logger.Log(String.Concat(@"Application to upgrade: ", data?.WhatsPhoningHome, @""), LoggingLevel.DebugDetail);
             return data;
         }
 

@@ -86,7 +86,7 @@ namespace CalraNix.Common.Classes
 		{
             if (!IsKnownProduct(product, id1, id2, id3, id4))
             {
-                logger.Log("" + product, LoggingLevel.Verbose);
+                logger.Log("" + product, LoggingLevel.Debug);
                 return null;
             }
             logger.Log(""+product, LoggingLevel.Debug);

@@ -54,11 +54,11 @@ namespace Common.Utilities.Telemetry
                 }
                 var messagePhoneHomeIn = new ModelMessageReportingIn
                 {
-                    ReportingInType = ReportingInType.Updater,
+                    ReportingInType = ReportingInType.TelemetryAuthRequest,
                     Payload = encryptedData
                 };
                 _messagingUtilities.SendMessage(messagePhoneHomeIn);
-                _logger.Log(@"Telemetry request queued", LoggingLevel.Trace);
+                _logger.Log(@"Telemetry request queued", LoggingLevel.DebugDetail);
             }
             catch (Exception e)
             {

@@ -37,13 +37,13 @@ namespace CalraNix.Common.Classes
 
             cx.Open(Constants.SettingsDatabaseLocation);
 
-            logger.Log("Inside LoadDatabase() method", LoggingLevel.Verbose);
+            logger.Log("Inside LoadDatabase() method", LoggingLevel.Debug);
         }
 
         public Dictionary<string, object> LoadSettings()
         {
             var appSettings = new Dictionary<string, object>();
-            logger.Log("Inside LoadSettings() method", LoggingLevel.Verbose);
+            logger.Log("Inside LoadSettings() method", LoggingLevel.Debug);
 
             var sql = new ModelSqlCommand(typeof(Constants).ToString())
             {
@@ -60,14 +60,14 @@ namespace CalraNix.Common.Classes
                 appSettings.Add(typeof(Constants).ToString(), cx.GetString(typeof(Constants).ToString()));
 
             cx.CloseCommand();
-            logger.Log("LoadSettings() method completed", LoggingLevel.Verbose);
+            logger.Log("LoadSettings() method completed", LoggingLevel.Debug);
             return appSettings;
         }
 
         public Dictionary<string, int> LoadInstanceTypes()
         {
             var instanceTypes = new Dictionary<string, int>();
-            logger.Log("Inside LoadInstanceTypes() method", LoggingLevel.Verbose);
+            logger.Log("Inside LoadInstanceTypes() method", LoggingLevel.Debug);
 
             var sql = new ModelSqlCommand(typeof(Constants).ToString())
             {
@@ -84,7 +84,7 @@ namespace CalraNix.Common.Classes
                 instanceTypes.Add(cx.GetString(typeof(Constants).ToString()), cx.GetInt32(typeof(Constants).ToString()));
 
             cx.CloseCommand();
-            logger.Log("LoadInstanceTypes() method completed", LoggingLevel.Verbose);
+            logger.Log("LoadInstanceTypes() method completed", LoggingLevel.Debug);
             return instanceTypes;
         }
 
@@ -92,7 +92,7 @@ namespace CalraNix.Common.Classes
         {
             var settingsToSave = new Dictionary<string, string>();
 
-            logger.Log("Inside SaveSettings() method", LoggingLevel.Verbose);
+            logger.Log("Inside SaveSettings() method", LoggingLevel.Debug);
 
             foreach (var kvp in settings)
             {
@@ -107,7 +107,7 @@ namespace CalraNix.Common.Classes
 
             ExecuteSql(SqlCommandType.Update, sql.GetCommandText());
 
-            logger.Log("SaveSettings() method complete", LoggingLevel.Verbose);
+            logger.Log("SaveSettings() method complete", LoggingLevel.Debug);
         }
 
         public void SaveInstanceTypes(Dictionary<string, int> instanceTypes)
@@ -117,7 +117,7 @@ namespace CalraNix.Common.Classes
                 CommandType = SqlCommandType.Delete
             };
 
-            logger.Log("Deleting previous instance types", LoggingLevel.Verbose);
+            logger.Log("Deleting previous instance types", LoggingLevel.Debug);
             ExecuteSql(SqlCommandType.Delete, sql.GetCommandText());
 
             foreach (var kvp in instanceTypes)
@@ -135,14 +135,14 @@ namespace CalraNix.Common.Classes
                 ExecuteSql(SqlCommandType.Update, sql.GetCommandText());
             }
 
-            logger.Log("SaveInstanceTypes() method complete", LoggingLevel.Verbose);
+            logger.Log("SaveInstanceTypes() method complete", LoggingLevel.Debug);
         }
 
         public List<ModelMessageNotification> GetAllMessages()
         {
             var allMessages = new List<ModelMessageNotification>();
 
-            logger.Log("Inside GetAllMessages()", LoggingLevel.Verbose);
+            logger.Log("Inside GetAllMessages()", LoggingLevel.Debug);
             var sql = new ModelSqlCommand(typeof(Constants).ToString())
             {
                 CommandType = SqlCommandType.Select,
@@ -166,11 +166,11 @@ namespace CalraNix.Common.Classes
                 });
 
                 logger.Log(typeof(Constants).ToString() + cx.GetString(typeof(Constants).ToString()),
-                    LoggingLevel.Verbose);
+                    LoggingLevel.Debug);
             }
 
             cx.CloseCommand();
-            logger.Log("GetAllMessages complete", LoggingLevel.Verbose);
+            logger.Log("GetAllMessages complete", LoggingLevel.Debug);
 
             return allMessages;
         }
@@ -211,7 +211,7 @@ namespace CalraNix.Common.Classes
                 });
 
                 logger.Log(typeof(Constants).ToString() + cx.GetString(typeof(Constants).ToString()),
-                    LoggingLevel.Verbose);
+                    LoggingLevel.Debug);
             }
 
             cx.CloseCommand();
@@ -228,7 +228,7 @@ namespace CalraNix.Common.Classes
 
             if (cx == null)
             {
-                logger.Log(typeof(Constants).ToString(), LoggingLevel.Verbose);
+                logger.Log(typeof(Constants).ToString(), LoggingLevel.Debug);
                 return;
             }
 
@@ -253,7 +253,7 @@ namespace CalraNix.Common.Classes
                 messageCount = cx.GetInt32(typeof(Constants).ToString());
                 cx.CloseCommand();
                 logger.Log(messageCount + typeof(Constants).ToString() + message.MessageId,
-                    LoggingLevel.Verbose);
+                    LoggingLevel.Debug);
 
                 if (messageCount > 0)
                 {
@@ -308,7 +308,7 @@ namespace CalraNix.Common.Classes
 
             ExecuteSql(sqlInsert.CommandType, sqlInsert.GetCommandText());
 
-            logger.Log(typeof(Constants).ToString() + message.MessageId, LoggingLevel.Verbose);
+            logger.Log(typeof(Constants).ToString() + message.MessageId, LoggingLevel.Debug);
         }
 
         private void UpdateMessage(string messageId, string value)
@@ -337,12 +337,12 @@ namespace CalraNix.Common.Classes
 
             ExecuteSql(sql.CommandType, sql.GetCommandText());
 
-            logger.Log(typeof(Constants).ToString(), LoggingLevel.Verbose);
+            logger.Log(typeof(Constants).ToString(), LoggingLevel.Debug);
 
             if (!string.IsNullOrWhiteSpace(value))
             {
                 RemoveAcknowledgeMessage(messageId);
-                logger.Log(typeof(Constants).ToString(), LoggingLevel.Verbose);
+                logger.Log(typeof(Constants).ToString(), LoggingLevel.Debug);
             }
         }
 
@@ -350,7 +350,7 @@ namespace CalraNix.Common.Classes
         {
             UpdateMessage(messageId, "");
 
-            logger.Log(typeof(Constants).ToString() + messageId, LoggingLevel.Verbose);
+            logger.Log(typeof(Constants).ToString() + messageId, LoggingLevel.Debug);
         }
 
         public void SetMessageRetry(string messageId)
@@ -359,7 +359,7 @@ namespace CalraNix.Common.Classes
                 DateTime.Now.AddMinutes(Constants.MessageRetryMinutes)
                     .ToString(CultureInfo.InvariantCulture));
 
-            logger.Log(typeof(Constants).ToString() + messageId, LoggingLevel.Verbose);
+            logger.Log(typeof(Constants).ToString() + messageId, LoggingLevel.Debug);
         }
 
         public void AcknowledgeMessage(string messageId)
@@ -389,7 +389,7 @@ namespace CalraNix.Common.Classes
             ExecuteSql(sql.CommandType, sql.GetCommandText());
 
             logger.Log(typeof(Constants).ToString() + messageId + typeof(Constants).ToString(),
-                LoggingLevel.Verbose);
+                LoggingLevel.Debug);
         }
 
         public void RemoveAcknowledgeMessage(string messageId)
@@ -418,7 +418,7 @@ namespace CalraNix.Common.Classes
 
             ExecuteSql(sql.CommandType, sql.GetCommandText());
 
-            logger.Log(typeof(Constants).ToString() + messageId, LoggingLevel.Verbose);
+            logger.Log(typeof(Constants).ToString() + messageId, LoggingLevel.Debug);
         }
 
         #region Installed Applications
@@ -428,7 +428,7 @@ namespace CalraNix.Common.Classes
             string lastPhoneHome;
             var installedApplications = new List<ModelInstalledApplication>();
 
-            logger.Log("Inside GetInstalledApplications() method", LoggingLevel.Verbose);
+            logger.Log("Inside GetInstalledApplications() method", LoggingLevel.Debug);
             var sql = new ModelSqlCommand(typeof(Constants).ToString())
             {
                 CommandType = SqlCommandType.Select,
@@ -476,7 +476,7 @@ namespace CalraNix.Common.Classes
             }
 
             cx.CloseCommand();
-            logger.Log("GetInstalledApplications method completed", LoggingLevel.Verbose);
+            logger.Log("GetInstalledApplications method completed", LoggingLevel.Debug);
             return installedApplications;
         }
 

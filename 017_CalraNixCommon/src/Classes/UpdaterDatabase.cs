@@ -319,7 +319,7 @@ namespace CalraNix.Common.Classes
                 LoadDatabase(false);
                 if (_simpleSqlite is null)
                 {
-                    _logger.Log(PhoneHomeSystemService.UpdaterDatabase_SetTable, LoggingLevel.Warn);
+                    _logger.Log(PhoneHomeSystemService.UpdaterDatabase_SetTable, LoggingLevel.Warning);
                     return;
                 }
             }
@@ -366,7 +366,7 @@ namespace CalraNix.Common.Classes
                 LoadDatabase(false);
                 if (_simpleSqlite is null)
                 {
-                    _logger.Log(PhoneHomeSystemService.UpdaterDatabase_LogMessageCount, LoggingLevel.Warn);
+                    _logger.Log(PhoneHomeSystemService.UpdaterDatabase_LogMessageCount, LoggingLevel.Warning);
                     return;
                 }
             }
@@ -396,7 +396,7 @@ namespace CalraNix.Common.Classes
                 LoadDatabase(false);
                 if (_simpleSqlite is null)
                 {
-                    _logger.Log(PhoneHomeSystemService.IntegerZero, LoggingLevel.Warn);
+                    _logger.Log(PhoneHomeSystemService.IntegerZero, LoggingLevel.Warning);
                     return;
                 }
             }

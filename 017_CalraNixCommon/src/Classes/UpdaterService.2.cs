@@ -126,11 +126,11 @@ namespace CalraNix.Common.Classes
 
             _localPhoneHomeThread = new Thread(LocalPhoneHomeListener);
             _localPhoneHomeThread.Start();
-            _logger.Log("Started New Local Phone Home Service", LoggingLevel.Info);
+            _logger.Log("Started New Local Phone Home Service", LoggingLevel.Message);
 
             _systemPhoneHomeThread = new Thread(SystemPhoneHomeListener);
             _systemPhoneHomeThread.Start();
-            _logger.Log("Started New System Phone Home Service", LoggingLevel.Info);
+            _logger.Log("Started New System Phone Home Service", LoggingLevel.Message);
         }
 
         public void Stop()
@@ -149,7 +149,7 @@ namespace CalraNix.Common.Classes
 
         protected virtual void OnServiceClosing(EventArgs e)
         {
-            _logger.Log("Change Application State", LoggingLevel.Info);
+            _logger.Log("Change Application State", LoggingLevel.Message);
 
             _serviceClosing?.Invoke(this, e);
         }
@@ -159,7 +159,7 @@ namespace CalraNix.Common.Classes
             foreach (var messageId in _xmlDownloadsInProgress)
             {
                 Accessor.UpdaterDatabase.SetMessageRetry(messageId);
-                _logger.Log("Handling Download Interrupt - Resending - " + messageId, LoggingLevel.Info);
+                _logger.Log("Handling Download Interrupt - Resending - " + messageId, LoggingLevel.Message);
             }
         }
 
@@ -171,7 +171,7 @@ namespace CalraNix.Common.Classes
         {
             var allMessagesInDb = Accessor.UpdaterDatabase.GetAllMessages();
 
-            _logger.Log("Cleaning up Downloads in Queue", LoggingLevel.Info);
+            _logger.Log("Cleaning up Downloads in Queue", LoggingLevel.Message);
 
             foreach (var message in allMessagesInDb)
             {
@@ -182,10 +182,10 @@ namespace CalraNix.Common.Classes
 
                         // earlier update messages are superseded - acknowledge them and clear their retries
                         Accessor.UpdaterDatabase.AcknowledgeMessage(message.MessageId);
-                        _logger.Log("Acknowledging message id " + message.MessageId, LoggingLevel.Info);
+                        _logger.Log("Acknowledging message id " + message.MessageId, LoggingLevel.Message);
 
                         Accessor.UpdaterDatabase.ClearMessageRetry(message.MessageId);
-                        _logger.Log("Clearing retry for message id " + message.MessageId, LoggingLevel.Info);
+                        _logger.Log("Clearing retry for message id " + message.MessageId, LoggingLevel.Message);
 
                         break;
                 }
@@ -306,13 +306,13 @@ namespace CalraNix.Common.Classes
         {
             if (Accessor.InstalledApplications.Count() == 0)
             {
-                _logger.Log("No Installed Applications to Phone Home", LoggingLevel.Warn);
+                _logger.Log("No Installed Applications to Phone Home", LoggingLevel.Warning);
                 return;
             }
 
             if (_isLocalPhoneHomeAvailable)
             {
-                _logger.Log("PhoneHome Already in Progress", LoggingLevel.Info);
+                _logger.Log("PhoneHome Already in Progress", LoggingLevel.Message);
                 return;
             }
 
@@ -320,7 +320,7 @@ namespace CalraNix.Common.Classes
 
             if (!UpdateApplicationDetails(null, true))
             {
-                _logger.Log("No Update During this Interval", LoggingLevel.Warn);
+                _logger.Log("No Update During this Interval", LoggingLevel.Warning);
                 return;
             }
 
@@ -376,7 +376,7 @@ namespace CalraNix.Common.Classes
 
             if (responseData == null || responseData.Responses.Count == 0)
             {
-                _logger.Log("No Updates During this Interval", LoggingLevel.Info);
+                _logger.Log("No Updates During this Interval", LoggingLevel.Message);
                 return false;
             }
 
@@ -387,7 +387,7 @@ namespace CalraNix.Common.Classes
                 return false;
             }
 
-            _logger.Log("Downloading File", LoggingLevel.Info);
+            _logger.Log("Downloading File", LoggingLevel.Message);
             var updaterDownload = DownloadFileFromPath(responseToUpdater.FileUrl);
 
             if (updaterDownload == null || updaterDownload.Length == 0)
@@ -396,7 +396,7 @@ namespace CalraNix.Common.Classes
                 return true;
             }
 
-            _logger.Log("Attempting to Decompress File", LoggingLevel.Info);
+            _logger.Log("Attempting to Decompress File", LoggingLevel.Message);
             var downloadPath = Path.Combine(Constants.DownloadsMainPath, Constants.DecompressedPackages, Path.GetFileNameWithoutExtension(responseToUpdater.FileUrl));
 
             var updaterChecksum = DecompressPackage(updaterDownload, downloadPath).Item1;
@@ -413,7 +413,7 @@ namespace CalraNix.Common.Classes
                 return false;
             }
 
-            _logger.Log("Retrieved Updater Package Results", LoggingLevel.Info);
+            _logger.Log("Retrieved Updater Package Results", LoggingLevel.Message);
 
             var updaterNotification = new ModelMessageNotification
             {
@@ -436,11 +436,11 @@ namespace CalraNix.Common.Classes
 
             if (telemetryMachine.SendSystemTelemetry(elkData))
             {
-                _logger.Log("Telemetry Information Sent to Server!", LoggingLevel.Info);
+                _logger.Log("Telemetry Information Sent to Server!", LoggingLevel.Message);
             }
             else
             {
-                _logger.Log("Unable to Send Telemetry Information to Server", LoggingLevel.Warn);
+                _logger.Log("Unable to Send Telemetry Information to Server", LoggingLevel.Warning);
             }
         }
 
@@ -454,7 +454,7 @@ namespace CalraNix.Common.Classes
             {
                 _isServicePhoneHomeAvailable = _configurationUtilities.IsPhoneHomeServiceUp();
 
-                _logger.Log("Service Up? " + _isServicePhoneHomeAvailable.ToString(), LoggingLevel.Info);
+                _logger.Log("Service Up? " + _isServicePhoneHomeAvailable.ToString(), LoggingLevel.Message);
             }
 
             try
@@ -479,7 +479,7 @@ namespace CalraNix.Common.Classes
                     _settings[Constants.LastPhoneHome] = DateTime.Now;
                     Accessor.UpdaterDatabase.SaveSettings(_settings);
 
-                    _logger.Log("Phone Home Information Sent to Server!", LoggingLevel.Info);
+                    _logger.Log("Phone Home Information Sent to Server!", LoggingLevel.Message);
 
                     return results;
                 }
@@ -510,7 +510,7 @@ namespace CalraNix.Common.Classes
                         {
                             case PhoneHomeResponseStatus.UpdateAvailable:
 
-                                _logger.Log("Update Notification - " + responserData.UpdateId, LoggingLevel.Info);
+                                _logger.Log("Update Notification - " + responserData.UpdateId, LoggingLevel.Message);
 
                                 notification = new ModelMessageNotification
                                 {
@@ -524,13 +524,13 @@ namespace CalraNix.Common.Classes
 
                                 if (MessageAlreadyInSystem(notification))
                                 {
-                                    _logger.Log("MessageAlreadyInSystem " + notification.MessageId, LoggingLevel.Warn);
+                                    _logger.Log("MessageAlreadyInSystem " + notification.MessageId, LoggingLevel.Warning);
                                     break;
                                 }
 
                                 CleanUpDownloadsInQueue();
 
-                                _logger.Log("Update File Version " + notification.MessageId + " - Maximum Postponed Allowed " + notification.MaximumPostponeCount, LoggingLevel.Info);
+                                _logger.Log("Update File Version " + notification.MessageId + " - Maximum Postponed Allowed " + notification.MaximumPostponeCount, LoggingLevel.Message);
 
                                 Accessor.UpdaterDatabase.LogMessage(notification);
 
@@ -546,7 +546,7 @@ namespace CalraNix.Common.Classes
 
                                 HandleIncomingDownloadRequest(updateMessage);
 
-                                _logger.Log("Invoking the Update Handler for " + notification.MessageId, LoggingLevel.Info);
+                                _logger.Log("Invoking the Update Handler for " + notification.MessageId, LoggingLevel.Message);
                                 break;
 
                             case PhoneHomeResponseStatus.CheckForUpdate:
@@ -563,13 +563,13 @@ namespace CalraNix.Common.Classes
 
                                 if (MessageAlreadyInSystem(notification))
                                 {
-                                    _logger.Log(Constants.UpdateCheckAlreadyIssued + notification.MessageId, LoggingLevel.Warn);
+                                    _logger.Log(Constants.UpdateCheckAlreadyIssued + notification.MessageId, LoggingLevel.Warning);
                                     break;
                                 }
 
                                 SendMessage(notification);
 
-                                _logger.Log("Update Notification Sent- " + responserData.Message, LoggingLevel.Info);
+                                _logger.Log("Update Notification Sent- " + responserData.Message, LoggingLevel.Message);
                                 break;
                         }
                     }
@@ -581,7 +581,7 @@ namespace CalraNix.Common.Classes
             }
             else
             {
-                _logger.Log("No Response Data from System.", LoggingLevel.Warn);
+                _logger.Log("No Response Data from System.", LoggingLevel.Warning);
             }
         }
 
@@ -615,7 +615,7 @@ namespace CalraNix.Common.Classes
             using (var downloader = _configurationUtilities.GetFileDownloader(downloadPath))
             {
                 // download package
-                _logger.Log("Trying to Download File from " + downloadPath, LoggingLevel.Info);
+                _logger.Log("Trying to Download File from " + downloadPath, LoggingLevel.Message);
                 return downloader.DownloadFile(downloadPath);
             }
         }
@@ -685,7 +685,7 @@ namespace CalraNix.Common.Classes
                     // entries must resolve to a location inside the extraction folder
                     if (!entryLocation.StartsWith(extractionRoot, StringComparison.OrdinalIgnoreCase))
                     {
-                        _logger.Log("Skipping Package Entry Outside Extraction Folder - " + entry.FullName, LoggingLevel.Warn);
+                        _logger.Log("Skipping Package Entry Outside Extraction Folder - " + entry.FullName, LoggingLevel.Warning);
                         continue;
                     }
 
@@ -711,7 +711,7 @@ namespace CalraNix.Common.Classes
 
                 var packageChecksum = _checksumGenerator.GenerateSha256ForFileStreams(files);
 
-                _logger.Log(string.Format(Constants.ChecksumGenerated, downloadLocation), LoggingLevel.Info);
+                _logger.Log(string.Format(Constants.ChecksumGenerated, downloadLocation), LoggingLevel.Message);
 
                 var executor = files.FirstOrDefault(x => x.Name.ToLower().EndsWith(Constants.ExecutableSuffix));
 
@@ -721,7 +721,7 @@ namespace CalraNix.Common.Classes
                 {
                     executorChecksum = _checksumGenerator.GenerateSha256ForFileStream(executor);
 
-                    _logger.Log(string.Format(Constants.ChecksumGenerated, downloadLocation), LoggingLevel.Info);
+                    _logger.Log(string.Format(Constants.ChecksumGenerated, downloadLocation), LoggingLevel.Message);
                 }
 
                 files.ForEach(x => x.Close());
@@ -743,7 +743,7 @@ namespace CalraNix.Common.Classes
                 if (DateTime.Now > _nextInterval)
                 {
                     PhoneHome();
-                    _logger.Log("Performed Automated PhoneHome", LoggingLevel.Info);
+                    _logger.Log("Performed Automated PhoneHome", LoggingLevel.Message);
                     CalculateNextInterval();
                 }
                 else if (_settings[Constants.LastPhoneHome] != null && !string.IsNullOrWhiteSpace(_settings[Constants.LastPhoneHome].ToString()))
@@ -753,7 +753,7 @@ namespace CalraNix.Common.Classes
                     if (timeSinceLastPhoneHome.TotalHours > 24d)
                     {
                         PhoneHome();
-                        _logger.Log("Performed Overdue PhoneHome", LoggingLevel.Info);
+                        _logger.Log("Performed Overdue PhoneHome", LoggingLevel.Message);
                     }
                 }
 
@@ -776,7 +776,7 @@ namespace CalraNix.Common.Classes
         {
             if (!string.IsNullOrWhiteSpace(message.MessageContent))
             {
-                _logger.Log("Message Type did not meet any message type - Resetting Message - " + message.MessageId, LoggingLevel.Info);
+                _logger.Log("Message Type did not meet any message type - Resetting Message - " + message.MessageId, LoggingLevel.Message);
             }
 
             _messagingUtilitiesForUiMessages.SendModelMessageNotificationMessage(message);
@@ -801,7 +801,7 @@ namespace CalraNix.Common.Classes
                 {
                     case ReportingInType.UpdateRequest:
 
-                        _logger.Log("Update Request Received - Process Download Request - " + untypedMessage.MessageId, LoggingLevel.Info);
+                        _logger.Log("Update Request Received - Process Download Request - " + untypedMessage.MessageId, LoggingLevel.Message);
                         HandleIncomingDownloadRequest(message);
 
                         break;
@@ -810,13 +810,13 @@ namespace CalraNix.Common.Classes
                     case ReportingInType.Postponed:
                     case ReportingInType.RetryLater:
 
-                        _logger.Log("Acknowledge Received - Removing Message - " + message.MessageId, LoggingLevel.Info);
+                        _logger.Log("Acknowledge Received - Removing Message - " + message.MessageId, LoggingLevel.Message);
                         HandleIncomingAcknowledgment(message);
                         break;
 
                     case ReportingInType.InitializeFinalize:
 
-                        _logger.Log("Initialize Finalize Recieved", LoggingLevel.Info);
+                        _logger.Log("Initialize Finalize Recieved", LoggingLevel.Message);
 
                         // phonehomedata contains checksum
                         Initialize(message);
@@ -824,14 +824,14 @@ namespace CalraNix.Common.Classes
 
                     case ReportingInType.ResetDatabase:
 
-                        _logger.Log("Reset Database Request Recieved", LoggingLevel.Info);
+                        _logger.Log("Reset Database Request Recieved", LoggingLevel.Message);
                         HandleResetDatabaseRequest(message);
 
                         break;
 
                     case ReportingInType.ElkLoggingRequest:
 
-                        _logger.Log("Telemetry Request Recieved.", LoggingLevel.Info);
+                        _logger.Log("Telemetry Request Recieved.", LoggingLevel.Message);
                         HandleIncomingTelemetryRequest(message);
 
                         break;
@@ -848,18 +848,18 @@ namespace CalraNix.Common.Classes
 
             if (message.ReportingInType != ReportingInType.ResetDatabase)
             {
-                _logger.Log("Message Type did not match any controllable. Ignoring Message", LoggingLevel.Warn);
+                _logger.Log("Message Type did not match any controllable. Ignoring Message", LoggingLevel.Warning);
                 return;
             }
 
             try
             {
-                _logger.Log("Clearing Database Tables", LoggingLevel.Info);
+                _logger.Log("Clearing Database Tables", LoggingLevel.Message);
 
                 foreach (var table in new List<string> { Constants.MessagesTable, Constants.InstalledApplicationsTable })
                 {
                     Accessor.UpdaterDatabase.ExecuteSql(SqlCommandType.Delete, Constants.DeleteFromTable + table);
-                    _logger.Log(table + " Cleared", LoggingLevel.Info);
+                    _logger.Log(table + " Cleared", LoggingLevel.Message);
                 }
             }
             catch (Exception e)
@@ -944,7 +944,7 @@ namespace CalraNix.Common.Classes
 
                 if (stream == null || stream.Length == 0)
                 {
-                    _logger.Log(string.Format(Constants.UnableToDownloadFile, message.MessageId), LoggingLevel.Warn);
+                    _logger.Log(string.Format(Constants.UnableToDownloadFile, message.MessageId), LoggingLevel.Warning);
 
                     Accessor.UpdaterDatabase.SetMessageRetry(message.MessageId);
                     return;
@@ -959,13 +959,13 @@ namespace CalraNix.Common.Classes
 
                 if (string.IsNullOrEmpty(sha256Checksum))
                 {
-                    _logger.Log(string.Format(Constants.UnableToDownloadFile, message.MessageId), LoggingLevel.Warn);
+                    _logger.Log(string.Format(Constants.UnableToDownloadFile, message.MessageId), LoggingLevel.Warning);
 
                     Accessor.UpdaterDatabase.SetMessageRetry(message.MessageId);
                     return;
                 }
 
-                _logger.Log("Trying to Parse Manifest File", LoggingLevel.Info);
+                _logger.Log("Trying to Parse Manifest File", LoggingLevel.Message);
 
                 ModelMessageNotification sendMessage = null;
 
@@ -979,7 +979,7 @@ namespace CalraNix.Common.Classes
                 {
                     var manifest = new ModelManifestDefinition();
 
-                    _logger.Log("Parsing Manifest File", LoggingLevel.Info);
+                    _logger.Log("Parsing Manifest File", LoggingLevel.Message);
 
                     manifest.OpenManifest(_path.Combine(downloadPath, Constants.ManifestFileName));
 
@@ -999,7 +999,7 @@ namespace CalraNix.Common.Classes
                 else if (_file.Exists(_path.Combine(downloadPath, Constants.FitUpdateFileWin))
                     || _file.Exists(_path.Combine(downloadPath, Constants.FitUpdateFileNix)))
                 {
-                    _logger.Log("Downloading and Decompressing Went Well - Signaling UI", LoggingLevel.Info);
+                    _logger.Log("Downloading and Decompressing Went Well - Signaling UI", LoggingLevel.Message);
 
                     sendMessage = new ModelMessageNotification
                     {
@@ -1037,7 +1037,7 @@ namespace CalraNix.Common.Classes
         {
             if (_isLocalPhoneHomeAvailable)
             {
-                _logger.Log("PhoneHome Already in Progress", LoggingLevel.Info);
+                _logger.Log("PhoneHome Already in Progress", LoggingLevel.Message);
                 return;
             }
 
@@ -1049,12 +1049,12 @@ namespace CalraNix.Common.Classes
 
                 if (responseData?.Responses == null || responseData.Responses.Count == 0)
                 {
-                    _logger.Log("No Response Data from System.", LoggingLevel.Info);
+                    _logger.Log("No Response Data from System.", LoggingLevel.Message);
                     _isLocalPhoneHomeAvailable = false;
                     return;
                 }
 
-                _logger.Log("Handling Phone Home Responses", LoggingLevel.Info);
+                _logger.Log("Handling Phone Home Responses", LoggingLevel.Message);
                 HandlePhoneHomeResponses(responseData);
             }
 

@@ -145,10 +145,10 @@ namespace CalraNix.Common.Classes
             Accessor.InstalledApplications.LoadInstalledApplications();
             m_PhoneHomeTimer.Enabled = true;
             m_PhoneHomeTimer.Start();
-            m_Logger.Log("m_PhoneHomeTimer started", LoggingLevel.Info);
+            m_Logger.Log("m_PhoneHomeTimer started", LoggingLevel.Message);
             m_MessageCheckTimer.Enabled = true;
             m_MessageCheckTimer.Start();
-            m_Logger.Log("m_MessageCheckTimer started", LoggingLevel.Info);
+            m_Logger.Log("m_MessageCheckTimer started", LoggingLevel.Message);
         }
 
         public void Stop()
@@ -160,7 +160,7 @@ namespace CalraNix.Common.Classes
 
         protected virtual void OnServiceClosing(EventArgs e)
         {
-            m_Logger.Log("UpdaterService -> OnServiceClosing START", LoggingLevel.Info);
+            m_Logger.Log("UpdaterService -> OnServiceClosing START", LoggingLevel.Message);
             ServiceClosing?.Invoke(this, e);
         }
 
@@ -169,22 +169,22 @@ namespace CalraNix.Common.Classes
             foreach (var message in m_CurrentReportings)
             {
                 Accessor.UpdaterDatabase.SetMessageRetry(message);
-                m_Logger.Log("OnServiceClosing -> -> SetMessageRetry -> " + message, LoggingLevel.Info);
+                m_Logger.Log("OnServiceClosing -> -> SetMessageRetry -> " + message, LoggingLevel.Message);
             }
         }
 
         internal virtual void CleanUpDownloadsInQueue()
         {
             var messages = Accessor.UpdaterDatabase.GetAllMessages();
-            m_Logger.Log("CleanUpDownloadsInQueue", LoggingLevel.Info);
+            m_Logger.Log("CleanUpDownloadsInQueue", LoggingLevel.Message);
             foreach (ModelMessageNotification message in messages)
             {
-                if (message.MessageType == MessageType.NotificationOfNewInstaller || message.MessageType == MessageType.NotificationOfPatch)
+                if (message.MessageType == MessageType.DownloadReq || message.MessageType == MessageType.UpdateRun)
                 {
                     Accessor.UpdaterDatabase.AcknowledgeMessage(message.MessageId);
-                    m_Logger.Log("CleanUpDownloadsInQueue Done- " + message.MessageId, LoggingLevel.Info);
+                    m_Logger.Log("CleanUpDownloadsInQueue Done- " + message.MessageId, LoggingLevel.Message);
                     Accessor.UpdaterDatabase.ClearMessageRetry(message.MessageId);
-                    m_Logger.Log("CleanUpDownloadsInQueue ClearMessageRetry- " + message.MessageId, LoggingLevel.Info);
+                    m_Logger.Log("CleanUpDownloadsInQueue ClearMessageRetry- " + message.MessageId, LoggingLevel.Message);
                 }
             }
         }
@@ -209,7 +209,7 @@ namespace CalraNix.Common.Classes
             SendAllOutstandingMessages();
             if (DateTime.Now > m_LastMessageRetry)
             {
-                m_Logger.Log("Phonehome process - retrieving new data as phonehome is needed. ", LoggingLevel.Info);
+                m_Logger.Log("Phonehome process - retrieving new data as phonehome is needed. ", LoggingLevel.Message);
                 SendCurrentEnvironmentInformation();
                 SetCurrentPhoneHomeTimeLimit();
                 return;
@@ -223,7 +223,7 @@ namespace CalraNix.Common.Classes
             var timeSpan = DateTime.Now - Convert.ToDateTime(m_Settings["LastSuccessfulPhonedHome"]);
             if (timeSpan.TotalHours > 3)
             {
-                m_Logger.Log("Phonehome process - retrieving new data as retrymessages record is not processed yet", LoggingLevel.Info);
+                m_Logger.Log("Phonehome process - retrieving new data as retrymessages record is not processed yet", LoggingLevel.Message);
                 SendCurrentEnvironmentInformation();
                 SetCurrentPhoneHomeTimeLimit();
             }
@@ -313,18 +313,18 @@ namespace CalraNix.Common.Classes
             {
                 m_Logger.Log("SendCurrentEnvironmentInformation -- no installed applications known", LoggingLevel.Warning);
             }
-            m_Logger.Log("SendCurrentEnvironmentInformation -- ", LoggingLevel.Verbose);
+            m_Logger.Log("SendCurrentEnvironmentInformation -- ", LoggingLevel.Debug);
             var lockTaken = false;
             try
             {
                 Monitor.Enter(m_PhoneHomeLock, ref lockTaken);
-                m_Logger.Log("Monitor.Enter(m_PhoneHomeLock) -- in SendCurrentEnvironmentInformation", LoggingLevel.Verbose);
+                m_Logger.Log("Monitor.Enter(m_PhoneHomeLock) -- in SendCurrentEnvironmentInformation", LoggingLevel.Debug);
                 if (HandleUpdaterPhoneHome())
                 {
                     return;
                 }
 
-                m_Logger.Log("SendCurrentEnvironmentInformation -- sending installed applications", LoggingLevel.Verbose);
+                m_Logger.Log("SendCurrentEnvironmentInformation -- sending installed applications", LoggingLevel.Debug);
                 var messages = Accessor.InstalledApplications.GetPhoneHomeData();
 
                 // Save all installed apps per phonehome
@@ -332,7 +332,7 @@ namespace CalraNix.Common.Classes
                 var patchMessages = messages.Where(id => string.IsNullOrWhiteSpace(id.Id1)).ToList();
 
                 HandleMessageChunks(messageChunks);
-                m_Logger.Log("SendCurrentEnvironmentInformation -- sending patches", LoggingLevel.Verbose);
+                m_Logger.Log("SendCurrentEnvironmentInformation -- sending patches", LoggingLevel.Debug);
                 HandleMessageChunks(patchMessages);
             }
             finally
@@ -360,14 +360,14 @@ namespace CalraNix.Common.Classes
         {
             try
             {
-                m_Logger.Log("HandleSilentPush -- ", LoggingLevel.Verbose);
+                m_Logger.Log("HandleSilentPush -- ", LoggingLevel.Debug);
                 if (response == null)
                 {
                     m_Logger.Log("Response is null", LoggingLevel.Error);
                     return;
                 }
 
-                m_Logger.Log("HandleSilentPush -- downloading package", LoggingLevel.Verbose);
+                m_Logger.Log("HandleSilentPush -- downloading package", LoggingLevel.Debug);
                 var stream = WriteFileToDisk(response.FileUrl);
                 if (stream == null || stream.Length == 0)
                 {
@@ -377,7 +377,7 @@ namespace CalraNix.Common.Classes
                     return;
                 }
 
-                m_Logger.Log("HandleSilentPush -- creating file from bytes", LoggingLevel.Verbose);
+                m_Logger.Log("HandleSilentPush -- creating file from bytes", LoggingLevel.Debug);
                 var filepath = Path.Combine(Constants.DownloadsMainPath, Constants.DecompressedPackages, Path.GetFileNameWithoutExtension(response.UpdateId.ToString()));
                 Tuple<string, string> tuple = WriteFileToPath(stream, filepath);
                 var packageChecksum = tuple.Item1;
@@ -389,16 +389,16 @@ namespace CalraNix.Common.Classes
                     return;
                 }
 
-                m_Logger.Log("HandleSilentPush -- checksum", LoggingLevel.Info);
+                m_Logger.Log("HandleSilentPush -- checksum", LoggingLevel.Message);
                 IEncryptionUtilities encryptionUtilities = new EncryptionUtilities();
-                m_Logger.Log("HandleSilentPush -- encrypting checksums", LoggingLevel.Info);
+                m_Logger.Log("HandleSilentPush -- encrypting checksums", LoggingLevel.Message);
                 string encryptionError = null;
 
                 var message = new ModelMessageNotification
                 {
                     MessageProduct = response.InstanceType,
                     MessageContent = response.Message,
-                    MessageType = MessageType.NotificationOfNewExecutor,
+                    MessageType = MessageType.UpdateExecution,
                     MessageId = response.UpdateId.ToString(),
                     Path = Path.GetFullPath(filepath)
                 };
@@ -409,9 +409,9 @@ namespace CalraNix.Common.Classes
 
                 if (MessageAlreadyInSystem(message) == false)
                 {
-                    m_Logger.Log("Sending Response to UpdaterApp (if running)", LoggingLevel.Info);
+                    m_Logger.Log("Sending Response to UpdaterApp (if running)", LoggingLevel.Message);
                     SendMessage(message); // Save message (and send if UpdaterApp is running)
-                    m_Logger.Log("Message sent to Updater -" + response.UpdateId, LoggingLevel.Info);
+                    m_Logger.Log("Message sent to Updater -" + response.UpdateId, LoggingLevel.Message);
                 }
             }
             catch (Exception e)
@@ -421,24 +421,24 @@ namespace CalraNix.Common.Classes
             }
             finally
             {
-                m_Logger.Log("OnSilentPushReceived -- Done", LoggingLevel.Info);
+                m_Logger.Log("OnSilentPushReceived -- Done", LoggingLevel.Message);
             }
         }
 
         internal bool HandleUpdaterPhoneHome()
         {
-            m_Logger.Log("HandleUpdaterPhoneHome", LoggingLevel.Verbose);
+            m_Logger.Log("HandleUpdaterPhoneHome", LoggingLevel.Debug);
             var installedApplicationIds = Accessor.InstalledApplications.GetPhoneHomeData();
             if (installedApplicationIds == null || installedApplicationIds.Count == 0)
             {
-                m_Logger.Log("HandleUpdaterPhoneHome - no installed applications, reporting the updater only", LoggingLevel.Verbose);
+                m_Logger.Log("HandleUpdaterPhoneHome - no installed applications, reporting the updater only", LoggingLevel.Debug);
                 installedApplicationIds = new List<ModelPhoneHomeData>
                 {
                     new ModelPhoneHomeData { WhatsPhoningHome = PhoneHomeSystemService.Definition, Id1 = "", Id2 = "", Id3 = "", Id4 = "" }
                 };
             }
 
-            m_Logger.Log("HandleUpdaterPhoneHome", LoggingLevel.Verbose);
+            m_Logger.Log("HandleUpdaterPhoneHome", LoggingLevel.Debug);
             var reportedProducts = new List<Tuple<string, string, string, string>>();
             foreach (var id in installedApplicationIds)
             {
@@ -449,7 +449,7 @@ namespace CalraNix.Common.Classes
                 }
             }
 
-            m_Logger.Log("HandleUpdaterPhoneHome", LoggingLevel.Verbose);
+            m_Logger.Log("HandleUpdaterPhoneHome", LoggingLevel.Debug);
             for (var i = 0; i < reportedProducts.Count; i += 10)
             {
                 var messages = new List<ModelPhoneHomeData>();
@@ -466,14 +466,14 @@ namespace CalraNix.Common.Classes
                 var result = CommunicateToPhoneHomeSystem(messages);
                 if (result == null || result.Responses.Count == 0)
                 {
-                    m_Logger.Log("HandleUpdaterPhoneHome-Warning - data not saved but response is empty", LoggingLevel.Info);
+                    m_Logger.Log("HandleUpdaterPhoneHome-Warning - data not saved but response is empty", LoggingLevel.Message);
                     continue;
                 }
                 if (result.Responses.All(r => r.ResponseStatus == PhoneHomeResponseStatus.NothingFound))
                 {
                     continue;
                 }
-                m_Logger.Log("HandleUpdaterPhoneHome-Response is not null, so phone home", LoggingLevel.Info);
+                m_Logger.Log("HandleUpdaterPhoneHome-Response is not null, so phone home", LoggingLevel.Message);
                 HandlePhoneHomeResponses(result);
                 return true;
             }
@@ -495,10 +495,10 @@ namespace CalraNix.Common.Classes
                 var result = CommunicateToPhoneHomeSystem(new List<ModelPhoneHomeData> { phoneHomeData });
                 if (result == null || result.Responses == null || result.Responses.Count == 0)
                 {
-                    m_Logger.Log("SendSingleEnvironment -- response is empty", LoggingLevel.Info);
+                    m_Logger.Log("SendSingleEnvironment -- response is empty", LoggingLevel.Message);
                     return;
                 }
-                m_Logger.Log(string.Format("SendSingleEnvironment -- {0} responses received", result.Responses.Count), LoggingLevel.Info);
+                m_Logger.Log(string.Format("SendSingleEnvironment -- {0} responses received", result.Responses.Count), LoggingLevel.Message);
                 HandlePhoneHomeResponses(result);
             }
             finally
@@ -520,7 +520,7 @@ namespace CalraNix.Common.Classes
             {
                 Monitor.Enter(m_PhoneHomeLock, ref lockTaken);
                 var hasInternet = m_UtilitiesService.IsPhoneHomeServiceUp();
-                m_Logger.Log("CommunicateToPhoneHomeSystem - m_MessagingUtilities.IsRmqConnected(): " + hasInternet, LoggingLevel.Info);
+                m_Logger.Log("CommunicateToPhoneHomeSystem - m_MessagingUtilities.IsRmqConnected(): " + hasInternet, LoggingLevel.Message);
 
                 if (hasInternet == false)
                 {
@@ -534,7 +534,7 @@ namespace CalraNix.Common.Classes
                         var response = phoneHomeSystemService.SendPhoneHomeToEndPoint(applications);
                         m_Settings["LastSuccessfulPhonedHome"] = DateTime.Now;
                         Accessor.UpdaterDatabase.SaveSettings(m_Settings);
-                        m_Logger.Log("CommunicateToPhoneHomeSystem - Done", LoggingLevel.Info);
+                        m_Logger.Log("CommunicateToPhoneHomeSystem - Done", LoggingLevel.Message);
                         return response;
                     }
                 }
@@ -568,12 +568,12 @@ namespace CalraNix.Common.Classes
                     // Check if response is about EzUpdateing system, so that it will be handled accordingly
                     if (m_EzUpdateHelper.IsEzUpdatePush(response))
                     {
-                        m_Logger.Log("HandlePhoneHomeResponses -- EzUpdate push", LoggingLevel.Verbose);
+                        m_Logger.Log("HandlePhoneHomeResponses -- EzUpdate push", LoggingLevel.Debug);
                         var thread = new Thread(() =>
                         {
-                            m_Logger.Log("OnEzUpdatePushReceived -- ", LoggingLevel.Verbose);
+                            m_Logger.Log("OnEzUpdatePushReceived -- ", LoggingLevel.Debug);
                             m_EzUpdateHelper.HandleEzUpdatePush(response);
-                            m_Logger.Log("OnEzUpdatePushReceived -- Done", LoggingLevel.Verbose);
+                            m_Logger.Log("OnEzUpdatePushReceived -- Done", LoggingLevel.Debug);
                         });
                         thread.Start();
                         continue;
@@ -582,12 +582,12 @@ namespace CalraNix.Common.Classes
                     //Check if this is something just needed to updated eg updating the new exe and leave it
                     if (IsSilentPush(response))
                     {
-                        m_Logger.Log("HandlePhoneHomeResponses -- silent push", LoggingLevel.Verbose);
+                        m_Logger.Log("HandlePhoneHomeResponses -- silent push", LoggingLevel.Debug);
                         var thread = new Thread(() =>
                         {
-                            m_Logger.Log("OnSilentPushReceived -- ", LoggingLevel.Verbose);
+                            m_Logger.Log("OnSilentPushReceived -- ", LoggingLevel.Debug);
                             HandleSilentPush(response);
-                            m_Logger.Log("OnSilentPushReceived -- Done", LoggingLevel.Verbose);
+                            m_Logger.Log("OnSilentPushReceived -- Done", LoggingLevel.Debug);
                         });
                         thread.Start();
                         continue;
@@ -598,11 +598,11 @@ namespace CalraNix.Common.Classes
                     {
                         case PhoneHomeResponseStatus.Success:
                             {
-                                m_Logger.Log(string.Concat("Response From PhoneHome returned Success Response Status with Message - ", response.UpdateId), LoggingLevel.Info);
+                                m_Logger.Log(string.Concat("Response From PhoneHome returned Success Response Status with Message - ", response.UpdateId), LoggingLevel.Message);
                                 var message = new ModelMessageNotification
                                 {
                                     MessageId = response.UpdateId.ToString(),
-                                    MessageType = MessageType.NotificationOfNewInstaller,
+                                    MessageType = MessageType.DownloadReq,
                                     MessageProduct = response.InstanceType,
                                     MessageContent = response.Message,
                                     Path = response.FileUrl,
@@ -617,7 +617,7 @@ namespace CalraNix.Common.Classes
                                 }
 
                                 CleanUpDownloadsInQueue();
-                                m_Logger.Log(string.Concat("PhoneHome Success - ", message.MessageId, " - PostponesAllowed: ", message.MaximumPostponeCount), LoggingLevel.Info);
+                                m_Logger.Log(string.Concat("PhoneHome Success - ", message.MessageId, " - PostponesAllowed: ", message.MaximumPostponeCount), LoggingLevel.Message);
                                 Accessor.UpdaterDatabase.LogMessage(message);
 
                                 ModelMessageReportingIn reportingMessage = new ModelMessageReportingIn();
@@ -628,7 +628,7 @@ namespace CalraNix.Common.Classes
                                 reportingMessage.Path = message.Path;
                                 reportingMessage.MaximumPostponeCount = message.MaximumPostponeCount;
                                 HandleIncomingDownloadRequest(reportingMessage);
-                                m_Logger.Log("Download requested for - " + message.MessageId, LoggingLevel.Info);
+                                m_Logger.Log("Download requested for - " + message.MessageId, LoggingLevel.Message);
                                 break;
                             }
                         case PhoneHomeResponseStatus.Failed:
@@ -645,7 +645,7 @@ namespace CalraNix.Common.Classes
                                 if (MessageAlreadyInSystem(message) == false)
                                 {
                                     SendMessage(message);
-                                    m_Logger.Log("Message Saved in DB And Delivered to: " + response.Message, LoggingLevel.Info);
+                                    m_Logger.Log("Message Saved in DB And Delivered to: " + response.Message, LoggingLevel.Message);
                                 }
                                 else
                                 {
@@ -686,7 +686,7 @@ namespace CalraNix.Common.Classes
             var allMessages = Accessor.UpdaterDatabase.GetAllMessages();
 
             var knownById = allMessages.Count(m => m.MessageId == message.MessageId) > 0;
-            if (message.MessageType != MessageType.NotificationOfPatch || knownById)
+            if (message.MessageType != MessageType.UpdateRun || knownById)
             {
                 return knownById;
             }
@@ -699,7 +699,7 @@ namespace CalraNix.Common.Classes
             // Download the file from the URL
             using (var fileDownloaderClient = global::Common.Utilities.Ioc.Container.Get<IFileDownloader>())
             {
-                m_Logger.Log("OnContentFileReceived -- DownloadFile -" + downloadPath, LoggingLevel.Info);
+                m_Logger.Log("OnContentFileReceived -- DownloadFile -" + downloadPath, LoggingLevel.Message);
                 return fileDownloaderClient.DownloadFile(downloadPath);
             }
         }
@@ -737,13 +737,13 @@ namespace CalraNix.Common.Classes
                 }
 
                 var checksum = m_ChecksumGenerator.GenerateSha256ForFileStreams(fileStreamList);
-                m_Logger.Log($"Created File From Bytes in {fileName}.", LoggingLevel.Info);
+                m_Logger.Log($"Created File From Bytes in {fileName}.", LoggingLevel.Message);
                 var futureUpdate = fileStreamList.FirstOrDefault(x => x.Name.ToLower().EndsWith("exe"));
                 string decompressedChecksum = null;
                 if (futureUpdate != null)
                 {
                     decompressedChecksum = m_ChecksumGenerator.GenerateSha256ForFileStream(futureUpdate);
-                    m_Logger.Log($"Created File From Bytes in {fileName}.", LoggingLevel.Info);
+                    m_Logger.Log($"Created File From Bytes in {fileName}.", LoggingLevel.Message);
                 }
                 futureUpdate?.Dispose();
                 fileStreamList.ForEach(x => x.Dispose());
@@ -758,7 +758,7 @@ namespace CalraNix.Common.Classes
         {
             if (!string.IsNullOrWhiteSpace(message.MessageContent))
             {
-                m_Logger.Log("SendMessage -- " + message.MessageId, LoggingLevel.Info);
+                m_Logger.Log("SendMessage -- " + message.MessageId, LoggingLevel.Message);
             }
             //Send a message to the UpdaterApp advising the client only (if it is running)
             m_OpsMessagingUtilities.SendModelMessageNotificationMessage(message);
@@ -780,7 +780,7 @@ namespace CalraNix.Common.Classes
                     switch (m.ReportingInType)
                     {
                         case ReportingInType.UpdaterDetailsRequest:
-                            m_Logger.Log("HandleIncomingMessages -- ", LoggingLevel.Info);
+                            m_Logger.Log("HandleIncomingMessages -- ", LoggingLevel.Message);
                             SendCurrentEnvironmentInformation();
                             break;
 
@@ -788,27 +788,27 @@ namespace CalraNix.Common.Classes
                         case ReportingInType.PostponeRequest:
                         case ReportingInType.RetryRequest:
                             // A package has been sent by us, and the UpdaterApp is now acknowledging that the full process has concluded
-                            m_Logger.Log("HandleIncomingMessages -- AcknowledgmentRequest -" + m.MessageId, LoggingLevel.Info);
+                            m_Logger.Log("HandleIncomingMessages -- AcknowledgmentRequest -" + m.MessageId, LoggingLevel.Message);
                             HandleIncomingAcknowledgment(m);
                             break;
 
                         case ReportingInType.DownloadRequest:
-                            m_Logger.Log("HandleIncomingMessages -- DownloadRequest -" + currentMessage.MessageId, LoggingLevel.Info);
+                            m_Logger.Log("HandleIncomingMessages -- DownloadRequest -" + currentMessage.MessageId, LoggingLevel.Message);
                             HandleIncomingDownloadRequest(m);
                             break;
 
                         case ReportingInType.PhoneHomeRequest:
-                            m_Logger.Log("HandleIncomingMessages -- ", LoggingLevel.Info);
+                            m_Logger.Log("HandleIncomingMessages -- ", LoggingLevel.Message);
                             HandleIncomingPhoneHomeRequest(m);
                             break;
 
                         case ReportingInType.CleanUpDownloadRequest:
-                            m_Logger.Log("HandleIncomingMessages -- ", LoggingLevel.Info);
+                            m_Logger.Log("HandleIncomingMessages -- ", LoggingLevel.Message);
                             HandleCleanUpDownloadRequest(m);
                             break;
 
                         case ReportingInType.TelemetryAuthRequest:
-                            m_Logger.Log("HandleIncomingMessages -- ", LoggingLevel.Info);
+                            m_Logger.Log("HandleIncomingMessages -- ", LoggingLevel.Message);
                             HandleIncomingTelemetryRequest(m);
                             break;
                     }
@@ -835,13 +835,13 @@ namespace CalraNix.Common.Classes
             }
             try
             {
-                m_Logger.Log("HandleCleanUpDownloadRequest Begin ", LoggingLevel.Info);
+                m_Logger.Log("HandleCleanUpDownloadRequest Begin ", LoggingLevel.Message);
                 var tableList = new List<string> { "MessagesQueue", "MessageRetry" };
                 foreach (var table in tableList)
                 {
                     Accessor.UpdaterDatabase.ExecuteSql(SqlCommandType.Delete,
                         "DELETE FROM " + table);
-                    m_Logger.Log($"{table} purged", LoggingLevel.Info);
+                    m_Logger.Log($"{table} purged", LoggingLevel.Message);
                 }
             }
             catch (Exception e)
@@ -894,7 +894,7 @@ namespace CalraNix.Common.Classes
                     return;
                 }
 
-                m_Logger.Log($"HandleIncomingDownloadRequest -m.MessageId == \"{message.MessageId}\"", LoggingLevel.Info);
+                m_Logger.Log($"HandleIncomingDownloadRequest -m.MessageId == \"{message.MessageId}\"", LoggingLevel.Message);
                 ModelMessageNotification messageToSend = null;
                 var manifestPath = m_Path.Combine(decompressedFilepath, Models.ManifestFiles.Constants.Manifest);
                 IEncryptionUtilities encryptionUtilities = new EncryptionUtilities();
@@ -902,14 +902,14 @@ namespace CalraNix.Common.Classes
                 if (m_File.Exists(manifestPath))
                 {
                     var manifestModel = new ModelManifestDefinition();
-                    m_Logger.Log("OpenManifest -> " + decompressedFilepath, LoggingLevel.Info);
+                    m_Logger.Log("OpenManifest -> " + decompressedFilepath, LoggingLevel.Message);
                     manifestModel.OpenManifest(m_Path.Combine(decompressedFilepath, Models.ManifestFiles.Constants.Manifest));
 
                     // Create this notification
                     messageToSend = new ModelMessageNotification
                     {
                         MessageId = manifestModel.ManifestId,
-                        MessageType = MessageType.NotificationOfPatch,
+                        MessageType = MessageType.UpdateRun,
                         MessageContent = string.IsNullOrEmpty(message.MessageContent)
                         ? Models.ManifestFiles.Constants.NothingFoundNotificationMessage
                         : message.MessageContent,
@@ -979,7 +979,7 @@ namespace CalraNix.Common.Classes
         {
             if (global::Common.Utilities.Ioc.Container.Get<ITelemetry>().SendSystemTelemetry(elkData))
             {
-                m_Logger.Log("HandleSendTelemetry -- ", LoggingLevel.Info);
+                m_Logger.Log("HandleSendTelemetry -- ", LoggingLevel.Message);
             }
             else
             {

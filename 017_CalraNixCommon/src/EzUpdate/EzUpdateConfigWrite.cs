@@ -20,12 +20,12 @@ namespace CalraNix.Common.EzUpdate
 
             try
             {
-                Logger.Log($"EzUpdate: Setting start time to {startTime}.", LoggingLevel.Verbose);
-                RegistrySettings.Write(string.Format(StartTimeRegistryPath, RegistryHelper.ezUpdateKeyName), startTime, SettingScope.LocalMachine, RegistryHelper.startTimeName);
+                Logger.Log($"EzUpdate: Setting start time to {startTime}.", LoggingLevel.Debug);
+                RegistrySettings.Write(string.Format(StartTimeRegistryPath, RegistryHelper.ezUpdateKeyName), startTime, SettingScope.Machine, RegistryHelper.startTimeName);
             }
             catch (Exception ex)
             {
-                Logger.Log(SensitiveString.Empty, LoggingLevel.Production);
+                Logger.Log(SensitiveString.Empty, LoggingLevel.Error);
                 Logger.LogException(ex, true);
                 throw;
             }
@@ -38,12 +38,12 @@ namespace CalraNix.Common.EzUpdate
 
             try
             {
-                Logger.Log($"EzUpdate: Setting end time to {endTime}.", LoggingLevel.Verbose);
-                RegistrySettings.Write(string.Format(EndTimeRegistryPath, RegistryHelper.ezUpdateKeyName), endTime, SettingScope.LocalMachine, RegistryHelper.endTimeName);
+                Logger.Log($"EzUpdate: Setting end time to {endTime}.", LoggingLevel.Debug);
+                RegistrySettings.Write(string.Format(EndTimeRegistryPath, RegistryHelper.ezUpdateKeyName), endTime, SettingScope.Machine, RegistryHelper.endTimeName);
             }
             catch (Exception ex)
             {
-                Logger.Log(SensitiveString.Empty, LoggingLevel.Production);
+                Logger.Log(SensitiveString.Empty, LoggingLevel.Error);
                 Logger.LogException(ex, true);
                 throw;
             }
@@ -54,12 +54,12 @@ namespace CalraNix.Common.EzUpdate
         {
             try
             {
-                Logger.Log($"EzUpdate: Setting When To Install to {whenToInstall}.", LoggingLevel.Verbose);
-                RegistrySettings.Write(string.Format(WhenToInstallPath, RegistryHelper.ezUpdateKeyName), whenToInstall.ToString(), SettingScope.LocalMachine, RegistryHelper.whenToInstallName);
+                Logger.Log($"EzUpdate: Setting When To Install to {whenToInstall}.", LoggingLevel.Debug);
+                RegistrySettings.Write(string.Format(WhenToInstallPath, RegistryHelper.ezUpdateKeyName), whenToInstall.ToString(), SettingScope.Machine, RegistryHelper.whenToInstallName);
             }
             catch (Exception ex)
             {
-                Logger.Log(SensitiveString.Empty, LoggingLevel.Production);
+                Logger.Log(SensitiveString.Empty, LoggingLevel.Error);
                 Logger.LogException(ex, true);
                 throw;
             }
@@ -82,12 +82,12 @@ namespace CalraNix.Common.EzUpdate
 
             try
             {
-                Logger.Log($"EzUpdate: Setting when to install days to {value}.", LoggingLevel.Verbose);
-                RegistrySettings.Write(WhenToInstallDaysPath, value, SettingScope.LocalMachine, RegistryHelper.daysList);
+                Logger.Log($"EzUpdate: Setting when to install days to {value}.", LoggingLevel.Debug);
+                RegistrySettings.Write(WhenToInstallDaysPath, value, SettingScope.Machine, RegistryHelper.daysList);
             }
             catch (Exception ex)
             {
-                Logger.Log(SensitiveString.Empty, LoggingLevel.Production);
+                Logger.Log(SensitiveString.Empty, LoggingLevel.Error);
                 Logger.LogException(ex, true);
                 throw;
             }

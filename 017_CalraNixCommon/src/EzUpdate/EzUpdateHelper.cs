@@ -63,16 +63,16 @@ namespace CalraNix.Common.EzUpdate
                 InstallType = response.ResponseStatus,
             };
 
-            logger.Log("EzUpdateHelper: handling EzUpdate push with a UID of " + response.UpdateId, LoggingLevel.Production);
-            logger.Log("EzUpdateHelper: handling EzUpdate push with a Url of " + response.FileUrl, LoggingLevel.Production);
-            logger.Log("EzUpdateHelper: handling EzUpdate push with a packageid of " + response.UpdateId, LoggingLevel.Production);
+            logger.Log("EzUpdateHelper: handling EzUpdate push with a UID of " + response.UpdateId, LoggingLevel.Error);
+            logger.Log("EzUpdateHelper: handling EzUpdate push with a Url of " + response.FileUrl, LoggingLevel.Error);
+            logger.Log("EzUpdateHelper: handling EzUpdate push with a packageid of " + response.UpdateId, LoggingLevel.Error);
             try
             {
                 messagingUtilities.SendMessage(ezUpdateMessage);
             }
             catch (System.Exception ex)
             {
-                logger.Log(SensitiveString.Empty, LoggingLevel.Production);
+                logger.Log(SensitiveString.Empty, LoggingLevel.Error);
                 logger.LogException(ex, true);
             }
         }

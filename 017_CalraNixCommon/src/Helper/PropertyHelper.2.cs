@@ -48,11 +48,11 @@ namespace CalraNix.Common.Helper {
 			if (Mode.isDebugSecure) {
 				returnValue = CalraNixSettings.Settings.Read("phoneHomeUrl");
 				if (!string.IsNullOrWhiteSpace(returnValue)) {
-					Logger.Log("Configuration 'phoneHomeUrl' setting: " + returnValue, LoggingLevel.Information);
+					Logger.Log("Configuration 'phoneHomeUrl' setting: " + returnValue, LoggingLevel.Message);
 					return returnValue;
 				}
 
-				Logger.Log("The 'phoneHomeUrl' setting is not configured. The default value of " + "https://logger.updater-demo.example" + " is being used.", LoggingLevel.Information);
+				Logger.Log("The 'phoneHomeUrl' setting is not configured. The default value of " + "https://logger.updater-demo.example" + " is being used.", LoggingLevel.Message);
 				returnValue = "https://logger.updater-demo.example";
 			} else {
 				returnValue = "https://logger.updater-demo.example";
@@ -67,11 +67,11 @@ namespace CalraNix.Common.Helper {
 			if (Mode.isDebugSecure) {
 				returnValue = CalraNixSettings.Settings.Read("loggerApiUrl");
 				if (!string.IsNullOrWhiteSpace(returnValue)) {
-					Logger.Log("Configuration 'loggerApiUrl' setting: " + returnValue, LoggingLevel.Information);
+					Logger.Log("Configuration 'loggerApiUrl' setting: " + returnValue, LoggingLevel.Message);
 					return returnValue;
 				}
 
-				Logger.Log("The 'loggerApiUrl' setting is not configured. The default value of " + "https://api.updater-demo.example/logger-v3" + " is being used.", LoggingLevel.Information);
+				Logger.Log("The 'loggerApiUrl' setting is not configured. The default value of " + "https://api.updater-demo.example/logger-v3" + " is being used.", LoggingLevel.Message);
 				returnValue = "https://api.updater-demo.example/logger-v3";
 			} else {
 				returnValue = "https://api.updater-demo.example/logger-v3";

@@ -42,7 +42,7 @@ namespace CalraNix.Common.Helper
                 url = @"https://debugserver.internal.example:8080";
             }
 
-            _logger.Log("PROPHLP : LoggerApiUrl : " + url, LoggingLevel.Verbose);
+            _logger.Log("PROPHLP : LoggerApiUrl : " + url, LoggingLevel.Debug);
             return url;
         }
 
@@ -138,7 +138,7 @@ namespace CalraNix.Common.Helper
             }
 
             var nextTime = now.AddMinutes(nextAdd);
-            _logger.Log("PROPHLP : GetNextInterval : " + nextTime, LoggingLevel.Verbose);
+            _logger.Log("PROPHLP : GetNextInterval : " + nextTime, LoggingLevel.Debug);
 
             return nextTime;
         }

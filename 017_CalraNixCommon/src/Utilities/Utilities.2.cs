@@ -498,7 +498,7 @@ namespace CalraNix.Common.Utilities
             }
             if (validVersion >= currentVersion)
             {
-                _logger.Log(Constants.ServiceVersionCheckLogDescription, LoggingLevel.Info);
+                _logger.Log(Constants.ServiceVersionCheckLogDescription, LoggingLevel.Message);
                 return true;
             }
             _logger.Log(Constants.ServiceVersionCheckLogDescription, LoggingLevel.Warning);

@@ -67,16 +67,16 @@ namespace CalraNix.Common.Utilities
             switch (true)
             {
                 case true when _file.Exists(x86Path):
-                    _logger.Log((SensitiveString)("Resolved path of CalraNixTray.exe: " + x86Path), LoggingLevel.Verbose);
+                    _logger.Log((SensitiveString)("Resolved path of CalraNixTray.exe: " + x86Path), LoggingLevel.Debug);
                     return x86Path;
                 case true when _file.Exists(rootPath):
-                    _logger.Log((SensitiveString)("Resolved path of CalraNixTray.exe: " + rootPath), LoggingLevel.Verbose);
+                    _logger.Log((SensitiveString)("Resolved path of CalraNixTray.exe: " + rootPath), LoggingLevel.Debug);
                     return rootPath;
                 case true when _file.Exists(programDataPath):
-                    _logger.Log((SensitiveString)("Resolved path of CalraNixTray.exe: " + programDataPath), LoggingLevel.Verbose);
+                    _logger.Log((SensitiveString)("Resolved path of CalraNixTray.exe: " + programDataPath), LoggingLevel.Debug);
                     return programDataPath;
                 default:
-                    _logger.Log((SensitiveString)"Could not resolve the proper path to CalraNixTray.exe", LoggingLevel.Warn);
+                    _logger.Log((SensitiveString)"Could not resolve the proper path to CalraNixTray.exe", LoggingLevel.Warning);
                     return null;
             }
         }
@@ -89,16 +89,16 @@ namespace CalraNix.Common.Utilities
             switch (true)
             {
                 case true when _file.Exists(x86Path):
-                    _logger.Log((SensitiveString)("Resolved path of Common.dll: " + x86Path), LoggingLevel.Verbose);
+                    _logger.Log((SensitiveString)("Resolved path of Common.dll: " + x86Path), LoggingLevel.Debug);
                     return x86Path;
                 case true when _file.Exists(programPath):
-                    _logger.Log((SensitiveString)("Resolved path of Common.dll: " + programPath), LoggingLevel.Verbose);
+                    _logger.Log((SensitiveString)("Resolved path of Common.dll: " + programPath), LoggingLevel.Debug);
                     return programPath;
                 case true when _file.Exists(programDataPath):
-                    _logger.Log((SensitiveString)("Resolved path of Common.dll: " + programDataPath), LoggingLevel.Verbose);
+                    _logger.Log((SensitiveString)("Resolved path of Common.dll: " + programDataPath), LoggingLevel.Debug);
                     return programDataPath;
                 default:
-                    _logger.Log((SensitiveString)"Could not resolve path of Common.dll", LoggingLevel.Warn);
+                    _logger.Log((SensitiveString)"Could not resolve path of Common.dll", LoggingLevel.Warning);
                     return null;
             }
         }
@@ -275,15 +275,15 @@ namespace CalraNix.Common.Utilities
             string untrustedPath = null;
             string untrustedFile = null;
 
-            _logger.Log((SensitiveString)"Executing update from received message", LoggingLevel.Verbose);
+            _logger.Log((SensitiveString)"Executing update from received message", LoggingLevel.Debug);
 
             switch (true)
             {
                 case true when !_file.Exists(_path.Combine(message.Path, "CalraNixUnTrustedClient.exe")):
-                    _logger.Log((SensitiveString)"Could not resolve path to unstrusted client", LoggingLevel.Warn);
+                    _logger.Log((SensitiveString)"Could not resolve path to unstrusted client", LoggingLevel.Warning);
                     return;
                 case true when !_directory.Exists(_path.Combine(message.Path, "UnTrustedClient")):
-                    _logger.Log((SensitiveString)"No path to unstrusted client defined", LoggingLevel.Warn);
+                    _logger.Log((SensitiveString)"No path to unstrusted client defined", LoggingLevel.Warning);
                     return;
             }
 
@@ -293,13 +293,13 @@ namespace CalraNix.Common.Utilities
             switch (true)
             {
                 case true when (!_file.Exists(untrustedFile)):
-                    _logger.Log((SensitiveString)"Executor does not exist", LoggingLevel.Warn);
+                    _logger.Log((SensitiveString)"Executor does not exist", LoggingLevel.Warning);
                     return;
                 case true when string.IsNullOrEmpty(message.ExecutorChecksum):
-                    _logger.Log((SensitiveString)"No executor checksum defined", LoggingLevel.Warn);
+                    _logger.Log((SensitiveString)"No executor checksum defined", LoggingLevel.Warning);
                     return;
                 case true when string.IsNullOrEmpty(message.PackageChecksum):
-                    _logger.Log((SensitiveString)"No package checksum defined", LoggingLevel.Warn);
+                    _logger.Log((SensitiveString)"No package checksum defined", LoggingLevel.Warning);
                     return;
             }
 
@@ -331,7 +331,7 @@ namespace CalraNix.Common.Utilities
             }
             catch (Exception e)
             {
-                _logger.Log((SensitiveString)("The process failed: " + e.Message), LoggingLevel.Warn);
+                _logger.Log((SensitiveString)("The process failed: " + e.Message), LoggingLevel.Warning);
             }
         }
 
@@ -345,10 +345,10 @@ namespace CalraNix.Common.Utilities
             switch (true)
             {
                 case true when (!_checksumGenerator.GenerateSha256ForFile(path).Equals(submittedExecSher)):
-                    _logger.Log((SensitiveString)"Received executor shasum did not match given executor!", LoggingLevel.Warn);
+                    _logger.Log((SensitiveString)"Received executor shasum did not match given executor!", LoggingLevel.Warning);
                     return false;
                 default:
-                    _logger.Log((SensitiveString)"Received Executor had valid checksum", LoggingLevel.Verbose);
+                    _logger.Log((SensitiveString)"Received Executor had valid checksum", LoggingLevel.Debug);
                     return true;
             }
         }
@@ -360,14 +360,14 @@ namespace CalraNix.Common.Utilities
             switch (true)
             {
                 case true when !Version.TryParse(GetVersionInfoForFile(pathToDll), out version):
-                    _logger.Log((SensitiveString)"Phonehome doesn't support database resets via messages, please update to 1.0.7.0-beta or greater.", LoggingLevel.Info);
+                    _logger.Log((SensitiveString)"Phonehome doesn't support database resets via messages, please update to 1.0.7.0-beta or greater.", LoggingLevel.Message);
                     return false;
                 case true when (version < minVersion):
-                    _logger.Log((SensitiveString)"Phonehome doesn't support database resets via messages, please update to 1.0.7.0-beta or greater.", LoggingLevel.Info);
+                    _logger.Log((SensitiveString)"Phonehome doesn't support database resets via messages, please update to 1.0.7.0-beta or greater.", LoggingLevel.Message);
                     return false;
             }
 
-            _logger.Log((SensitiveString)"Phonehome supports database resets via messages.", LoggingLevel.Verbose);
+            _logger.Log((SensitiveString)"Phonehome supports database resets via messages.", LoggingLevel.Debug);
             return true;
         }
 
@@ -376,11 +376,11 @@ namespace CalraNix.Common.Utilities
             switch (true)
             {
                 case true when !_file.Exists(fileName):
-                    _logger.Log((SensitiveString)"Unable to check x bit of targeted file dll", LoggingLevel.Info);
+                    _logger.Log((SensitiveString)"Unable to check x bit of targeted file dll", LoggingLevel.Message);
                     return string.Empty;
             }
 
-            _logger.Log((SensitiveString)("Checking x bit of file " + fileName + " to get version via fileVersion: " + FileVersionInfo.GetVersionInfo(fileName).FileVersion), LoggingLevel.Verbose);
+            _logger.Log((SensitiveString)("Checking x bit of file " + fileName + " to get version via fileVersion: " + FileVersionInfo.GetVersionInfo(fileName).FileVersion), LoggingLevel.Debug);
             return FileVersionInfo.GetVersionInfo(fileName).FileVersion;
         }
     }

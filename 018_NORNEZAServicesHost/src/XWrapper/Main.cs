@@ -174,7 +174,7 @@ namespace XWrapper
             aboutMessage.AppendLine("PinPadDevice2.dll:\t" + FileUtilities.GetFileVersionInfo(Path.Combine(versionFolder, "PinPadDevice2.dll")));
 
             CrossPlatformUtilities.GenerateMessageBox(aboutMessage.ToString(), "RCM File Versions",
-                CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.OK, true, false);
+                CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok, true, false);
 
             return;
 

@@ -8,14 +8,7 @@ namespace Common.Utilities.Security.Data
         Unknown = -1,
         Checking = 1,
         Savings = 2,
-        Default = 3,
+        Default = 3
 
-        // The names the pin pad devices (VelraLio.Hardware.PinPad) use for the same account types.
-        /// <summary>No account type chosen yet.</summary>
-        Undefined = Unknown,
-        Invalid = Unknown,
-        NullEnum = Unknown,
-        Chequing = Checking,
-        Saving = Savings
     }
 }

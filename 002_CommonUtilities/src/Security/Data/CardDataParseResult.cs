@@ -21,10 +21,7 @@ namespace Common.Utilities.Security.Data
         UnknownTrackFormat,
         AccountNumbersDifferentOnTracks,
         InvalidGiftAccount,
-        InvalidManuallyKeyedEntry,
+        InvalidManuallyKeyedEntry
 
-        // Names the pin pad devices (VelraLio.Hardware.PinPad) check a parse with; both mean Success.
-        Valid = Success,
-        NoError = Success
     }
 }

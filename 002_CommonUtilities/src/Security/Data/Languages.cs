@@ -9,16 +9,7 @@ namespace Common.Utilities.Security.Data
         English,
         French,
         Spanish,
-        Portugues,
+        Portugues
 
-        // The names the pin pad devices (VelraLio.Hardware.PinPad) use for the same languages.
-        /// <summary>No language chosen or known.</summary>
-        Undefined = Unknown,
-        Invalid = Unknown,
-        EN = English,
-        En = English,
-        FR = French,
-        Fr = French,
-        ES = Spanish
     }
 }

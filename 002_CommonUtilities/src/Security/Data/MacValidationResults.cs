@@ -20,25 +20,7 @@ namespace Common.Utilities.Security.Data
         /// <summary>
         /// No validation has been made yet.
         /// </summary>
-        NotValidated = -1,
-        Unchecked = NotValidated,
+        NotValidated = -1
 
-        // The names the pin pad devices (VelraLio.Hardware.PinPad) give the same result codes;
-        // the VeriFone pads answer with these numbers.
-        Valid = Success,
-        MatchApproved = Success,
-        NoMatchApproved = Unsuccessful,
-        MatchDeclined = WrongPrefix,
-        NoMatchDeclined = MacDidNotVerify,
-        MatchApprovedVerBalError = NoMacBlock,
-        MatchApprovedBalTranDown = BadKey,
-        MatchDeclinedVerBalError = MasterKeyLoadFailed,
-        MatchDeclinedBalTranDown = WorkingKeyLoadFailed,
-        MatchApprovedBalInq = CannotCalculateMac,
-        MatchDeclinedBalInq = InvalidFieldLength,
-        NotProcessed = CannotRevertWorkingKeys,
-        MacFailed = MacDidNotVerify,
-        Failure = Unsuccessful,
-        UnknownError = Unsuccessful
     }
 }

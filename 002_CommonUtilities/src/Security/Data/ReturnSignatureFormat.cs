@@ -7,9 +7,6 @@ namespace Common.Utilities.Security.Data
     {
         FilePath = 0,
         Base64 = 1,
-        FilePath_And_Base64 = 2,
-        Both = FilePath_And_Base64,
-        /// <summary>No form asked for: the file path, as the legacy signature prompt returns.</summary>
-        None = FilePath
+        FilePath_And_Base64 = 2
     }
 }

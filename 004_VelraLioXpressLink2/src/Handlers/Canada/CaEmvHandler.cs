@@ -42,7 +42,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
     /// </summary>
     protected override InternalTransactionResult InternalCreditVoid(CaEmvCardData cardData)
     {
-      if (cardData.CardEntryMethod != CardEntryMethods.Emv)
+      if (cardData.CardEntryMethod != CardEntryMethods.ChipReader)
       {
         return base.InternalCreditVoid(cardData);
       }
@@ -112,7 +112,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
         if (!string.IsNullOrEmpty(cardHolderName))
         {
-          cardData.CardEntryMethod = CardEntryMethods.Emv;
+          cardData.CardEntryMethod = CardEntryMethods.ChipReader;
         }
 
         string transactionStatus = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.AuthStatus, gatewayResponseXml);
@@ -139,7 +139,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
     protected override InternalTransactionResult InternalCreditUpdate(CaEmvCardData cardData)
     {
-      if (cardData.CardEntryMethod != CardEntryMethods.Emv)
+      if (cardData.CardEntryMethod != CardEntryMethods.ChipReader)
       {
         return base.InternalCreditUpdate(cardData);
       }
@@ -223,7 +223,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
     /// </summary>
     protected override InternalTransactionResult InternalDebitVoid(CaEmvCardData cardData, XWebVoidReasonCode reason)
     {
-      if (cardData.CardEntryMethod != CardEntryMethods.Emv)
+      if (cardData.CardEntryMethod != CardEntryMethods.ChipReader)
       {
         return base.InternalDebitVoid(cardData, reason);
       }
@@ -327,7 +327,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
     /// </summary>
     protected override InternalTransactionResult InternalDebitUpdate(CaEmvCardData cardData)
     {
-      if (cardData.CardEntryMethod != CardEntryMethods.Emv)
+      if (cardData.CardEntryMethod != CardEntryMethods.ChipReader)
       {
         return base.InternalDebitUpdate(cardData);
       }
@@ -489,7 +489,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
           (tran as IEmvTransaction).EmvData.EMVApplicationCryptogram = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationCryptogram));
           (tran as IEmvTransaction).EmvData.EMVApplicationInterchangeProfile = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationInterchangeProfile));
           (tran as IEmvTransaction).EmvData.EMVApplicationTransactionCounter = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationTransactionCounter));
-          (tran as IEmvTransaction).EmvData.EMVApplicationVersionNumber = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationVersionNumber));
+          (tran as IEmvTransaction).EmvData.EMVApplicationVersionNumber = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationVersionNumberICC));
           (tran as IEmvTransaction).EmvData.EMVCardSequenceNumber = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationPrimaryAccountNumberSequenceNumber));
           (tran as IEmvTransaction).EmvData.EMVCardholderVerificationMethodResults = StringUtilities.GetHexString(GetTagValue(card, EmvTags.CardholderVerificationMethodCVMResults));
           (tran as IEmvTransaction).EmvData.EMVCryptogramCurrencyCode = StringUtilities.GetHexString(GetTagValue(card, EmvTags.TransactionCurrencyCode)).TrimStart("0".ToCharArray());
@@ -559,7 +559,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
       // The follow-up is cancelled only when all three hold: the card was not read by chip, and
       // the response is neither Debit nor Credit. A chip read, or any Debit or Credit response,
       // always continues to build the issuer tags below.
-      if (cardData.CardEntryMethod != CardEntryMethods.Emv && pr.TransactionType != TransactionTypes.DebitPurchase && pr.TransactionType != TransactionTypes.DebitRefund)
+      if (cardData.CardEntryMethod != CardEntryMethods.ChipReader && pr.TransactionType != TransactionTypes.DebitPurchase && pr.TransactionType != TransactionTypes.DebitRefund)
       {
         tran.SendFollowupTransaction = false;
 
@@ -757,7 +757,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
       // Uses the same three-part test as PrepareProcessorResponseData, so only responses that got
       // issuer tags there reach EmvFinishTransaction below.
-      if (card.CardEntryMethod != CardEntryMethods.Emv && processorResponse.TransactionType != TransactionTypes.DebitPurchase && processorResponse.TransactionType != TransactionTypes.DebitRefund)
+      if (card.CardEntryMethod != CardEntryMethods.ChipReader && processorResponse.TransactionType != TransactionTypes.DebitPurchase && processorResponse.TransactionType != TransactionTypes.DebitRefund)
       {
         return base.CompleteDeviceInteraction(processorResponse, card);
       }
@@ -863,7 +863,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
     protected override InternalTransactionResult GetTransaction(TransactionTypes tranType, SecureCardData cardData, out TransactionBase tran)
     {
       // If the card was neither read by chip nor by chip fallback, use the base transaction.
-      if (cardData == null || (cardData.CardEntryMethod != CardEntryMethods.Emv && cardData.CardEntryMethod != CardEntryMethods.FallbackSwiped))
+      if (cardData == null || (cardData.CardEntryMethod != CardEntryMethods.ChipReader && cardData.CardEntryMethod != CardEntryMethods.FallbackSwiped))
       {
         return base.GetTransaction(tranType, cardData, out tran);
       }

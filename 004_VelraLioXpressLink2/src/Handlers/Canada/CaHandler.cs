@@ -337,7 +337,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 if (localResponseCode == ResponseCodes.TimeOut)
                 {
                     localResponseCode = Ppd.PromptSecureManualCardData(0, cardData);
-                    cardData.CardEntryMethod = CardEntryMethods.Keyed;
+                    cardData.CardEntryMethod = CardEntryMethods.ManuallyEntered;
                 }
             }
 

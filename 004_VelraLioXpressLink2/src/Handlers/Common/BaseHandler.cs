@@ -329,8 +329,8 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 // below.
                 if (rc == ResponseCodes.HostDeclined && finalCardData != null)
                 {
-                    if (finalCardData.CardEntryMethod == CardEntryMethods.EmvChip ||
-                        finalCardData.CardEntryMethod == CardEntryMethods.EmvContactless ||
+                    if (finalCardData.CardEntryMethod == CardEntryMethods.ChipReader ||
+                        finalCardData.CardEntryMethod == CardEntryMethods.ProximityReader ||
                         finalCardData.CardEntryMethod == CardEntryMethods.ProximityReaderMsd)
                     {
                         // check is for the case were the card was declined by the terminal not the host    
@@ -948,7 +948,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 if (Regex.IsMatch(responseCode, "^(8|9)[0-9]{2}$"))
                 {
                     SetDeclinedByHostResultFields(output, cardData,
-                        cardData != null && cardData.CardEntryMethod == CardEntryMethods.EmvChip);
+                        cardData != null && cardData.CardEntryMethod == CardEntryMethods.ChipReader);
                     // For every 8xx/9xx code except these listed ones, and except processor codes
                     // 055 and 075, the output is set to null. The later result handling and
                     // signature prompt then run with no gateway response, and the decline fields
@@ -1371,7 +1371,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             {
                 if (finalCardData != null && finalCardData.Name != null &&
                     !string.IsNullOrWhiteSpace(finalCardData.Name.ToString()) &&
-                    finalCardData.CardEntryMethod != CardEntryMethods.Manual)
+                    finalCardData.CardEntryMethod != CardEntryMethods.ManuallyEntered)
                 {
                     LibraryManager.Results.AddResult("CardholderName", finalCardData.Name);
                 }
@@ -1420,7 +1420,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             LibraryManager.Results.AddResult("DEDICATEDFILENAME",
                 XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.EMVDedicatedFileName, output));
             SetDateTimeResults(output);
-            SetReceiptResult(finalCardData != null && finalCardData.CardEntryMethod == CardEntryMethods.EmvChip, output);
+            SetReceiptResult(finalCardData != null && finalCardData.CardEntryMethod == CardEntryMethods.ChipReader, output);
         }
 
         protected void SetDeclinedByHostResultFields(string output, SecureCardData finalCardData, bool isEmvReceipt = false)
@@ -1942,16 +1942,16 @@ namespace VelraLio.XpressLink2.Handlers.Common
             if (finalCardData != null)
             {
                 LibraryManager.Results.ResultsCardData = finalCardData;
-                if (finalCardData.CardEntryMethod == CardEntryMethods.EmvChip)
+                if (finalCardData.CardEntryMethod == CardEntryMethods.ChipReader)
                 {
                     LibraryManager.Results.AddResult("EntryType", "Chip");
                 }
                 else if (finalCardData.CardEntryMethod == CardEntryMethods.ManuallyEntered ||
-                         finalCardData.CardEntryMethod == CardEntryMethods.Manual)
+                         finalCardData.CardEntryMethod == CardEntryMethods.ManuallyEntered)
                 {
                     LibraryManager.Results.AddResult("EntryType", "Keyed");
                 }
-                else if (finalCardData.CardEntryMethod == CardEntryMethods.EmvContactless ||
+                else if (finalCardData.CardEntryMethod == CardEntryMethods.ProximityReader ||
                          finalCardData.CardEntryMethod == CardEntryMethods.ProximityReaderMsd)
                 {
                     LibraryManager.Results.AddResult("EntryType", "Proximity");
@@ -2040,7 +2040,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             // need both tracks, and everything else uses Track1.
             if (AliasTransaction ||
                 ((industryType == XWebIndustry.MOTO || industryType == XWebIndustry.ECOMMERCE) &&
-                (cardEntryMethod == CardEntryMethods.Manual || cardEntryMethod == CardEntryMethods.Unknown)))
+                (cardEntryMethod == CardEntryMethods.ManuallyEntered || cardEntryMethod == CardEntryMethods.Unknown)))
                 return XWebTrackCapabilities.NONE;
             if (tranType == XWebTranType.GiftBalanceInquiry ||
                 tranType == XWebTranType.GiftActivation ||
@@ -2438,7 +2438,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 return "";
             }
 
-            if (card.CardEntryMethod == CardEntryMethods.EmvContactless || card.CardEntryMethod == CardEntryMethods.ProximityReaderMsd)
+            if (card.CardEntryMethod == CardEntryMethods.ProximityReader || card.CardEntryMethod == CardEntryMethods.ProximityReaderMsd)
             {
                 switch (card.ContactlessDeviceType)
                 {

@@ -411,7 +411,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                 byte[] complete = new byte[2];
                 complete[0] = 48;
                 complete[1] = 48;
-                pr.Tags.Add(EmvTags.AuthorizationResponseCode, complete);
+                pr.Tags.Add(EmvTags.AuthorisationResponseCode, complete);
             }
             else if (pr.ResponseCode == "001" || pr.ResponseCode == "002")
             {
@@ -419,14 +419,14 @@ namespace VelraLio.XpressLink2.Handlers.US
                 byte[] incomplete = new byte[2];
                 incomplete[0] = 48;
                 incomplete[1] = 49;
-                pr.Tags.Add(EmvTags.AuthorizationResponseCode, incomplete);
+                pr.Tags.Add(EmvTags.AuthorisationResponseCode, incomplete);
             }
             else  // Error
             {
                 byte[] error = new byte[2];
                 error[0] = 48;
                 error[1] = 53;
-                pr.Tags.Add(EmvTags.AuthorizationResponseCode, error);
+                pr.Tags.Add(EmvTags.AuthorisationResponseCode, error);
             }
         }
 
@@ -488,8 +488,8 @@ namespace VelraLio.XpressLink2.Handlers.US
                 (tran as IEmvTransaction).EmvData.EMVApplicationCryptogram = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.ApplicationCryptogram));
                 (tran as IEmvTransaction).EmvData.EMVApplicationInterchangeProfile = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.ApplicationInterchangeProfile));
                 (tran as IEmvTransaction).EmvData.EMVApplicationTransactionCounter = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.ApplicationTransactionCounter));
-                (tran as IEmvTransaction).EmvData.EMVApplicationVersionNumber = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.ApplicationVersionNumber));
-                (tran as IEmvTransaction).EmvData.EMVCardSequenceNumber = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.CardSequenceNumber));
+                (tran as IEmvTransaction).EmvData.EMVApplicationVersionNumber = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.ApplicationVersionNumberICC));
+                (tran as IEmvTransaction).EmvData.EMVCardSequenceNumber = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.ApplicationPrimaryAccountNumberSequenceNumber));
                 (tran as IEmvTransaction).EmvData.EMVCardholderVerificationMethodResults = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.CardholderVerificationMethodCVMResults));
                 (tran as IEmvTransaction).EmvData.EMVCryptogramCurrencyCode = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.TransactionCurrencyCode)).TrimStart("0".ToCharArray());
                 (tran as IEmvTransaction).EmvData.EMVCryptogramInformationData = Common.Utilities.Utilities.StringUtilities.GetHexString(this.GetTagValue(emvCardData, EmvTags.CryptogramInformationData));
@@ -515,9 +515,9 @@ namespace VelraLio.XpressLink2.Handlers.US
             {
                 (tran as IEmvTransaction).EmvData.EMVApplicationLabel = Common.Utilities.Utilities.EmvUtilities.GetPrintableValue(EmvTags.ApplicationLabel, emvCardData.Tags[EmvTags.ApplicationLabel]);
             }
-            if (emvCardData.Tags.ContainsKey(EmvTags.AuthorizationResponseCode))
+            if (emvCardData.Tags.ContainsKey(EmvTags.AuthorisationResponseCode))
             {
-                (tran as IEmvTransaction).EmvData.EMVResponseCode = Common.Utilities.Utilities.EmvUtilities.GetPrintableValue(EmvTags.AuthorizationResponseCode, emvCardData.Tags[EmvTags.AuthorizationResponseCode]);
+                (tran as IEmvTransaction).EmvData.EMVResponseCode = Common.Utilities.Utilities.EmvUtilities.GetPrintableValue(EmvTags.AuthorisationResponseCode, emvCardData.Tags[EmvTags.AuthorisationResponseCode]);
             }
             if (emvCardData.Tags.ContainsKey(EmvTags.DedicatedFileName))
             {
@@ -953,7 +953,7 @@ namespace VelraLio.XpressLink2.Handlers.US
             if (!(parameters is UsEmvParameters))
                 return false;
             (parameters as UsEmvParameters).Language = GetDefaultLanguage();
-            (parameters as UsEmvParameters).Model = EmvModel.Default;
+            (parameters as UsEmvParameters).Model = EmvModel.ChipAndPin;
             (parameters as UsEmvParameters).TransactionSequenceCounter = XLSettings.GetTransactionSequenceCounter();
 
             if (TransactionUtilities.IsVoidTransaction(tranType) &&

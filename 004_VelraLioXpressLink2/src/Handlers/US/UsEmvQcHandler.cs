@@ -47,7 +47,7 @@ namespace VelraLio.XpressLink2.Handlers.US
 
             // This branch is tested first, so a contactless debit sale gets a follow-up even
             // though the next branch would otherwise clear it for non-contact entry.
-            if (cardData != null && cardData.CardEntryMethod == CardEntryMethods.EmvContactless && tran is DebitSaleEmvUs)
+            if (cardData != null && cardData.CardEntryMethod == CardEntryMethods.ProximityReader && tran is DebitSaleEmvUs)
             {
                 //This is to handle the scenario where the Debit card is physical when credential on file at the same time.
                 tran.SendFollowupTransaction = true;

@@ -449,7 +449,7 @@ namespace VelraLio.XpressLink2.Handlers.US
                     if (cardData.CardEntryMethod == CardEntryMethods.ManuallyEntered)
                     {
                         global::Common.Utilities.Utilities.CrossPlatformUtilities.Utility.GenerateMessageBox("Debit transactions cannot be hand entered. Card must be swiped.", "Please Swipe Card",
-                            CrossPlatformMessageBoxIcon.Asterik, CrossPlatformMessageBoxButtons.OK);
+                            CrossPlatformMessageBoxIcon.Asterik, CrossPlatformMessageBoxButtons.Ok);
                         return ResponseCodes.EmvDeclined;
                     }
                     response = Ppd.PromptSecureDebitPin("Please Enter Pin", cardData, out cardData, amount);

@@ -166,7 +166,7 @@ namespace VelraLio.XpressLink2.Handlers.US
             // A null card, or any entry other than contact or contactless chip, selects the
             // non-EMV transaction classes.
             bool emv = cardData != null && (cardData.CardEntryMethod == CardEntryMethods.ChipReader
-                || cardData.CardEntryMethod == CardEntryMethods.EmvContactless);
+                || cardData.CardEntryMethod == CardEntryMethods.ProximityReader);
 
             switch (tranType)
             {

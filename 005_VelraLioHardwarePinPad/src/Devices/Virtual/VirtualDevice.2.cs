@@ -503,7 +503,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
                     cardData.EncryptedCardData = string.Empty;
                 }
 
-                cardData.CardEntryMethod = CardEntryMethods.SwipedCard;
+                cardData.CardEntryMethod = CardEntryMethods.Swiped;
             }
             catch (Exception ex)
             {
@@ -668,7 +668,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
                     cardData.EncryptedCardData = string.Empty;
                 }
                 
-                cardData.CardEntryMethod = CardEntryMethods.ManualCard;
+                cardData.CardEntryMethod = CardEntryMethods.ManuallyEntered;
             }
             catch (Exception ex)
             {
@@ -865,7 +865,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
 
                 // Only contactless entries take EMV tags at start. For other entry methods _card
                 // stays null, so a later EMVFinishTransaction has no card to update.
-                if (cardEntryMethod == CardEntryMethods.ContactlessIcc)
+                if (cardEntryMethod == CardEntryMethods.ProximityReader)
                 {
                     var virtualEmvDataXmlElement = doc.SelectSingleNode("EmvStart/VirtualEmvData");
                     // An element that exists but has only whitespace content is treated as
@@ -925,31 +925,31 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
             {
                 // Tag values are written as hex in the script and converted to bytes, so "9F27"
                 // becomes the two bytes 0x9F and 0x27.
-                UpdateTagData(cardData, EmvTags.TagCommandApplicationCryptogram,
+                UpdateTagData(cardData, EmvTags.ApplicationCryptogram,
                               StringUtilities.GetBytesFromHexString(tagData.EMVApplicationCryptogram));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVApplicationInterchangeProfile))
             {
-                UpdateTagData(cardData, EmvTags.TagAip,
+                UpdateTagData(cardData, EmvTags.ApplicationInterchangeProfile,
                               StringUtilities.GetBytesFromHexString(tagData.EMVApplicationInterchangeProfile));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVApplicationTransactionCounter))
             {
-                UpdateTagData(cardData, EmvTags.TagAtc,
+                UpdateTagData(cardData, EmvTags.ApplicationTransactionCounter,
                               StringUtilities.GetBytesFromHexString(tagData.EMVApplicationTransactionCounter));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVApplicationVersionNumber))
             {
-                UpdateTagData(cardData, EmvTags.TagApplicationVersionNumber,
+                UpdateTagData(cardData, EmvTags.ApplicationVersionNumberICC,
                               StringUtilities.GetBytesFromHexString(tagData.EMVApplicationVersionNumber));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVCardholderVerificationMethodResults))
             {
-                UpdateTagData(cardData, EmvTags.TagCvmResults,
+                UpdateTagData(cardData, EmvTags.CardholderVerificationMethodCVMResults,
                               StringUtilities.GetBytesFromHexString(tagData.EMVCardholderVerificationMethodResults));
             }
 
@@ -961,43 +961,43 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVCryptogramInformationData))
             {
-                UpdateTagData(cardData, EmvTags.TagCid,
+                UpdateTagData(cardData, EmvTags.CryptogramInformationData,
                               StringUtilities.GetBytesFromHexString(tagData.EMVCryptogramInformationData));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVDedicatedFileName))
             {
-                UpdateTagData(cardData, EmvTags.TagDfName,
+                UpdateTagData(cardData, EmvTags.DedicatedFileName,
                               StringUtilities.GetBytesFromHexString(tagData.EMVDedicatedFileName));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVIssuerApplicationData))
             {
-                UpdateTagData(cardData, EmvTags.TagIad,
+                UpdateTagData(cardData, EmvTags.IssuerApplicationData,
                               StringUtilities.GetBytesFromHexString(tagData.EMVIssuerApplicationData));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVTerminalCapabilityProfile))
             {
-                UpdateTagData(cardData, EmvTags.TagTerminalCapabilities,
+                UpdateTagData(cardData, EmvTags.TerminalCapabilities,
                               StringUtilities.GetBytesFromHexString(tagData.EMVTerminalCapabilityProfile));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVTerminalCountryCode))
             {
-                UpdateTagData(cardData, EmvTags.TagTerminalCountryCode,
+                UpdateTagData(cardData, EmvTags.TerminalCountryCode,
                               StringUtilities.GetBytesFromHexString(tagData.EMVTerminalCountryCode));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVTerminalType))
             {
-                UpdateTagData(cardData, EmvTags.TagTerminalType,
+                UpdateTagData(cardData, EmvTags.TerminalType,
                               StringUtilities.GetBytesFromHexString(tagData.EMVTerminalType));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVTerminalVerificationResults))
             {
-                UpdateTagData(cardData, EmvTags.TagTvr,
+                UpdateTagData(cardData, EmvTags.TerminalVerificationResults,
                               StringUtilities.GetBytesFromHexString(tagData.EMVTerminalVerificationResults));
             }
 
@@ -1009,56 +1009,56 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVTransactionType))
             {
-                UpdateTagData(cardData, EmvTags.TagTransactionType,
+                UpdateTagData(cardData, EmvTags.TransactionType,
                               StringUtilities.GetBytesFromHexString(tagData.EMVTransactionType));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVUnpredictableNumber))
             {
-                UpdateTagData(cardData, EmvTags.TagUnpredictableNumber,
+                UpdateTagData(cardData, EmvTags.UnpredictableNumber,
                               StringUtilities.GetBytesFromHexString(tagData.EMVUnpredictableNumber));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVFormFactorIndicator))
             {
-                UpdateTagData(cardData, EmvTags.TagFormFactorIndicator,
+                UpdateTagData(cardData, EmvTags.FormFactorIndicator,
                               StringUtilities.GetBytesFromHexString(tagData.EMVFormFactorIndicator));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVCustomerExclusiveData))
             {
-                UpdateTagData(cardData, EmvTags.TagCed,
+                UpdateTagData(cardData, EmvTags.CustomerExclusiveData,
                               StringUtilities.GetBytesFromHexString(tagData.EMVCustomerExclusiveData));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVTransactionSequenceCounter))
             {
-                UpdateTagData(cardData, EmvTags.TagTscCounter,
+                UpdateTagData(cardData, EmvTags.TransactionSequenceCounter,
                               StringUtilities.GetBytesFromHexString(tagData.EMVTransactionSequenceCounter));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVResponseCode))
             {
-                UpdateTagData(cardData, EmvTags.TagResponseCode,
+                UpdateTagData(cardData, EmvTags.AuthorisationResponseCode,
                               StringUtilities.GetBytesFromHexString(tagData.EMVResponseCode));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVIssuerScriptResults))
             {
-                UpdateTagData(cardData, EmvTags.TagScriptResults,
+                UpdateTagData(cardData, EmvTags.InternalIssuerScriptResults,
                               StringUtilities.GetBytesFromHexString(tagData.EMVIssuerScriptResults));
                 
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVCardSequenceNumber))
             {
-                UpdateTagData(cardData, EmvTags.CardSequenceNumber,
+                UpdateTagData(cardData, EmvTags.ApplicationPrimaryAccountNumberSequenceNumber,
                               StringUtilities.GetBytesFromHexString(tagData.EMVCardSequenceNumber));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVApplicationPreferredName))
             {
-                UpdateTagData(cardData, EmvTags.ApplicationPrefferedName,
+                UpdateTagData(cardData, EmvTags.ApplicationPreferredName,
                               StringUtilities.GetBytesFromHexString(tagData.EMVApplicationPreferredName));
             }
 
@@ -1066,13 +1066,13 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
             {
                 // The application label is stored as the raw bytes of the text, not hex-decoded,
                 // unlike most tags.
-                UpdateTagData(cardData, EmvTags.TagApplicationLabel,
+                UpdateTagData(cardData, EmvTags.ApplicationLabel,
                               StringUtilities.GetRawBytesFromString(tagData.EMVApplicationLabel));
             }
 
             if (!string.IsNullOrWhiteSpace(tagData.EMVTransactionStatusInformation))
             {
-                UpdateTagData(cardData, EmvTags.TagTransactionStatusInfo,
+                UpdateTagData(cardData, EmvTags.TransactionStatusInformation,
                                 StringUtilities.GetBytesFromHexString(tagData.EMVTransactionStatusInformation));
             }
 
@@ -1087,7 +1087,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
                 // PIN data is also stored as raw bytes of the text, not hex-decoded.
                 UpdateTagData(
                     cardData,
-                    EmvTags.TransactionPinData,
+                    EmvTags.TransactionPersonalIdentificationNumber,
                     StringUtilities.GetRawBytesFromString(tagData.EMVTransactionPINData));
             }
 
@@ -1702,7 +1702,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
             {
                 Log.LogError("Unable to Parse GetCanadianDebitResponseValidation Data from XML definition");
                 Log.LogError(ex.ToString());
-                macResult = MacValidationResults.UnknownError;
+                macResult = MacValidationResults.Unsuccessful;
                 return ResponseCodes.Failure;
             }
 
@@ -1857,7 +1857,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
                     cardData.EncryptedCardData = string.Empty;
                 }
 
-                cardData.CardEntryMethod = CardEntryMethods.SwipedCard;
+                cardData.CardEntryMethod = CardEntryMethods.Swiped;
             }
             catch (Exception ex)
             {

@@ -43,7 +43,7 @@ namespace NORNEZA.XLCloud
 
             try
             {
-                EventLogger.Log.CurrentLevel = LoggingLevel.NetworkCommunication;
+                EventLogger.Log.CurrentLevel = LoggingLevel.DebugDetail;
                 // Blank input returns the logged client response without parsing anything.
                 if (!IsDataClean(parameterString))
                 {

@@ -32,7 +32,7 @@ namespace CalraNix.Common.Implementations.FileDownloaders
             {
                 var webClient = new WebClient();
                 webClient.DownloadFile(pathToDownload, savedPath);
-                _logger.Log("Downloaded File Successfully", LoggingLevel.Info);
+                _logger.Log("Downloaded File Successfully", LoggingLevel.Message);
                 succeeded = true;
             }
             catch (Exception e)

@@ -38,22 +38,22 @@ namespace CalraNix.Common.Implementations.FileDownloaders
 				{
 					var result = _utilities.DownloadFile(host, _sshPort, filenameToDownload, savedPath, PropertyHelper.PhoneHomeServiceFileUsername(), PropertyHelper.PhoneHomeServiceFilePassword());
 					if (result)
-						_logger.Log("", LoggingLevel.Finest);
+						_logger.Log("", LoggingLevel.DebugDetail);
 					else
-						_logger.Log("", LoggingLevel.WarningError);
+						_logger.Log("", LoggingLevel.Warning);
 
 					return result;
 				}
 				catch (Exception ex)
 				{
-					_logger.Log("", LoggingLevel.WarningError);
-					_logger.Log(ex.Message, LoggingLevel.WarningError);
+					_logger.Log("", LoggingLevel.Warning);
+					_logger.Log(ex.Message, LoggingLevel.Warning);
 					return false;
 				}
 			}
 			else
 			{
-				_logger.Log("", LoggingLevel.WarningError);
+				_logger.Log("", LoggingLevel.Warning);
 				return false;
 			}
 		}
@@ -69,19 +69,19 @@ namespace CalraNix.Common.Implementations.FileDownloaders
 
 				if (downloaded != null && downloaded.Length != 0)
 				{
-					_logger.Log("", LoggingLevel.Finest);
+					_logger.Log("", LoggingLevel.DebugDetail);
 					streamFile = downloaded;
 				}
 				else
 				{
-					_logger.Log("", LoggingLevel.WarningError);
+					_logger.Log("", LoggingLevel.Warning);
 					streamFile = null;
 				}
 			}
 			catch (Exception ex)
 			{
-				_logger.Log("", LoggingLevel.WarningError);
-				_logger.Log(ex.Message, LoggingLevel.WarningError);
+				_logger.Log("", LoggingLevel.Warning);
+				_logger.Log(ex.Message, LoggingLevel.Warning);
 				streamFile = null;
 			}
 

@@ -37,7 +37,7 @@ namespace CalraNix.Common.Implementations.PhoneHomeSystems
 
             foreach(var app in installedApplications.Where(app => app.ManualPhoneHome == false && !String.IsNullOrWhiteSpace(app.Id1)))
             {
-                _logger.Log(app.WhatsPhoningHome, LoggingLevel.Information);
+                _logger.Log(app.WhatsPhoningHome, LoggingLevel.Message);
 
                 if (!Enum.TryParse<WhatsPhoningPhone>(app.WhatsPhoningHome, out var whatsPhoningPhone))
                 {
@@ -85,17 +85,17 @@ namespace CalraNix.Common.Implementations.PhoneHomeSystems
 
                 if (phoneHomeResponseResponse == PhoneHomeResponseStatus.CritialUpgrade)
                 {
-                    _logger.Log(Constants.AbsoluteAddress, LoggingLevel.Information);
+                    _logger.Log(Constants.AbsoluteAddress, LoggingLevel.Message);
                     data.ResponseStatus = ServiceResponseStatus.CritialUpgrade;
                 }
                 else if (phoneHomeResponseResponse == PhoneHomeResponseStatus.Message)
                 {
-                    _logger.Log(Constants.AbsoluteAddress, LoggingLevel.Information);
+                    _logger.Log(Constants.AbsoluteAddress, LoggingLevel.Message);
                     data.ResponseStatus = ServiceResponseStatus.Message;
                 }
                 else
                 {
-                    _logger.Log(Constants.AbsoluteAddress, LoggingLevel.Information);
+                    _logger.Log(Constants.AbsoluteAddress, LoggingLevel.Message);
                     data.ResponseStatus = ServiceResponseStatus.ApplicationOK;
                 }
 
@@ -105,7 +105,7 @@ namespace CalraNix.Common.Implementations.PhoneHomeSystems
 
                 if (installedApp != null)
                 {
-                    _logger.Log(Constants.AbsoluteAddress, LoggingLevel.Information);
+                    _logger.Log(Constants.AbsoluteAddress, LoggingLevel.Message);
 
                     installedApp.LastPhoneHome = DateTime.Now;
                     Accessor.UpdaterDatabase.UpdateInstalledApplication(installedApp);

@@ -40,7 +40,7 @@ namespace CalraNix.Common.Implementations.PhoneHomeSystems
                 var binding = PropertyHelper.PhoneHomeServiceBinding();
                 var endpointAddress = new System.ServiceModel.EndpointAddress(PropertyHelper.PhoneHomeServiceAddress());
                 servicePhoneHome = new ServicePhoneHomeClient(binding, endpointAddress);
-                _logger.Log("Phone Home To: " + endpointAddress.Uri, LoggingLevel.Info);
+                _logger.Log("Phone Home To: " + endpointAddress.Uri, LoggingLevel.Message);
             }
 
             cl = servicePhoneHome;
@@ -65,7 +65,7 @@ namespace CalraNix.Common.Implementations.PhoneHomeSystems
 
             if (request.Instances.Count == 0)
             {
-                _logger.Log("No Instances To Phone Home", LoggingLevel.Info);
+                _logger.Log("No Instances To Phone Home", LoggingLevel.Message);
                 return new ModelResponse();
             }
 
@@ -124,7 +124,7 @@ namespace CalraNix.Common.Implementations.PhoneHomeSystems
             //If the OE!!!
             if (info.WhatsPhoningHome.Contains("TelriLinPC") || info.WhatsPhoningHome.Contains("TelriLinPc"))
             {
-                _logger.Log("Instance Information TelriLinPC is getting Phoned Home", LoggingLevel.Info);
+                _logger.Log("Instance Information TelriLinPC is getting Phoned Home", LoggingLevel.Message);
                 instanceInformation = new ModelInstanceInformationTelriLinPc
                 {
                     InstanceId = info.Guid,
@@ -143,7 +143,7 @@ namespace CalraNix.Common.Implementations.PhoneHomeSystems
                 var credentialsInstanceType = this.GetInstanceType(info.InstallType);
                 if (credentialsInstanceType == -1)
                     return null;
-                _logger.Log("Instance Information Updater is getting Phoned Home", LoggingLevel.Info);
+                _logger.Log("Instance Information Updater is getting Phoned Home", LoggingLevel.Message);
                 instanceInformation = new ModelInstanceInformationUpdater
                 {
                     InstanceId = info.Guid,

@@ -82,7 +82,7 @@ namespace CalraNix.Common.Implementations.PhoneHomeSystems
 
             if (response.Responses == null || response.Responses.Count == 0)
             {
-                _logger.Log("No responses received", LoggingLevel.Info);
+                _logger.Log("No responses received", LoggingLevel.Message);
                 return response;
             }
 

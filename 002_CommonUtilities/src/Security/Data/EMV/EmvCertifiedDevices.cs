@@ -22,8 +22,6 @@ namespace Common.Utilities.Security.Data.EMV
         Ingenico350,
         Pax900,
         Pre1C3,
-        RBA3500,
-        Undefined = Unknown,
-        UnknownCertifiedDevice = Unknown
+        RBA3500
     }
 }

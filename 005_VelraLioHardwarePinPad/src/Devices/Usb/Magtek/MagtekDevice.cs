@@ -494,7 +494,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Usb.Magtek
 			if (_ipadStatus == IPADStatus.SUCCESS)
 			{
 				var parseResult = cardData.ParseTrackData(_swipedData, true);
-				cardData.CardEntryMethod = CardEntryMethods.Keyed;
+				cardData.CardEntryMethod = CardEntryMethods.ManuallyEntered;
 				if (parseResult != CardDataParseResult.Success)
 				{
 					return ResponseCodes.Failure;

@@ -125,7 +125,7 @@ namespace VelraLio.XpressLink2.Helper
                     SetDebugXl2LogPath(newlogpath);
                 }
 
-                Open(AppUtilities.GetAppName(SupportedApps.XL2));
+                Open(AppUtilities.GetAppName(SupportedApps.XpressLink2));
                
                 ret = base.Log(MaskSensitiveData(message), messageLevel);
                 Close();

@@ -25,7 +25,7 @@ namespace NORNEZA.XLCloud.Helper
 
             try
             {
-                Open(AppUtilities.GetAppName(SupportedApps.VelraLio), LogWrapFrequency.Monthly);
+                Open(AppUtilities.GetAppName(SupportedApps.XpressLinkCloud), LogWrapFrequency.Monthly);
                 // The message is masked before it reaches the base logger, so raw values are never
                 // passed on.
                 result = base.Log(MaskSensitiveData(message), messageLevel);

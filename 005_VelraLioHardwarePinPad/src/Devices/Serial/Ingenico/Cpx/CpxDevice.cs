@@ -331,7 +331,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                     }
 
                     // Set the track 2 data in the card data object
-                    if (cardData.ParseTrackData(trackData) == CardDataParseResult.Valid)
+                    if (cardData.ParseTrackData(trackData) == CardDataParseResult.Success)
                     {
                         cardData.CardEntryMethod = CardEntryMethods.Swiped;
                         responseCode = ResponseCodes.Success;
@@ -627,7 +627,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
         {
             StandardMethodEnter(MethodBase.GetCurrentMethod().Name);
 
-            macResult = MacValidationResults.MacFailed;
+            macResult = MacValidationResults.MacDidNotVerify;
 
             try
             {
@@ -695,7 +695,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 // leaves macResult at MacFailed.
                 if (msg.Substring(3, 2).Equals("00"))
                 {
-                    macResult = MacValidationResults.Valid;
+                    macResult = MacValidationResults.Success;
                     return ResponseCodes.Success;
                 }
 
@@ -1065,7 +1065,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
         /// <returns>Response Code</returns>
         protected ResponseCodes SelectAccount(Languages language, out BankAccountTypes accountType)
         {
-            accountType = BankAccountTypes.Chequing;
+            accountType = BankAccountTypes.Checking;
             var command = new Cpx.DisplayMessageCommand();
             string keyPressed;
 
@@ -1096,7 +1096,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
                 if (keyPressed == "0A")
                 {
-                    accountType = BankAccountTypes.Chequing;
+                    accountType = BankAccountTypes.Checking;
                     return ResponseCodes.Success;
                 }
 
@@ -1448,9 +1448,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
             var cardData = new SecureCardData((string)null);
 
             // The PAN is parsed from the track2 value as it was passed in, not from blob.
-            if (cardData.ParseTrackData(track2) == CardDataParseResult.Valid)
+            if (cardData.ParseTrackData(track2) == CardDataParseResult.Success)
             {
-                pan = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Pan, cardData);
+                pan = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, cardData);
             }
             else
             {

@@ -83,12 +83,12 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
         {
             get
             {
-                if ((_card != null) && (_card.PreferredLanguage != Languages.Undefined))
+                if ((_card != null) && (_card.PreferredLanguage != Languages.Unknown))
                 {
                     return _card.PreferredLanguage;
                 }
 
-                return (_parameters == null) ? Languages.Undefined : _parameters.Language;
+                return (_parameters == null) ? Languages.Unknown : _parameters.Language;
             }
         }
 
@@ -264,13 +264,13 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
                     // Contactless magnetic-stripe debit ends after MAC validation, because there
                     // is no chip to complete.
-                    if ((cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.ContactlessMsdMagStripe) || (cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.ContactlessMagSwipe))
+                    if ((cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.ProximityReaderMsd) || (cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.ContactlessMagSwipe))
                     {
                         return result;
                     }
                 }
 
-                if (cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.Emv)
+                if (cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.ChipReader)
                 {
                     if ((processorResponse.TransactionType == TransactionTypes.CreditPurchase) ||
                         (processorResponse.TransactionType == TransactionTypes.CreditAuth) ||
@@ -280,9 +280,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                         result = CompleteTransaction(processorResponse, cardResponse);
                         // On success, the authorization response code sent back by the card
                         // becomes the result code string.
-                        if ((result == ResponseCodes.Success) && (cardResponse.FinalCardData.Tags.ContainsKey(EmvTags.AuthorizationResponseCode)))
+                        if ((result == ResponseCodes.Success) && (cardResponse.FinalCardData.Tags.ContainsKey(EmvTags.AuthorisationResponseCode)))
                         {
-                            cardResponse.ResultCode = StringUtilities.GetBytesAsCharString(cardResponse.FinalCardData.Tags[EmvTags.AuthorizationResponseCode]);
+                            cardResponse.ResultCode = StringUtilities.GetBytesAsCharString(cardResponse.FinalCardData.Tags[EmvTags.AuthorisationResponseCode]);
                         }
                     }
                 }
@@ -450,7 +450,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 return EmvCertifiedDevices.Emv70;
             }
 
-            return EmvCertifiedDevices.Undefined;
+            return EmvCertifiedDevices.Unknown;
         }
 
         private string GetEmvKernelVersion()
@@ -975,13 +975,13 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                     cvmList[i] = deviceRequest.Data.Message[i];
                 }
 
-                if (!_card.Tags.ContainsKey(EmvTags.IccAppCvmList))
+                if (!_card.Tags.ContainsKey(EmvTags.CardholderVerificationMethodCVMList))
                 {
-                    _card.Tags.Add(EmvTags.IccAppCvmList, cvmList);
+                    _card.Tags.Add(EmvTags.CardholderVerificationMethodCVMList, cvmList);
                 }
                 else
                 {
-                    _card.Tags[EmvTags.IccAppCvmList] = cvmList;
+                    _card.Tags[EmvTags.CardholderVerificationMethodCVMList] = cvmList;
                 }
 
                 return ResponseCodes.Success;
@@ -1071,8 +1071,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
                     var aid = new AidData();
 
-                    aid.ApplicationLabel = StringUtilities.GetBytesAsCharString(tags[EmvTags.ApplicationIdentifierLabel]);
-                    aid.Aid = StringUtilities.GetBytesAsCharString(tags[EmvTags.ApplicationIdentifier]);
+                    aid.ApplicationLabel = StringUtilities.GetBytesAsCharString(tags[EmvTags.ApplicationLabel]);
+                    aid.Aid = StringUtilities.GetBytesAsCharString(tags[EmvTags.ApplicationIdentifierCard]);
 
                     // The buffer size is the label length plus the AID length plus one newline
                     // byte. For example, a 4-character label and a 14-character AID take 19 bytes.
@@ -1134,12 +1134,12 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
         /// </summary>
         private void CpxParseCardData()
         {
-            if (!_card.Tags.ContainsKey(EmvTags.TrackData))
+            if (!_card.Tags.ContainsKey(EmvTags.Track2EquivalentData))
             {
                 return;
             }
 
-            var track2 = SensitiveString.GetHexString(_card.Tags[EmvTags.TrackData]);
+            var track2 = SensitiveString.GetHexString(_card.Tags[EmvTags.Track2EquivalentData]);
             int seperatorLocation = track2.IndexOf('D');
 
             _card.CcNum = track2.Substring(0, seperatorLocation);
@@ -1163,10 +1163,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
             var temp = new SensitiveString();
             temp.Append(";");
-            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track1AccNo, _card));
+            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, _card));
             temp.Append("=");
-            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2ExpYear, _card));
-            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track1ExpMonth, _card));
+            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.ExpYear, _card));
+            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.ExpMonth, _card));
             temp.Append(serviceCode);
             temp.Append(discretionaryData);
             temp.Append("?");
@@ -1195,9 +1195,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 CpxParseCardData();
 
                 // The PAN tag's ASCII bytes are stored in Name as they arrive.
-                if (_card.Tags.ContainsKey(EmvTags.PrimaryAccountNumber))
+                if (_card.Tags.ContainsKey(EmvTags.ApplicationPrimaryAccountNumber))
                 {
-                    _card.Name = new SensitiveString(Encoding.ASCII.GetString(_card.Tags[EmvTags.PrimaryAccountNumber]));
+                    _card.Name = new SensitiveString(Encoding.ASCII.GetString(_card.Tags[EmvTags.ApplicationPrimaryAccountNumber]));
                 }
 
                 // The card type is checked before the callback is answered. If it does not match
@@ -1311,7 +1311,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 {
                     // Debit needs a bank account type before the PIN stage. Once chosen, it is not
                     // asked for again.
-                    if (_card.BankAccountType == BankAccountTypes.Undefined)
+                    if (_card.BankAccountType == BankAccountTypes.Unknown)
                     {
                         ResponseCodes selectAccountResultCode = SelectAccount(ChosenLanguage, out _card.BankAccountType);
                         if (selectAccountResultCode != ResponseCodes.Success)
@@ -1843,7 +1843,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
             _emvReadAttempted = false;
             CardSwipeAttempted = false;
 
-            if (_parameters.Model != EmvModel.Canada)
+            if (_parameters.Model != EmvModel.Ipp350)
             {
                 return ResponseCodes.NotSupportedByDevice;
             }
@@ -1953,9 +1953,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                     if ((result == ResponseCodes.Decline) &&
                         (_parameters.TransactionType == TransactionTypes.CreditPurchase) &&
                         ((_card.CardEntryMethod == CardEntryMethods.ContactlessMagSwipe) ||
-                         (_card.CardEntryMethod == CardEntryMethods.ContactlessMsdMagStripe)))
+                         (_card.CardEntryMethod == CardEntryMethods.ProximityReaderMsd)))
                     {
-                        _card.Tags.Add(EmvTags.AuthorizationResponseCode, StringUtilities.GetRawBytesFromString("Z1"));
+                        _card.Tags.Add(EmvTags.AuthorisationResponseCode, StringUtilities.GetRawBytesFromString("Z1"));
                         CompleteContactlessTransaction();
                     }
 
@@ -1975,9 +1975,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 }
 
                 if ((_card.CardEntryMethod != CardEntryMethods.ContactlessMagSwipe) &&
-                    (_card.CardEntryMethod != CardEntryMethods.ContactlessMsdMagStripe))
+                    (_card.CardEntryMethod != CardEntryMethods.ProximityReaderMsd))
                 {
-                    if (_card.CardEntryMethod != CardEntryMethods.Emv)
+                    if (_card.CardEntryMethod != CardEntryMethods.ChipReader)
                     {
                         if (!IsValidCanadianCardType(_parameters.TransactionType, _card))
                         {
@@ -2065,9 +2065,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                             // A signature is required when bits 0x1E of the first CVM Results byte
                             // are all set, or when both bits 0x03 are set. For example, 0x1E or
                             // 0x03 requires one, and 0x02 does not.
-                            if (_card.Tags.ContainsKey(EmvTags.CvmResults))
+                            if (_card.Tags.ContainsKey(EmvTags.CardholderVerificationMethodCVMResults))
                             {
-                                byte cvmResults = _card.Tags[EmvTags.CvmResults][0];
+                                byte cvmResults = _card.Tags[EmvTags.CardholderVerificationMethodCVMResults][0];
                                 byte bitFlags = Convert.ToByte("00011110", 2);
                                 byte expiredFlag = Convert.ToByte("00000011", 2); // Expired PIN Flag
                                 if ((cvmResults & bitFlags) == bitFlags || (cvmResults & expiredFlag) == expiredFlag) // Online PIN or PIN Expired
@@ -2132,13 +2132,13 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
                                 if (_stopMessage.ValidateReasonCode(VegaReasonCode.EMV_NO_AID_MATCH))
                                 {
-                                    if (_card.CardEntryMethod == CardEntryMethods.Fallback)
+                                    if (_card.CardEntryMethod == CardEntryMethods.FallbackSwiped)
                                     {
-                                        _card.CardEntryMethod = CardEntryMethods.MagSwipeCtls;
+                                        _card.CardEntryMethod = CardEntryMethods.Swiped;
                                     }
-                                    else if (_card.CardEntryMethod == CardEntryMethods.EmvWithManualFallback)
+                                    else if (_card.CardEntryMethod == CardEntryMethods.FallbackManuallyEntered)
                                     {
-                                        _card.CardEntryMethod = CardEntryMethods.Manual;
+                                        _card.CardEntryMethod = CardEntryMethods.ManuallyEntered;
                                     }
                                 }
                                 _finalResponse = CompleteNonEmvTransaction();
@@ -2202,7 +2202,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 _card.EmvCertifiedDevice = GetCertifiedDeviceType();
                 _card.GenerateEncryptedSwipe();
 
-                if ((_card.PreferredLanguage == Languages.Undefined) && (_parameters.Language != Languages.Undefined))
+                if ((_card.PreferredLanguage == Languages.Unknown) && (_parameters.Language != Languages.Unknown))
                 {
                     _card.PreferredLanguage = _parameters.Language;
                 }
@@ -2212,7 +2212,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 cardData = _card.Clone();
                 CleanseSecureData(cardData);
 
-                if ((cardData.CardEntryMethod == CardEntryMethods.Emv) && (_finalResponse != ResponseCodes.InvalidCardType))
+                if ((cardData.CardEntryMethod == CardEntryMethods.ChipReader) && (_finalResponse != ResponseCodes.InvalidCardType))
                 {
                     // For these outcomes the chip dialog is over, so the card is released now and
                     // the transaction does not go online.
@@ -2225,7 +2225,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 }
 
                 if ((cardData.CardEntryMethod == CardEntryMethods.ContactlessMagSwipe) ||
-                    (cardData.CardEntryMethod == CardEntryMethods.ContactlessMsdMagStripe))
+                    (cardData.CardEntryMethod == CardEntryMethods.ProximityReaderMsd))
                 {
                     _goOnline = false;
                     EmvCloseSession();
@@ -2241,7 +2241,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 else
                 {
                     if (((cardData.CardEntryMethod == CardEntryMethods.ContactlessMagSwipe) ||
-                         (cardData.CardEntryMethod == CardEntryMethods.ContactlessMsdMagStripe)) &&
+                         (cardData.CardEntryMethod == CardEntryMethods.ProximityReaderMsd)) &&
                         (_finalResponse == ResponseCodes.Success))
                     {
                         DisplayBilingualMessage(MessageUtilities.Messages.Processing);
@@ -2294,24 +2294,24 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
         private ResponseCodes GatherContactlessCardInformation()
         {
-            if (!_card.Tags.ContainsKey(EmvTags.TrackData) && !_card.Tags.ContainsKey(EmvTags.TrackData2))
+            if (!_card.Tags.ContainsKey(EmvTags.Track2EquivalentData) && !_card.Tags.ContainsKey(EmvTags.PayPassTrack2Data))
             {
                 return ResponseCodes.InvalidTrack2;
             }
 
-            if (_card.Tags.ContainsKey(EmvTags.PrimaryAccountNumber))
+            if (_card.Tags.ContainsKey(EmvTags.ApplicationPrimaryAccountNumber))
             {
-                _card.Name = new SensitiveString(Encoding.ASCII.GetString(_card.Tags[EmvTags.PrimaryAccountNumber]));
+                _card.Name = new SensitiveString(Encoding.ASCII.GetString(_card.Tags[EmvTags.ApplicationPrimaryAccountNumber]));
             }
 
             SensitiveString track2;
-            if (_card.Tags.ContainsKey(EmvTags.TrackData))
+            if (_card.Tags.ContainsKey(EmvTags.Track2EquivalentData))
             {
-                track2 = SensitiveString.GetHexString(_card.Tags[EmvTags.TrackData]);
+                track2 = SensitiveString.GetHexString(_card.Tags[EmvTags.Track2EquivalentData]);
             }
-            else if (_card.Tags.ContainsKey(EmvTags.TrackData2))
+            else if (_card.Tags.ContainsKey(EmvTags.PayPassTrack2Data))
             {
-                track2 = SensitiveString.GetHexString(_card.Tags[EmvTags.TrackData2]);
+                track2 = SensitiveString.GetHexString(_card.Tags[EmvTags.PayPassTrack2Data]);
             }
             else
             {
@@ -2341,10 +2341,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
             var temp = new SensitiveString();
             temp.Append(";");
-            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track1AccNo, _card));
+            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, _card));
             temp.Append("=");
-            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2ExpYear, _card));
-            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track1ExpMonth, _card));
+            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.ExpYear, _card));
+            temp.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.ExpMonth, _card));
             temp.Append(serviceCode);
             temp.Append(discretionaryData);
             temp.Append("?");
@@ -2367,9 +2367,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
         private ResponseCodes PerformVisaCtqVerfication()
         {
             bool isVisaCandidate = false;
-            if (_card.Tags.ContainsKey(EmvTags.ApplicationIdentifier))
+            if (_card.Tags.ContainsKey(EmvTags.ApplicationIdentifierCard))
             {
-                if (EmvUtilities.GetPrintableValue(EmvTags.ApplicationIdentifier, _card.Tags[EmvTags.ApplicationIdentifier]).Contains("A000000003"))
+                if (EmvUtilities.GetPrintableValue(EmvTags.ApplicationIdentifierCard, _card.Tags[EmvTags.ApplicationIdentifierCard]).Contains("A000000003"))
                 {
                     isVisaCandidate = true;
                 }
@@ -2396,22 +2396,22 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
             // Without tag 9F5A, an amount above 10000 only requires a signature. At or below 10000
             // the code goes on and reads the tag.
-            if (!_card.Tags.ContainsKey(EmvTags.ApplicationCapabilitiesInfo) &&
+            if (!_card.Tags.ContainsKey(EmvTags.InteracTerminalTransactionType) &&
                 _amount > 10000)
             {
                 _card.SignatureRequired = true;
                 return ResponseCodes.Success;
             }
 
-            byte[] tag9F5A = _card.Tags[EmvTags.ApplicationCapabilitiesInfo];
+            byte[] tag9F5A = _card.Tags[EmvTags.InteracTerminalTransactionType];
 
-            if (_card.Tags.ContainsKey(EmvTags.DateOfExpiration))
+            if (_card.Tags.ContainsKey(EmvTags.ApplicationExpirationDate))
             {
                 // Dates are compared as integers in yyMMdd form. For example, an expiry of 251231
                 // is earlier than 260115, which gives a decline unless bit 0x08 of the first 9F5A
                 // byte is set.
                 var currentDate = Convert.ToInt32(DateTime.Now.ToString("yyMMdd"));
-                if ((Convert.ToInt32(StringUtilities.GetHexString(_card.Tags[EmvTags.DateOfExpiration])) < currentDate)
+                if ((Convert.ToInt32(StringUtilities.GetHexString(_card.Tags[EmvTags.ApplicationExpirationDate])) < currentDate)
                     && ((tag9F5A[0] & 0x08) != 0x08))
                 {
                     return ResponseCodes.Decline;
@@ -2421,7 +2421,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
             if ((tag9F5A[1] & 0x80) == 0x80)
             {
                 byte[] tag9F63;
-                if (_card.Tags.TryGetValue(EmvTags.VisaOnlinePinSupportedTag, out tag9F63))
+                if (_card.Tags.TryGetValue(EmvTags.PUNATCTrack1, out tag9F63))
                 {
                     if ((tag9F63 == null) || tag9F63.Length < 7)
                     {
@@ -2438,7 +2438,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                     return ResponseCodes.Decline;
                 }
 
-                if (!_card.Tags.ContainsKey(EmvTags.ApplicationPan))
+                if (!_card.Tags.ContainsKey(EmvTags.ApplicationPrimaryAccountNumber))
                 {
                     return ResponseCodes.Decline;
                 }
@@ -3147,7 +3147,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
             StandardMethodEnter(MethodBase.GetCurrentMethod().Name);
             try
             {
-                _card.CardEntryMethod = CardEntryMethods.Undefined;
+                _card.CardEntryMethod = CardEntryMethods.Unknown;
                 bool pinSupplied = false;
                 SensitiveString track1;
                 SensitiveString track2;
@@ -3275,7 +3275,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                         DisplayBilingualMessage(MessageUtilities.Messages.Processing);
                         Thread.Sleep(1000);
 
-                        _card.CardEntryMethod = CardEntryMethods.ContactlessMsdMagStripe;
+                        _card.CardEntryMethod = CardEntryMethods.ProximityReaderMsd;
 
                         int dummy;
                         TagList.ParseDataForTagsAndValues(0, f1Response.Data.Message, _card.Tags, out dummy);
@@ -3309,12 +3309,12 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
                     if (f0Response.ReadSmartCard)
                     {
-                        _card.CardEntryMethod = CardEntryMethods.Emv;
+                        _card.CardEntryMethod = CardEntryMethods.ChipReader;
                         _emvReadAttempted = true;
                         return ResponseCodes.Success;
                     }
 
-                    _card.CardEntryMethod = CardEntryMethods.MagSwipeCtls;
+                    _card.CardEntryMethod = CardEntryMethods.Swiped;
                     CardSwipeAttempted = true;
                     // The reply holds two length-prefixed blocks. The first starts at Data[0], and
                     // its digits are stored as value + 0x30 and framed with ";…?". The second
@@ -3367,7 +3367,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
                 if (_card.ParseTrackData(track1 + track2) == CardDataParseResult.Success)
                 {
-                    _card.CardEntryMethod = CardEntryMethods.MagSwipeCtls;
+                    _card.CardEntryMethod = CardEntryMethods.Swiped;
                     _card.TipAmount = tip;
                     SetToIdlePrompt(false);
                     return ResponseCodes.Success;
@@ -3522,7 +3522,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                     return result;
                 }
 
-                if (_card.CardEntryMethod == CardEntryMethods.Undefined)
+                if (_card.CardEntryMethod == CardEntryMethods.Unknown)
                 {
                     return ResponseCodes.Failure;
                 }
@@ -3534,7 +3534,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 }
 
                 if ((_card.CardEntryMethod == CardEntryMethods.ContactlessMagSwipe) ||
-                    (_card.CardEntryMethod == CardEntryMethods.ContactlessMsdMagStripe))
+                    (_card.CardEntryMethod == CardEntryMethods.ProximityReaderMsd))
                 {
                     return ResponseCodes.Success;
                 }
@@ -3754,9 +3754,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 cardData.Tags.Remove(EmvTags.WorkingKeySerialNumber);
             }
 
-            if (cardData.Tags.ContainsKey(EmvTags.TrackData))
+            if (cardData.Tags.ContainsKey(EmvTags.Track2EquivalentData))
             {
-                cardData.Tags.Remove(EmvTags.TrackData);
+                cardData.Tags.Remove(EmvTags.Track2EquivalentData);
             }
         }
 
@@ -3793,9 +3793,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 var temp = new SecureCardData(null);
                 CardDataParseResult parsingResult = temp.ParseTrackData(track);
                 
-                cardNumber = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track1AccNo, temp);
-                expMonth = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track1ExpMonth, temp);
-                expYear = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2ExpYear, temp);
+                cardNumber = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, temp);
+                expMonth = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.ExpMonth, temp);
+                expYear = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.ExpYear, temp);
 
                 if (parsingResult != CardDataParseResult.Success)
                 {
@@ -3978,7 +3978,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                 _card.TipAmount = tip;
 
                 if (result == ResponseCodes.Success &&
-                    !SecureCardData.IsValidAccountNumber(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track1AccNo, _card), true))
+                    !SecureCardData.IsValidAccountNumber(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, _card), true))
                 {
                     _card.Clear();
                     result = ResponseCodes.InvalidCardNumber;
@@ -3989,7 +3989,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
 
                 if (result == ResponseCodes.Success)
                 {
-                    _card.CardEntryMethod = CardEntryMethods.Fallback;
+                    _card.CardEntryMethod = CardEntryMethods.FallbackSwiped;
                     return result;
                 }
                 // A PC cancel or timeout during the swipe skips manual entry.
@@ -4018,11 +4018,11 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                     // tried before manual entry.
                     if (CardSwipeAttempted && _emvReadAttempted)
                     {
-                        _card.CardEntryMethod = CardEntryMethods.EmvWithManualFallback;
+                        _card.CardEntryMethod = CardEntryMethods.FallbackManuallyEntered;
                     }
                     else
                     {
-                        _card.CardEntryMethod = CardEntryMethods.Manual;
+                        _card.CardEntryMethod = CardEntryMethods.ManuallyEntered;
                     }
                 }
             }
@@ -4036,15 +4036,15 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
         /// </summary>
         private ResponseCodes CompleteNonEmvTransaction()
         {
-            if ((_card.CardEntryMethod == CardEntryMethods.Emv) || 
-                (_card.CardEntryMethod == CardEntryMethods.ContactlessMsdMagStripe) || 
+            if ((_card.CardEntryMethod == CardEntryMethods.ChipReader) || 
+                (_card.CardEntryMethod == CardEntryMethods.ProximityReaderMsd) || 
                 (_card.CardEntryMethod == CardEntryMethods.ContactlessMagSwipe))
             {
                 return ResponseCodes.Failure;
             }
 
-            if ((_card.CardEntryMethod == CardEntryMethods.MagSwipeCtls) ||
-                (_card.CardEntryMethod == CardEntryMethods.Fallback))
+            if ((_card.CardEntryMethod == CardEntryMethods.Swiped) ||
+                (_card.CardEntryMethod == CardEntryMethods.FallbackSwiped))
             {
                 if ((_parameters.TransactionType == TransactionTypes.DebitPurchase) ||
                     (_parameters.TransactionType == TransactionTypes.DebitRefund) ||
@@ -4059,7 +4059,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                     SensitiveString tempCcNum = null;
                     SensitiveString tempExpMonth = null;
                     SensitiveString tempExpYear = null;
-                    if ((!_card.HasTrack2Data()) || (!GetCardData(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2AccNo, _card), out tempCcNum, out tempExpYear, out tempExpMonth)))
+                    if ((!_card.HasTrack2Data()) || (!GetCardData(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, _card), out tempCcNum, out tempExpYear, out tempExpMonth)))
                     {
                         _card.CcNum = tempCcNum;
                         _card.ExpMonth = tempExpMonth;
@@ -4122,21 +4122,21 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
         private ResponseCodes CompleteTransaction(EmvProcessorResponse processorResponse, EmvCardResponse cardResponse)
         {
             var tags = new TagValueList(null);
-            if (processorResponse.Tags.ContainsKey(EmvTags.IssuerScript1))
+            if (processorResponse.Tags.ContainsKey(EmvTags.IssuerScriptTemplate1))
             {
-                tags.Add(EmvTags.IssuerScript1, processorResponse.Tags[EmvTags.IssuerScript1]);
+                tags.Add(EmvTags.IssuerScriptTemplate1, processorResponse.Tags[EmvTags.IssuerScriptTemplate1]);
                 cardResponse.ReceivedProcessorScript71 = true;
             }
 
-            if (processorResponse.Tags.ContainsKey(EmvTags.IssuerScript2))
+            if (processorResponse.Tags.ContainsKey(EmvTags.IssuerScriptTemplate2))
             {
-                tags.Add(EmvTags.IssuerScript2, processorResponse.Tags[EmvTags.IssuerScript2]);
+                tags.Add(EmvTags.IssuerScriptTemplate2, processorResponse.Tags[EmvTags.IssuerScriptTemplate2]);
                 cardResponse.ReceivedProcessorScript72 = true;
             }
 
-            if (processorResponse.Tags.ContainsKey(EmvTags.AuthorizationResponseCode))
+            if (processorResponse.Tags.ContainsKey(EmvTags.AuthorisationResponseCode))
             {
-                tags.Add(EmvTags.AuthorizationResponseCode, processorResponse.Tags[EmvTags.AuthorizationResponseCode]);
+                tags.Add(EmvTags.AuthorisationResponseCode, processorResponse.Tags[EmvTags.AuthorisationResponseCode]);
             }
 
             if (processorResponse.Tags.ContainsKey(EmvTags.ApplicationInterchangeProfile))

@@ -640,7 +640,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         }
                         cardData.CardEntryMethod = RbaUtility.GetCardEntryMethodFromDeviceResponse(track1and2);
                         if (track1and2.Contains("MANUALLY/ENTERED"))
-                            cardData.CardEntryMethod = CardEntryMethods.Manual;
+                            cardData.CardEntryMethod = CardEntryMethods.ManuallyEntered;
                         break;
                     case "23.2":
                         BringDeviceOffline(false, 1000);
@@ -737,7 +737,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         }
                         cardData.CardEntryMethod = RbaUtility.GetCardEntryMethodFromDeviceResponse(track1and2);
                         if (track1and2.Contains("MANUALLY/ENTERED"))
-                            cardData.CardEntryMethod = CardEntryMethods.Manual;
+                            cardData.CardEntryMethod = CardEntryMethods.ManuallyEntered;
                         break;
                     case "23.2":
                         BringDeviceOffline(false, 1000);
@@ -1220,7 +1220,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         }
                         cardData.CardEntryMethod = RbaUtility.GetCardEntryMethodFromDeviceResponse(response);
                         if (response.Contains("MANUALLY/ENTERED"))
-                            cardData.CardEntryMethod = CardEntryMethods.Manual;
+                            cardData.CardEntryMethod = CardEntryMethods.ManuallyEntered;
                         
                         break;
                     case "23.2":
@@ -1547,7 +1547,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                     return ResponseCodes.Cancelled;
                 }
                 string imatgeFilePath;
-                if (CrossPlatformUtilities.Utility.ShowOpenFileDialog(out imatgeFilePath, "Logo Files |*.png") != CrossPlatformDialogResults.OK)
+                if (CrossPlatformUtilities.Utility.ShowOpenFileDialog(out imatgeFilePath, "Logo Files |*.png") != CrossPlatformDialogResults.Ok)
                 {
                     if (string.IsNullOrWhiteSpace(imatgeFilePath))
                     {
@@ -1565,7 +1565,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                 }
                 DeviceInteractions.CloseWaitScreen("Copying File");
 
-                CrossPlatformUtilities.Utility.GenerateMessageBox("Logo copied to device. The device will now restart", "Notice", CrossPlatformMessageBoxIcon.Warning, CrossPlatformMessageBoxButtons.OK);
+                CrossPlatformUtilities.Utility.GenerateMessageBox("Logo copied to device. The device will now restart", "Notice", CrossPlatformMessageBoxIcon.Warning, CrossPlatformMessageBoxButtons.Ok);
 
                 DeviceInteractions.ShowWaitScreen("Device Restarting");
                 if (RebootDevice() != ResponseCodes.Success)
@@ -1677,7 +1677,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                     {
                         CrossPlatformUtilities.Utility.GenerateMessageBox(messageText, "Error",
                                                                           CrossPlatformMessageBoxIcon.Error,
-                                                                          CrossPlatformMessageBoxButtons.OK);
+                                                                          CrossPlatformMessageBoxButtons.Ok);
                     }
                     
                     return ResponseCodes.Cancelled;
@@ -1700,7 +1700,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                             if (!DeviceAccessor.DeviceInteractions.SuppressStatusUi)
                             {
                                 CrossPlatformUtilities.Utility.GenerateMessageBox("Error Copying File : " + singleFilePath,
-                                                              "Error", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.OK);
+                                                              "Error", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.Ok);
                             }
                             Log.LogError("Error Copying File : " + singleFilePath);
                             return ResponseCodes.Failure;
@@ -1724,7 +1724,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         if (!DeviceAccessor.DeviceInteractions.SuppressStatusUi)
                         {
                             CrossPlatformUtilities.Utility.GenerateMessageBox("Error Copying File : " + installationFolderFile,
-                                                          "Error", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.OK);
+                                                          "Error", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.Ok);
                         }
                         Log.LogError("Error Copying File : " + installationFolderFile);
                         return ResponseCodes.Failure;
@@ -1746,7 +1746,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         if (!DeviceAccessor.DeviceInteractions.SuppressStatusUi)
                         {
                             CrossPlatformUtilities.Utility.GenerateMessageBox("Error Copying File : " + installationFolderFile,
-                                                          "Error", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.OK);
+                                                          "Error", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.Ok);
                         }
                         Log.LogError("Error Copying File : " + installationFolderFile);
                         return ResponseCodes.Failure;
@@ -2128,7 +2128,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         DeviceAccessor.DeviceInteractions.InteractionModel.KeepOpen = false;
                         CrossPlatformUtilities.Utility.GenerateMessageBox("Unable To Initialize Device", "Error in Setup",
                                                                       CrossPlatformMessageBoxIcon.Warning,
-                                                                      CrossPlatformMessageBoxButtons.OK);
+                                                                      CrossPlatformMessageBoxButtons.Ok);
                     }
                     
                     return responseCode;
@@ -2144,7 +2144,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         CrossPlatformUtilities.Utility.GenerateMessageBox("Device Requires Update. Please Update Device",
                                                                           "Device Update Needed",
                                                                           CrossPlatformMessageBoxIcon.Warning,
-                                                                          CrossPlatformMessageBoxButtons.OK);
+                                                                          CrossPlatformMessageBoxButtons.Ok);
                     }
                     else if (SupportsFeature(Features.UnattendedDevices))
                     {
@@ -2162,7 +2162,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                     DeviceAccessor.DeviceInteractions.InteractionModel.KeepOpen = false;
                     CrossPlatformUtilities.Utility.GenerateMessageBox("Incorrect Device Selected", "Error in Setup",
                                                                   CrossPlatformMessageBoxIcon.Warning,
-                                                                  CrossPlatformMessageBoxButtons.OK);
+                                                                  CrossPlatformMessageBoxButtons.Ok);
                 }
                 
                 return ResponseCodes.Failure;
@@ -2294,7 +2294,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                 {
                     return ResponseCodes.Failure;
                 }
-                CrossPlatformUtilities.Utility.GenerateMessageBox("Wait for the device to reboot.\n Click OK when system has re-started and shows \"Lane Closed\", \"" + DefaultMessageToDisplay + "\" or \"Ready\" ", "Device Rebooting", CrossPlatformMessageBoxIcon.Info, CrossPlatformMessageBoxButtons.OK);
+                CrossPlatformUtilities.Utility.GenerateMessageBox("Wait for the device to reboot.\n Click OK when system has re-started and shows \"Lane Closed\", \"" + DefaultMessageToDisplay + "\" or \"Ready\" ", "Device Rebooting", CrossPlatformMessageBoxIcon.Info, CrossPlatformMessageBoxButtons.Ok);
                 Init();
 
                 ClearDeviceCache();
@@ -2327,7 +2327,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             {
                 CrossPlatformUtilities.Utility.GenerateMessageBox("Update Completed but failed to load forms to device.\nForms must be loaded manually.", "Error",
                                                                  CrossPlatformMessageBoxIcon.Warning,
-                                                                 CrossPlatformMessageBoxButtons.OK);
+                                                                 CrossPlatformMessageBoxButtons.Ok);
 
             }
             return ResponseCodes.Failure;

@@ -251,7 +251,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
                 if (hexSwipeResponse.Contains("MANUALLY/ENTERED"))
                 {
-                    cardData.CardEntryMethod = CardEntryMethods.ManualTrack;
+                    cardData.CardEntryMethod = CardEntryMethods.ManuallyEntered;
                 }
 
                 return ResponseCodes.Success;
@@ -414,7 +414,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
                 if (hexSwipeResponse.Contains("MANUALLY/ENTERED"))
                 {
-                    cardData.CardEntryMethod = CardEntryMethods.ManualTrack;
+                    cardData.CardEntryMethod = CardEntryMethods.ManuallyEntered;
                 }
 
                 return ResponseCodes.Success;
@@ -706,7 +706,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         {
             get
             {
-                if (_card != null && _card.PreferredLanguage != Languages.Undefined)
+                if (_card != null && _card.PreferredLanguage != Languages.Unknown)
                 {
                     return _card.PreferredLanguage;
                 }
@@ -716,7 +716,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                     return _parameters.Language;
                 }
 
-                return Languages.Undefined;
+                return Languages.Unknown;
             }
         }
         public override bool SupportsFeature(Features feature)
@@ -847,7 +847,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                     response = InternalEmvConfigureDevice(true);
                     if (response != ResponseCodes.Success)
                     {
-                        CrossPlatformUtilities.Utility.GenerateMessageBox("Unable to update EMV Settings", "Error", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.OK);
+                        CrossPlatformUtilities.Utility.GenerateMessageBox("Unable to update EMV Settings", "Error", CrossPlatformMessageBoxIcon.Error, CrossPlatformMessageBoxButtons.Ok);
                     }
                 }
                 else
@@ -1571,7 +1571,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             }
 
             if (TransactionUtilities.IsReturnTransaction(_parameters.TransactionType) && 
-                (_cardEntryMethod == CardEntryMethods.EmvChip))
+                (_cardEntryMethod == CardEntryMethods.ChipReader))
             {
                 WaitForCardRemoval();
             }
@@ -1593,8 +1593,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             // Enable the ISD copy when required.
             CheckTerminalCapabilities();
 
-            if (_cardEntryMethod == CardEntryMethods.EmvChip ||
-                _cardEntryMethod == CardEntryMethods.EmvContactless)
+            if (_cardEntryMethod == CardEntryMethods.ChipReader ||
+                _cardEntryMethod == CardEntryMethods.ProximityReader)
             {
                 if (_card.Tags.ContainsKey(EmvTags.TerminalActionCodeDefault))
                 {
@@ -1654,7 +1654,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                 _card.ClessOnlinePinCvmFlag = Encoding.ASCII.GetString(_rbaTagList[RbaEmvCustomTags.ClessOnlinePinCvmFlag]) == "1";
             }
 
-            if (!TransactionUtilities.IsReturnTransaction(_parameters.TransactionType) && (_cardEntryMethod == CardEntryMethods.EmvChip))
+            if (!TransactionUtilities.IsReturnTransaction(_parameters.TransactionType) && (_cardEntryMethod == CardEntryMethods.ChipReader))
             {
                 _card.PinEntrySuccessful = CheckOfflinePinEntryStatus();
             }
@@ -1682,9 +1682,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         return ResponseCodes.Success;
                     }
 
-                    if (!_card.Tags.ContainsKey(EmvTags.AuthorizationResponseCode))
+                    if (!_card.Tags.ContainsKey(EmvTags.AuthorisationResponseCode))
                     {
-                        _card.Tags.Add(EmvTags.AuthorizationResponseCode, StringUtilities.GetRawBytesFromString("Z1"));
+                        _card.Tags.Add(EmvTags.AuthorisationResponseCode, StringUtilities.GetRawBytesFromString("Z1"));
                     }
                     return ResponseCodes.Decline;
 
@@ -1698,9 +1698,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         _emvChipReadAttempted = true;
                     }
 
-                    if (errorResult == ResponseCodes.Decline && !_card.Tags.ContainsKey(EmvTags.AuthorizationResponseCode))
+                    if (errorResult == ResponseCodes.Decline && !_card.Tags.ContainsKey(EmvTags.AuthorisationResponseCode))
                     {
-                        _card.Tags.Add(EmvTags.AuthorizationResponseCode, StringUtilities.GetRawBytesFromString("Z1"));
+                        _card.Tags.Add(EmvTags.AuthorisationResponseCode, StringUtilities.GetRawBytesFromString("Z1"));
                     }
                     return errorResult;
             }
@@ -1709,7 +1709,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         internal virtual EmvCertifiedDevices GetCertifiedDeviceType()
         {
-            return EmvCertifiedDevices.UnknownCertifiedDevice;
+            return EmvCertifiedDevices.Unknown;
         }
 
         internal virtual List<string[]> PrepareManualEntryOption(bool disableDeviceManualEntry)
@@ -1771,8 +1771,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         private ResponseCodes CompleteEmvDeviceInteraction()
         {
-            if (_cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.EmvChip ||
-                _cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.EmvContactless)
+            if (_cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.ChipReader ||
+                _cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.ProximityReader)
             {
                 if (_processorResponse.TransactionType == TransactionTypes.CreditPurchase
                     || _processorResponse.TransactionType == TransactionTypes.CreditAuth
@@ -1812,13 +1812,13 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                     }
                     ParseRbaTagValues();
 
-                    if (_cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.EmvContactless)
+                    if (_cardResponse.FinalCardData.CardEntryMethod == CardEntryMethods.ProximityReader)
                     {
                         _cardStatus = RbaCardStatus.Removed;
                     }
                     WaitForCardRemoval(false);
                     if (_card.RanAsQuickChip && _cardResponse.FinalCardData.CardEntryMethod ==
-                        CardEntryMethods.EmvChip)
+                        CardEntryMethods.ChipReader)
                     {
                         ShowMessage(Messages.PleaseWait);
                     }
@@ -2005,7 +2005,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         internal void ClearData()
         {
             _card = new UsEmvCardData(_parameters.PublicEncryptionKey);
-            _cardEntryMethod = CardEntryMethods.CardEntryMethodUnknown;
+            _cardEntryMethod = CardEntryMethods.Unknown;
             _processorResponse = null;
             _cardResponse = null;
             _cardReadData.Clear();
@@ -2300,7 +2300,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
                 PerformanceLogger.Logger.LogTimeStamp(TimingTags.CardInsertionStart);
 
-                TransactionStateUpdate?.Invoke(TransactionSessionStates.AwaitingCard);
+                TransactionStateUpdate?.Invoke(TransactionSessionStates.PromptingForCard);
 
                 SensitiveString rxbuf;
                 response = WaitForCardReadResponse(out rxbuf, UserPromptWaitTime);
@@ -2350,7 +2350,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                 {
                     transactionAlreadyCompleted = true;
                     _emvChipReadAttempted = true;
-                    _cardEntryMethod = CardEntryMethods.EmvChip;
+                    _cardEntryMethod = CardEntryMethods.ChipReader;
                     PerformanceLogger.Logger.LogTimeStamp(TimingTags.FinishTransactionSent);
                     WaitForEmvResponses(DeviceTimeout);
                 }
@@ -2359,7 +2359,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                 if (IsCardInsertedMessage(rxbuf) || rxbuf.ToString() == "23.0\x1C\x1C" || rxbuf.StartsWith("33.02")) // card inserted.
                 {
                     _emvChipReadAttempted = true;
-                    _cardEntryMethod = CardEntryMethods.EmvChip;
+                    _cardEntryMethod = CardEntryMethods.ChipReader;
 
                     if (!transactionAlreadyCompleted)
                     {
@@ -2379,7 +2379,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         }
                         if (_errorResponseCode == "CNSUP")
                         {
-                            if (_card.CardEntryMethod == CardEntryMethods.CardEntryMethodUnknown)
+                            if (_card.CardEntryMethod == CardEntryMethods.Unknown)
                             {
                                 _cardWithUnknownAID = true;
                             }
@@ -2403,7 +2403,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
                 if (IsEmvCardTappedMessage(rxbuf))
                 {
-                    _cardEntryMethod = CardEntryMethods.EmvContactless;
+                    _cardEntryMethod = CardEntryMethods.ProximityReader;
                     //presence of 23.0E indicates that this is EMV contactless. Continue on
                     return ResponseCodes.Success;
                 }
@@ -2423,7 +2423,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
                     _cardEntryMethod = RbaUtility.GetCardEntryMethodFromDeviceResponse(rxbuf);
 
-                    if (_cardEntryMethod == CardEntryMethods.Msr)
+                    if (_cardEntryMethod == CardEntryMethods.Swiped)
                     {
                         if (_emvChipReadAttempted || _emvTapReadAttempted)
                         {
@@ -2431,21 +2431,21 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                             if (_cardWithUnknownAID && card.CardType == "Discover" || _allowFallback == false)
                             {
                                 //Force Qpboc failure message
-                                _cardEntryMethod = CardEntryMethods.Msr;
+                                _cardEntryMethod = CardEntryMethods.Swiped;
                             }
                             else
                             {
                                 //allow Extract Amount failure message to show
-                                _cardEntryMethod = CardEntryMethods.MsrFromChip;
+                                _cardEntryMethod = CardEntryMethods.FallbackSwiped;
                             }
                         }
                     }
 
-                    if (_cardEntryMethod == CardEntryMethods.ManualTrack && _allowFallback)
+                    if (_cardEntryMethod == CardEntryMethods.ManuallyEntered && _allowFallback)
                     {
                         if (_emvChipReadAttempted || _emvTapReadAttempted)
                         {
-                            _cardEntryMethod = CardEntryMethods.ManualTrackFromChip;
+                            _cardEntryMethod = CardEntryMethods.FallbackManuallyEntered;
                         }
                     }
 
@@ -2455,7 +2455,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         _card.FormFactorIndicator = hexString;
                     }
 
-                    if (_cardEntryMethod == CardEntryMethods.EmvContactlessMagstripe)
+                    if (_cardEntryMethod == CardEntryMethods.ProximityReaderMsd)
                     {
                         GetAidForMsdTransaction();
                     }
@@ -2485,24 +2485,24 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         {
             switch (_cardEntryMethod)
             {
-                case CardEntryMethods.EmvChip:
+                case CardEntryMethods.ChipReader:
                     return ProccessChipTransaction();
 
-                case CardEntryMethods.Msr:
-                case CardEntryMethods.MsrFromChip:
+                case CardEntryMethods.Swiped:
+                case CardEntryMethods.FallbackSwiped:
                     return ProccessSwipedTransaction();
 
-                case CardEntryMethods.ManualTrack:
-                case CardEntryMethods.ManualTrackFromChip:
+                case CardEntryMethods.ManuallyEntered:
+                case CardEntryMethods.FallbackManuallyEntered:
                     return ProccessManualTransaction();
 
-                case CardEntryMethods.EmvContactless:
+                case CardEntryMethods.ProximityReader:
                     return ProccessContactlessEmvTransaction();
 
-                case CardEntryMethods.EmvContactlessMagstripe:
+                case CardEntryMethods.ProximityReaderMsd:
                     return ProccessContactlessMsdTransaction();
 
-                case CardEntryMethods.CardEntryMethodUnknown:
+                case CardEntryMethods.Unknown:
                     return ResponseCodes.Failure;
 
                 default:
@@ -2657,14 +2657,14 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             {
                 if (String.IsNullOrEmpty(_card.PinBlock))
                 {
-                    if (_cardEntryMethod == CardEntryMethods.MsrFromChip)
+                    if (_cardEntryMethod == CardEntryMethods.FallbackSwiped)
                     {
                         Thread.Sleep(1500);
                     }
                     string idForUpdatedPinBlock;
                     string sessionIdFromPlugin;
                     ResponseCodes pinResultCode = PromptDebitPin("Please Enter Pin",
-                                          SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.HexPanData, _card),
+                                          SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, _card),
                                           _amount.ToString(), out idForUpdatedPinBlock, out sessionIdFromPlugin);
                     _card.PinBlock = idForUpdatedPinBlock + sessionIdFromPlugin;
                     return pinResultCode;
@@ -2698,10 +2698,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                     switch ((char)value[0])
                     {
                         case 'C' :
-                            _cardEntryMethod = CardEntryMethods.EmvChip;
+                            _cardEntryMethod = CardEntryMethods.ChipReader;
                             break;
                         case 'D' :
-                            _cardEntryMethod = CardEntryMethods.EmvContactless;
+                            _cardEntryMethod = CardEntryMethods.ProximityReader;
                             break;
                     }
                     break;
@@ -2776,8 +2776,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         {
             byte[] aid003TermCapabilities = {0xE0, 0xB8, 0x08};
 
-            if (_cardEntryMethod == CardEntryMethods.EmvContactless ||
-                _cardEntryMethod == CardEntryMethods.EmvChip)
+            if (_cardEntryMethod == CardEntryMethods.ProximityReader ||
+                _cardEntryMethod == CardEntryMethods.ChipReader)
             {
                 // for the A0000002771010 AID the terminal capabilities reported by the device are replaced with E0B808
                 if (_card.Tags.ContainsKey(EmvTags.TerminalCapabilities) &&
@@ -2841,7 +2841,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                 string sessionIdFromPlugin;
 
                 ResponseCodes pinResultCode = PromptDebitPin("Please Enter Pin",
-                                SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.HexPanData, _card),
+                                SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, _card),
                                 _amount.ToString(),
                                 out idForUpdatedPinBlock, out sessionIdFromPlugin);
 
@@ -2854,7 +2854,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         {
             bool emvServiceCode = false;
 
-            if (_cardEntryMethod != CardEntryMethods.Msr )
+            if (_cardEntryMethod != CardEntryMethods.Swiped )
             {
                 return false;
             }
@@ -3558,13 +3558,13 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
             switch (_cardEntryMethod)
             {
-                case CardEntryMethods.EmvChip:
+                case CardEntryMethods.ChipReader:
                     ShowMessage(MessageUtilities.GetGenericMessage(processorResponse.Decision == HostDecision.Approved ? Messages.Approved : Messages.Declined) + " " + MessageUtilities.GetGenericMessage(Messages.RemoveCard));
                     SpinWait(1000);
                     response = ResponseCodes.Success;
                     break;
 
-                case CardEntryMethods.EmvContactless:
+                case CardEntryMethods.ProximityReader:
                     response = SendProcessorResponseToDeviceEmv(processorResponse);
                     break;
             }
@@ -3701,7 +3701,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
             try
             {
-                TransactionStateUpdate?.Invoke(TransactionSessionStates.AwaitingCardRemoval);
+                TransactionStateUpdate?.Invoke(TransactionSessionStates.PromptingForCardRemoval);
 
                 while (!CardRemovedMessageWasReceived())
                 {

@@ -139,10 +139,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             ResponseCodes ret;
             switch (language)
             {
-                case Languages.EN:
+                case Languages.English:
                     ret = SetVariable(RbaVariable.CurrentLanguage, "1");
                     break;
-                case Languages.FR:
+                case Languages.French:
                     ret = SetVariable(RbaVariable.CurrentLanguage, "3");
                     break;
                 default:
@@ -254,7 +254,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         protected override ResponseCodes IsAidAllowedForCreditTransaction()
         {
-            if (_card.Tags.Count > 0 && StringUtilities.GetHexString(_card.Tags[EmvTags.Aid]).StartsWith("A0000002771010") && TransactionUtilities.IsCreditTransaction(_parameters.TransactionType))
+            if (_card.Tags.Count > 0 && StringUtilities.GetHexString(_card.Tags[EmvTags.ApplicationIdentifierCard]).StartsWith("A0000002771010") && TransactionUtilities.IsCreditTransaction(_parameters.TransactionType))
             {
                 Utility.Log.LogDebug("Interac Credit transaction are not supported, Try DebitSale transaction with Interac");
                 return ResponseCodes.InvalidCardType;
@@ -275,13 +275,13 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                         switch (rbaUerLang)
                         {
                             case "en":
-                                _cardPreferredLanguage = Languages.EN;
+                                _cardPreferredLanguage = Languages.English;
                                 break;
                             case "fr":
-                                _cardPreferredLanguage = Languages.FR;
+                                _cardPreferredLanguage = Languages.French;
                                 break;
                             case "es":
-                                _cardPreferredLanguage = Languages.ES;
+                                _cardPreferredLanguage = Languages.Spanish;
                                 break;
                         }
                     }
@@ -291,13 +291,13 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                     switch (rbaPreferedUerLang)
                     {
                         case "en":
-                            _cardPreferredLanguage = Languages.EN;
+                            _cardPreferredLanguage = Languages.English;
                             break;
                         case "fr":
-                            _cardPreferredLanguage = Languages.FR;
+                            _cardPreferredLanguage = Languages.French;
                             break;
                         case "es":
-                            _cardPreferredLanguage = Languages.ES;
+                            _cardPreferredLanguage = Languages.Spanish;
                             break;
                     }
                     break;
@@ -315,10 +315,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                 switch (Encoding.ASCII.GetString(_rbaTagList[RbaEmvCustomTags.InteracAccountType]))
                 {
                     case "0":
-                        _card.BankAccountType = BankAccountTypes.Chequing;
+                        _card.BankAccountType = BankAccountTypes.Checking;
                         break;
                     case "1":
-                        _card.BankAccountType = BankAccountTypes.Saving;
+                        _card.BankAccountType = BankAccountTypes.Savings;
                         break;
                     default:
                         _card.BankAccountType = BankAccountTypes.Unknown;
@@ -432,7 +432,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         /// <returns>ResponseCodes.Success if the amount was sent successfully, ResponseCodes.Failure if not</returns>
         protected override ResponseCodes SendTransactionAmountToDevice(int amount)
         {
-            CultureInfo currentCulture = GetDefaultLanguage() == Languages.FR ? new CultureInfo("fr-CA") : new CultureInfo("en-CA");
+            CultureInfo currentCulture = GetDefaultLanguage() == Languages.French ? new CultureInfo("fr-CA") : new CultureInfo("en-CA");
 
             SetVariable(RbaVariable.TotalTransactionAmount, StringUtilities.PenniesToAmountString(amount, currentCulture, "C2"));
             return SendMessageToDevice("13.", amount.ToString(CultureInfo.InvariantCulture));
@@ -455,7 +455,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
             if (!_isTransactionAmountSet)
             {
-                CultureInfo currentCulture = GetDefaultLanguage() == Languages.FR ? new CultureInfo("fr-CA") : new CultureInfo("en-CA");
+                CultureInfo currentCulture = GetDefaultLanguage() == Languages.French ? new CultureInfo("fr-CA") : new CultureInfo("en-CA");
                 string penniesToAmountString = StringUtilities.PenniesToAmountString(_amount, currentCulture, "C2");
                 SetVariable(RbaVariable.TotalTransactionAmount, penniesToAmountString);
             }
@@ -468,7 +468,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
         {
             Languages language = _card != null && _card.PreferredLanguage != Languages.Unknown ? _card.PreferredLanguage : GetDefaultLanguage();
             string errorMsg = "";
-            if (language == Languages.FR)
+            if (language == Languages.French)
             {
                 switch (message)
                 {
@@ -512,7 +512,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             if (variable == RbaVariable.CardSwipePromptLine1 && value == "REMOVE CARD")
             {
                 Languages lang = _cardPreferredLanguage != Languages.Unknown ? _cardPreferredLanguage : GetDefaultLanguage();
-                if (lang == Languages.FR)
+                if (lang == Languages.French)
                 {
                     removeCmd = MessageUtilities.GetGenericMessage(MessageUtilities.Messages.RemoveCard, lang);
                 }
@@ -548,7 +548,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
 
         internal override ResponseCodes WaitForCardRemoval(bool forceErrorBeep = false)
         {
-            if (TransactionUtilities.IsReturnTransaction(_parameters.TransactionType) && TransactionUtilities.IsDebitTransaction(_parameters.TransactionType) && _cardEntryMethod == CardEntryMethods.Swipe)
+            if (TransactionUtilities.IsReturnTransaction(_parameters.TransactionType) && TransactionUtilities.IsDebitTransaction(_parameters.TransactionType) && _cardEntryMethod == CardEntryMethods.Swiped)
             {
                 return ResponseCodes.Success;
             }
@@ -618,7 +618,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                 return responseCode;
             }
 
-            if (language == Languages.FR && string.IsNullOrWhiteSpace(title))
+            if (language == Languages.French && string.IsNullOrWhiteSpace(title))
             {
                 title = MessageUtilities.GetGenericMessage(MessageUtilities.Messages.Question, language);
             }
@@ -633,7 +633,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
                 return ResponseCodes.InvalidCardType;
             }
 
-            if (_card.ParseTrackData(RbaParseTrackData(_cardReadData), true) != CardDataParseResult.NoError)
+            if (_card.ParseTrackData(RbaParseTrackData(_cardReadData), true) != CardDataParseResult.Success)
             {
                 _card.Clear();
                 return ResponseCodes.Failure;

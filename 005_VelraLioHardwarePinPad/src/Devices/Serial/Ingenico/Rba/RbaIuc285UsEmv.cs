@@ -135,7 +135,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             ResponseCodes responseCode = base.PromptCardSwipe(cardData);
 
             // Node: iUC with EMV certificate does not beep when a tap or chip is detected
-            if (cardData.CardEntryMethod == Common.Utilities.Security.Data.CardEntryMethods.TapCard || cardData.CardEntryMethod == Common.Utilities.Security.Data.CardEntryMethods.ChipCard)
+            if (cardData.CardEntryMethod == Common.Utilities.Security.Data.CardEntryMethods.ProximityReader || cardData.CardEntryMethod == Common.Utilities.Security.Data.CardEntryMethods.ChipReader)
             {
                 // The beep is issued here because the device itself stays silent on tap or chip
                 // reads; swiped or other entry methods get no extra beep.

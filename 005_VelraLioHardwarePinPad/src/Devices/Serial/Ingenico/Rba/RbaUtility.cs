@@ -215,10 +215,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba {
 			string responseLineWithoutSeconds = deviceResponse.Substring(0, 5).ToString().Substring(4);
 
 			switch (responseLineWithoutSeconds) {
-				case "M": return CardEntryMethods.MSR;
-				case "C": return CardEntryMethods.ICC;
-				case "H": return CardEntryMethods.KeyedWithSwipe;
-				case "E": return CardEntryMethods.KeyedWithIdtech;
+				case "M": return CardEntryMethods.Swiped;
+				case "C": return CardEntryMethods.ProximityReaderMsd;
+				case "H": return CardEntryMethods.ManuallyEntered;
+				case "E": return CardEntryMethods.ManuallyEntered;
 				default: return CardEntryMethods.Unknown;
 			}
 		}

@@ -382,7 +382,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
                 string purAmount;
                 SensitiveString response;
-                var trackData = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2Data, cardData);
+                var trackData = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2, cardData);
                 if (trackData.IndexOf(';') != 0)
                 {
                     trackData.Prepend(";");
@@ -395,7 +395,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                 var cardData1 = new SecureCardData((string)null);
                 if (cardData1.ParseTrackData(trackData, false) == CardDataParseResult.Success)
                 {
-                    Track2data = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CardNumber, cardData1);
+                    Track2data = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, cardData1);
                 }
                 else
                 {
@@ -478,7 +478,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
                     if (val == "A" || val == "1") // A is PINpad2000 and 1 is VX 520
                     {
-                        bankAccountType = BankAccountTypes.Chequing;
+                        bankAccountType = BankAccountTypes.Checking;
                     }
                     else
                     {
@@ -613,21 +613,21 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
             switch (macValResultStr)
             {
-                case "00": macResult = MacValidationResults.MatchApproved; break;
+                case "00": macResult = MacValidationResults.Success; break;
                 case "01":
-                    macResult = MacValidationResults.NoMatchApproved;
+                    macResult = MacValidationResults.Unsuccessful;
                     break;
-                case "05": macResult = MacValidationResults.MatchDeclined; break;
-                case "07": macResult = MacValidationResults.NoMatchDeclined; break;
-                case "09": macResult = MacValidationResults.MatchApprovedVerBalError; break;
-                case "11": macResult = MacValidationResults.MatchApprovedBalTranDown; break;
-                case "14": macResult = MacValidationResults.MatchDeclinedVerBalError; break;
-                case "16": macResult = MacValidationResults.MatchDeclinedBalTranDown; break;
-                case "21": macResult = MacValidationResults.MatchApprovedBalInq; break;
-                case "23": macResult = MacValidationResults.MatchDeclinedBalInq; break;
-                case "98": macResult = MacValidationResults.NotProcessed; break;
+                case "05": macResult = MacValidationResults.WrongPrefix; break;
+                case "07": macResult = MacValidationResults.MacDidNotVerify; break;
+                case "09": macResult = MacValidationResults.NoMacBlock; break;
+                case "11": macResult = MacValidationResults.BadKey; break;
+                case "14": macResult = MacValidationResults.MasterKeyLoadFailed; break;
+                case "16": macResult = MacValidationResults.WorkingKeyLoadFailed; break;
+                case "21": macResult = MacValidationResults.CannotCalculateMac; break;
+                case "23": macResult = MacValidationResults.InvalidFieldLength; break;
+                case "98": macResult = MacValidationResults.CannotRevertWorkingKeys; break;
                 default:
-                    macResult = MacValidationResults.NoMatchApproved;
+                    macResult = MacValidationResults.Unsuccessful;
                     break;
             }
 
@@ -659,7 +659,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                 string midStr;
                 GetDeviceMid(out midStr);
                 var macDataToHash = Helper.CanadianUtility.ComputeRequestDataToMac(SupportsFeature(Features.Emv), transactionType, amount, accountType,
-                    posSequenceNo, SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2Data, cardData), midStr);
+                    posSequenceNo, SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2, cardData), midStr);
                 
                 var cmdStr = new SensitiveString();
                 cmdStr.Append((char) 2);
@@ -817,7 +817,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
                 key = hold[3];
 
-                if (key == "1") bankAccountType = BankAccountTypes.Chequing;
+                if (key == "1") bankAccountType = BankAccountTypes.Checking;
                 else if (key == "2") bankAccountType = BankAccountTypes.Savings;
                 else bankAccountType = BankAccountTypes.Unknown;
 

@@ -110,14 +110,14 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                 {
                     if (
                         SecureCardDataInternalValueUtility.GetValue(
-                            InternalDataTypeToReturn.DecryptedSecureCardDataTrack2DataSemantic, cardData).EndsWith(
+                            InternalDataTypeToReturn.Track2, cardData).EndsWith(
                                 "1?"))
                     {
                         cardData.PreferredLanguage = Languages.English;
                     }
                     else if (
                         SecureCardDataInternalValueUtility.GetValue(
-                            InternalDataTypeToReturn.DecryptedSecureCardDataTrack2DataSemantic, cardData).EndsWith(
+                            InternalDataTypeToReturn.Track2, cardData).EndsWith(
                                 "2?"))
                     {
                         cardData.PreferredLanguage = Languages.French;
@@ -141,7 +141,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                             result = PromptCardSwipe(cardData);
                         }
                         //Check to see if card data looks valid
-                        if (!SecureCardData.IsValidAccountNumber(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataCardNumber, cardData), true))
+                        if (!SecureCardData.IsValidAccountNumber(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, cardData), true))
                         {
                             cardData.Clear();
                             result = ResponseCodes.InvalidCardNumber;
@@ -192,25 +192,25 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                 {
                     if (cardData.HasTrack2Data() && cardData.HasTrack1Data() && cardData.HasCardNumber())
                     {
-                        cardData.CardEntryMethod = CardEntryMethods.MagneticStripeFallback;
+                        cardData.CardEntryMethod = CardEntryMethods.FallbackSwiped;
                     }
                     else if (!cardData.HasTrack2Data() || !cardData.HasTrack1Data())
                     {
-                        cardData.CardEntryMethod = CardEntryMethods.KeyedFallback;
+                        cardData.CardEntryMethod = CardEntryMethods.FallbackManuallyEntered;
                     }
                 }
-                else if (cardData.Tags.ContainsKey(EmvTags.PosEntryMode))
+                else if (cardData.Tags.ContainsKey(EmvTags.PointOfServiceEntryMode))
                 {
-                    switch (cardData.Tags[EmvTags.PosEntryMode][0])
+                    switch (cardData.Tags[EmvTags.PointOfServiceEntryMode][0])
                     {
                         case 0x02:
-                            cardData.CardEntryMethod = CardEntryMethods.EmvMagneticStripe;
+                            cardData.CardEntryMethod = CardEntryMethods.Swiped;
                             break;
                         case 0x05:
-                            cardData.CardEntryMethod = CardEntryMethods.EmvChip;
+                            cardData.CardEntryMethod = CardEntryMethods.ChipReader;
                             break;
                         case 0x07:
-                            cardData.CardEntryMethod = CardEntryMethods.EmvContactless;
+                            cardData.CardEntryMethod = CardEntryMethods.ProximityReader;
                             break;
                     }
                 }
@@ -218,9 +218,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                 if (parameters.TransactionType == TransactionTypes.DebitPurchase && this.SupportsFeature(Features.CanadianDebit))
                 {
                     result = DisplayCanadianCombinedPrompt(parameters.TransactionType, cardData.PreferredLanguage,
-                                                            SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataCardNumber, cardData),
+                                                            SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, cardData),
                                                             parameters.Amount, true, true,
-                                                            cardData.CardEntryMethod != CardEntryMethods.EmvChip,
+                                                            cardData.CardEntryMethod != CardEntryMethods.ChipReader,
                                                             parameters.TipSupport, true, out cardData.PinBlock,
                                                             out cardData.BankAccountType, out cardData.SerialNo,
                                                             out cardData.TipAmount);
@@ -228,9 +228,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                 else if (parameters.TransactionType == TransactionTypes.DebitRefund && this.SupportsFeature(Features.CanadianDebit))
                 {
                     result = DisplayCanadianCombinedPrompt(parameters.TransactionType, cardData.PreferredLanguage,
-                                                            SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataCardNumber, cardData),
+                                                            SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, cardData),
                                                             parameters.Amount, true, true,
-                                                            cardData.CardEntryMethod != CardEntryMethods.EmvChip, false, true,
+                                                            cardData.CardEntryMethod != CardEntryMethods.ChipReader, false, true,
                                                             out cardData.PinBlock, out cardData.BankAccountType,
                                                             out cardData.SerialNo, out cardData.TipAmount);
 
@@ -244,7 +244,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
                 if (!fallback)
                 {
-                    if (cardData.CardEntryMethod == CardEntryMethods.EmvChip)
+                    if (cardData.CardEntryMethod == CardEntryMethods.ChipReader)
                     {
                         // get additional payment card information
                         result = EMVCmnd_C32_GetCardInfo(cardData, parameters.Amount, parameters.TransactionType);
@@ -255,9 +255,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                             tvl.Add(EmvTags.ApplicationCryptogram);
                             tvl.Add(EmvTags.ApplicationInterchangeProfile);
                             tvl.Add(EmvTags.ApplicationTransactionCounter);
-                            tvl.Add(EmvTags.ApplicationVersionNumber);
-                            tvl.Add(EmvTags.ApplicationPanSequenceNumber);
-                            tvl.Add(EmvTags.CVM_Results);
+                            tvl.Add(EmvTags.ApplicationVersionNumberICC);
+                            tvl.Add(EmvTags.ApplicationPrimaryAccountNumberSequenceNumber);
+                            tvl.Add(EmvTags.CardholderVerificationMethodCVMResults);
                             tvl.Add(EmvTags.TransactionCurrencyCode);
                             tvl.Add(EmvTags.DedicatedFileName);
                             tvl.Add(EmvTags.IssuerApplicationData);
@@ -273,8 +273,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                                 tvl.Add(EmvTags.TransactionSequenceCounter);
                                 tvl.Add(EmvTags.TransactionType);
                                 tvl.Add(EmvTags.UnpredictableNumber);
-                                tvl.Add(EmvTags.AmountAuthorized);
-                                tvl.Add(EmvTags.AmountOther);
+                                tvl.Add(EmvTags.AmountAuthorisedNumeric);
+                                tvl.Add(EmvTags.AmountOtherNumeric);
                                 result = EMVCmnd_C36_GetEMVTags(tvl, cardData.Tags);
                             }
 
@@ -282,8 +282,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                             {
                                 tvl = new TagList("E1");
                                 tvl.Add(EmvTags.AmexTerm144);
-                                tvl.Add(EmvTags.IssuerActionCodeDefaults);
-                                tvl.Add(EmvTags.IssuerActionCodeDenials);
+                                tvl.Add(EmvTags.IssuerActionCodeDefault);
+                                tvl.Add(EmvTags.IssuerActionCodeDenial);
                                 tvl.Add(EmvTags.IssuerActionCodeOnline);
                                 tvl.Add(EmvTags.AmexTerm310);
                                 tvl.Add(EmvTags.AmexTerm347);
@@ -292,7 +292,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
                             if (result == ResponseCodes.Success)
                             {
-                                if (cardData.Tags.ContainsKey(EmvTags.AuthorizationResponseCode) && cardData.Tags[EmvTags.AuthorizationResponseCode] != null)
+                                if (cardData.Tags.ContainsKey(EmvTags.AuthorisationResponseCode) && cardData.Tags[EmvTags.AuthorisationResponseCode] != null)
                                 {
                                     result = ResponseCodes.Decline;
                                 }
@@ -301,9 +301,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                                 {
                                     cardData.SignatureRequired = true;
                                 }
-                                else if (cardData.Tags.ContainsKey(EmvTags.CVM_Results))
+                                else if (cardData.Tags.ContainsKey(EmvTags.CardholderVerificationMethodCVMResults))
                                 {
-                                    var cvmResults = cardData.Tags[EmvTags.CVM_Results][0];
+                                    var cvmResults = cardData.Tags[EmvTags.CardholderVerificationMethodCVMResults][0];
                                     var pinOffline = Convert.ToByte("00011110", 2);
                                     var pinOnline = Convert.ToByte("00000011", 2);
                                     if ((cvmResults & pinOffline) == pinOffline || (cvmResults & pinOnline) == pinOnline)
@@ -354,7 +354,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
                 CleanseSecureData(cardData);
 
-                if (cardData.CardEntryMethod == CardEntryMethods.EmvChip && result == ResponseCodes.Failure)
+                if (cardData.CardEntryMethod == CardEntryMethods.ChipReader && result == ResponseCodes.Failure)
                 {
                     EMVCmnd_I02_RemoveCard();
                 }
@@ -468,19 +468,19 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                 if (responseCode == "00")
                 {
                     var tvl = new TagList();
-                    tvl.Add(EmvTags.ApplicationIdentifier);
+                    tvl.Add(EmvTags.ApplicationIdentifierCard);
                     tvl.Add(EmvTags.ApplicationPreferredName);
                     tvl.Add(EmvTags.ApplicationLabel);
                     tvl.Add(EmvTags.ServiceCode);
                     tvl.Add(EmvTags.CardholderName);
-                    tvl.Add(EmvTags.Track2Equivalent);
+                    tvl.Add(EmvTags.Track2EquivalentData);
                     tvl.Add(EmvTags.ApplicationPrimaryAccountNumber);
                     tvl.Add(EmvTags.ApplicationExpirationDate);
-                    tvl.Add(EmvTags.ApplicationPanSequenceNumber);
+                    tvl.Add(EmvTags.ApplicationPrimaryAccountNumberSequenceNumber);
                     tvl.Add(EmvTags.ApplicationEffectiveDate);
                     tvl.Add(EmvTags.IssuerCodeTableIndex);
                     tvl.Add(EmvTags.IssuerCountryCode);
-                    tvl.Add(EmvTags.PosEntryMode);
+                    tvl.Add(EmvTags.PointOfServiceEntryMode);
 
                     int startIndex;
                     if (!tvl.ParseDataForValues(7, response, cardData.Tags, out startIndex))
@@ -488,7 +488,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
                     cardData.Name = new SensitiveString(System.Text.Encoding.ASCII.GetString(cardData.Tags[EmvTags.CardholderName]));
 
-                    var track = SensitiveString.GetHexString(cardData.Tags[EmvTags.Track2Equivalent]);
+                    var track = SensitiveString.GetHexString(cardData.Tags[EmvTags.Track2EquivalentData]);
                     var index = track.IndexOf('D');
                     cardData.CcNum = track.Substring(0, index);
                     cardData.ExpMonth = track.Substring(index + 3, 2);
@@ -504,10 +504,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
                     var track2 = new SensitiveString();
                     track2.Append(";");
-                    track2.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataCardNumber, cardData));
+                    track2.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, cardData));
                     track2.Append("=");
-                    track2.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataExpirationYear, cardData));
-                    track2.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataExpirationMonth, cardData));
+                    track2.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.ExpYear, cardData));
+                    track2.Append(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.ExpMonth, cardData));
                     track2.Append(serviceCode);
                     track2.Append(discretionaryData);
                     track2.Append("?");
@@ -527,9 +527,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                     if (len != 0)
                     {
                         cardData.Track2 = response.Substring(index, len);
-                        cardData.Track2 = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataTrack2DataSemantic, cardData).Trim(".".ToCharArray());
+                        cardData.Track2 = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2, cardData).Trim(".".ToCharArray());
                         SensitiveString card, eyear, emon;
-                        if (!GetCardData(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataTrack2DataSemantic, cardData), out card,out eyear, out emon))
+                        if (!GetCardData(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2, cardData), out card,out eyear, out emon))
                         {
                             cardData.CcNum = card;
                             cardData.ExpMonth = emon;
@@ -540,7 +540,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                         cardData.ExpMonth = emon;
                         cardData.ExpYear = eyear;
 
-                        cardData.TrackData = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataTrack2DataSemantic, cardData);
+                        cardData.TrackData = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2, cardData);
                     }
                     else
                     {
@@ -552,11 +552,11 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                     if (len != 0)
                     {
                         cardData.Track1 = response.Substring(index, len);
-                        cardData.Track1 = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataTrack1DataProprietary, cardData).Trim(".".ToCharArray());
+                        cardData.Track1 = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track1, cardData).Trim(".".ToCharArray());
                         if (!cardData.HasTrack2Data())
                         {
                             SensitiveString card, emon, eyear;
-                            if (!GetCardData(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataTrack1DataProprietary, cardData), out card,out eyear, out emon))
+                            if (!GetCardData(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track1, cardData), out card,out eyear, out emon))
                             {
                                 cardData.CcNum = card;
                                 cardData.ExpMonth = emon;
@@ -567,7 +567,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                             cardData.ExpMonth = emon;
                             cardData.ExpYear = eyear;
 
-                            cardData.TrackData = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataTrack1DataProprietary, cardData);
+                            cardData.TrackData = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track1, cardData);
                         }
                     }
                     else
@@ -580,7 +580,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                     if (len != 0)
                     {
                         cardData.Track3 = response.Substring(index, len);
-                        cardData.Track3 = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.SecureCardDataTrack3DataSemantic, cardData).Trim(".".ToCharArray());
+                        cardData.Track3 = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track3, cardData).Trim(".".ToCharArray());
                     }
                     else
                     {
@@ -590,7 +590,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                     index += len;
                     if (response.Length >= (index + 4) && response[index] == 0x9F && response[index + 1] == 0x39 && response[index + 2] == 0x01)
                     {
-                        cardData.Tags.Add(EmvTags.PosEntryMode, new[] { (byte)response[index + 3] });
+                        cardData.Tags.Add(EmvTags.PointOfServiceEntryMode, new[] { (byte)response[index + 3] });
                     }
 
                     return ResponseCodes.Success;
@@ -660,7 +660,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                         tvl2.Add(EmvTags.TerminalVerificationResults);                 // specification states that this is a mandatory tag
                         tvl2.Add(EmvTags.TransactionStatusInformation);
                         tvl2.Add(EmvTags.CryptogramInformationData);
-                        tvl2.Add(EmvTags.AuthorizationResponseCode);
+                        tvl2.Add(EmvTags.AuthorisationResponseCode);
                         tvl2.Add(EmvTags.ApplicationCryptogram);
                         tvl2.Add(EmvTags.ApplicationTransactionCounter);
 
@@ -772,7 +772,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                     cardData.ExpYear = data[1].Substring(0, 2);
                     cardData.ExpMonth = data[1].Substring(2, 2);
 
-                    if (!SecureCardData.IsValidAccountNumber(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataCardNumber, cardData), true))
+                    if (!SecureCardData.IsValidAccountNumber(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, cardData), true))
                     {
                         if (count > 1)
                         {
@@ -799,7 +799,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                         cardData.Track2 = track2[0].Substring(2, track2[0].Length - 2);
 
                         SensitiveString cardNo, month, year;
-                        if (!GetCardData(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataTrack2DataSemantic, cardData), out cardNo, out year, out month))
+                        if (!GetCardData(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track2, cardData), out cardNo, out year, out month))
                         {
                             cardData.CcNum = cardNo;
                             cardData.ExpMonth = month;
@@ -820,7 +820,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                         if (!cardData.HasTrack2Data())
                         {
                             SensitiveString cardNo, month, year;
-                            if (!GetCardData(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataTrack1DataProprietary, cardData), out cardNo,out year, out month))
+                            if (!GetCardData(SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.Track1, cardData), out cardNo,out year, out month))
                             {
                                 cardData.CcNum = cardNo;
                                 cardData.ExpMonth = month;
@@ -849,21 +849,21 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
             var tvl = new TagValueList("E1");
 
-            if (processorResponse.Tags.ContainsKey(EmvTags.ScriptProcessing_1))
+            if (processorResponse.Tags.ContainsKey(EmvTags.IssuerScriptTemplate1))
             {
                 cardResponse.ReceivedProcessorScript71 = true;
-                cardResponse.LoadedProcessorScript71 = EMVUpdateProcessorScript("71", true, processorResponse.Tags[EmvTags.ScriptProcessing_1]) == ResponseCodes.Success;
+                cardResponse.LoadedProcessorScript71 = EMVUpdateProcessorScript("71", true, processorResponse.Tags[EmvTags.IssuerScriptTemplate1]) == ResponseCodes.Success;
             }
 
             // this will interrupt the C34 command and issue a C25 command (write load file script)
-            if (processorResponse.Tags.ContainsKey(EmvTags.ScriptProcessing_2))
+            if (processorResponse.Tags.ContainsKey(EmvTags.IssuerScriptTemplate2))
             {
                 cardResponse.ReceivedProcessorScript72 = true;
-                cardResponse.LoadedProcessorScript72 = EMVUpdateProcessorScript("72", true, processorResponse.Tags[EmvTags.ScriptProcessing_2]) == ResponseCodes.Success;
+                cardResponse.LoadedProcessorScript72 = EMVUpdateProcessorScript("72", true, processorResponse.Tags[EmvTags.IssuerScriptTemplate2]) == ResponseCodes.Success;
             }
 
-            if (processorResponse.Tags.ContainsKey(EmvTags.AuthorizationResponseCode))
-                tvl.Add(EmvTags.AuthorizationResponseCode, processorResponse.Tags[EmvTags.AuthorizationResponseCode]);
+            if (processorResponse.Tags.ContainsKey(EmvTags.AuthorisationResponseCode))
+                tvl.Add(EmvTags.AuthorisationResponseCode, processorResponse.Tags[EmvTags.AuthorisationResponseCode]);
             if (processorResponse.Tags.ContainsKey(EmvTags.IssuerAuthenticationData))
                 tvl.Add(EmvTags.IssuerAuthenticationData, processorResponse.Tags[EmvTags.IssuerAuthenticationData]);
 
@@ -919,7 +919,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                 tvl2.Add(EmvTags.TerminalVerificationResults); // specification states that this is a mandatory tag
                 tvl2.Add(EmvTags.TransactionStatusInformation);
                 tvl2.Add(EmvTags.CryptogramInformationData);
-                tvl2.Add(EmvTags.AuthorizationResponseCode);
+                tvl2.Add(EmvTags.AuthorisationResponseCode);
                 tvl2.Add(EmvTags.ApplicationCryptogram);
                 tvl2.Add(EmvTags.ApplicationTransactionCounter);
                 tvl2.Add(EmvTags.IssuerApplicationData);
@@ -958,9 +958,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                 var sensData = new SecureCardData((string)null);
                 var result = sensData.ParseTrackData(track, false);
                 cardNumber =
-                    SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataCardNumber, sensData);
-                expMonth = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataExpirationMonth, sensData);
-                expYear = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.DecryptedSecureCardDataExpirationYear, sensData);
+                    SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.CcNumber, sensData);
+                expMonth = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.ExpMonth, sensData);
+                expYear = SecureCardDataInternalValueUtility.GetValue(InternalDataTypeToReturn.ExpYear, sensData);
 
                 return result == CardDataParseResult.Success;
             }
@@ -1690,10 +1690,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
 
         private void SetTerminalTacValues(CaEmvCardData cardData)
         {
-            if (!cardData.Tags.ContainsKey(EmvTags.ApplicationIdentifier))
+            if (!cardData.Tags.ContainsKey(EmvTags.ApplicationIdentifierCard))
                 return;
 
-            var aid = StringUtilities.GetHexString(cardData.Tags[EmvTags.ApplicationIdentifier]);
+            var aid = StringUtilities.GetHexString(cardData.Tags[EmvTags.ApplicationIdentifierCard]);
 
             var sql = new SimpleSqlite(GetDbFileName());
             sql.PrepareAndExecute("select supportedaid, recordnum from aidest");
@@ -1730,8 +1730,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
             if (cardData.Tags.ContainsKey(EmvTags.ApplicationPrimaryAccountNumber))
                 cardData.Tags.Remove(EmvTags.ApplicationPrimaryAccountNumber);
 
-            if(cardData.Tags.ContainsKey(EmvTags.Track2Equivalent))
-                cardData.Tags.Remove(EmvTags.Track2Equivalent);
+            if(cardData.Tags.ContainsKey(EmvTags.Track2EquivalentData))
+                cardData.Tags.Remove(EmvTags.Track2EquivalentData);
 
         }
         #endregion

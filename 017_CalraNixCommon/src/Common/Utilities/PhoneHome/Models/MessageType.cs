@@ -10,13 +10,9 @@ namespace Common.Utilities.PhoneHome.Models
     public enum MessageType
     {
         DisplayMessage = 0,
-        Notification = DisplayMessage,
         DownloadReq = 1,
-        NotificationOfNewInstaller = DownloadReq,
         UpdateRun = 2,
-        NotificationOfPatch = UpdateRun,
         UpdateExecution = 3,
-        NotificationOfNewExecutor = UpdateExecution,
         UpdateFailure = 4,
         EzUpdate = 5
     }

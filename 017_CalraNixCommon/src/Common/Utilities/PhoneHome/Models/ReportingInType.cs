@@ -11,15 +11,11 @@ namespace Common.Utilities.PhoneHome.Models
     {
         UpdaterDetailsRequest = 0,
         AcknowledgmentRequest = 1,
-        MessageDisplayed = AcknowledgmentRequest,
         PostponeRequest = 2,
-        NotificationClosed = PostponeRequest,
         RetryRequest = 3,
         DownloadRequest = 4,
-        MessageReceived = DownloadRequest,
         PhoneHomeRequest = 5,
         CleanUpDownloadRequest = 6,
-        TelemetryAuthRequest = 7,
-        Updater = TelemetryAuthRequest
+        TelemetryAuthRequest = 7
     }
 }

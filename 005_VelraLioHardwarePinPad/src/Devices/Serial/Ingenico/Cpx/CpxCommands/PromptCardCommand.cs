@@ -33,10 +33,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands
 			else
 			{
 				input = "360141"
-					+ FormatMessageForDevice(MessageUtilities.GetGenericMessage(MessageUtilities.Messages.InsertOr, Languages.En)) + "\u001C"
-					+ FormatMessageForDevice(MessageUtilities.GetGenericMessage(MessageUtilities.Messages.SwipeCard, Languages.En)) + "\u001C"
-					+ FormatMessageForDevice(MessageUtilities.GetGenericMessage(MessageUtilities.Messages.InsertOr, Languages.Fr)) + "\u001C"
-					+ FormatMessageForDevice(MessageUtilities.GetGenericMessage(MessageUtilities.Messages.SwipeCard, Languages.Fr)) + "\u001C";
+					+ FormatMessageForDevice(MessageUtilities.GetGenericMessage(MessageUtilities.Messages.InsertOr, Languages.English)) + "\u001C"
+					+ FormatMessageForDevice(MessageUtilities.GetGenericMessage(MessageUtilities.Messages.SwipeCard, Languages.English)) + "\u001C"
+					+ FormatMessageForDevice(MessageUtilities.GetGenericMessage(MessageUtilities.Messages.InsertOr, Languages.French)) + "\u001C"
+					+ FormatMessageForDevice(MessageUtilities.GetGenericMessage(MessageUtilities.Messages.SwipeCard, Languages.French)) + "\u001C";
 			}
 			_message = StringUtilities.GetRawBytesFromString(input);
 

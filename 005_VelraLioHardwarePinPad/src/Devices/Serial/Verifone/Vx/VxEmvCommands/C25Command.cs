@@ -85,8 +85,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx.VxEmvCommands
         private byte[] CleanIssuerScript(byte[] data)
         {          
             var tagList3 = new TagList();
-            tagList3.Add(EmvTags.TemplateForIssuerScript1);
-            tagList3.Add(EmvTags.TemplateForIssuerScript2);
+            tagList3.Add(EmvTags.IssuerScriptTemplate1);
+            tagList3.Add(EmvTags.IssuerScriptTemplate2);
 
             int rv;
             var dictionary = new Dictionary<EmvTags, byte[]>();
@@ -94,7 +94,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx.VxEmvCommands
             {
                 // try to parse as data element
                 var tagList4 = new TagList();
-                tagList4.Add(EmvTags.TemplateForIssuerScript2);
+                tagList4.Add(EmvTags.IssuerScriptTemplate2);
                 dictionary = new Dictionary<EmvTags, byte[]>();
 
                 if (!tagList4.ParseDataForValues(0, new SensitiveString(data), dictionary, out rv))
@@ -107,7 +107,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx.VxEmvCommands
             
             // Throws KeyNotFoundException if the parse succeeded without yielding the second
             // template. Initialize catches this and returns false.
-            return dictionary[EmvTags.TemplateForIssuerScript2];            
+            return dictionary[EmvTags.IssuerScriptTemplate2];            
         }
 
         public void Set_ScriptId(byte value)

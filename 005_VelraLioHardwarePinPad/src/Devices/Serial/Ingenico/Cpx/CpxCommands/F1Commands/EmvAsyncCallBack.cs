@@ -222,7 +222,7 @@ class EmvAsyncPrepareContactless : EmvAsyncCommand
 		// The amount goes into the tag as a 4-byte big-endian binary value; for example, 1000
 		// becomes 00 00 03 E8.
 		var amountBytes = StringUtilities.GetBytesFromHexString(amount.ToString("X8"));
-		tags.Add(EmvTags.EMV_AMOUNT, amountBytes);
+		tags.Add(EmvTags.AmountAuthorisedBinary, amountBytes);
 
 
 		var responseBuffer = tags.ToFixedLenghtByteArray();
@@ -247,7 +247,7 @@ class EmvAsyncPrepareContactless : EmvAsyncCommand
 			string lang = "en";
 
 			//overwrite if set to french
-			if (language == Languages.Fr)
+			if (language == Languages.French)
 			{
 				lang = "fr";
 			}
@@ -288,7 +288,7 @@ class EmvAsyncPrepareContactless : EmvAsyncCommand
 			string lang = "en";
 
 			//overwrite if set to french
-			if (language == Languages.Fr)
+			if (language == Languages.French)
 			{
 				lang = "fr";
 			}
@@ -415,23 +415,23 @@ class EmvAsyncPrepareContactless : EmvAsyncCommand
 
 			if (transactionType == TransactionTypes.CreditRefund || transactionType == TransactionTypes.DebitRefund)
 			{
-				tags.Add(EmvTags.EMV_TRANSACTION_TYPE, new byte[] { 0x03 });
+				tags.Add(EmvTags.TransactionType, new byte[] { 0x03 });
 				tags.Add(EmvTags.EMV_CONTACTLESS_REFUND, new byte[] { 0x01 });
 			}
 			else
 			{
 				// Purchases send a zero byte for both the transaction type and the contactless
 				// refund indicator.
-				tags.Add(EmvTags.EMV_TRANSACTION_TYPE, new byte[1]);
+				tags.Add(EmvTags.TransactionType, new byte[1]);
 				tags.Add(EmvTags.EMV_CONTACTLESS_REFUND, new byte[1]);
 			}
 
-			tags.Add(EmvTags.EMV_AMOUNT, amountBytes);
-			tags.Add(EmvTags.EMV_AMOUNT_OTHER, cashbackBytes);
-			tags.Add(EmvTags.EMV_AMOUNT_AUTHORIZED, amountNumeric);
-			tags.Add(EmvTags.EMV_AMOUNT_OTHER_NUMERIC, cashbackNumeric);
-			tags.Add(EmvTags.EMV_TRANSACTION_DATE, date);
-			tags.Add(EmvTags.EMV_TRANSACTION_TIME, time);
+			tags.Add(EmvTags.AmountAuthorisedBinary, amountBytes);
+			tags.Add(EmvTags.AmountOtherBinary, cashbackBytes);
+			tags.Add(EmvTags.AmountAuthorisedNumeric, amountNumeric);
+			tags.Add(EmvTags.AmountOtherNumeric, cashbackNumeric);
+			tags.Add(EmvTags.TransactionDate, date);
+			tags.Add(EmvTags.TransactionTime, time);
 
 			byte[] responseBuffer = tags.ToFixedLenghtByteArray();
 
