@@ -76,10 +76,9 @@ namespace RCM.Tests
             Assert.Equal(new byte[] { 0, 0, 0, 0x80, 0 }, tags[EmvTags.TerminalVerificationResults]);
         }
 
-        // The device list builds every device; the iCMP looks its Bluetooth port up through WMI,
-        // which Mono does not implement (Common.Utilities' BluetoothUtilities lets the
-        // NotImplementedException through), so this waits for that to answer "no device".
-        [Fact(Skip = "Common.Utilities BluetoothUtilities.GetBluetoothDevicesUsingWmi throws under Mono (no WMI)")]
+        // The device list builds every device; the iCMP looks its Bluetooth port up through WMI
+        // (here the stand-in, which finds no device).
+        [Fact]
         public void DeviceConfigurationIsRefusedForADeviceNameNotInTheDeviceList()
         {
             Assert.False(new DeviceConfigurationData { DeviceName = "Ingenico iPP999" }.ValidateData());
