@@ -40,7 +40,7 @@ namespace VelraLio.Hardware.PinPad.UI
             comboBox_Device.DataSource = new BindingSource(DeviceSetup.SetupModel.Devices, null);
             comboBox_Ports.ValueMember = "Value";
             comboBox_Ports.DisplayMember = "Key";
-            comboBox_Ports.DataSource = new BindingSource(DeviceSetup.SetupModel.CommPorts, null);
+            comboBox_Ports.DataSource = new BindingSource(DeviceSetup.SetupModel.CommPorts.ToList(), null);
         }
         
         private void FormSetupLoad(object sender, EventArgs e)
