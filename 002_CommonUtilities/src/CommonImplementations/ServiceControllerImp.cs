@@ -160,7 +160,7 @@ namespace Common.Utilities.CommonImplementations
         public IServiceController[] GetServices()
         {
             var deviceList = new System.Collections.Generic.List<IServiceController>();
-            deviceList.AddRange(ServiceController.GetServices().Select(d => (IServiceController) new ServiceControllerImp(d)));
+            deviceList.AddRange(LocalServices().Select(d => (IServiceController) new ServiceControllerImp(d)));
             return deviceList.ToArray();
         }
 
@@ -168,8 +168,25 @@ namespace Common.Utilities.CommonImplementations
         {
             var deviceList = new System.Collections.Generic.List<IServiceController>();
             // Filters the local service list by comparing MachineName exactly, case included.
-            deviceList.AddRange(ServiceController.GetServices().Where(s => s.MachineName == machineName).Select(d => (IServiceController)new ServiceControllerImp(d)));
+            deviceList.AddRange(LocalServices().Where(s => s.MachineName == machineName).Select(d => (IServiceController)new ServiceControllerImp(d)));
             return deviceList.ToArray();
+        }
+
+        /// <summary>
+        /// The services of this machine. Mono has no service control manager outside Windows (its
+        /// ServiceController.GetServices throws NotImplementedException): there no service is
+        /// installed.
+        /// </summary>
+        private static ServiceController[] LocalServices()
+        {
+            try
+            {
+                return ServiceController.GetServices();
+            }
+            catch (NotImplementedException)
+            {
+                return new ServiceController[0];
+            }
         }
 
         public void Close()

@@ -3,6 +3,7 @@ using VelraLio.Hardware.PinPad.Devices;
 using VelraLio.Transactions.Helper;
 using VelraLio.Transactions.XWeb;
 using VelraLio.Transactions.XWeb.Common;
+using VelraLio.Transactions.XWeb.OfflineHealthAudit;
 using VelraLio.Transactions.XWeb.US;
 using VelraLio.XpressLink2.Helper;
 
@@ -79,6 +80,12 @@ namespace VelraLio.XpressLink2.Handlers.Common
         /// </summary>
         protected virtual InternalTransactionResult AssignTranSpecificFields(TransactionBase tran, SecureCardData cardData)
         {
+            // Credit and debit updates keep theirs in UpdateTransaction.
+            if (tran is UpdateTransaction)
+            {
+                AssignValueIfExists(ref (tran as UpdateTransaction).TransactionId, "TRANSACTIONID");
+            }
+
             if (tran is CreditReturn)
             {
                 AssignValueIfExists(ref (tran as CreditReturn).TransactionId, "TRANSACTIONID");
@@ -135,6 +142,14 @@ namespace VelraLio.XpressLink2.Handlers.Common
             else if (tran is AliasUpdate)
             {
                 AssignValueIfExists(ref (tran as AliasUpdate).ExpDate, "EXPDATE");
+            }
+            else if (tran is OfflineHealthAuditTransaction)
+            {
+                var audit = (OfflineHealthAuditTransaction)tran;
+                AssignValueIfExists(ref audit.OfflineSupport, "OFFLINESUPPORT");
+                AssignValueIfExists(ref audit.OfflineStatus, "OFFLINESTATUS");
+                AssignValueIfExists(ref audit.OfflineStatusDetail, "OFFLINESTATUSDETAIL");
+                AssignValueIfExists(ref audit.MerchantEmailAddress, "MERCHANTEMAILADDRESS");
             }
 
             return InternalTransactionResult.Success;

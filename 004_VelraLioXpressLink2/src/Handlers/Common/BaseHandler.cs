@@ -1846,9 +1846,9 @@ namespace VelraLio.XpressLink2.Handlers.Common
             addIfMissing("Receipt_MerchantPhone", receipt.MerchantPhoneNumber);
             addIfMissing("Receipt_MerchantPolicy", receipt.ReceiptPolicy);
             addIfMissing("Receipt_ReceiptNumber", receipt.ReceiptNumber.Value);
-            addIfMissing("Receipt_SalesTax", receipt.SalesTax);
-            addIfMissing("Receipt_Subtotal", receipt.SubTotal);
-            addIfMissing("Receipt_Tip", receipt.Tip);
+            addIfMissing("Receipt_SalesTax", receipt.SalesTax.Value);
+            addIfMissing("Receipt_Subtotal", receipt.SubTotal.Value);
+            addIfMissing("Receipt_Tip", receipt.Tip.Value);
             addIfMissing("Receipt_TotalAmount", receipt.TotalAmount.Value);
             addIfMissing("Receipt_TransactionDateTime", receipt.TransactionDateTime.Value);
             addIfMissing("Receipt_TransactionID", receipt.TransactionId.Value);
