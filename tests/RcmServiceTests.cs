@@ -1,11 +1,22 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel.Description;
+using System.ServiceModel;
 using System.Threading;
+using System.Xml.Linq;
 using Common.Utilities.CommonImplementations;
 using Common.Utilities.CommonInterfaces;
+using Common.Utilities.Security.Data;
+using Common.Utilities.TransactionSessions;
 using Norneza.Services;
 using NORNEZA.Services.Helper;
 using NORNEZA.Services.Implementations;
 using NORNEZA.Services.Interfaces;
+using Newtonsoft.Json.Linq;
+using VelraLio.Hardware.PinPad;
+using VelraLio.Hardware.PinPad.Devices.Virtual;
 using Xunit;
 
 namespace RCM.Tests
@@ -51,6 +62,51 @@ namespace RCM.Tests
             Assert.Contains("/SUPPORTRCMCANCEL /RCMPORT:21113", processor.Parameters);
         }
 
+        [Fact]
+        public void StatusFollowsASessionWhileItRunsAndAfter()
+        {
+            var processor = new HeldProcessor();
+            var service = new RcmService("", null, new NoServices(), new JsonUtilities(),
+                new RcmCoreProcessor(new TransactionSessionManager(processor, 21113), new JsonUtilities()));
+            var transaction = new Thread(() => service.Initialize("/TRANSACTIONTYPE:PPDPROMPTCARDSWIPE /OTK:otk-2"));
+            transaction.Start();
+            Assert.True(processor.Started.WaitOne(10000));
+
+            // The status object is the session's own, so its values are read as they stand.
+            var running = service.Status("otk-2");
+            var runningState = running.SessionState;
+            var runningId = running.SessionId;
+            processor.Release.Set();
+            Assert.True(transaction.Join(10000));
+            var after = service.Status("otk-2");
+
+            Assert.Equal(TransactionSessionStates.Processing, runningState);
+            Assert.Equal(TransactionSessionStates.Removed, after.SessionState);
+            Assert.Equal(runningId, after.SessionId);
+            Assert.Equal(TransactionSessionStates.NotFound, service.Status("otk-unknown").SessionState);
+        }
+
+        [Fact]
+        public void CoreRejectsASecondTransactionWhileOneRuns()
+        {
+            var processor = new HeldProcessor();
+            var core = new RcmCoreProcessor(new TransactionSessionManager(processor, 21113), new JsonUtilities());
+            var first = new Thread(() => core.Initialize("/TRANSACTIONTYPE:CREDITSALE /AMOUNT:1.00 /OTK:otk-3"));
+            first.Start();
+            Assert.True(processor.Started.WaitOne(10000));
+
+            var json = core.Initialize("/TRANSACTIONTYPE:CREDITSALE /AMOUNT:2.00 /OTK:otk-4");
+            var xml = core.Initialize("/TRANSACTIONTYPE:CREDITSALE /AMOUNT:2.00 /OTK:otk-4", RcmReturnType.Xml);
+            processor.Release.Set();
+            Assert.True(first.Join(10000));
+
+            Assert.False(json.IsSuccessful);
+            Assert.Equal("{\"Response\":{\"RESULT\":\"4\",\"RESULTMSG\":\"Another transaction is already in process\"}}", json.RcmResponse);
+            Assert.False(xml.IsSuccessful);
+            Assert.Equal("4", (string)xml.XmlRcmResponse.Element("RESULT"));
+            Assert.Contains("/AMOUNT:1.00", processor.Parameters);
+        }
+
         private class HeldProcessor : IXpressLink2Processor
         {
             public readonly ManualResetEvent Started = new ManualResetEvent(false);
@@ -74,6 +130,60 @@ namespace RCM.Tests
             public void AttemptToStartApplication(string application) { }
             public bool AttemptToStartService(string serviceName) { return false; }
             public bool AttemptToStopService(string serviceName) { return false; }
+        }
+    }
+
+    /// <summary>
+    /// RcmService as RCM hosts it (CustomRcmServiceHost with its instance provider), here on plain
+    /// HTTP: a request runs through XLEmv on the VirtualDevice and the reply comes back as JSON, or
+    /// for a request sent as application/xml with the XML reply (Mono's WCF, which cannot switch the
+    /// body's format, carries it in XmlRcmResponse).
+    /// </summary>
+    public class RcmServiceHostingTests : PinPadTestEnvironment
+    {
+        [Fact]
+        public void InitializeRepliesInJsonAndToAnXmlRequestInXml()
+        {
+            File.WriteAllText(Path.Combine(Dir, "XpressLink2", "PinPadDevice", "VirtualDevice", "DeviceResponses.xml"),
+                "<DeviceResponses><Response MethodName=\"SupportsFeature\" Sequence=\"All\"><ResponseCode>Success</ResponseCode><MethodSpecificData><FeatureList>"
+                + "<Feature FeatureName=\"Init\" Support=\"True\" /><Feature FeatureName=\"Close\" Support=\"True\" /></FeatureList></MethodSpecificData></Response>"
+                + "<Response MethodName=\"Init\" Sequence=\"All\"><ResponseCode>Success</ResponseCode></Response></DeviceResponses>");
+            PinPadDevice2.InjectForUnitTesting(new VirtualDevice());
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var address = "http://127.0.0.1:" + port + "/RcmService.svc";
+            var host = new CustomRcmServiceHost("", port, typeof(RcmService), new Uri(address));
+            host.AddServiceEndpoint(typeof(IRcmService), new WebHttpBinding(), "").Behaviors.Add(new WebHttpBehavior());
+            // Mono serves the help page through a channel that leaves a transaction on this thread.
+            host.Description.Behaviors.Find<ServiceDebugBehavior>().HttpHelpPageEnabled = false;
+            host.Open();
+            try
+            {
+                var json = Get(address, null);
+                var xml = Get(address, "application/xml");
+
+                Assert.True((bool)json["IsSuccessful"]);
+                Assert.Equal("VirtualDevice", (string)JObject.Parse((string)json["RcmResponse"])["XLinkEMVResult"]["CONFIGUREDDEVICE"]);
+                Assert.Equal("", (string)xml["RcmResponse"]);
+                Assert.Equal("VirtualDevice", (string)XElement.Parse((string)xml["XmlRcmResponse"]).Element("CONFIGUREDDEVICE"));
+            }
+            finally
+            {
+                host.Close();
+            }
+        }
+
+        private static JObject Get(string address, string contentType)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(address + "/Initialize?xl2Parameters=" + Uri.EscapeDataString("/TRANSACTIONTYPE:PPDGETCONFIGUREDDEVICE"));
+            request.ContentType = contentType;
+            using (var response = request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                return JObject.Parse(reader.ReadToEnd());
+            }
         }
     }
 }

@@ -74,7 +74,9 @@ namespace NORNEZA.Services.Host
 
             if (!Container.IsBound<IRcmServiceHost>())
             {
-                Container.Bind<IRcmServiceHost, RcmServiceHost>();
+                // Singleton: the tray form starts the host and the controller restarts and stops it, so
+                // both must hold the same one.
+                Container.Bind<IRcmServiceHost, RcmServiceHost>(IocBindingType.Singleton);
             }
 
             if (!Container.IsBound<IPrebuiltTransactions>())

@@ -119,6 +119,8 @@ namespace NORNEZA.Services.Host
             this.licensePreviewDialog.WindowState = System.Windows.Forms.FormWindowState.Maximized;
             this.licensePreviewDialog.Document = printDocument1;
             this.licensePreviewDialog.PrintPreviewControl.Rows = 6;
+            // Mono's PrintPreviewDialog holds a ToolBar, not .NET's ToolStrip: there it keeps its own buttons.
+            if (licensePreviewDialog.Controls[1] is ToolStrip) {
             // Copy the print button image into a new print button with its own click handler
             System.Windows.Forms.ToolStripButton printButton = new ToolStripButton();
             printButton.Image = ((ToolStrip)licensePreviewDialog.Controls[1]).ImageList.Images[0];
@@ -134,6 +136,7 @@ namespace NORNEZA.Services.Host
             saveButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
             saveButton.Click += new EventHandler(printPreview_SaveClicked);
             ((ToolStrip)licensePreviewDialog.Controls[1]).Items.Insert(0, saveButton);
+            }
 
             // 
             // RCMAboutForm

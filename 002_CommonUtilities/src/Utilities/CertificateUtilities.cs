@@ -23,6 +23,7 @@ namespace Common.Utilities.Utilities
             {
                 store.Open(OpenFlags.ReadWrite);
                 store.Add(newCert);
+                if (string.IsNullOrEmpty(System.Environment.SystemDirectory)) Stubs.Netsh.HttpSys.KeepCertificate(newCert);
             }
             finally
             {

@@ -190,6 +190,7 @@ namespace Common.Utilities.Utilities
         /// </summary>
         private static int RunNetsh(string arguments, out string output)
         {
+            if (string.IsNullOrEmpty(Environment.SystemDirectory)) return Stubs.Netsh.HttpSys.Run(arguments, out output);
             var startInfo = new ProcessStartInfo
             {
                 WorkingDirectory = Path.GetPathRoot(Environment.SystemDirectory),

@@ -163,6 +163,7 @@ namespace Common.Utilities.Utilities
             // netsh expects certhash as hex with no separators.
             string args = string.Format("http add sslcert ipport={0} certhash={1} appid={2}",
                 ipPort, ByteArrayToString(_certificateUtilities.GetCertificate(storeName, findType, findValue).GetCertHash()), applicationId);
+            if (string.IsNullOrEmpty(Environment.SystemDirectory)) { string output; Stubs.Netsh.HttpSys.Run(args, out output); return; }
 
             var startInfo = new System.Diagnostics.ProcessStartInfo
             {
