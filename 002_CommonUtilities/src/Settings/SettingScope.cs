@@ -6,10 +6,6 @@ namespace Common.Utilities.Settings
     internal enum SettingScope
     {
         Machine = 0,
-        User = 1,
-        /// <summary>
-        /// The application's own settings file (XmlSettings keeps one set of values, whatever the scope).
-        /// </summary>
-        Application = 2
+        User = 1
     }
 }

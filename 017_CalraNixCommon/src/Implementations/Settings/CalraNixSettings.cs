@@ -42,12 +42,12 @@ namespace CalraNix.Common.Implementations.Settings
             {
                 if (!_commonIo.File.Exists(GetSettingsFilePath()))
                 {
-                    Settings.Write("BackupOldServiceExe", String.Empty, SettingScope.Application, "CalraNix");
-                    Settings.Write("CurrentServiceExe", String.Empty, SettingScope.Application, "CalraNix");
-                    Settings.Write("CurrentServiceVersion", String.Empty, SettingScope.Application, "CalraNix");
-                    Settings.Write("NewServiceExe", String.Empty, SettingScope.Application, "CalraNix");
-                    Settings.Write("ServiceLocation", String.Empty, SettingScope.Application, "CalraNix");
-                    Settings.Write("ServiceVersion", String.Empty, SettingScope.Application, "CalraNix");
+                    Settings.Write("BackupOldServiceExe", String.Empty, SettingScope.Machine, "CalraNix");
+                    Settings.Write("CurrentServiceExe", String.Empty, SettingScope.Machine, "CalraNix");
+                    Settings.Write("CurrentServiceVersion", String.Empty, SettingScope.Machine, "CalraNix");
+                    Settings.Write("NewServiceExe", String.Empty, SettingScope.Machine, "CalraNix");
+                    Settings.Write("ServiceLocation", String.Empty, SettingScope.Machine, "CalraNix");
+                    Settings.Write("ServiceVersion", String.Empty, SettingScope.Machine, "CalraNix");
 
                     break;
                 }
