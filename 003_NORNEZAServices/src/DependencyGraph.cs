@@ -21,7 +21,7 @@ namespace NORNEZA.Services
             BuildFlags flag;
             // Configuration text that does not parse as a BuildFlags name falls back to None.
             if (!System.Enum.TryParse(((AssemblyConfigurationAttribute)System.Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute), false)).Configuration, out flag))
-                flag = BuildFlags.None;
+                flag = BuildFlags.Alpha;
 
             var buildFlagTracker = Container.Get<IBuildFlagTracker>(null);
             buildFlagTracker.RegisterBuildFlag(buildType, flag);

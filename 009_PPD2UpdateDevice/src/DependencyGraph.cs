@@ -21,7 +21,7 @@ namespace PPD2UpdateDevice
             Settings.BuildFlags flag;
             if (!Enum.TryParse(((AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute), false)).Configuration, out flag))
             {
-                flag = Settings.BuildFlags.None;
+                flag = Settings.BuildFlags.Alpha;
             }
 
             // Registers this assembly's flag with the tracker resolved from the container; the

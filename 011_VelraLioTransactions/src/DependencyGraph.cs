@@ -22,7 +22,7 @@ namespace VelraLio.Transactions
             if (!Enum.TryParse(((AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(
                            Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute))).Configuration,
                    out buildFlag))
-                buildFlag = BuildFlags.None;
+                buildFlag = BuildFlags.Alpha;
 
             Container.Get<IBuildFlagTracker>().RegisterBuildFlag(assemblyName, buildFlag);
         }

@@ -29,7 +29,7 @@ namespace VelraLio.Updater
             // Register the build flag with the tracker
             if (!Enum.TryParse(((AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute), false)).Configuration, out buildFlag))
             {
-                buildFlag = BuildFlags.None;
+                buildFlag = BuildFlags.Alpha;
             }
             Container.Get<IBuildFlagTracker>().RegisterBuildFlag(name, buildFlag);
         }

@@ -28,7 +28,7 @@ namespace Common.Data
 
             if (!Enum.TryParse(config, out BuildFlags flags))
             {
-                flags = BuildFlags.None;
+                flags = BuildFlags.Alpha;
             }
 
             var x = Container.Get<IBuildFlagTracker>();

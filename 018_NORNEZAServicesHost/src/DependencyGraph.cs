@@ -29,13 +29,13 @@ namespace NORNEZA.Services.Host
 
             var appName = Assembly.GetExecutingAssembly().GetName().Name;
             var assemblyConfigAttribute = (AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute), false);
-            var configuration = BuildFlags.None;
+            var configuration = BuildFlags.Alpha;
 
             // Enum.TryParse is case-sensitive here, so the configuration string must exactly match
             // a BuildFlags member name. Any other value falls back to None.
             if (!Enum.TryParse(assemblyConfigAttribute.Configuration, out configuration))
             {
-                configuration = BuildFlags.None;
+                configuration = BuildFlags.Alpha;
             }
 
             Container.Get<IBuildFlagTracker>().RegisterBuildFlag(appName, configuration);
