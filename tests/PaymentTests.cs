@@ -254,8 +254,8 @@ namespace RCM.Tests
         [Fact]
         public void BatchInquiryTotalsTheSalesBeforeItAndSettleClosesTheBatch()
         {
-            // The US handler reads a card before any gateway request, batch requests included
-            // (only card-less types it lists skip the device); the batch request carries no card.
+            // The US handler reads a card before a gateway request unless the type is one it lists
+            // as card-less: the inquiry reads one, the settle none (the pin pad here can't swipe).
             const string terminal = "80000000002";
             Assert.Equal("0", (string)Sale("10.00", Visa, terminal).Element("RESULT"));
             Assert.Equal("0", (string)Sale("2.50", Visa, terminal).Element("RESULT"));
@@ -264,7 +264,7 @@ namespace RCM.Tests
             Assert.Equal("0", (string)inquiry.Element("RESULT"));
             Assert.Equal("12.50", (string)inquiry.Element("BATCHAMOUNT"));
 
-            var settled = Execute("/TRANSACTIONTYPE:BATCHSETTLE", "Swipe", Swipe(Visa), terminal);
+            var settled = Execute("/TRANSACTIONTYPE:BATCHSETTLE", "", "", terminal);
             Assert.Equal("0", (string)settled.Element("RESULT"));
             Assert.Equal("12.50", (string)settled.Element("BATCHAMOUNT"));
             Assert.Equal("0.00", (string)Execute("/TRANSACTIONTYPE:BATCHINQUIRY", "Swipe", Swipe(Visa), terminal).Element("BATCHAMOUNT"));

@@ -18,6 +18,7 @@ using VelraLio.Hardware.PinPad.Devices;
 using VelraLio.Hardware.PinPad.Devices.Virtual;
 using VelraLio.Hardware.PinPad.Emv;
 using VelraLio.Hardware.PinPad.Emv.Us;
+using VelraLio.Hardware.PinPad.UI.InterfaceImplementations;
 using VelraLio.Hardware.PinPad.UI.Interfaces;
 using Xunit;
 
@@ -254,6 +255,28 @@ namespace RCM.Tests
 
             string pinBlock, ksn;
             Assert.Equal(ResponseCodes.NotSupportedByDevice, ppd.PromptDebitPin("4111111111111111", "1.00", out pinBlock, out ksn));
+        }
+
+        [Fact]
+        public void DebitOrCreditPromptWithTheStatusWindowShownReturnsTheDevicesAnswer()
+        {
+            var ppd = Device(Supported("PromptDebitCredit"), Response("PromptDebitOrCredit", "<Selection>Debit</Selection>"));
+            var headless = DeviceAccessor.DeviceInteractions;
+            DeviceAccessor.DeviceInteractions = new DeviceInteractions(new UiFactory());
+            try
+            {
+                ppd.SuppressStatusUi = false;
+                ppd.SuppressUiPrompts = false;
+
+                // The status window closes itself when the device answers; that close is no user cancel.
+                CardTypes cardType;
+                Assert.Equal(ResponseCodes.Success, ppd.PromptDebitOrCredit(out cardType));
+                Assert.Equal(CardTypes.Debit, cardType);
+            }
+            finally
+            {
+                DeviceAccessor.DeviceInteractions = headless;
+            }
         }
 
         [Fact]

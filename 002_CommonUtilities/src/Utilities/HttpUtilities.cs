@@ -15,7 +15,8 @@ namespace Common.Utilities.Utilities
     /// <summary>
     /// URL reservations and SSL bindings go through netsh http, the same way SslUtilities binds a
     /// certificate, so they need an elevated process. A failed add throws with netsh's output.
-    /// Host mappings are read from and written to the Windows hosts file.
+    /// Host mappings are read from and written to the system's hosts file (/etc/hosts where
+    /// there is no Windows system folder).
     /// </summary>
     internal class HttpUtilities : IHttpUtilities
     {
@@ -29,7 +30,12 @@ namespace Common.Utilities.Utilities
 
         private static string HostsFilePath
         {
-            get { return Path.Combine(Environment.SystemDirectory, @"drivers\etc\hosts"); }
+            get
+            {
+                return Environment.OSVersion.Platform == PlatformID.Unix
+                    ? "/etc/hosts"
+                    : Path.Combine(Environment.SystemDirectory, @"drivers\etc\hosts");
+            }
         }
 
         /// <summary>

@@ -164,7 +164,6 @@ namespace VelraLio.Hardware.PinPad.Devices
 		/// A Canadian debit transaction the MAC uses debit-or-credit code "00" for.
 		/// </summary>
 		Credit					= 37,
-		ClearBatch,
 		CreditChargeSale,
 		CreditVoidByRetRef,
 		CreditVoidByTransNo,

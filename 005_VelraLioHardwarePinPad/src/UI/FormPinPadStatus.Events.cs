@@ -19,10 +19,10 @@ namespace VelraLio.Hardware.PinPad.UI {
         private void backgroundWorker_PPD_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             // Processes pending window messages, such as queued Invokes, before the dialog closes.
             Application.DoEvents();
-            DialogResult = DialogResult.OK;
             // Must be true before the close reaches FormClosing. Otherwise the close is treated as
             // a user cancel and refused.
             closedByWorker = true;
+            DialogResult = DialogResult.OK;
             Close();
         }
         #endregion

@@ -238,7 +238,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
                 //Let's not give them a choice in this case but just get the amounts from the parameters.
                 if (tranType == TransactionTypes.CheckAliasCreate || tranType == TransactionTypes.CheckAliasDelete ||
                     tranType == TransactionTypes.CheckAliasLookup || tranType == TransactionTypes.CheckVerification ||
-                    tranType == TransactionTypes.ClearBatch || tranType == TransactionTypes.PreAuthCompleteInquiry ||
+                    tranType == TransactionTypes.BatchSettlemnt || tranType == TransactionTypes.PreAuthCompleteInquiry ||
                     tranType == TransactionTypes.PreAuthCompleteInquiryCop ||
                     tranType == TransactionTypes.PreAuthCompleteVoidInquiryCop ||
                     tranType == TransactionTypes.PreAuthCompleteVoidInquiry || AliasTransaction(tranType) ||
