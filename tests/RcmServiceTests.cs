@@ -4,19 +4,23 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel.Description;
 using System.ServiceModel;
+using System.ServiceModel.Web;
 using System.Threading;
 using System.Xml.Linq;
 using Common.Utilities.CommonImplementations;
 using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Security.Data;
 using Common.Utilities.TransactionSessions;
+using Common.Utilities.Utilities;
 using Norneza.Services;
 using NORNEZA.Services.Helper;
 using NORNEZA.Services.Implementations;
 using NORNEZA.Services.Interfaces;
 using Newtonsoft.Json.Linq;
 using VelraLio.Hardware.PinPad;
+using VelraLio.Hardware.PinPad.Classes;
 using VelraLio.Hardware.PinPad.Devices.Virtual;
+using VelraLio.XpressLink2.Interfaces;
 using Xunit;
 
 namespace RCM.Tests
@@ -107,7 +111,7 @@ namespace RCM.Tests
             Assert.Contains("/AMOUNT:1.00", processor.Parameters);
         }
 
-        private class HeldProcessor : IXpressLink2Processor
+        internal class HeldProcessor : IXpressLink2Processor
         {
             public readonly ManualResetEvent Started = new ManualResetEvent(false);
             public readonly ManualResetEvent Release = new ManualResetEvent(false);
@@ -122,7 +126,7 @@ namespace RCM.Tests
             }
         }
 
-        private class NoServices : IServiceUtilities
+        internal class NoServices : IServiceUtilities
         {
             public void InstallMsmqService() { }
             public bool IsServiceInstalled(string serviceName) { return false; }
@@ -171,6 +175,48 @@ namespace RCM.Tests
             }
             finally
             {
+                host.Close();
+            }
+        }
+
+        [Fact]
+        public void ACancelRequestedOfTheServiceReachesThePinPadThroughTheProcessMonitor()
+        {
+            var processor = new RcmServiceTests.HeldProcessor();
+            var service = new RcmService("", null, new RcmServiceTests.NoServices(), new JsonUtilities(),
+                new RcmCoreProcessor(new TransactionSessionManager(processor, 21113), new JsonUtilities()));
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var address = "http://127.0.0.1:" + port + "/RcmService.svc";
+            var host = new WebServiceHost(service, new Uri(address));
+            host.Description.Behaviors.Find<ServiceDebugBehavior>().HttpHelpPageEnabled = false;
+            host.Open();
+            var transaction = new Thread(() => service.Initialize("/TRANSACTIONTYPE:CREDITSALE /AMOUNT:1.00 /OTK:otk-5"));
+            try
+            {
+                transaction.Start();
+                Assert.True(processor.Started.WaitOne(10000));
+                Assert.True(service.Update("/UpdateRequestType:SessionCancelationUpdate /SessionId:otk-5 /CancelationState:Requested").IsSuccessful);
+
+                // The monitor's own host name resolves to this machine through the hosts file; here
+                // it is pointed at the test's port.
+                var monitor = new ProcessMonitor(new PinPadDevice2(), new ProcessUtilities(), port, "otk-5") { RunningThroughUnitTests = true };
+                monitor.StatusAddress = address + "/Status";
+                monitor.UpdateAddress = address + "/Update";
+                monitor.StartMonitor();
+
+                // No prompt runs on the pin pad to acknowledge the cancel, so the session reports it failed.
+                Assert.True(DeviceAccessor.DeviceInteractions.InteractionModel.Cancelled);
+                var status = service.Status("otk-5");
+                Assert.Equal(TransactionSessionStates.Canceling, status.SessionState);
+                Assert.Equal(TransactionSessionCancelationStates.Failed, status.SessionCancelationState);
+            }
+            finally
+            {
+                processor.Release.Set();
+                transaction.Join(10000);
                 host.Close();
             }
         }
