@@ -1,3 +1,5 @@
+using Common.Data.Security;
+using Common.Data.Security.JWT;
 using Common.Data.Utilities;
 using Common.Utilities;
 using Common.Utilities.CommonInterfaces;
@@ -39,6 +41,9 @@ namespace Common.Data
         private static void BuildDependencies()
         {
             if (Container.IsNotBound<ISimpleSqlite>()) Container.Bind<ISimpleSqlite, SimpleSqlite>(IocBindingType.Transient);
+            // One vault per process, so a refresh after a new token set is seen by every holder.
+            if (Container.IsNotBound<ITokenVault>()) Container.Bind<ITokenVault, TokenVault>(IocBindingType.Singleton);
+            if (Container.IsNotBound<IPlatformToken>()) Container.Bind<IPlatformToken, PlatformToken>(IocBindingType.Transient);
         }
     }
 }

@@ -148,7 +148,7 @@ namespace Common.Utilities.Utilities
         /// Gets the edge express install directory.
         /// </summary>
         /// <returns></returns>
-        static string GetEdgeExpressInstallDirectory()
+        internal static string GetEdgeExpressInstallDirectory()
         {
             string edgeInstallFolder = string.Empty;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using CalraNix.Common.Classes;
 using Common.Data.Security;
 using Common.Data.Security.JWT;
 using Common.Utilities.Ioc;

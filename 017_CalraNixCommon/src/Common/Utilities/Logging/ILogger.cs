@@ -17,6 +17,10 @@ namespace Common.Utilities.Logging
 
         bool LogMessage(string message);
 
+        bool LogMessage(SensitiveString message);
+
+        bool LogError(SensitiveString message);
+
         bool LogException(Exception ex, bool critical = false);
     }
 }

@@ -43,6 +43,17 @@ namespace Common.Utilities.Logging
             return base.LogMessage(message);
         }
 
+        public bool LogMessage(SensitiveString message)
+        {
+            return LogMessage(message?.ToString());
+        }
+
+        public bool LogError(SensitiveString message)
+        {
+            EnsureOpen();
+            return LogError(message?.ToString());
+        }
+
         public new bool LogException(Exception ex, bool critical = false)
         {
             EnsureOpen();

@@ -274,6 +274,19 @@ namespace Common.Utilities.Utilities
 			return retList;
 		}
 
+		/// <summary>
+		/// The value with every character but the last (or, with fromEnd false, the first)
+		/// visibleCount replaced by maskChar; null gives an empty string.
+		/// </summary>
+		public static string Mask(Common.Utilities.Security.Data.SensitiveString value, int visibleCount, bool fromEnd, char maskChar)
+		{
+			var text = value?.ToString() ?? "";
+			var shown = Math.Min(Math.Max(visibleCount, 0), text.Length);
+			return fromEnd
+				? new string(maskChar, text.Length - shown) + text.Substring(text.Length - shown)
+				: text.Substring(0, shown) + new string(maskChar, text.Length - shown);
+		}
+
 		public static bool StringToBool(string value)
 		{
 			if (value == null) {return false;}

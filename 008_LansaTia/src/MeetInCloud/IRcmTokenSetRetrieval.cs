@@ -1,0 +1,10 @@
+namespace LansaTia.MeetInCloud
+{
+    /// <summary>
+    /// Fetches a new token set from the phone home service and merges it into Settings.xdb.
+    /// </summary>
+    internal interface IRcmTokenSetRetrieval
+    {
+        void ObtainNewTokenSetFromPhs();
+    }
+}

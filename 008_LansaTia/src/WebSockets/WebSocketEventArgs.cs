@@ -1,0 +1,14 @@
+using System;
+
+namespace LansaTia.WebSockets
+{
+    // The event arguments IWebSocketClient raises; nothing in the repo implements or handles it,
+    // so they carry no data of their own.
+    internal class CloseEventArgs : EventArgs { }
+
+    internal class ErrorEventArgs : EventArgs { }
+
+    internal class AuthErrorEventArgs : EventArgs { }
+
+    internal class MessageEventArgs : EventArgs { }
+}
