@@ -82,15 +82,15 @@ namespace Common.Utilities
             // RegisterBuildFlag through the container.
             if (!Container.IsBound<IBuildFlagTracker>()) Container.Bind<IBuildFlagTracker, BuildFlagTracker>(IocBindingType.Singleton);
 
+            // The handler is attached before the existing assemblies are scanned, so an assembly
+            // that a Load makes the runtime load during the scan is wired too. It may be handled
+            // by both paths; the IsBound guards make running Load twice harmless.
+            AppDomain.CurrentDomain.AssemblyLoad += IocAssemblyLoaded;
             foreach (var i in AppDomain.CurrentDomain.GetAssemblies())
             {
                 IocLogger.CurrentLog?.WriteToLog($"Ioc Constructor - RunBinding For: {i.FullName}");
                 RunBindings(i);
             }
-            // The handler is attached after the existing assemblies are scanned. An assembly that
-            // loads during the scan may be handled by both paths, and the IsBound guards make
-            // running Load twice harmless.
-            AppDomain.CurrentDomain.AssemblyLoad += IocAssemblyLoaded;
             IocLogger.CurrentLog?.WriteToLog("Ioc Constructor - Complete");
         }
         #endregion

@@ -368,6 +368,9 @@ namespace VelraLio.Updater
                     var stream = httpWebResponse.GetResponseStream();
                     var reader = new StreamReader(stream);
                     var str = reader.ReadToEnd();
+                    // Closed, so the connection goes back to the site's limit of two before the
+                    // download (or the pin pad's report after this one) needs one.
+                    httpWebResponse.Close();
                     doc.LoadXml(str);
                     var updateRequiredNodeList = doc.GetElementsByTagName("upgradeRequired");
                     if (updateRequiredNodeList.Count != 0 && updateRequiredNodeList[0].InnerText == "C")

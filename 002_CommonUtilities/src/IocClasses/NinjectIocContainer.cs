@@ -185,12 +185,19 @@ namespace Common.Utilities.IocClasses
         }
 
         /// <summary>
-        /// A parameter is filled from the constructor arguments by name, else from a binding of
-        /// its type, else with its default value, else by creating its concrete class.
+        /// A parameter is filled from the constructor arguments by name (when the value fits its
+        /// type: of RestClient(string baseUrl) and RestClient(Uri baseUrl), a string picks the
+        /// first), else from a binding of its type, else with its default value, else by creating
+        /// its concrete class.
         /// </summary>
         private bool CanFill(ParameterInfo parameter, Dictionary<string, object> arguments)
         {
-            return arguments.ContainsKey(parameter.Name) || FindBinding(parameter.ParameterType, null) != null
+            object value;
+            if (arguments.TryGetValue(parameter.Name, out value))
+            {
+                return value == null ? !parameter.ParameterType.IsValueType : parameter.ParameterType.IsInstanceOfType(value);
+            }
+            return FindBinding(parameter.ParameterType, null) != null
                    || parameter.HasDefaultValue || IsSelfBindable(parameter.ParameterType);
         }
 
