@@ -76,9 +76,10 @@ namespace RCM.Tests
             _standIn.WaitForExit();
             _standIn.Dispose();
             CrossPlatformUtilities.InjectForUnitTesting(null);
-            foreach (var key in new[] { FeatureKey, RedirectKey, LegacyKey, RcmKey })
+            foreach (var value in new[] { FeatureKey + "|RedirectRcmInstallerPhoneHome", RedirectKey + "|PhoneHomeServiceUrl", RedirectKey + "|TokenSetUrl",
+                LegacyKey + "|PhoneHomeSite", LegacyKey + "|DownloadSite", RcmKey + "|MitCDeviceID", RcmKey + "|MitCSerialNumber" })
             {
-                Registry.LocalMachine.DeleteSubKeyTree(key, false);
+                Registry.LocalMachine.OpenSubKey(value.Split('|')[0], true)?.DeleteValue(value.Split('|')[1], false);
             }
             base.Dispose();
         }
