@@ -352,6 +352,7 @@ namespace VelraLio.Hardware.PinPad.Devices
 		WirelessDataProtociolType2,
 		WirelessDataProtociolType6,
 		WorldTerminalBase,
+		PP_F_SCA_SUPPRESS_UI,
     }
 
     public enum HostDecision

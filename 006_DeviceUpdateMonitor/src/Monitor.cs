@@ -55,7 +55,7 @@ namespace DeviceUpdateMonitor
                 _processHelper.ThreadSleep(3000);
 
                 var updateToRun = _requestUtils.ShouldRunUpdateNow();
-                if (updateToRun != UpdateType.None)
+                if (updateToRun != UpdateType.NoUpdateAvailable)
                 {
                     RequestDeviceAccess();
                     if (UpdateDevice(updateToRun))
@@ -74,7 +74,7 @@ namespace DeviceUpdateMonitor
         {
             if (_mutexNeedDeviceAccess == null)
             {
-                if (_requestUtils.ShouldRunUpdateNow() != UpdateType.None)
+                if (_requestUtils.ShouldRunUpdateNow() != UpdateType.NoUpdateAvailable)
                 {
                     _mutexNeedDeviceAccess = new Mutex(false, "NeedDeviceAccessMutex");
                 }
@@ -89,7 +89,7 @@ namespace DeviceUpdateMonitor
         {
             if (_mutexNeedDeviceAccess != null)
             {
-                if (_requestUtils.ShouldRunUpdateNow() == UpdateType.None)
+                if (_requestUtils.ShouldRunUpdateNow() == UpdateType.NoUpdateAvailable)
                 {
                     _mutexNeedDeviceAccess.Close();
                 }
@@ -114,10 +114,10 @@ namespace DeviceUpdateMonitor
             {
                 switch (updateToRun)
                 {
-                    case UpdateType.None:
+                    case UpdateType.NoUpdateAvailable:
                         break;
 
-                    case UpdateType.CaKey:
+                    case UpdateType.CaKeyFile:
                         updated = RunCaKeyUpdate();
                         break;
 
@@ -146,7 +146,7 @@ namespace DeviceUpdateMonitor
         private bool ApplyAnyAvailableUpdates()
         {
             var success = _pinPadDevice.ApplyAnyAvailableUpdates(_suppressUi);
-            return success == ResponseCodes.PP_S_SUCCESS;
+            return success == ResponseCodes.Success;
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace DeviceUpdateMonitor
             {
                 _requestUtils.UnScheduleUpdate(UpdateType.DeviceFirmware);
                 _requestUtils.UnScheduleUpdate(UpdateType.DeviceForms);
-                _requestUtils.UnScheduleUpdate(UpdateType.CaKey);
+                _requestUtils.UnScheduleUpdate(UpdateType.CaKeyFile);
                 success = true;
             }
             else if (_loadAttempts < MaxLoadAttempts)
@@ -171,7 +171,7 @@ namespace DeviceUpdateMonitor
             {
                 this._settings.Write(
                     this._requestUtils.SettingsPathForDelayedUpdate(UpdateType.DeviceFirmware) +
-                    "ForceDuringTransaction", "True", SettingScope.Local, "string");
+                    "ForceDuringTransaction", "True", SettingScope.Machine, "string");
                 success = true;
             }
             return success;
@@ -185,7 +185,7 @@ namespace DeviceUpdateMonitor
             if (ApplyAnyAvailableUpdates())
             {
                 _requestUtils.UnScheduleUpdate(UpdateType.DeviceForms);
-                _requestUtils.UnScheduleUpdate(UpdateType.CaKey);
+                _requestUtils.UnScheduleUpdate(UpdateType.CaKeyFile);
                 success = true;
             }
             else if (_loadAttempts < MaxLoadAttempts)
@@ -194,7 +194,7 @@ namespace DeviceUpdateMonitor
             }
             else if (_loadAttempts == MaxLoadAttempts)
             {
-                this._settings.Write(this._requestUtils.SettingsPathForDelayedUpdate(UpdateType.DeviceForms) + "ForceDuringTransaction", "True", SettingScope.Local, "string");
+                this._settings.Write(this._requestUtils.SettingsPathForDelayedUpdate(UpdateType.DeviceForms) + "ForceDuringTransaction", "True", SettingScope.Machine, "string");
                 success = true;
             }
 
@@ -209,7 +209,7 @@ namespace DeviceUpdateMonitor
             string message = "";
             if (LoadKeyToDevice(ref message))
             {
-                _requestUtils.UnScheduleUpdate(UpdateType.CaKey);
+                _requestUtils.UnScheduleUpdate(UpdateType.CaKeyFile);
                 success = true;
             }
             else if (_loadAttempts < MaxLoadAttempts)
@@ -220,7 +220,7 @@ namespace DeviceUpdateMonitor
                 log.Open(AppUtilities.GetAppName(SupportedApps.DeviceUpdateMonitor),
                     "DeviceUpdateMonitor", LogWrapFrequency.EveryStartup);
 
-                log.CurrentLevel = LoggingLevel.Recovery;
+                log.CurrentLevel = LoggingLevel.Status;
                 log.LogStatus(message + ": Could not update device now.  Will continue to retry.");
 
                 log.Close();
@@ -248,7 +248,7 @@ namespace DeviceUpdateMonitor
             _pinPadDevice.SilentInit();
             _pinPadDevice.Close();
 
-            if (result == ResponseCodes.PP_S_SUCCESS)
+            if (result == ResponseCodes.Success)
             {
                 _caKeyFile.SaveSetting("CAKeyFileLoadRequired", "False");
                 _caKeyFile.SaveSetting("CaKeyFileVersionOnDevice", _caKeyFile.GetCurrentCaKeyFileVersion());

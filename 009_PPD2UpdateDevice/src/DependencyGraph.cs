@@ -3,6 +3,8 @@ namespace PPD2UpdateDevice
     using System;
     using System.Reflection;
     using Common.Utilities;
+    using Settings = Common.Utilities.Settings;
+    using Ioc = Common.Utilities.Ioc;
     using Common.Utilities.CommonInterfaces;
 
     internal static class DependencyGraph

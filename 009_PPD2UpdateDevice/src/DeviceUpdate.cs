@@ -62,7 +62,7 @@ namespace PPD2UpdateDevice
                 // No configured device, or a cancelled init, counts as success: nothing to update,
                 // so true is returned without reporting an error.
                 case ResponseCodes.DeviceNotConfigured:
-                case ResponseCodes.UserCanceled:
+                case ResponseCodes.Cancelled:
                     ReportProgress("Initializing Device - No Device Configured");
                     return true;
                 default:
@@ -80,7 +80,7 @@ namespace PPD2UpdateDevice
             response = _ppd.CheckForDeviceUpdate(out updateIsAvailable, out updateIsRequired);
 
             // update not needed but attempt to check forms.
-            if (response == ResponseCodes.PreviousResponseVariableIsNull)
+            if (response == ResponseCodes.NotSupportedByDevice)
             {
                 response = _ppd.CheckForUpdatedFormsForDevice(out updateIsRequired);
             }
@@ -93,7 +93,7 @@ namespace PPD2UpdateDevice
                     // reported, and the close step below still runs.
                     ValidateUpdate(updateIsAvailable, updateIsRequired);
                     break;
-                case ResponseCodes.DeviceTypeNotConfigurable:
+                case ResponseCodes.NotSupportedByDevice:
                     ReportProgress("Checking Device For Update - Device Not Supported - Exiting");
                     return true;
                 default:

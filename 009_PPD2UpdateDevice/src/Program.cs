@@ -6,7 +6,8 @@ namespace PPD2UpdateDevice
     using System.Threading;
     using System.Windows.Forms;
     using Common.Utilities;
-    using Common.Utilities.Utilities.CrossPlatformUtilities;
+    using Settings = Common.Utilities.Settings;
+    using static Common.Utilities.Utilities.CrossPlatformUtilities;
     using VelraLio.Hardware.PinPad.Devices;
 
     internal delegate void ReportProgressHandler(string progress);

@@ -11,6 +11,7 @@ namespace Common.Utilities.Utilities
         RCM = 18,
         Updater = 19,
         Auro = 20,
-        ProcessorSample = 21
+        ProcessorSample = 21,
+        DeviceUpdateMonitor = 22
     }
 }
