@@ -11,11 +11,14 @@
 // inquiry sums and settlement closes. Aliases are kept for create, lookup, update and delete;
 // checks are approved when the routing number passes the ABA checksum. Canadian requests
 // (CountryCode 124) also get the result as OriginalResult and the ID as Debit_TransactionID. Fields
-// it does not use are ignored; it keeps no EMV CA keys. Errors use 8xx codes: 004 treats 8xx as host
-// declines and keeps the reply of 806-808, 810, 811 and 813-817, which are the ones used here.
+// it does not use are ignored. EMVCAKeyRetrieval hands out the EMV CA key file it was given
+// (--cakeys), read anew for each request, with ResponseCode 29 as 005's CaKeyUpdator reads it.
+// Errors use 8xx codes: 004 treats 8xx as host declines and keeps the reply of 806-808, 810, 811
+// and 813-817, which are the ones used here.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
@@ -126,6 +129,9 @@ namespace Stubs.Gateway
         /// <summary>Prints each request and reply whole.</summary>
         public bool Verbose;
 
+        /// <summary>The EMV CA key file: a "GP_CAKey version" line, then RID,index,expiry,modulus,exponent,hash lines.</summary>
+        public string CaKeyFile;
+
         public Gateway()
         {
             Accounts = new Accounts(this);
@@ -149,7 +155,8 @@ namespace Stubs.Gateway
             lock (_lock)
             {
                 _request = request;
-                var reply = Field("Function") != "" ? Accounts.Function(Field("Function"), request) : Transaction(Field("TransactionType"));
+                var reply = Field("Function") == "EMVCAKeyRetrieval" ? CaKeys()
+                    : Field("Function") != "" ? Accounts.Function(Field("Function"), request) : Transaction(Field("TransactionType"));
                 if (Field("CountryCode") == "124")
                 {
                     // Canadian replies carry the result and the transaction ID under the names
@@ -164,6 +171,15 @@ namespace Stubs.Gateway
                 }
                 return reply.ToXml();
             }
+        }
+
+        private Reply CaKeys()
+        {
+            if (CaKeyFile == null || !File.Exists(CaKeyFile))
+            {
+                return new Reply(UnknownTransaction, "No CA key file");
+            }
+            return new Reply("29", "CA key file retrieved").Add("CAKeyFileContents", File.ReadAllText(CaKeyFile));
         }
 
         internal static string FamilyOf(string type)

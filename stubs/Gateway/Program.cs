@@ -5,8 +5,9 @@
 // appends "/x-chargeweb.dll", and for batch requests ":29716/x-chargeweb.dll" (the gateway's batch
 // port); with the trailing slash that port lands in the path, so one listener answers both.
 //
-// Usage: GatewayStandIn.exe [port] [--user USERID:PASSWORD:XWEBID[:EMAIL]]... [--verbose]
-// The port defaults to 18443; each --user names an XWeb user the account functions know. It prints
+// Usage: GatewayStandIn.exe [port] [--user USERID:PASSWORD:XWEBID[:EMAIL]]... [--cakeys FILE] [--verbose]
+// The port defaults to 18443; each --user names an XWeb user the account functions know; --cakeys
+// names the EMV CA key file it hands out (see Gateway.cs). It prints
 // one line per request (type and response code); --verbose prints each request and reply whole.
 using System;
 using System.IO;
@@ -30,13 +31,17 @@ namespace Stubs.Gateway
                 {
                     gateway.Accounts.AddUser(args[++i]);
                 }
+                else if (args[i] == "--cakeys" && i + 1 < args.Length)
+                {
+                    gateway.CaKeyFile = Path.GetFullPath(args[++i]);
+                }
                 else if (args[i] == "--verbose")
                 {
                     gateway.Verbose = true;
                 }
                 else if (!int.TryParse(args[i], out port))
                 {
-                    Console.Error.WriteLine("Usage: GatewayStandIn.exe [port] [--user USERID:PASSWORD:XWEBID[:EMAIL]]... [--verbose]");
+                    Console.Error.WriteLine("Usage: GatewayStandIn.exe [port] [--user USERID:PASSWORD:XWEBID[:EMAIL]]... [--cakeys FILE] [--verbose]");
                     return 1;
                 }
             }
