@@ -19,7 +19,7 @@ namespace RCM.Tests
     /// per application domain, and the other tests need it off, so the payment jobs get a domain of
     /// their own: the machine value is set for that one read and put back at once. In that domain
     /// the user settings point EgwProcessor at the stand-in (TestMode Custom, CustomURL), and the
-    /// pin pad is the VirtualDevice.
+    /// pin pad is the VirtualDevice. The stand-in hands out a CA key file of version CaKeyVersion.
     /// </summary>
     public sealed class PaymentFixture : IDisposable
     {
@@ -27,8 +27,10 @@ namespace RCM.Tests
         public const string AuthKey = "AuthKey0123456789AuthKey01234567";
         public const string UserId = "clerk1";
         public const string Password = "Secret1!";
+        public const string CaKeyVersion = "21";
 
         private readonly Process _gateway;
+        private readonly string _caKeys = Path.GetTempFileName();
         private readonly AppDomain _domain;
         internal readonly DebugSecureDomain Domain;
 
@@ -40,7 +42,8 @@ namespace RCM.Tests
             listener.Stop();
 
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GatewayStandIn.exe");
-            var arguments = port + " --user " + UserId + ":" + Password + ":" + XWebId;
+            File.WriteAllText(_caKeys, "GP_CAKey " + CaKeyVersion + "\r\nA000000003,92,311230,C1D2E3F4A5B6C7D8E9F0A1B2C3D4E5F6,03,9F8E7D6C5B4A39281706F5E4D3C2B1A098877665\r\n");
+            var arguments = port + " --user " + UserId + ":" + Password + ":" + XWebId + " --cakeys \"" + _caKeys + "\"";
             var onMono = Type.GetType("Mono.Runtime") != null;
             _gateway = Process.Start(new ProcessStartInfo(onMono ? "mono" : exe, onMono ? "\"" + exe + "\" " + arguments : arguments)
             {
@@ -55,8 +58,14 @@ namespace RCM.Tests
             _gateway.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
 
             _domain = AppDomain.CreateDomain("DebugSecure", null, AppDomain.CurrentDomain.SetupInformation);
-            Domain = (DebugSecureDomain)_domain.CreateInstanceAndUnwrap(typeof(DebugSecureDomain).Assembly.FullName, typeof(DebugSecureDomain).FullName);
+            Domain = Create<DebugSecureDomain>();
             Domain.Start("http://127.0.0.1:" + port + "/");
+        }
+
+        /// <summary>An object of the test assembly made in the debug-secure domain.</summary>
+        internal T Create<T>()
+        {
+            return (T)_domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
         }
 
         public void Dispose()
@@ -65,6 +74,7 @@ namespace RCM.Tests
             _gateway.Kill();
             _gateway.WaitForExit();
             _gateway.Dispose();
+            File.Delete(_caKeys);
         }
     }
 
@@ -132,6 +142,15 @@ namespace RCM.Tests
         /// <summary>Opens the VirtualDevice on these features and method responses, then runs the request through XLEmv.</summary>
         public string Execute(string features, string responses, string request)
         {
+            Respond(features, responses);
+            string reply;
+            new XLEmv().Execute(request, out reply);
+            return reply;
+        }
+
+        /// <summary>Writes the response file and opens a new VirtualDevice on it.</summary>
+        public void Respond(string features, string responses)
+        {
             var feature = "<Feature FeatureName=\"Init\" Support=\"True\" /><Feature FeatureName=\"Close\" Support=\"True\" />";
             foreach (var name in features.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -144,10 +163,6 @@ namespace RCM.Tests
                 + "<Response MethodName=\"Close\" Sequence=\"All\"><ResponseCode>Success</ResponseCode></Response>"
                 + responses + "</DeviceResponses>");
             PinPadDevice2.InjectForUnitTesting(new VirtualDevice());
-
-            string reply;
-            new XLEmv().Execute(request, out reply);
-            return reply;
         }
 
         private static void Restore(string name, string value)
