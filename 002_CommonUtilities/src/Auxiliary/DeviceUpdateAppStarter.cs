@@ -13,9 +13,10 @@ namespace Common.Utilities.Auxiliary
         private readonly GenericLogger _logger;
         /// <summary>
         /// Resolved once when the starter is constructed, relative to the install folder found at
-        /// that moment.
+        /// that moment. Joined by folder, so the started runtime finds the monitor's folder (its
+        /// libraries) on any system.
         /// </summary>
-        private string MonitorApplicationName = IO.Path.Combine(Utilities.CrossPlatformUtilities.GetCommonApplicationFolder(), @"XpressLink2\PinPadDevice\DeviceUpdate\DeviceUpdateMonitor.exe");
+        private string MonitorApplicationName = IO.Path.Combine(Utilities.CrossPlatformUtilities.GetCommonApplicationFolder(), "XpressLink2", "PinPadDevice", "DeviceUpdate", "DeviceUpdateMonitor.exe");
 
         public DeviceUpdateAppStarter()
         {
