@@ -170,11 +170,11 @@ namespace XWrapper
 			
 			// Example: short version 2.3 with build number 44 shows as 2.3-44W.
 			aboutMessage.AppendLine("RCM.app:\t\t\t" + string.Format("{0}-{1}{2}", version, Constants.BuildNumber, type));
-            aboutMessage.AppendLine("XpressLink2.dll:\t\t" + FileUtilities.GetFileVersionInfo(Path.Combine(versionFolder, "Xpresslink2.dll")));
-            aboutMessage.AppendLine("PinPadDevice2.dll:\t" + FileUtilities.GetFileVersionInfo(Path.Combine(versionFolder, "PinPadDevice2.dll")));
+            aboutMessage.AppendLine("XpressLink2.dll:\t\t" + new FileUtilities().GetFileVersionInfo(Path.Combine(versionFolder, "Xpresslink2.dll")));
+            aboutMessage.AppendLine("PinPadDevice2.dll:\t" + new FileUtilities().GetFileVersionInfo(Path.Combine(versionFolder, "PinPadDevice2.dll")));
 
-            CrossPlatformUtilities.GenerateMessageBox(aboutMessage.ToString(), "RCM File Versions",
-                CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok, true, false);
+            CrossPlatformUtilities.Utility.GenerateMessageBox(aboutMessage.ToString(), "RCM File Versions",
+                CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
 
             return;
 
