@@ -215,6 +215,7 @@ namespace RCM.Tests
             }
             finally
             {
+                DeviceAccessor.DeviceInteractions.InteractionModel.ResetRuntimeProperties();
                 processor.Release.Set();
                 transaction.Join(10000);
                 host.Close();
