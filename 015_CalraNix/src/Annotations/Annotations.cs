@@ -51,4 +51,12 @@ namespace CalraNix.Annotations
         /// </summary>
         WithMembers = Itself | Members,
     }
+
+    /// <summary>
+    /// Marks the method that raises PropertyChanged, for code analysis; it has no effect at run time.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+    }
 }

@@ -12,6 +12,7 @@ using Common.Utilities.PhoneHome.Models;
 using CalraNix.Common.Interfaces.Utilities;
 using CalraNix.Controls.Notification;
 using CalraNix.Helpers;
+using NotificationType = Common.Utilities.Controls.Notification.NotificationType;
 
 namespace CalraNix.Classes
 {

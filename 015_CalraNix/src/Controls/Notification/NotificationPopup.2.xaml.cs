@@ -8,8 +8,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using Common.Utilities.Controls.Notification;
 using Common.Utilities.Ioc;
 using Common.Utilities.Logging;
+using Container = Common.Utilities.Ioc.Container;
 
 namespace CalraNix.Controls.Notification
 {
