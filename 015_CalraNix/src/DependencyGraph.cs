@@ -1,12 +1,15 @@
 using System;
 using System.Reflection;
+using Common.Utilities.CommonImplementations;
 using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Ioc;
 using Common.Utilities.IocClasses;
 using Common.Utilities.Logging;
 using Common.Utilities.PhoneHome;
 using Common.Utilities.Settings;
+using CalraNix.Common;
 using CalraNix.Common.Classes;
+using CalraNix.Common.EzUpdate;
 
 namespace CalraNix
 {
@@ -48,6 +51,28 @@ namespace CalraNix
 
             if (Container.IsNotBoundByName<IMachineInfo>("MachineOS"))
                 Container.Bind<IMachineInfo, MachineOS>(IocBindingType.Singleton, "MachineOS");
+
+            // MessageHandler reads the updater's outgoing queue, the one the installer service also
+            // sends to, and answers on the service's incoming queue, as PhoneHomeHandler sends there.
+            if (Container.IsNotBoundByName<IMessagingUtilities>("OeuOutgoingQueue"))
+                Container.BindDirect<IMessagingUtilities>(new MessagingUtilities(Constants.MessageQueueOutgoing, MessageFormater.Text, new MessageQueueImp()), "OeuOutgoingQueue");
+
+            if (Container.IsNotBoundByName<IMessagingUtilities>("OeuIncomingQueue"))
+                Container.BindDirect<IMessagingUtilities>(new MessagingUtilities(Constants.MessageQueueIncoming, MessageFormater.Default, new MessageQueueImp(), false), "OeuIncomingQueue");
+
+            // The auto-update settings. EzUpdateConfig asks for its settings under a hidden name,
+            // empty here (README, Hidden strings): the shared settings are bound under it.
+            if (Container.IsNotBoundByName<ISettings>(""))
+                Container.BindDirect(SettingsAccess.Settings, "");
+
+            if (Container.IsNotBound<ITimeHelper>())
+                Container.Bind<ITimeHelper, TimeHelper>();
+
+            if (Container.IsNotBound<IEzUpdateConfigRead>())
+                Container.Bind<IEzUpdateConfigRead, EzUpdateConfigRead>();
+
+            if (Container.IsNotBound<IEzUpdateConfigWrite>())
+                Container.Bind<IEzUpdateConfigWrite, EzUpdateConfigWrite>();
         }
     }
 }

@@ -108,6 +108,13 @@ namespace CalraNix.Common {
             if (global::Common.Utilities.Ioc.Container.IsNotBoundByName<global::Common.Utilities.Logging.ILogger>(global::CalraNix.Common.Implementations.PhoneHomeSystems.PhoneHomeSystemService.b("", num))) {
                 global::Common.Utilities.Ioc.Container.Bind<global::Common.Utilities.Logging.ILogger, global::CalraNix.Common.Classes.OEULogger>(global::Common.Utilities.IocClasses.IocBindingType.Prevent, global::CalraNix.Common.Implementations.PhoneHomeSystems.PhoneHomeSystemService.b("", num));
             }
+            // Utilities takes its logger under this name, and a process helper.
+            if (global::Common.Utilities.Ioc.Container.IsNotBoundByName<global::Common.Utilities.Logging.ILogger>("PhoneHomeService.log")) {
+                global::Common.Utilities.Ioc.Container.Bind<global::Common.Utilities.Logging.ILogger, global::CalraNix.Common.Classes.OEULogger>(global::Common.Utilities.IocClasses.IocBindingType.Prevent, "PhoneHomeService.log");
+            }
+            if (global::Common.Utilities.Ioc.Container.IsNotBound<global::Common.Utilities.CommonInterfaces.IProcessHelper>()) {
+                global::Common.Utilities.Ioc.Container.Bind<global::Common.Utilities.CommonInterfaces.IProcessHelper, global::Common.Utilities.Utilities.ProcessUtilities>();
+            }
             if (global::Common.Utilities.Ioc.Container.IsNotBound<global::CalraNix.Common.Interfaces.ITelemetry>()) {
                 global::Common.Utilities.Ioc.Container.Bind<global::CalraNix.Common.Interfaces.ITelemetry, global::CalraNix.Common.Implementations.Telemetry.Telemetry>(global::Common.Utilities.IocClasses.IocBindingType.Prevent);
             }
