@@ -147,13 +147,17 @@ namespace RCM.Tests
 
         private const string AllDays = "Monday,Tuesday,Wednesday,Thursday,Friday,Saturday,Sunday";
 
-        /// <summary>The schedule as the installer service reads it from the registry.</summary>
+        /// <summary>
+        /// The schedule as the installer service reads it from the registry (times parsed: the
+        /// format is the bound time helper's).
+        /// </summary>
         private static void AssertStored(string startTime, string endTime, string whenToInstall, string days)
         {
             using (var key = Registry.LocalMachine.OpenSubKey(InstallerServiceKey))
             {
-                Assert.Equal(new object[] { startTime, endTime, whenToInstall, days },
-                    new[] { key.GetValue("StartTime"), key.GetValue("EndTime"), key.GetValue("WhenToInstall"), key.GetValue("DaysToInstall") });
+                Assert.Equal(new object[] { TimeSpan.Parse(startTime), TimeSpan.Parse(endTime), whenToInstall, days },
+                    new[] { DateTime.Parse((string)key.GetValue("StartTime")).TimeOfDay, DateTime.Parse((string)key.GetValue("EndTime")).TimeOfDay,
+                        key.GetValue("WhenToInstall"), key.GetValue("DaysToInstall") });
             }
         }
 
