@@ -50,6 +50,7 @@ namespace Common.Utilities
             if (!Ioc.Container.IsBoundByName<ISettings>("EEPCInstallFolderSettings")) Ioc.Container.Bind<ISettings, RegistrySettings>(IocBindingType.Singleton, "EEPCInstallFolderSettings");
 
             if (!Ioc.Container.IsBoundByName<ISettings>("RegistrySettings")) Ioc.Container.Bind<ISettings, RegistrySettings>(IocBindingType.Singleton, "RegistrySettings");
+            if (!Ioc.Container.IsBoundByName<ISettings>("RegistrySettings64")) Ioc.Container.Bind<ISettings, RegistrySettings>(IocBindingType.Singleton, "RegistrySettings64");
             if (!Ioc.Container.IsBoundByName<ISettings>("Xml")) Ioc.Container.Bind<ISettings, XmlSettings>(IocBindingType.Singleton, "Xml");
             if (!Ioc.Container.IsBoundByName<ISettings>("Shared")) Ioc.Container.Bind<ISettings, SharedUserSettings>(IocBindingType.Singleton, "Shared");
             if (!Ioc.Container.IsBound<ISettingsConfiguration>()) Ioc.Container.Bind<ISettingsConfiguration, XmlSettingsConfiguration>();

@@ -8,7 +8,6 @@ using Common.Utilities.Settings;
 using LansaTia.MeetInCloud;
 using LansaTia.PhoneHome;
 using LansaTia.PhoneHomeService;
-using RestSharp;
 
 namespace LansaTia
 {
@@ -42,10 +41,7 @@ namespace LansaTia
             if (Container.IsNotBound<IMeetInCloudHelper>()) Container.Bind<IMeetInCloudHelper, MeetInCloudHelper>();
             // Built with the binding and address RcmPhoneHomeRequestData passes by name.
             if (Container.IsNotBound<IServicePhoneHome>()) Container.Bind<IServicePhoneHome, ServicePhoneHomeClient>();
-            // Built with the "baseUrl" RcmPhoneHome passes.
-            if (Container.IsNotBound<IRestClient>()) Container.Bind<IRestClient, RestClient>();
             if (Container.IsNotBoundByName<ILogger>("LoggerForRcm")) Container.Bind<ILogger, RcmInstallerLogger>(IocBindingType.Singleton, "LoggerForRcm");
-            if (Container.IsNotBoundByName<ISettings>("RegistrySettings64")) Container.Bind<ISettings, RegistrySettings>(IocBindingType.Singleton, "RegistrySettings64");
         }
     }
 }

@@ -112,6 +112,14 @@ namespace CalraNix.Common {
             if (global::Common.Utilities.Ioc.Container.IsNotBoundByName<global::Common.Utilities.Logging.ILogger>("PhoneHomeService.log")) {
                 global::Common.Utilities.Ioc.Container.Bind<global::Common.Utilities.Logging.ILogger, global::CalraNix.Common.Classes.OEULogger>(global::Common.Utilities.IocClasses.IocBindingType.Prevent, "PhoneHomeService.log");
             }
+            // Telemetry takes its logger under this name, and a RestClient built with its "baseUrl" (as LansaTia's and
+            // BravaTo's API clients are too).
+            if (global::Common.Utilities.Ioc.Container.IsNotBoundByName<global::Common.Utilities.Logging.ILogger>("CalraNix_Telemetry")) {
+                global::Common.Utilities.Ioc.Container.Bind<global::Common.Utilities.Logging.ILogger, global::CalraNix.Common.Classes.OEULogger>(global::Common.Utilities.IocClasses.IocBindingType.Prevent, "CalraNix_Telemetry");
+            }
+            if (global::Common.Utilities.Ioc.Container.IsNotBound<global::RestSharp.IRestClient>()) {
+                global::Common.Utilities.Ioc.Container.Bind<global::RestSharp.IRestClient, global::RestSharp.RestClient>();
+            }
             if (global::Common.Utilities.Ioc.Container.IsNotBound<global::Common.Utilities.CommonInterfaces.IProcessHelper>()) {
                 global::Common.Utilities.Ioc.Container.Bind<global::Common.Utilities.CommonInterfaces.IProcessHelper, global::Common.Utilities.Utilities.ProcessUtilities>();
             }

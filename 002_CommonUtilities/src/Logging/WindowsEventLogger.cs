@@ -1,11 +1,59 @@
+using System;
 using System.Diagnostics;
 using System.Reflection;
+using Common.Utilities.Security.Data;
 
 namespace Common.Utilities.Logging
 {
-    internal class WindowsEventLogger : IWindowsEventLogger
+    /// <summary>
+    /// As an ILogger, a message within CurrentLevel becomes an entry under the entry assembly's
+    /// name: errors and exceptions as Error entries, warnings as Warning entries, the rest as
+    /// Information.
+    /// </summary>
+    internal class WindowsEventLogger : IWindowsEventLogger, ILogger
     {
         private const string TargetLog = "Application";
+
+        public LoggingLevel CurrentLevel { get; set; } = LoggingLevel.Message;
+
+        public void Log(string message, LoggingLevel level = LoggingLevel.Message)
+        {
+            if (level <= CurrentLevel)
+            {
+                WriteEventLog(message, null, level == LoggingLevel.Error ? EventLogEntryType.Error
+                    : level == LoggingLevel.Warning ? EventLogEntryType.Warning : EventLogEntryType.Information);
+            }
+        }
+
+        public void Log(SensitiveString message, LoggingLevel level = LoggingLevel.Message)
+        {
+            Log(message?.ToString(), level);
+        }
+
+        public bool LogMessage(string message)
+        {
+            return WriteEventLog(message);
+        }
+
+        public bool LogMessage(SensitiveString message)
+        {
+            return WriteEventLog(message?.ToString());
+        }
+
+        public bool LogError(string message)
+        {
+            return WriteEventLog(message, null, EventLogEntryType.Error);
+        }
+
+        public bool LogError(SensitiveString message)
+        {
+            return LogError(message?.ToString());
+        }
+
+        public bool LogException(Exception ex, bool critical = false)
+        {
+            return WriteEventLog(ex.ToString(), null, EventLogEntryType.Error);
+        }
         private EventLog _eventLogger;
         public string EventApplication { get; set; }
 

@@ -42,7 +42,7 @@ namespace CalraNix.Common.Implementations.Telemetry
         private IConstructorParameters GetConstructorParameters(string url)
         {
             var parameters = new ConstructorArguments();
-            parameters.Parameters.Add("url", url);
+            parameters.Parameters.Add("baseUrl", url);
             return parameters;
         }
         private bool ApiRequest(ModelElkData data)

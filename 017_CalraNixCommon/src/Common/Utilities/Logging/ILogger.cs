@@ -19,6 +19,8 @@ namespace Common.Utilities.Logging
 
         bool LogMessage(SensitiveString message);
 
+        bool LogError(string message);
+
         bool LogError(SensitiveString message);
 
         bool LogException(Exception ex, bool critical = false);

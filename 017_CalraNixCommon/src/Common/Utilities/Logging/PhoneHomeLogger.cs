@@ -48,9 +48,14 @@ namespace Common.Utilities.Logging
             return LogMessage(message?.ToString());
         }
 
-        public bool LogError(SensitiveString message)
+        public override bool LogError(string message)
         {
             EnsureOpen();
+            return base.LogError(message);
+        }
+
+        public bool LogError(SensitiveString message)
+        {
             return LogError(message?.ToString());
         }
 
