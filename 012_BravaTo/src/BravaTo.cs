@@ -30,7 +30,7 @@ namespace BravaTo
             this.InitializeComponent();
 
             // Fetched outside the try, so a failure here ends construction.
-            this._logger = Container.Get<ILogger>("LoggerForOEUInstallService");
+            this._logger = Common.Utilities.Ioc.Container.Get<ILogger>("LoggerForOEUInstallService");
 
             this._logger.Log("Starting Services");
 
@@ -38,7 +38,7 @@ namespace BravaTo
             // then throws, and that exception is caught and logged there.
             try
             {
-                this._installerService = Container.Get<IInstallerService>();
+                this._installerService = Common.Utilities.Ioc.Container.Get<IInstallerService>();
             }
             catch (System.Exception ex)
             {
@@ -58,7 +58,7 @@ namespace BravaTo
             }
             catch (System.Exception e)
             {
-                this._logger.Log($"Exception in starting the {this.ServiceName}{System.Environment.NewLine}{e.Message}", LoggingLevel.Normal);
+                this._logger.Log($"Exception in starting the {this.ServiceName}{System.Environment.NewLine}{e.Message}", LoggingLevel.Message);
             }
         }
 

@@ -3,6 +3,10 @@ namespace BravaTo
     using System;
     using System.Linq;
 
+    using IEzUpdateConfigRead = CalraNix.Common.EzUpdate.IEzUpdateConfigRead;
+    using IEzUpdateConfigWrite = CalraNix.Common.EzUpdate.IEzUpdateConfigWrite;
+    using ITimeHelper = CalraNix.Common.EzUpdate.ITimeHelper;
+
     using Common.Utilities.CommonImplementations;
     using Common.Utilities.CommonInterfaces;
     using Common.Utilities.Ioc;
@@ -36,7 +40,7 @@ namespace BravaTo
                     ((AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute), false)).Configuration,
                     out BuildFlags flags))
             {
-                flags = BuildFlags.DEBUG;
+                flags = BuildFlags.Alpha;
             }
 
             var tracker = Container.Get<IBuildFlagTracker>();
@@ -146,7 +150,7 @@ namespace BravaTo
             if (Container.IsNotBound<IInstallerService>())
             {
                 // Singleton, so every Get returns the same installer service instance.
-                Container.Bind<IInstallerService, InstallerService>(IocBindingType.SingletonBindingType);
+                Container.Bind<IInstallerService, InstallerService>(IocBindingType.Singleton);
             }
 
             if (Container.IsNotBound<IFileInfo>())

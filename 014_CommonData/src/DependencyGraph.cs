@@ -44,6 +44,7 @@ namespace Common.Data
             // One vault per process, so a refresh after a new token set is seen by every holder.
             if (Container.IsNotBound<ITokenVault>()) Container.Bind<ITokenVault, TokenVault>(IocBindingType.Singleton);
             if (Container.IsNotBound<IPlatformToken>()) Container.Bind<IPlatformToken, PlatformToken>(IocBindingType.Transient);
+            if (Container.IsNotBound<IAppTokenGenerator>()) Container.Bind<IAppTokenGenerator, AppTokenGenerator>(IocBindingType.Transient);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Common.Utilities.CommonImplementations;
 using Common.Utilities.CommonInterfaces;
@@ -17,6 +18,13 @@ namespace Common.Utilities.Utilities
         /// </summary>
         public IProcess StartNewProcess(ProcessStartInfo startInfo)
         {
+            // Through the shell, Windows finds a program named without a folder in WorkingDirectory;
+            // Mono looks only in the current directory, so such a program is named with its folder.
+            if (startInfo.UseShellExecute && !string.IsNullOrEmpty(startInfo.WorkingDirectory) && !Path.IsPathRooted(startInfo.FileName)
+                && File.Exists(Path.Combine(startInfo.WorkingDirectory, startInfo.FileName)))
+            {
+                startInfo.FileName = Path.Combine(startInfo.WorkingDirectory, startInfo.FileName);
+            }
             var process = Process.Start(startInfo);
             return process == null ? null : new ProcessImp(process);
         }

@@ -3,7 +3,7 @@ namespace BravaTo.Models
     using System;
     using System.Text;
 
-    using Common.Utilities.PhoneHome.Models;
+    using Common.PhoneHomeService.Helpers;
 
     /// <summary>
     /// A package together with its signature.
@@ -41,20 +41,20 @@ namespace BravaTo.Models
         /// Returns the decoded command for the given type; an undefined type throws
         /// ArgumentOutOfRangeException.
         /// </summary>
-        public string GetInstallCommand(EzUpdateInstallType type)
+        public string GetInstallCommand(PhoneHomeResponseStatus type)
         {
             string installCommand;
             switch (type)
             {
-                case EzUpdateInstallType.Uninstall:
+                case PhoneHomeResponseStatus.RollbackProduct:
                     installCommand = this.package.uninstall_command;
                     break;
 
-                case EzUpdateInstallType.Repair:
+                case PhoneHomeResponseStatus.UpdateOnly:
                     installCommand = this.package.repair_command;
                     break;
 
-                case EzUpdateInstallType.Install:
+                case PhoneHomeResponseStatus.DownloadAndInstallNow:
                     installCommand = this.package.install_command;
                     break;
 

@@ -2,6 +2,8 @@ namespace BravaTo.Utilities
 {
     using System;
 
+    using CalraNix.Common.EzUpdate;
+
     using Common.Utilities.Ioc;
 
     /// <summary>

@@ -1,5 +1,6 @@
 namespace BravaTo.Utilities
 {
+    using CalraNix.Common.EzUpdate;
     using Common.Utilities.Ioc;
     using Common.Utilities.Logging;
     using Common.Utilities.Settings;

@@ -3,6 +3,8 @@ namespace BravaTo.Utilities
     using System;
     using System.Collections.Generic;
 
+    using CalraNix.Common.EzUpdate;
+
     using Common.Utilities.Settings;
 
     /// <summary>

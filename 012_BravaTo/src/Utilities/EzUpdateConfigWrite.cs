@@ -3,6 +3,8 @@ namespace BravaTo.Utilities
     using System;
     using System.Collections.Generic;
 
+    using CalraNix.Common.EzUpdate;
+
     using Common.Utilities.Ioc;
     using Common.Utilities.Logging;
     using Common.Utilities.Security.Data;
@@ -26,7 +28,7 @@ namespace BravaTo.Utilities
             }
             catch (Exception ex)
             {
-                this.Logger.Log(new SensitiveString("Unable to write OEU config to registry."), LoggingLevel.Normal);
+                this.Logger.Log(new SensitiveString("Unable to write OEU config to registry."), LoggingLevel.Message);
                 this.Logger.LogException(ex, true);
                 throw;
             }
@@ -42,7 +44,7 @@ namespace BravaTo.Utilities
             }
             catch (Exception ex)
             {
-                this.Logger.Log(new SensitiveString("Unable to write OEU config to registry."), LoggingLevel.Normal);
+                this.Logger.Log(new SensitiveString("Unable to write OEU config to registry."), LoggingLevel.Message);
                 this.Logger.LogException(ex, true);
                 throw;
             }
@@ -59,7 +61,7 @@ namespace BravaTo.Utilities
             }
             catch (Exception ex)
             {
-                this.Logger.Log(new SensitiveString("Unable to write OEU config to registry."), LoggingLevel.Normal);
+                this.Logger.Log(new SensitiveString("Unable to write OEU config to registry."), LoggingLevel.Message);
                 this.Logger.LogException(ex, true);
                 throw;
             }
@@ -82,7 +84,7 @@ namespace BravaTo.Utilities
             }
             catch (Exception ex)
             {
-                this.Logger.Log(new SensitiveString("Unable to write OEU config to registry."), LoggingLevel.Normal);
+                this.Logger.Log(new SensitiveString("Unable to write OEU config to registry."), LoggingLevel.Message);
                 this.Logger.LogException(ex, true);
                 throw;
             }

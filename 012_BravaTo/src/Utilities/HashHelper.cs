@@ -55,9 +55,9 @@ namespace BravaTo.Utilities
                 {
                     var hash = CalculateFileHash(file);
 
-                    //Add JSON
+                    //Add JSON (names relative to the package folder, with Windows' separators under Mono too)
 
-                    json = json + "{\"name\":\"" + $"{file.Replace(directoryPath, "").TrimStart('\\').Replace("\\", "\\\\")}" + "\"," +
+                    json = json + "{\"name\":\"" + $"{file.Replace(directoryPath, "").Replace('/', '\\').TrimStart('\\').Replace("\\", "\\\\")}" + "\"," +
                            "\"MD5\":\"" + $"{hash[0]}" + "\"," +
                            "\"SHA2\":\"" + $"{hash[1]}" + "\"," +
                            "\"SHA3\":\"" + $"{hash[2]}" + "\"},";

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Timers;
+using CalraNix.Common.EzUpdate;
 using Common.Utilities.Ioc;
 using Common.Utilities.Logging;
 using Common.Data.Security;

@@ -2,14 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using Common.Utilities.CommonInterfaces;
-using Common.Utilities.FileInfo;
 using Common.Utilities.IocClasses;
 using Common.Utilities.Logging;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Settings;
-using Common.Utilities.System;
-using Common.Utilities.System.Extensions;
-using Common.Utilities.Updaters;
 using Newtonsoft.Json;
 using BravaTo.Models;
 using BravaTo.Utilities;
@@ -17,7 +13,6 @@ using RestSharp;
 using RestSharp.Serialization.Json;
 using Ioc = Common.Utilities.Ioc.Container;
 using IFile = Common.Utilities.CommonInterfaces.IFile;
-using PackageFile = BravaTo.Models.PackageFile;
 using Common.Data.Security.JWT;
 
 namespace BravaTo.Utilities

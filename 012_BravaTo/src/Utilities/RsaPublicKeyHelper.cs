@@ -2,7 +2,6 @@ using System;
 using Common.Data.Security;
 using Common.Utilities.Logging;
 using Common.Utilities.Settings;
-using Common.Utilities.System;
 using Ioc = Common.Utilities.Ioc.Container;
 using Common.Utilities.CommonInterfaces;
 

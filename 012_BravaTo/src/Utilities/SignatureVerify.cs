@@ -4,7 +4,6 @@ using Common.Utilities.Logging;
 using System.Security.Cryptography;
 using Org.BouncyCastle.OpenSsl;
 using BravaTo.Models;
-using Common.Utilities.System;
 using Org.BouncyCastle.Crypto.Parameters;
 using System.IO;
 using Ioc = Common.Utilities.Ioc.Container;

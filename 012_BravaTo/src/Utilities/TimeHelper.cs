@@ -6,6 +6,8 @@ namespace BravaTo.Utilities
     using System.Linq;
     using System.Text;
 
+    using CalraNix.Common.EzUpdate;
+
     internal class TimeHelper : ITimeHelper
     {
         /// <summary>

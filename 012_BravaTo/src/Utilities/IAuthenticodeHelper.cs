@@ -1,0 +1,10 @@
+namespace BravaTo.Utilities
+{
+    /// <summary>
+    /// Whether a file carries a valid Authenticode signature.
+    /// </summary>
+    internal interface IAuthenticodeHelper
+    {
+        bool CheckFileForAuthenticode(string filename);
+    }
+}
