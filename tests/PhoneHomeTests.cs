@@ -144,7 +144,7 @@ namespace RCM.Tests
         private static string Hex(string text) => StringUtilities.ConvertStringToHexString(text);
 
         /// <summary>A settings database holding KVP rows as the token vault reads them.</summary>
-        private static void WriteTokenSet(string file, params KeyValuePair<string, string>[] tokens)
+        internal static void WriteTokenSet(string file, params KeyValuePair<string, string>[] tokens)
         {
             var sql = new SimpleSqlite(file);
             sql.ExecuteWithCatch("create table if not exists KVP(ID varchar(50), Value text)");
@@ -155,7 +155,7 @@ namespace RCM.Tests
             sql.Close();
         }
 
-        private static KeyValuePair<string, string> Token(string name, string value) => new KeyValuePair<string, string>(name, value);
+        internal static KeyValuePair<string, string> Token(string name, string value) => new KeyValuePair<string, string>(name, value);
 
         private string SettingsXdb => Path.Combine(Dir, "XpressLink2", "Settings.xdb");
 
