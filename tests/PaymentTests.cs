@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using Common.Utilities.Settings;
@@ -36,10 +34,7 @@ namespace RCM.Tests
 
         public PaymentFixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = PinPadTestEnvironment.FreePort();
 
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GatewayStandIn.exe");
             File.WriteAllText(_caKeys, "GP_CAKey " + CaKeyVersion + "\r\nA000000003,92,311230,C1D2E3F4A5B6C7D8E9F0A1B2C3D4E5F6,03,9F8E7D6C5B4A39281706F5E4D3C2B1A098877665\r\n");

@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
@@ -49,6 +51,16 @@ namespace RCM.Tests
             // The accessor builds its helpers (the CA key file among them) once per process; this
             // makes that happen here, not on a device's receive timer while a test is ending.
             RuntimeHelpers.RunClassConstructor(typeof(DeviceAccessor).TypeHandle);
+        }
+
+        /// <summary>A port of 127.0.0.1 that nothing listens on, for a service the test starts.</summary>
+        internal static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public virtual void Dispose()

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel.Description;
 using System.ServiceModel;
 using System.ServiceModel.Web;
@@ -153,10 +152,7 @@ namespace RCM.Tests
                 + "<Feature FeatureName=\"Init\" Support=\"True\" /><Feature FeatureName=\"Close\" Support=\"True\" /></FeatureList></MethodSpecificData></Response>"
                 + "<Response MethodName=\"Init\" Sequence=\"All\"><ResponseCode>Success</ResponseCode></Response></DeviceResponses>");
             PinPadDevice2.InjectForUnitTesting(new VirtualDevice());
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
             var address = "http://127.0.0.1:" + port + "/RcmService.svc";
             var host = new CustomRcmServiceHost("", port, typeof(RcmService), new Uri(address));
             host.AddServiceEndpoint(typeof(IRcmService), new WebHttpBinding(), "").Behaviors.Add(new WebHttpBehavior());
@@ -185,10 +181,7 @@ namespace RCM.Tests
             var processor = new RcmServiceTests.HeldProcessor();
             var service = new RcmService("", null, new RcmServiceTests.NoServices(), new JsonUtilities(),
                 new RcmCoreProcessor(new TransactionSessionManager(processor, 21113), new JsonUtilities()));
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
             var address = "http://127.0.0.1:" + port + "/RcmService.svc";
             var host = new WebServiceHost(service, new Uri(address));
             host.Description.Behaviors.Find<ServiceDebugBehavior>().HttpHelpPageEnabled = false;
