@@ -51,6 +51,10 @@ namespace RCM.Tests
             // The accessor builds its helpers (the CA key file among them) once per process; this
             // makes that happen here, not on a device's receive timer while a test is ending.
             RuntimeHelpers.RunClassConstructor(typeof(DeviceAccessor).TypeHandle);
+            // Tests start on several threads at once, and the container's first scan can then miss
+            // an assembly another thread is loading; the data layer's graph (the token vault) is
+            // loaded here so no test depends on which ran first. Its bindings are made only once.
+            global::Common.Data.DependencyGraph.Load();
         }
 
         /// <summary>A port of 127.0.0.1 that nothing listens on, for a service the test starts.</summary>
