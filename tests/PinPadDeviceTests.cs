@@ -51,10 +51,13 @@ namespace RCM.Tests
             // The accessor builds its helpers (the CA key file among them) once per process; this
             // makes that happen here, not on a device's receive timer while a test is ending.
             RuntimeHelpers.RunClassConstructor(typeof(DeviceAccessor).TypeHandle);
-            // Tests start on several threads at once, and the container's first scan can then miss
-            // an assembly another thread is loading; the data layer's graph (the token vault) is
-            // loaded here so no test depends on which ran first. Its bindings are made only once.
+            // The container runs an assembly's graph when the assembly loads. Under Mono a thread can
+            // use an assembly that another thread (a test's, or a host's worker) has loaded but not
+            // yet announced, so a test could run before these graphs did; they are run here, and a
+            // second run binds nothing.
+            global::XL2Impl.DependencyGraph.Load();
             global::Common.Data.DependencyGraph.Load();
+            global::LansaTia.DependencyGraph.Load();
         }
 
         /// <summary>A port of 127.0.0.1 that nothing listens on, for a service the test starts.</summary>
