@@ -23,10 +23,15 @@ namespace RCM.Tests
 
         /// <summary>
         /// PPD2UpdateDevice's silent update with a forms update scheduled: what it reported, its
-        /// result, and whether the forms update is still scheduled.
+        /// result, and whether the forms update is still scheduled. Without a device the pin pad is
+        /// the one the (empty) settings name: none.
         /// </summary>
-        public string[] Ppd2Update()
+        public string[] Ppd2Update(bool device = true)
         {
+            if (!device)
+            {
+                PinPadDevice2.InjectForUnitTesting(null);
+            }
             var requests = new UpdateRequestUtilities();
             requests.ScheduleUpdate(UpdateType.DeviceForms, DateTime.Now.AddHours(1));
             var reports = new List<string>();
@@ -128,6 +133,18 @@ namespace RCM.Tests
             Assert.Contains("Initializing Device - Failed | Failure | True", reports);
             Assert.DoesNotContain("Checking Device For Update", reports);
             Assert.Contains("RunUpdate False", reports);
+        }
+
+        [Fact]
+        public void Ppd2UpdateWithNoPinPadConfiguredChecksNothingAndReportsNoFailure()
+        {
+            _fixture.Domain.Respond(Features, Check(true, true));
+
+            var reports = _runner.Ppd2Update(false);
+
+            Assert.Contains("Initializing Device - No Device Configured", reports);
+            Assert.DoesNotContain(reports, report => report.Contains("Failed") || report.StartsWith("Checking Device For Update"));
+            Assert.Contains("RunUpdate True", reports);
         }
 
         [Fact]

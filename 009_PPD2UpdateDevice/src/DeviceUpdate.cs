@@ -62,6 +62,7 @@ namespace PPD2UpdateDevice
                 // No configured device, or a cancelled init, counts as success: nothing to update,
                 // so true is returned without reporting an error.
                 case ResponseCodes.DeviceNotConfigured:
+                case ResponseCodes.NoDeviceConfigured:
                 case ResponseCodes.Cancelled:
                     ReportProgress("Initializing Device - No Device Configured");
                     return true;
