@@ -1,13 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using Common.Utilities.CommonImplementations;
+using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Ioc;
 using Common.Utilities.IocClasses;
 using Common.Utilities.Security.Data;
@@ -17,9 +20,11 @@ using Common.Utilities.Utilities;
 using VelraLio.Hardware.PinPad;
 using VelraLio.Hardware.PinPad.Classes;
 using VelraLio.Hardware.PinPad.Devices;
+using VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba;
 using VelraLio.Hardware.PinPad.Devices.Virtual;
 using VelraLio.Hardware.PinPad.Emv;
 using VelraLio.Hardware.PinPad.Emv.Us;
+using VelraLio.Hardware.PinPad.Models;
 using VelraLio.Hardware.PinPad.UI.InterfaceImplementations;
 using VelraLio.Hardware.PinPad.UI.Interfaces;
 using Xunit;
@@ -115,6 +120,29 @@ namespace RCM.Tests
             public void EnableCancel() { }
             public void SetClosing() { }
             public void Dispose() { }
+        }
+    }
+
+    /// <summary>Records the message boxes the code shows instead of showing them, and gives Answer.</summary>
+    internal class MessageBoxes : ICrossPlatformUtilities
+    {
+        public readonly List<string> Shown = new List<string>();
+        public readonly List<string> Captions = new List<string>();
+        public CrossPlatformDialogResults Answer = CrossPlatformDialogResults.Ok;
+
+        public CrossPlatformDialogResults GenerateMessageBox(string message, string caption, CrossPlatformMessageBoxIcon icon = CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons buttons = CrossPlatformMessageBoxButtons.Ok)
+        {
+            Shown.Add(message);
+            Captions.Add(caption);
+            return Answer;
+        }
+
+        public Dictionary<string, string> GetCrossPlatformDevicePort() { return new Dictionary<string, string>(); }
+
+        public CrossPlatformDialogResults ShowOpenFileDialog(out string fileName, string fileFormat)
+        {
+            fileName = null;
+            return CrossPlatformDialogResults.Cancel;
         }
     }
 
@@ -295,6 +323,39 @@ namespace RCM.Tests
             finally
             {
                 DeviceAccessor.DeviceInteractions = headless;
+            }
+        }
+
+        [Fact]
+        public void SlideShowSetupListsTheModelsSlidesAndRenumbersTheRestAfterADelete()
+        {
+            var slides = Path.Combine(Dir, "XpressLink2", "PinPadDevice", "Ingenico iSC480 (US EMV)", "Slides");
+            Directory.CreateDirectory(slides);
+            File.WriteAllText(Path.Combine(slides, "AD1.JPG"), "first");
+            File.WriteAllText(Path.Combine(slides, "AD2.JPG"), "second");
+            var model = DeviceAccessor.DeviceSetup.SetupModel;
+            var ppd = model.Ppd;
+            var slideShow = model.SlideShowSetup;
+            // As PinPadDevice2.SlideShowSetup sets them up before it opens the window.
+            model.Ppd = new RbaIsc480UsEmv();
+            model.SlideShowSetup = new ModelDeviceSlideShowSetup();
+            CrossPlatformUtilities.InjectForUnitTesting(new MessageBoxes { Answer = CrossPlatformDialogResults.Yes });
+            try
+            {
+                var setup = new DeviceSlideShowSetup(null);
+                setup.GetDeviceSettings();
+                setup.LocateCurrentImages();
+                Assert.Equal(new[] { "AD1.JPG", "AD2.JPG" }, model.SlideShowSetup.ImageList.OrderBy(name => name));
+
+                Assert.True(setup.DeleteSlide("AD1.JPG"));
+                Assert.Equal(new[] { "AD1.JPG" }, Directory.GetFiles(slides).Select(Path.GetFileName));
+                Assert.Equal("second", File.ReadAllText(Path.Combine(slides, "AD1.JPG")));
+            }
+            finally
+            {
+                CrossPlatformUtilities.InjectForUnitTesting(null);
+                model.Ppd = ppd;
+                model.SlideShowSetup = slideShow;
             }
         }
 

@@ -327,7 +327,7 @@ namespace VelraLio.Hardware.PinPad.Classes
                     DeviceAccessor.DeviceSetup.SetupModel.SlideShowSetup.DeviceSettingsLoaded = false;
                     return;
             }
-            DeviceAccessor.DeviceSetup.SetupModel.SlideShowSetup.SlideFolder = Path.Combine(defaultFolder, deviceDefaultPath);
+            DeviceAccessor.DeviceSetup.SetupModel.SlideShowSetup.SlideFolder = Path.Combine(defaultFolder, deviceDefaultPath.Replace('\\', Path.DirectorySeparatorChar));
             DeviceAccessor.DeviceSetup.SetupModel.SlideShowSetup.DeviceSettingsLoaded = true;
         }
         internal void LocateCurrentImages()
@@ -337,7 +337,7 @@ namespace VelraLio.Hardware.PinPad.Classes
             // and any .jpg file counts whatever its name.
             List<string> images = Directory.EnumerateFiles(DeviceAccessor.DeviceSetup.SetupModel.SlideShowSetup.SlideFolder, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase)).ToList();
             // Stripping the folder prefix leaves names relative to SlideFolder. Because the known
-            // paths end in a backslash, that gives, for example, "AD1.JPG". Replace removes every
+            // paths end in a separator, that gives, for example, "AD1.JPG". Replace removes every
             // occurrence of the folder text, not only the leading one.
             imageList.AddRange(images.Select(image => image.Replace(DeviceAccessor.DeviceSetup.SetupModel.SlideShowSetup.SlideFolder, "")));
             DeviceAccessor.DeviceSetup.SetupModel.SlideShowSetup.ImageList = imageList;
