@@ -1,4 +1,5 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Diagnostics;
@@ -22,10 +23,12 @@ using Common.Utilities.Utilities;
 using LansaTia.MeetInCloud;
 using LansaTia.PhoneHome;
 using LansaTia.PhoneHomeService;
+using Microsoft.CSharp;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using VelraLio.Updater;
 using VelraLio.Updater.Utility;
+using VelraLio.XpressLink2;
 using Xunit;
 
 namespace RCM.Tests
@@ -245,7 +248,7 @@ namespace RCM.Tests
         }
 
         [Fact]
-        public void LegacyReportIsStoredAndAListedCriticalUpgradeIsDownloadedForTheUpdater()
+        public void LegacyReportIsStoredAndAListedCriticalUpgradeIsDownloadedAndItsUpdaterStarted()
         {
             var legacy = Registry.LocalMachine.CreateSubKey(LegacyKey);
             legacy.SetValue("PhoneHomeSite", _url + "upgrade/Upgrader.aspx");
@@ -261,23 +264,41 @@ namespace RCM.Tests
 
             var manifest = Path.Combine(_work, "UpdateManifest.xml");
             Assert.True(UpdateXmlHelper.WriteToXml(new UpdateManifest { UpdateVersionConfig = true, VersionInfoUpgrade = "9.1.0.0", VersionInfoCurrent = version }, manifest));
+            // The zip carries the updater: here a program of the test's own that records its argument.
+            var updater = Path.Combine(_work, "UpdaterProcessSimple.exe");
+            Assert.Empty(new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = updater },
+                "class Updater { static void Main(string[] args) { System.IO.File.WriteAllText(System.AppDomain.CurrentDomain.BaseDirectory + \"argument.txt\", string.Join(\"|\", args)); } }").Errors);
             using (var zip = ZipFile.Open(Path.Combine(_files, "xl2update.zip"), ZipArchiveMode.Create))
             {
                 zip.CreateEntryFromFile(manifest, "UpdateManifest.xml");
                 zip.CreateEntryFromFile(manifest, "UpdaterLib.dll");
                 zip.CreateEntryFromFile(manifest, "Common.Utilities.dll");
+                zip.CreateEntryFromFile(updater, "UpdaterProcessSimple.exe");
             }
             Offer(9, "T100", version, "9.1.0.0", "xl2update.zip", "legacy");
             // It reports once a day: the record of today's report goes.
             File.Delete(Path.Combine(folder, "VersionInfo.dat"));
+            string reply;
 
-            new PhoneHome().ReportHome(SupportedApps.XpressLink2, "T100");
+            // A request with a terminal id reports, downloads the update and starts its updater.
+            new XLEmv().Execute("/TRANSACTIONTYPE:GETRCMCURRENTUSERPORT /XWEBTERMINALID:T100", out reply);
 
+            Assert.Contains("A critical update is currently running", reply);
             var updateFolder = Path.Combine(folder, "9.1.0.0");
-            Assert.Equal(new[] { "NotStarted", Path.Combine(updateFolder, "xl2update.zip"), updateFolder },
-                File.ReadAllLines(Path.Combine(folder, "PhoneHome.cfg")).Select(l => l.Replace('\\', '/').Replace("//", "/")));
+            var zipPath = Path.Combine(updateFolder, "xl2update.zip");
+            Assert.Equal(new[] { "Started", zipPath, updateFolder }, File.ReadAllLines(Path.Combine(folder, "PhoneHome.cfg")));
             Assert.True(File.Exists(Path.Combine(updateFolder, "UpdaterLib.dll")));
-            Assert.Equal(new[] { "9.1.0.0", version }, File.ReadAllLines(Path.Combine(folder, "VersionInfo.cfg")));
+            var argument = Path.Combine(updateFolder, "argument.txt");
+            for (var wait = 0; wait < 100 && !File.Exists(argument); wait++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.Equal(zipPath, File.ReadAllText(argument));
+            Assert.Equal(new[] { "9.1.0.0" }, File.ReadAllLines(Path.Combine(folder, "VersionInfo.cfg")));
+
+            // While it runs, requests with a terminal id are held.
+            new XLEmv().Execute("/TRANSACTIONTYPE:GETRCMCURRENTUSERPORT /XWEBTERMINALID:T100", out reply);
+            Assert.Contains("A critical update is currently running", reply);
         }
 
         [Fact]

@@ -112,7 +112,7 @@ namespace VelraLio.XpressLink2
         {
             // The file names are resolved under the common application data folder, so every user
             // of the machine sees the same files.
-            var folder = Path.Combine(CrossPlatformUtilities.GetCommonApplicationFolder(), "Xpresslink2");
+            var folder = Path.Combine(CrossPlatformUtilities.GetCommonApplicationFolder(), "XpressLink2");
             var phoneHomeFile = Path.Combine(folder, "PhoneHome.cfg");
             var versionInfoFile = Path.Combine(folder, "VersionInfo.cfg");
 

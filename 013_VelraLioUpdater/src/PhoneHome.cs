@@ -119,7 +119,7 @@ namespace VelraLio.Updater
 
         private string GetDir()
         {
-            return Common.Utilities.Utilities.CrossPlatformUtilities.GetCommonApplicationFolder() + @"\" + GetAppName() + @"\";
+            return Path.Combine(Common.Utilities.Utilities.CrossPlatformUtilities.GetCommonApplicationFolder(), GetAppName().Replace('\\', Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar;
         }
 
         private string GetPpdFile() 
