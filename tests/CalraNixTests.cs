@@ -4,9 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using CalraNix.Classes;
-using CalraNix.Common;
 using CalraNix.Common.Utilities;
-using Common.Utilities.CommonImplementations;
 using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Ioc;
 using Common.Utilities.PhoneHome;
@@ -24,18 +22,6 @@ namespace RCM.Tests
     public class CalraNixTests
     {
         private const string InstallerServiceKey = @"SOFTWARE\TelriLin\Updater\InstallerService";
-
-        /// <summary>The sending side of the tray's queue, as the installer service binds it.</summary>
-        private static MessagingUtilities TrayQueue()
-        {
-            return new MessagingUtilities(Constants.MessageQueueOutgoing, MessageFormater.Text, new MessageQueueImp());
-        }
-
-        /// <summary>The updater service's incoming queue, read as the service reads it.</summary>
-        private static MessagingUtilities ServiceQueue()
-        {
-            return new MessagingUtilities(Constants.MessageQueueIncoming, MessageFormater.Default, new MessageQueueImp(), false);
-        }
 
         /// <summary>
         /// Runs the handler's 5-second poll until the service queue holds a reply, and hands back
@@ -67,8 +53,8 @@ namespace RCM.Tests
         [Fact]
         public void DownloadRequestIsAnsweredOnTheServiceQueueAndAMessageOfAnotherTypeIsDropped()
         {
-            var tray = TrayQueue();
-            var service = ServiceQueue();
+            var tray = PinPadTestEnvironment.TrayQueue();
+            var service = PinPadTestEnvironment.ServiceQueue();
             tray.GetMessages(int.MaxValue);
             service.GetMessages(int.MaxValue);
 
@@ -115,8 +101,8 @@ namespace RCM.Tests
                         new ChecksumGenerator().GenerateSha256ForFile(Path.Combine(executorFolder, "CalraNixUnTrustedClient.exe")), "PH", out _);
                     packageChecksum = encryption.EncryptStringWithPassPhraseAes256("package-checksum", "PH", out _);
                 }
-                var tray = TrayQueue();
-                var service = ServiceQueue();
+                var tray = PinPadTestEnvironment.TrayQueue();
+                var service = PinPadTestEnvironment.ServiceQueue();
                 tray.GetMessages(int.MaxValue);
                 service.GetMessages(int.MaxValue);
                 tray.SendMessage(new ModelMessageNotification

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -40,7 +39,7 @@ namespace RCM.Tests
         private readonly Clock _clock = new Clock();
         private readonly RecordedLog _log = new RecordedLog();
         private readonly MessagingUtilities _installQueue = new MessagingUtilities("OeuInstallQueue", MessageFormater.Xml, new MessageQueueImp());
-        private readonly MessagingUtilities _trayQueue = new MessagingUtilities("CalraNix", MessageFormater.Text, new MessageQueueImp());
+        private readonly MessagingUtilities _trayQueue = TrayQueue();
         private readonly AsymmetricCipherKeyPair _metadataKey = NewKey();
         private readonly AsymmetricCipherKeyPair _packageKey = NewKey();
 
@@ -156,7 +155,7 @@ namespace RCM.Tests
         {
             var service = Container.Get<IInstallerService>();
             service.Start();
-            service.Stop();
+            ((InstallerService)service).Stop();
             using (var key = Registry.LocalMachine.OpenSubKey(ScheduleKey))
             {
                 Assert.Equal(new object[] { "Daily", "Monday,Tuesday,Wednesday,Thursday,Friday,Saturday,Sunday", DateTime.Today.AddHours(2), DateTime.Today.AddHours(5) },
@@ -246,20 +245,6 @@ namespace RCM.Tests
             Assert.False(verify.VerifyContentSignatureMatchesDatFile(descriptor, new byte[] { 1, 2, 3 }));
         }
 
-        private static string Run(string file, string arguments, string folder)
-        {
-            using (var process = Process.Start(new ProcessStartInfo(file, arguments)
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = folder
-            }))
-            {
-                var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, file + " " + arguments + ": " + output);
-                return output;
-            }
-        }
-
         /// <summary>
         /// A package as its publisher makes it: the installer (a program writing "installed" to the file
         /// its argument names) and Signature.dat, the signed hash list of the files (of the first
@@ -310,10 +295,8 @@ namespace RCM.Tests
             Publish(work, "tampered", Path.Combine(work, "tampered.txt"), signature);
             Environment.SetEnvironmentVariable("WINTRUST_CAFILE", Path.Combine(work, "ca.crt"));
             Registry.LocalMachine.CreateSubKey(ScheduleKey).SetValue("WhenToInstall", "Anytime");
-            var standIn = Process.Start(new ProcessStartInfo("mono", "PackageApiStandIn.exe \"" + Path.Combine(work, "served") + "\" --secret test-secret --signing-key \"" + Path.Combine(work, "metadata.pem") + "\"")
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
-            });
+            var standIn = Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PackageApiStandIn.exe"),
+                "\"" + Path.Combine(work, "served") + "\" --secret test-secret --signing-key \"" + Path.Combine(work, "metadata.pem") + "\"");
             try
             {
                 Assert.Contains("listening", standIn.StandardOutput.ReadLine());

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Xml.Linq;
-using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Settings;
 using Common.Utilities.Utilities;
 using XWrapper;
@@ -48,7 +46,7 @@ namespace RCM.Tests
             var oldInstallDir = registry.Read(InstallDirSetting, SettingScope.Machine);
             // DorvaTia runs in a process of its own: it finds the XpressLink2 folder through the setting.
             registry.Write(InstallDirSetting, Dir, SettingScope.Machine);
-            var messageBox = new RecordingMessageBox();
+            var messageBox = new MessageBoxes();
             CrossPlatformUtilities.InjectForUnitTesting(messageBox);
             try
             {
@@ -56,8 +54,8 @@ namespace RCM.Tests
                 var protocol = new ProtocolImpl();
 
                 Assert.Equal("", protocol.ExecuteRequest("SHOWABOUT"));
-                Assert.Equal("RCM File Versions", messageBox.Caption);
-                Assert.StartsWith("Installed RCM File Versions:", messageBox.Message);
+                Assert.Equal("RCM File Versions", Assert.Single(messageBox.Captions));
+                Assert.StartsWith("Installed RCM File Versions:", Assert.Single(messageBox.Shown));
                 Assert.Equal("Could not execute RCM Request, missing files", protocol.ExecuteRequest("/TRANSACTIONTYPE:SHOWABOUT"));
 
                 var launcher = Path.Combine(Dir, "XpressLink2", "DorvaTia.app", "Contents", "MacOS", "DorvaTia");
@@ -76,28 +74,6 @@ namespace RCM.Tests
                     registry.Delete(InstallDirSetting, SettingScope.Machine);
                 else
                     registry.Write(InstallDirSetting, oldInstallDir, SettingScope.Machine);
-            }
-        }
-
-        /// <summary>The message box, recording what it was asked to show.</summary>
-        private class RecordingMessageBox : ICrossPlatformUtilities
-        {
-            public string Message;
-            public string Caption;
-
-            public CrossPlatformDialogResults GenerateMessageBox(string message, string caption, CrossPlatformMessageBoxIcon icon = CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons buttons = CrossPlatformMessageBoxButtons.Ok)
-            {
-                Message = message;
-                Caption = caption;
-                return CrossPlatformDialogResults.Ok;
-            }
-
-            public Dictionary<string, string> GetCrossPlatformDevicePort() { return new Dictionary<string, string>(); }
-
-            public CrossPlatformDialogResults ShowOpenFileDialog(out string fileName, string fileFormat)
-            {
-                fileName = null;
-                return CrossPlatformDialogResults.Cancel;
             }
         }
     }

@@ -1,8 +1,6 @@
-using CalraNix.Common;
 using CalraNix.Common.Classes;
 using CalraNix.Common.Models.Utility;
 using CalraNix.Common.Properties;
-using Common.Utilities.CommonImplementations;
 using Common.Utilities.PhoneHome;
 using Common.Utilities.PhoneHome.Models;
 using Common.Utilities.Utilities;
@@ -19,8 +17,7 @@ namespace RCM.Tests
         [Fact]
         public void PhoneHomeRequestIsReceivedFromTheServiceQueueWithItsBody()
         {
-            // The updater service's side of its incoming queue, read as the service reads it.
-            var service = new MessagingUtilities(Constants.MessageQueueIncoming, MessageFormater.Default, new MessageQueueImp(), false);
+            var service = PinPadTestEnvironment.ServiceQueue();
             service.GetMessages(int.MaxValue);
 
             new PhoneHomeHandler().SendPhoneHomeRequest("PinPadDevice", "T1", "", "", "", "1.2.3");

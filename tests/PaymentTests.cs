@@ -39,12 +39,7 @@ namespace RCM.Tests
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GatewayStandIn.exe");
             File.WriteAllText(_caKeys, "GP_CAKey " + CaKeyVersion + "\r\nA000000003,92,311230,C1D2E3F4A5B6C7D8E9F0A1B2C3D4E5F6,03,9F8E7D6C5B4A39281706F5E4D3C2B1A098877665\r\n");
             var arguments = port + " --user " + UserId + ":" + Password + ":" + XWebId + " --cakeys \"" + _caKeys + "\"";
-            var onMono = Type.GetType("Mono.Runtime") != null;
-            _gateway = Process.Start(new ProcessStartInfo(onMono ? "mono" : exe, onMono ? "\"" + exe + "\" " + arguments : arguments)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            });
+            _gateway = PinPadTestEnvironment.Start(exe, arguments);
             var started = _gateway.StandardOutput.ReadLine();
             if (started == null || !started.Contains("listening"))
             {

@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Diagnostics;
@@ -11,11 +10,8 @@ using System.ServiceModel;
 using CalraNix.Common.Models.Utility;
 using CalraNix.Common.Properties;
 using Common.Data.Security;
-using Common.Data.Utilities;
 using Common.PhoneHomeService.Implementations.Models.Request.Base;
 using Common.Utilities;
-using Common.Utilities.CommonImplementations;
-using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Ioc;
 using Common.Utilities.PhoneHome;
 using Common.Utilities.PhoneHome.Models;
@@ -23,7 +19,6 @@ using Common.Utilities.Utilities;
 using LansaTia.MeetInCloud;
 using LansaTia.PhoneHome;
 using LansaTia.PhoneHomeService;
-using Microsoft.CSharp;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using VelraLio.Updater;
@@ -59,7 +54,7 @@ namespace RCM.Tests
             Directory.CreateDirectory(_files);
             var port = FreePort();
             _url = "http://127.0.0.1:" + port + "/";
-            _standIn = StandIn("serve", port.ToString(), _files);
+            _standIn = Start(StandInExe, StandInArguments("serve", port.ToString(), _files), _work);
             var started = _standIn.StandardOutput.ReadLine();
             if (started == null || !started.Contains("listening"))
             {
@@ -82,30 +77,12 @@ namespace RCM.Tests
             base.Dispose();
         }
 
-        private Process StandIn(params string[] arguments)
-        {
-            var exe = typeof(PhoneHomeTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "PhoneHomeStandIn").Value;
-            var line = string.Join(" ", arguments.Concat(new[] { "--db", _db }).Select(a => "\"" + a + "\""));
-            var onMono = Type.GetType("Mono.Runtime") != null;
-            return Process.Start(new ProcessStartInfo(onMono ? "mono" : exe, onMono ? "\"" + exe + "\" " + line : line)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                WorkingDirectory = _work
-            });
-        }
+        private static string StandInExe => typeof(PhoneHomeTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "PhoneHomeStandIn").Value;
+
+        private string StandInArguments(params string[] arguments) => string.Join(" ", arguments.Concat(new[] { "--db", _db }).Select(a => "\"" + a + "\""));
 
         /// <summary>Runs one of the stand-in's commands to its end.</summary>
-        private void Command(params string[] arguments)
-        {
-            using (var process = StandIn(arguments))
-            {
-                var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, output);
-            }
-        }
+        private void Command(params string[] arguments) => Run(StandInExe, StandInArguments(arguments), _work);
 
         /// <summary>Gives the stand-in an update (016's ModelUpdateInfo fields) through its import command.</summary>
         private void Offer(int instanceType, string id1, string currentVersion, string updateVersion, string fileUrl, string batch)
@@ -144,13 +121,18 @@ namespace RCM.Tests
         /// <summary>A settings database holding KVP rows as the token vault reads them.</summary>
         internal static void WriteTokenSet(string file, params KeyValuePair<string, string>[] tokens)
         {
-            var sql = new SimpleSqlite(file);
-            sql.ExecuteWithCatch("create table if not exists KVP(ID varchar(50), Value text)");
-            foreach (var token in tokens)
+            using (var connection = new SQLiteConnection("Data Source=" + file))
             {
-                Assert.True(sql.ExecuteWithCatch("insert into KVP(ID, Value) values ('" + Hex(token.Key) + "', '" + Hex(token.Value) + "')"));
+                connection.Open();
+                new SQLiteCommand("create table if not exists KVP(ID varchar(50), Value text)", connection).ExecuteNonQuery();
+                foreach (var token in tokens)
+                {
+                    var insert = new SQLiteCommand("insert into KVP(ID, Value) values (@id, @value)", connection);
+                    insert.Parameters.AddWithValue("@id", Hex(token.Key));
+                    insert.Parameters.AddWithValue("@value", Hex(token.Value));
+                    insert.ExecuteNonQuery();
+                }
             }
-            sql.Close();
         }
 
         internal static KeyValuePair<string, string> Token(string name, string value) => new KeyValuePair<string, string>(name, value);
@@ -204,7 +186,7 @@ namespace RCM.Tests
         [Fact]
         public void VersionReportSendsFourReportsWithTheRequestsCredentialsToTheUpdaterQueue()
         {
-            var service = new MessagingUtilities(CalraNix.Common.Constants.MessageQueueIncoming, MessageFormater.Default, new MessageQueueImp(), false);
+            var service = ServiceQueue();
             service.GetMessages(int.MaxValue);
             WriteTokenSet(SettingsXdb, Token("TokenSetVersion", "5"));
             Container.Get<ITokenVault>().RefreshAllTokens();
@@ -225,7 +207,7 @@ namespace RCM.Tests
         [Fact]
         public void VersionReportTakesMissingCredentialsFromThePlatformTokenAndSendsNothingWithoutThem()
         {
-            var service = new MessagingUtilities(CalraNix.Common.Constants.MessageQueueIncoming, MessageFormater.Default, new MessageQueueImp(), false);
+            var service = ServiceQueue();
             service.GetMessages(int.MaxValue);
             var payload = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("{\"xWebId\":\"800000005678\",\"XWebTerminalId\":\"80002\",\"orgId\":\"ORG\"}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
             var reporter = Container.Get<IRcmPhoneHomeToOeu>();
@@ -265,15 +247,14 @@ namespace RCM.Tests
             var manifest = Path.Combine(_work, "UpdateManifest.xml");
             Assert.True(UpdateXmlHelper.WriteToXml(new UpdateManifest { UpdateVersionConfig = true, VersionInfoUpgrade = "9.1.0.0", VersionInfoCurrent = version }, manifest));
             // The zip carries the updater: here a program of the test's own that records its argument.
-            var updater = Path.Combine(_work, "UpdaterProcessSimple.exe");
-            Assert.Empty(new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = updater },
-                "class Updater { static void Main(string[] args) { System.IO.File.WriteAllText(System.AppDomain.CurrentDomain.BaseDirectory + \"argument.txt\", string.Join(\"|\", args)); } }").Errors);
+            File.WriteAllText(Path.Combine(_work, "Updater.cs"), "class U { static void Main(string[] a) { System.IO.File.WriteAllText(System.AppDomain.CurrentDomain.BaseDirectory + \"argument.txt\", string.Join(\"|\", a)); } }");
+            Run("mcs", "-out:UpdaterProcessSimple.exe Updater.cs", _work);
             using (var zip = ZipFile.Open(Path.Combine(_files, "xl2update.zip"), ZipArchiveMode.Create))
             {
                 zip.CreateEntryFromFile(manifest, "UpdateManifest.xml");
                 zip.CreateEntryFromFile(manifest, "UpdaterLib.dll");
                 zip.CreateEntryFromFile(manifest, "Common.Utilities.dll");
-                zip.CreateEntryFromFile(updater, "UpdaterProcessSimple.exe");
+                zip.CreateEntryFromFile(Path.Combine(_work, "UpdaterProcessSimple.exe"), "UpdaterProcessSimple.exe");
             }
             Offer(9, "T100", version, "9.1.0.0", "xl2update.zip", "legacy");
             // It reports once a day: the record of today's report goes.
@@ -323,26 +304,6 @@ namespace RCM.Tests
             var stored = Assert.Single(Stored("select Id1, Id2, InstanceId, FirstPhoneHome <= LastPhonedHome from tblPhoneHomeData"));
             Assert.Equal("T7|X|{G}|1", stored);
             Assert.Equal(new[] { "T8|B2" }, Stored("select Id1, Batch from tblUpdateInfo"));
-        }
-
-        /// <summary>Records the message boxes the code shows instead of showing them.</summary>
-        private class MessageBoxes : ICrossPlatformUtilities
-        {
-            public readonly List<string> Shown = new List<string>();
-
-            public CrossPlatformDialogResults GenerateMessageBox(string message, string caption, CrossPlatformMessageBoxIcon icon = CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons buttons = CrossPlatformMessageBoxButtons.Ok)
-            {
-                Shown.Add(message);
-                return CrossPlatformDialogResults.Ok;
-            }
-
-            public Dictionary<string, string> GetCrossPlatformDevicePort() => new Dictionary<string, string>();
-
-            public CrossPlatformDialogResults ShowOpenFileDialog(out string fileName, string fileFormat)
-            {
-                fileName = null;
-                return CrossPlatformDialogResults.Cancel;
-            }
         }
     }
 }

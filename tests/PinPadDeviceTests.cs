@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -12,6 +13,7 @@ using System.Text;
 using Common.Utilities.CommonImplementations;
 using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Ioc;
+using Common.Utilities.PhoneHome;
 using Common.Utilities.IocClasses;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
@@ -73,6 +75,40 @@ namespace RCM.Tests
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>Starts a program with its output read: a .exe through mono under Mono, a tool as it is.</summary>
+        internal static Process Start(string file, string arguments, string folder = "")
+        {
+            var mono = Type.GetType("Mono.Runtime") != null && file.EndsWith(".exe");
+            return Process.Start(new ProcessStartInfo(mono ? "mono" : file, mono ? "\"" + file + "\" " + arguments : arguments)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = folder
+            });
+        }
+
+        /// <summary>Runs a program to its exit, which must be 0, and hands back its output.</summary>
+        internal static string Run(string file, string arguments, string folder = "")
+        {
+            using (var process = Start(file, arguments, folder))
+            {
+                var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, file + " " + arguments + ": " + output);
+                return output;
+            }
+        }
+
+        /// <summary>The updater service's incoming queue, read as the service reads it.</summary>
+        internal static MessagingUtilities ServiceQueue()
+        {
+            return new MessagingUtilities(CalraNix.Common.Constants.MessageQueueIncoming, MessageFormater.Default, new MessageQueueImp(), false);
+        }
+
+        /// <summary>The sending side of the tray's queue, as the installer service binds it.</summary>
+        internal static MessagingUtilities TrayQueue()
+        {
+            return new MessagingUtilities(CalraNix.Common.Constants.MessageQueueOutgoing, MessageFormater.Text, new MessageQueueImp());
         }
 
         public virtual void Dispose()

@@ -69,9 +69,8 @@ namespace Common.Utilities
     {
         #region Constructor
         /// <summary>
-        /// The static constructor runs once, on first use of Ioc. It runs the DependencyGraph of
-        /// every loaded assembly, then subscribes so that assemblies loaded later are wired as
-        /// well.
+        /// The static constructor runs once, on first use of Ioc. It subscribes so that assemblies
+        /// loaded later are wired, then runs the DependencyGraph of every loaded assembly.
         /// </summary>
         static Container()
         {

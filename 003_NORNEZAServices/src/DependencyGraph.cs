@@ -19,7 +19,7 @@ namespace NORNEZA.Services
             var buildType = Assembly.GetExecutingAssembly().GetName().Name;
 
             BuildFlags flag;
-            // Configuration text that does not parse as a BuildFlags name falls back to None.
+            // Configuration text that does not parse as a BuildFlags name falls back to Alpha.
             if (!System.Enum.TryParse(((AssemblyConfigurationAttribute)System.Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute), false)).Configuration, out flag))
                 flag = BuildFlags.Alpha;
 

@@ -18,7 +18,7 @@ namespace PPD2UpdateDevice
 
             // RegisterBuildFlag
             string assemblyName = Assembly.GetExecutingAssembly().GetName().Name;
-            // Falls back to None when the assembly configuration string does not match a
+            // Falls back to Alpha when the assembly configuration string does not match a
             // Settings.BuildFlags name, so a custom build configuration still registers a flag.
             Settings.BuildFlags flag;
             if (!Enum.TryParse(((AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute), false)).Configuration, out flag))

@@ -18,7 +18,7 @@ namespace VelraLio.Transactions
             var assemblyName = Assembly.GetExecutingAssembly().GetName().Name;
             BuildFlags buildFlag;
             // The assembly's build configuration name becomes the build flag. Names that don't
-            // parse map to NONE.
+            // parse map to Alpha.
             if (!Enum.TryParse(((AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(
                            Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute))).Configuration,
                    out buildFlag))

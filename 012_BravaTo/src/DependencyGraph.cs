@@ -35,7 +35,7 @@ namespace BravaTo
             string name = Assembly.GetExecutingAssembly().GetName().Name;
 
             // A configuration string that does not parse as a BuildFlags value is recorded as
-            // DEBUG.
+            // Alpha.
             if (!BuildFlags.TryParse(
                     ((AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute), false)).Configuration,
                     out BuildFlags flags))

@@ -32,7 +32,7 @@ namespace NORNEZA.Services.Host
             var configuration = BuildFlags.Alpha;
 
             // Enum.TryParse is case-sensitive here, so the configuration string must exactly match
-            // a BuildFlags member name. Any other value falls back to None.
+            // a BuildFlags member name. Any other value falls back to Alpha.
             if (!Enum.TryParse(assemblyConfigAttribute.Configuration, out configuration))
             {
                 configuration = BuildFlags.Alpha;

@@ -5,7 +5,7 @@
 // same certificate alone) is trusted through Mono's certificate store (README, "The installer
 // service").
 //
-// Usage: PackageApiStandIn.exe FOLDER --secret SECRET --signing-key KEY.pem [--port 443] [--cert FILE.pfx]
+// Usage: PackageApiStandIn.exe FOLDER --secret SECRET --signing-key KEY.pem
 // Every request must carry "Authorization: Bearer TOKEN", a JWT signed (HMAC-SHA256) with SECRET
 // whose issuer is the request's X-GP-Api-Key; otherwise 401. Then:
 //   GET /deployed_apps/packages/ID/descriptor: FOLDER/ID/descriptor.json (a package's fields, as
@@ -38,7 +38,7 @@ namespace Stubs.PackageApi
 {
     internal static class Program
     {
-        private const string Usage = "Usage: PackageApiStandIn.exe FOLDER --secret SECRET --signing-key KEY.pem [--port 443] [--cert FILE.pfx]";
+        private const string Usage = "Usage: PackageApiStandIn.exe FOLDER --secret SECRET --signing-key KEY.pem";
         private const string Root = "/deployed_apps/";
 
         private static string _folder;
@@ -48,15 +48,12 @@ namespace Stubs.PackageApi
 
         private static int Main(string[] args)
         {
-            var port = 443;
-            var cert = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PackageApiStandIn.pfx");
+            const int port = 443;
             string key = null;
             for (var i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--secret" && i + 1 < args.Length) _secret = Encoding.UTF8.GetBytes(args[++i]);
                 else if (args[i] == "--signing-key" && i + 1 < args.Length) key = args[++i];
-                else if (args[i] == "--port" && i + 1 < args.Length) port = int.Parse(args[++i]);
-                else if (args[i] == "--cert" && i + 1 < args.Length) cert = args[++i];
                 else if (_folder == null && !args[i].StartsWith("--")) _folder = Path.GetFullPath(args[i]);
                 else
                 {
@@ -76,7 +73,7 @@ namespace Stubs.PackageApi
                 var privateKey = pem as AsymmetricCipherKeyPair;
                 _signingKey = DotNetUtilities.ToRSA((RsaPrivateCrtKeyParameters)(privateKey != null ? privateKey.Private : pem));
             }
-            _certificate = new X509Certificate2(cert, "");
+            _certificate = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PackageApiStandIn.pfx"), "");
 
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();

@@ -1,7 +1,8 @@
 // Stands in for Windows' regedit.exe, which RcmInstallHelper runs as "regedit.exe /s FILE" to
 // import a .reg file. It imports the file into the registry this machine's programs read (Mono's):
-// each [HIVE\key] section is created and its "name"="text" and "name"=dword:hex values are set
-// (@ is the key's default value). /s, silent, is the only mode; other switches are refused.
+// each [HKEY_LOCAL_MACHINE\key] section is created and its "name"=dword:hex values are set, which is
+// what the one file it is given (Tls12Enable.reg) holds. /s, silent, is the only mode; other
+// switches are refused.
 //
 // Usage: regedit.exe /s FILE. Exit code 0 when every line was imported, 1 otherwise.
 using System;
@@ -13,6 +14,9 @@ namespace Stubs.Regedit
 {
     internal static class Program
     {
+        private const string Hive = "[HKEY_LOCAL_MACHINE\\";
+        private const string Dword = "\"=dword:";
+
         private static int Main(string[] args)
         {
             if (args.Length != 2 || !args[0].Equals("/s", StringComparison.OrdinalIgnoreCase))
@@ -26,72 +30,33 @@ namespace Stubs.Regedit
             foreach (var raw in File.ReadAllLines(args[1]))
             {
                 var line = raw.Trim();
-                if (line.Length == 0 || line.StartsWith(";") || line.StartsWith("Windows Registry Editor") || line == "REGEDIT4")
+                if (line.Length == 0 || line.StartsWith("Windows Registry Editor"))
                 {
                     continue;
                 }
 
-                if (line.StartsWith("[") && line.EndsWith("]"))
+                if (line.StartsWith("["))
                 {
                     key?.Close();
-                    key = OpenKey(line.Substring(1, line.Length - 2));
+                    key = line.StartsWith(Hive) && line.EndsWith("]") ? Registry.LocalMachine.CreateSubKey(line.Substring(Hive.Length, line.Length - Hive.Length - 1)) : null;
                     ok &= key != null;
                     continue;
                 }
 
-                var equals = line.IndexOf("\"=", StringComparison.Ordinal) + 1;
-                if (line.StartsWith("@="))
-                {
-                    equals = 1;
-                }
-
-                if (key == null || equals <= 0 || !SetValue(key, line.Substring(0, equals), line.Substring(equals + 1)))
+                var equals = line.IndexOf(Dword, StringComparison.Ordinal);
+                int number;
+                if (key == null || !line.StartsWith("\"") || equals < 0
+                    || !int.TryParse(line.Substring(equals + Dword.Length), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out number))
                 {
                     Console.Error.WriteLine("regedit: not imported: " + line);
                     ok = false;
+                    continue;
                 }
+                key.SetValue(line.Substring(1, equals - 1), number, RegistryValueKind.DWord);
             }
 
             key?.Close();
             return ok ? 0 : 1;
-        }
-
-        private static RegistryKey OpenKey(string path)
-        {
-            var slash = path.IndexOf('\\');
-            var hive = slash < 0 ? path : path.Substring(0, slash);
-            var subKey = slash < 0 ? "" : path.Substring(slash + 1);
-            switch (hive)
-            {
-                case "HKEY_LOCAL_MACHINE":
-                    return Registry.LocalMachine.CreateSubKey(subKey);
-                case "HKEY_CURRENT_USER":
-                    return Registry.CurrentUser.CreateSubKey(subKey);
-                default:
-                    return null;
-            }
-        }
-
-        private static bool SetValue(RegistryKey key, string name, string data)
-        {
-            name = name == "@" ? "" : name.Substring(1, name.Length - 2).Replace("\\\"", "\"").Replace("\\\\", "\\");
-            if (data.StartsWith("dword:"))
-            {
-                int number;
-                if (!int.TryParse(data.Substring(6), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out number))
-                {
-                    return false;
-                }
-                key.SetValue(name, number, RegistryValueKind.DWord);
-                return true;
-            }
-
-            if (data.Length < 2 || !data.StartsWith("\"") || !data.EndsWith("\""))
-            {
-                return false;
-            }
-            key.SetValue(name, data.Substring(1, data.Length - 2).Replace("\\\"", "\"").Replace("\\\\", "\\"));
-            return true;
         }
     }
 }

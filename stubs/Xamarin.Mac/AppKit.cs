@@ -11,7 +11,6 @@ namespace AppKit
     [Flags]
     public enum NSApplicationActivationOptions : ulong
     {
-        ActivateAllWindows = 1,
         ActivateIgnoringOtherApps = 2,
     }
 

@@ -17,11 +17,6 @@ namespace ObjCRuntime
     {
         None = -1,
         Assign = 0,
-        Copy = 1,
-        Retain = 2,
-        Weak = Assign,
-        Strong = Retain,
-        UnsafeUnretained = Assign,
     }
 
     public static class Selector

@@ -13,47 +13,6 @@ namespace Common.Utilities.Logging
     internal class WindowsEventLogger : IWindowsEventLogger, ILogger
     {
         private const string TargetLog = "Application";
-
-        public LoggingLevel CurrentLevel { get; set; } = LoggingLevel.Message;
-
-        public void Log(string message, LoggingLevel level = LoggingLevel.Message)
-        {
-            if (level <= CurrentLevel)
-            {
-                WriteEventLog(message, null, level == LoggingLevel.Error ? EventLogEntryType.Error
-                    : level == LoggingLevel.Warning ? EventLogEntryType.Warning : EventLogEntryType.Information);
-            }
-        }
-
-        public void Log(SensitiveString message, LoggingLevel level = LoggingLevel.Message)
-        {
-            Log(message?.ToString(), level);
-        }
-
-        public bool LogMessage(string message)
-        {
-            return WriteEventLog(message);
-        }
-
-        public bool LogMessage(SensitiveString message)
-        {
-            return WriteEventLog(message?.ToString());
-        }
-
-        public bool LogError(string message)
-        {
-            return WriteEventLog(message, null, EventLogEntryType.Error);
-        }
-
-        public bool LogError(SensitiveString message)
-        {
-            return LogError(message?.ToString());
-        }
-
-        public bool LogException(Exception ex, bool critical = false)
-        {
-            return WriteEventLog(ex.ToString(), null, EventLogEntryType.Error);
-        }
         private EventLog _eventLogger;
         public string EventApplication { get; set; }
 
@@ -106,6 +65,47 @@ namespace Common.Utilities.Logging
             {
                 return false;
             }
+        }
+
+        public LoggingLevel CurrentLevel { get; set; } = LoggingLevel.Message;
+
+        public void Log(string message, LoggingLevel level = LoggingLevel.Message)
+        {
+            if (level <= CurrentLevel)
+            {
+                WriteEventLog(message, null, level == LoggingLevel.Error ? EventLogEntryType.Error
+                    : level == LoggingLevel.Warning ? EventLogEntryType.Warning : EventLogEntryType.Information);
+            }
+        }
+
+        public void Log(SensitiveString message, LoggingLevel level = LoggingLevel.Message)
+        {
+            Log(message?.ToString(), level);
+        }
+
+        public bool LogMessage(string message)
+        {
+            return WriteEventLog(message);
+        }
+
+        public bool LogMessage(SensitiveString message)
+        {
+            return WriteEventLog(message?.ToString());
+        }
+
+        public bool LogError(string message)
+        {
+            return WriteEventLog(message, null, EventLogEntryType.Error);
+        }
+
+        public bool LogError(SensitiveString message)
+        {
+            return LogError(message?.ToString());
+        }
+
+        public bool LogException(Exception ex, bool critical = false)
+        {
+            return WriteEventLog(ex.ToString(), null, EventLogEntryType.Error);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace XL2Impl
             // missing attribute makes the cast yield null and the property access throw.
             if (!Enum.TryParse<BuildFlags>(((AssemblyConfigurationAttribute)((Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyConfigurationAttribute))))).Configuration, out newBuildFlag))
             {
-                // Any configuration text that is not a BuildFlags name falls back to Debug rather
+                // Any configuration text that is not a BuildFlags name falls back to Alpha rather
                 // than failing startup.
                 newBuildFlag = BuildFlags.Alpha;
             }

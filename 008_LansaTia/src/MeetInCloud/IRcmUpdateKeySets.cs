@@ -1,4 +1,3 @@
-using Common.Data.Utilities;
 using Common.Utilities.Logging;
 
 namespace LansaTia.MeetInCloud
@@ -11,7 +10,5 @@ namespace LansaTia.MeetInCloud
         ILogger Logger { set; }
 
         bool UpdateKeySet(string sourceFileName);
-        string CleanParameter(string parameter);
-        bool WriteKvp(string id, string value, ISimpleSqlite sql);
     }
 }

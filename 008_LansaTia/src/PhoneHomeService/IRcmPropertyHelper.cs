@@ -3,15 +3,12 @@ using System.ServiceModel.Channels;
 namespace LansaTia.PhoneHomeService
 {
     /// <summary>
-    /// Addresses and binding of the phone home service, the token set site and the secure FTP site.
+    /// Addresses and binding of the phone home service and the token set site.
     /// </summary>
     internal interface IRcmPropertyHelper
     {
         string PhoneHomeServiceAddress();
         string TokenSetAddress();
-        string SecureFtpAddress();
-        string SecureFtpUsername();
-        string SecureFtpPassword();
         Binding PhoneHomeServiceBinding();
     }
 }

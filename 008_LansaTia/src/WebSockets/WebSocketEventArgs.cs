@@ -2,8 +2,10 @@ using System;
 
 namespace LansaTia.WebSockets
 {
-    // The event arguments IWebSocketClient raises; nothing in the repo implements or handles it,
-    // so they carry no data of their own.
+    /// <summary>
+    /// The event arguments IWebSocketClient raises; nothing in the repo implements or handles it,
+    /// so they carry no data of their own.
+    /// </summary>
     internal class CloseEventArgs : EventArgs { }
 
     internal class ErrorEventArgs : EventArgs { }

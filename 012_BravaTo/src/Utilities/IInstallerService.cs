@@ -1,12 +1,10 @@
 namespace BravaTo.Utilities
 {
     /// <summary>
-    /// The installer service's work: Start begins polling the install queue, Stop ends it.
+    /// The installer service's work: Start begins polling the install queue.
     /// </summary>
     internal interface IInstallerService
     {
         void Start();
-
-        void Stop();
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Threading;
 using CalraNix.Common.Interfaces;
 using Common.Utilities.Ioc;
@@ -13,19 +12,13 @@ namespace Common.Utilities.Logging
     /// the logger API through the updater's telemetry client, in the background, labelled with the
     /// program's name and version as GetName and GetVersion give them, its level and its text.
     /// </summary>
-    internal class RemoteLogger : ILogger
+    internal abstract class RemoteLogger : ILogger
     {
         public LoggingLevel CurrentLevel { get; set; } = LoggingLevel.Error;
 
-        internal virtual string GetName()
-        {
-            return Assembly.GetEntryAssembly()?.GetName().Name;
-        }
+        internal abstract string GetName();
 
-        internal virtual string GetVersion()
-        {
-            return Assembly.GetEntryAssembly()?.GetName().Version.ToString();
-        }
+        internal abstract string GetVersion();
 
         public void Log(string message, LoggingLevel level = LoggingLevel.Message)
         {
