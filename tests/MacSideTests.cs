@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Xml.Linq;
 using Common.Utilities.Settings;
@@ -61,7 +60,7 @@ namespace RCM.Tests
                 var launcher = Path.Combine(Dir, "XpressLink2", "DorvaTia.app", "Contents", "MacOS", "DorvaTia");
                 Directory.CreateDirectory(Path.GetDirectoryName(launcher));
                 File.WriteAllText(launcher, "#!/bin/sh\nexec mono \"" + new Uri(typeof(DorvaTia.MainClass).Assembly.CodeBase).LocalPath + "\" \"$@\"\n");
-                Process.Start("chmod", "+x \"" + launcher + "\"").WaitForExit();
+                Run("chmod", "+x \"" + launcher + "\"");
 
                 var reply = XDocument.Parse(protocol.ExecuteRequest("/TRANSACTIONTYPE:SHOWABOUT")).Root;
                 Assert.Equal("0", (string)reply.Element("RESULT"));

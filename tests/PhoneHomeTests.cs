@@ -54,7 +54,7 @@ namespace RCM.Tests
             Directory.CreateDirectory(_files);
             var port = FreePort();
             _url = "http://127.0.0.1:" + port + "/";
-            _standIn = Start(StandInExe, StandInArguments("serve", port.ToString(), _files), _work);
+            _standIn = Start(StandInExe, StandInArguments("serve", port.ToString(), _files), _work, true);
             var started = _standIn.StandardOutput.ReadLine();
             if (started == null || !started.Contains("listening"))
             {

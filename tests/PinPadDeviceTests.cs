@@ -77,20 +77,23 @@ namespace RCM.Tests
             return port;
         }
 
-        /// <summary>Starts a program with its output read: a .exe through mono under Mono, a tool as it is.</summary>
-        internal static Process Start(string file, string arguments, string folder = "")
+        /// <summary>
+        /// Starts a program with its output (and, when asked, its errors) read: a .exe through mono under
+        /// Mono, a tool as it is. A program left running is not asked for its errors, which nothing reads.
+        /// </summary>
+        internal static Process Start(string file, string arguments, string folder = "", bool readErrors = false)
         {
             var mono = Type.GetType("Mono.Runtime") != null && file.EndsWith(".exe");
             return Process.Start(new ProcessStartInfo(mono ? "mono" : file, mono ? "\"" + file + "\" " + arguments : arguments)
             {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = folder
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = readErrors, WorkingDirectory = folder
             });
         }
 
         /// <summary>Runs a program to its exit, which must be 0, and hands back its output.</summary>
         internal static string Run(string file, string arguments, string folder = "")
         {
-            using (var process = Start(file, arguments, folder))
+            using (var process = Start(file, arguments, folder, true))
             {
                 var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
                 process.WaitForExit();
