@@ -295,7 +295,7 @@ namespace Common.Utilities.CommonImplementations
                     inQuotes = false;
                     continue;
                 }
-                if (item == '"')
+                if (item == '"' && !escaped)
                 {
                     inQuotes = true;
                     continue;
