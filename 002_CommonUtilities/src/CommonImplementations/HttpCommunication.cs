@@ -12,6 +12,7 @@ namespace Common.Utilities.CommonImplementations
         readonly GenericLogger _logger;
         readonly IFile _file;
         IFileInfo _fileInfo;
+        string _fileInfoName;
         IWebClient _webClient;
 
         const int timeoutValue = 60000;
@@ -41,9 +42,10 @@ namespace Common.Utilities.CommonImplementations
         }
         private IFileInfo GetFileInfo(string fileName)
         {
-            if (_fileInfo == null)
+            if (_fileInfo == null || (_fileInfoName != null && _fileInfoName != fileName))
             {
                 _fileInfo = new FileInfoImp(fileName);
+                _fileInfoName = fileName;
             }
             return _fileInfo;
         }
@@ -57,7 +59,7 @@ namespace Common.Utilities.CommonImplementations
                 request.Timeout = timeoutValue;
                 request.Method = "POST";
 
-                byte[] sendData = Encoding.ASCII.GetBytes(dataToSend);
+                byte[] sendData = Encoding.UTF8.GetBytes(dataToSend);
                 request.ContentType = contentType != ContentType.None ? string.Format("application/{0}", contentType.ToString().ToLower()) : null;
                 request.ContentLength = sendData.Length;
 
@@ -76,7 +78,7 @@ namespace Common.Utilities.CommonImplementations
 
                 var characterSet = ((HttpWebResponse)original).CharacterSet;
 
-                var encoding = (characterSet == null) ? Encoding.Default : Encoding.GetEncoding(characterSet);
+                var encoding = string.IsNullOrWhiteSpace(characterSet) ? Encoding.Default : Encoding.GetEncoding(characterSet);
 
                 var reader = new StreamReader(dataStream, encoding);
                 response = reader.ReadToEnd();
