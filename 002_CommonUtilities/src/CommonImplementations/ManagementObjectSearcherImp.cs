@@ -29,7 +29,11 @@ namespace Common.Utilities.CommonImplementations
             var list = new List<string>();
             foreach (ManagementObject item in Get())
             {
-                list.Add(item.Properties[propertyName].Value.ToString());
+                var value = item.Properties[propertyName].Value;
+                if (value != null)
+                {
+                    list.Add(value.ToString());
+                }
             }
             return list;
         }
