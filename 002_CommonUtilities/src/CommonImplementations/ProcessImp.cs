@@ -18,12 +18,11 @@ namespace Common.Utilities.CommonImplementations
 
         /// <summary>
         /// Creates an unstarted process. Set StartInfo and call Start() to run it. This constructor
-        /// attaches no handlers, so the wrapper's ErrorDataReceived, Exited and OutputDataReceived
-        /// events are not raised for this instance.
+        /// attaches the same handlers as the wrapping constructor, so the wrapper's ErrorDataReceived,
+        /// Exited and OutputDataReceived events are raised for this instance.
         /// </summary>
-        public ProcessImp()
+        public ProcessImp() : this(new Process())
         {
-            _process = new Process();
         }
 
         /// <summary>
@@ -33,6 +32,8 @@ namespace Common.Utilities.CommonImplementations
         public ProcessImp(Process process)
         {
             _process = process;
+            if (_process == null)
+                return;
 
             // Handlers re-raise with this wrapper as sender, so subscribers see an IProcess rather
             // than the inner Process. The null check skips raising when nobody is subscribed.
