@@ -398,7 +398,7 @@ namespace Common.Utilities.Controls.Notification
                     {
                         if (window != this)
                         {
-                            if (left == Screen.PrimaryScreen.WorkingArea.Width - Width)
+                            if (left == SystemParameters.WorkArea.Width - ActualWidth)
                             {
                                 return true;
                             }
@@ -439,7 +439,7 @@ namespace Common.Utilities.Controls.Notification
                         if (previousTop < 0)
                         {
                             Left -= ActualWidth;
-                            previousTop = resolution.Bottom - ActualHeight;
+                            previousTop = SystemParameters.WorkArea.Height - ActualHeight;
                         }
 
                     }
