@@ -69,9 +69,9 @@ namespace Common.Utilities.Logging
             //Determine if created today
             if (File.Exists(logFile))
             {
-                // A file that was not created today is overwritten, not appended. Its creation
-                // time is reset so that later opens on the same day append to it.
-                if (File.GetCreationTime(logFile).Date == DateTime.Now.Date)
+                // A file that was not created in the current wrap period is overwritten, not
+                // appended. Its creation time is reset so that later opens in the same period append to it.
+                if (IsCurrentPeriod(File.GetCreationTime(logFile).Date, frequency))
                     append = true;
                 else
                 {
@@ -96,6 +96,25 @@ namespace Common.Utilities.Logging
             if (!append && _sw != null)
             {
                 _sw.WriteLine("Time Stamp :: Level :: Event");
+            }
+        }
+
+        private static bool IsCurrentPeriod(DateTime created, LogWrapFrequency frequency)
+        {
+            DateTime today = DateTime.Now.Date;
+            switch (frequency)
+            {
+                case LogWrapFrequency.Daily:
+                    return created == today;
+                case LogWrapFrequency.Weekly:
+                    return created >= today.AddDays(-1 * (int)today.DayOfWeek);
+                case LogWrapFrequency.Monthly:
+                    return created.Year == today.Year && created.Month == today.Month;
+                case LogWrapFrequency.Never:
+                    return true;
+                default:
+                    // EveryStartup: each start begins a new file.
+                    return false;
             }
         }
 
