@@ -81,6 +81,7 @@ namespace Common.Utilities.Security.Data.EMV
             destination.ClessMobileCVMPerformed = source.ClessMobileCVMPerformed;
 
             destination.MacValue = source.MacValue;
+            destination.MacResult = source.MacResult;
             destination.BankAccountType = source.BankAccountType;
             destination.SerialNo = source.SerialNo;
             destination.TipAmount = source.TipAmount;
