@@ -193,10 +193,16 @@ namespace Common.Utilities.Security.Data
 
 		public object Clone()
 		{
-			// Copy does not carry over the entry method, name, language, security method or
-			// encrypted data.
+			// Copy does not carry over the entry method, name, language, security method, PIN
+			// block or encrypted data, so they are copied here.
 			SecureCardData superSecureCardData = new SecureCardData(Modulus);
 			Copy(this, superSecureCardData);
+			superSecureCardData.CardEntryMethod = CardEntryMethod;
+			superSecureCardData.Name = Name;
+			superSecureCardData.PreferredLanguage = PreferredLanguage;
+			superSecureCardData.SecurityMethod = SecurityMethod;
+			superSecureCardData.PinBlock = PinBlock;
+			superSecureCardData._encryptedSwipe = _encryptedSwipe;
 			return superSecureCardData;
 		}
 
@@ -235,10 +241,10 @@ namespace Common.Utilities.Security.Data
 			{
 				data = "<Track>" + Track1 + Track2 + "</Track>";
 			}
-			// If encryption fails, the previous encrypted value is left unchanged, and the method
-			// still returns true.
+			// If encryption fails, the encrypted value is left empty and the method returns false.
+			_encryptedSwipe = null;
 			EncryptData(data, Modulus);
-			return true;
+			return _encryptedSwipe != null;
 		}
 
 		public bool IsCanadianDebitCard()
