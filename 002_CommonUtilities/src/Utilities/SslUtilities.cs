@@ -163,7 +163,7 @@ namespace Common.Utilities.Utilities
             // netsh expects certhash as hex with no separators.
             string args = string.Format("http add sslcert ipport={0} certhash={1} appid={2}",
                 ipPort, ByteArrayToString(_certificateUtilities.GetCertificate(storeName, findType, findValue).GetCertHash()), applicationId);
-            if (string.IsNullOrEmpty(Environment.SystemDirectory)) { string output; Stubs.Netsh.HttpSys.Run(args, out output); return; }
+            if (string.IsNullOrEmpty(Environment.SystemDirectory)) { string output; if (Stubs.Netsh.HttpSys.Run(args, out output) != 0) throw new Exception("netsh http add sslcert failed: " + output); return; }
 
             var startInfo = new System.Diagnostics.ProcessStartInfo
             {
@@ -178,10 +178,13 @@ namespace Common.Utilities.Utilities
             };
 
             System.Diagnostics.Process process = System.Diagnostics.Process.Start(startInfo);
-            // Waits for netsh to finish, but its exit code and output are not checked, so a netsh
-            // failure still counts as success.
+            // Waits for netsh to finish; a non-zero exit code is raised as an exception.
             if(process != null)
+            {
                 process.WaitForExit();
+                if(process.ExitCode != 0)
+                    throw new Exception("netsh http add sslcert failed with exit code " + process.ExitCode);
+            }
         }
 
         private string ByteArrayToString(byte[] ba)
