@@ -127,12 +127,18 @@ namespace NORNEZA.Services.Helper
         {
             StringBuilder sb = new StringBuilder(message);
             // Mask Xml data
-            if (message.ToUpper().IndexOf("<" + field.ToUpper() + ">") > -1)
+            var searchFrom = 0;
+            while (message.ToUpper().IndexOf("<" + field.ToUpper() + ">", searchFrom) > -1)
             {
                 // The offset skips "<field>", so for AcctNum masking begins 9 characters after the
                 // tag starts.
-                var tagStart = message.ToUpper().IndexOf("<" + field.ToUpper() + ">") + field.Length + "<>".Length;
-                var tagEnd = message.ToUpper().IndexOf("</" + field.ToUpper() + ">");
+                var tagStart = message.ToUpper().IndexOf("<" + field.ToUpper() + ">", searchFrom) + field.Length + "<>".Length;
+                var tagEnd = message.ToUpper().IndexOf("</" + field.ToUpper() + ">", tagStart);
+                if (tagEnd < 0)
+                {
+                    break;
+                }
+                searchFrom = tagEnd;
                 // mask all chars after start tag upto start of end tag
                 for (int i = tagStart; i < tagEnd; i++)
                 {
@@ -140,9 +146,11 @@ namespace NORNEZA.Services.Helper
                 }
             }
             // Mask Response values
-            if (message.ToUpper().IndexOf("/" + field.ToUpper() + ":") > -1)
+            var valueFrom = 0;
+            while (message.ToUpper().IndexOf("/" + field.ToUpper() + ":", valueFrom) > -1)
             {
-                var tagEndIndex = message.ToUpper().IndexOf("/" + field.ToUpper() + ":") + field.Length + "/:".Length;
+                var tagEndIndex = message.ToUpper().IndexOf("/" + field.ToUpper() + ":", valueFrom) + field.Length + "/:".Length;
+                valueFrom = tagEndIndex;
                 for (int i = tagEndIndex; i < message.Length; i++)
                 {
                     if (message[i] == '\r' || message[i] == '\n' || message[i] == ' ')
