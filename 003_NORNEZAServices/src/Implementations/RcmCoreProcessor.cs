@@ -28,11 +28,13 @@ namespace NORNEZA.Services.Implementations
 		readonly IJsonUtilities _jsonUtilities;
 		readonly object _initializeLock = new object();
 		/// <summary>
-		/// These flags are instance fields that are reset on every Initialize call, and
+		/// These flags are per-thread fields that are reset on every Initialize call, and
 		/// ValidateResponse reads them afterwards.
 		/// </summary>
-		bool isException;
-		bool isAnotherTransactionRunning;
+		[ThreadStatic]
+		static bool isException;
+		[ThreadStatic]
+		static bool isAnotherTransactionRunning;
 
 		public RcmCoreProcessor(ITransactionSessionManager sessionManager, IJsonUtilities jsonUtilities)
 		{
@@ -124,9 +126,8 @@ namespace NORNEZA.Services.Implementations
 					isException = true;
 					if (returnType == RcmReturnType.Xml)
 					{
-						// If result or the request contains markup characters, this parse can
-						// throw from inside the catch block.
-						transactionResponse.XmlRcmResponse = XElement.Parse("<Response><Result> " + result + "</Result><Request>" + xl2Parameters + " " + ex.Message + " " + ex.StackTrace + "</Request></Response>");
+						// Markup characters in the result or the request are escaped as element text.
+						transactionResponse.XmlRcmResponse = new XElement("Response", new XElement("Result", " " + result), new XElement("Request", xl2Parameters + " " + ex.Message + " " + ex.StackTrace));
 					}
 					else
 					{
