@@ -37,8 +37,20 @@ namespace Norneza.Services
                     Helper.HandleTlsRegistryChange(false);
                 }
 
-                // The host is built once and reused, so later calls only reopen it with the
-                // address and certificate of the first call.
+                if (RcmServiceServiceHost != null && RcmServiceServiceHost.State == CommunicationState.Opened)
+                {
+                    ServiceIsRunnning = true;
+                    return true;
+                }
+
+                if (RcmServiceServiceHost != null && (RcmServiceServiceHost.State == CommunicationState.Faulted || RcmServiceServiceHost.State == CommunicationState.Closed))
+                {
+                    RcmServiceServiceHost.Abort();
+                    RcmServiceServiceHost = null;
+                }
+
+                // The host is built once and reused while it can still be opened, so later calls
+                // open it with the address and certificate of the call that built it.
                 if (RcmServiceServiceHost == null)
                 {
                     #region service
