@@ -510,12 +510,12 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 
       if (card.Tags.ContainsKey(EmvTags.ApplicationLabel))
       {
-        (tran as IEmvTransaction).EmvData.EMVApplicationPreferredName = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationLabel));
+        (tran as IEmvTransaction).EmvData.EMVApplicationLabel = EmvUtilities.GetPrintableValue(EmvTags.ApplicationLabel, card.Tags[EmvTags.ApplicationLabel]);
       }
 
       if (card.Tags.ContainsKey(EmvTags.ApplicationPreferredName))
       {
-        (tran as IEmvTransaction).EmvData.EMVApplicationLabel = EmvUtilities.GetPrintableValue(EmvTags.ApplicationPreferredName, card.Tags[EmvTags.ApplicationPreferredName]);
+        (tran as IEmvTransaction).EmvData.EMVApplicationPreferredName = StringUtilities.GetHexString(GetTagValue(card, EmvTags.ApplicationPreferredName));
       }
 
       if (card.Tags.ContainsKey(EmvTags.TransactionResult))
