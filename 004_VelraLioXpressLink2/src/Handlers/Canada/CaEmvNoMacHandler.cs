@@ -3,6 +3,7 @@ using Common.Utilities.Security;
 using Common.Utilities.Security.Data;
 using Common.Utilities.Security.Data.EMV;
 using Common.Utilities.Utilities;
+using System.Globalization;
 using VelraLio.Hardware.PinPad;
 using VelraLio.Hardware.PinPad.Devices;
 using VelraLio.Hardware.PinPad.Emv;
@@ -564,13 +565,21 @@ namespace VelraLio.XpressLink2.Handlers.Canada
           return false;
         }
 
-        // If either amount does not parse it counts as 0, so two unparsable values still count as
-        // equal.
-        double.TryParse(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.AuthAmount, output), out amount);
+        // Both amounts are read with the invariant culture; if either does not parse, the reversal
+        // is blocked.
+        if (!double.TryParse(XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.AuthAmount, output), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out amount))
+        {
+          SetErrorResults("Could not read original transaction amount.");
+          return false;
+        }
         if (LibraryManager.Parameters.ContainsKey("AMOUNT"))
         {
           double result;
-          double.TryParse(LibraryManager.Parameters["AMOUNT"], out result);
+          if (!double.TryParse(LibraryManager.Parameters["AMOUNT"], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
+          {
+            SetErrorResults("Amount is not valid.");
+            return false;
+          }
           // The amounts are compared as exact doubles, so "10.00" and "10" match, but the
           // comparison allows no rounding difference.
           if (amount != result)
@@ -582,7 +591,7 @@ namespace VelraLio.XpressLink2.Handlers.Canada
         else
         {
           // With no amount given, the original authorized amount becomes the reversal amount.
-          LibraryManager.Parameters.Add("AMOUNT", amount.ToString());
+          LibraryManager.Parameters.Add("AMOUNT", amount.ToString(CultureInfo.InvariantCulture));
         }
       }
       return true;
