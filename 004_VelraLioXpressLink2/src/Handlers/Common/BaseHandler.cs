@@ -94,7 +94,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             {
                 // A monitor is created when none is supplied, so ProcessMonitor is never null
                 // after construction.
-                processMonitor = new ProcessMonitor(Ppd, processHelper, 21113, Guid.NewGuid().ToString());
+                processMonitor = new ProcessMonitor(pinPadInterface, processHelper, 21113, Guid.NewGuid().ToString());
             }
             UpdateRequestUtilities = updateRequestUtilities;
             UiFactory = uiFactory;
