@@ -803,7 +803,10 @@ namespace VelraLio.XpressLink2.Handlers
                 return TrackResult(MethodBase.GetCurrentMethod().Name, response);
             }
             // Reached only when the RSA key could not be fetched.
-            _ppd.Close();
+            if (_ppd != null)
+            {
+                _ppd.Close();
+            }
             return TrackResult(MethodBase.GetCurrentMethod().Name, ResponseCodes.InvalidData);
         }
 
