@@ -123,7 +123,7 @@ namespace VelraLio.XpressLink2.Helper
 
                 // A quote that does not close a quoted section always opens one, even an escaped
                 // quote outside quotes. Only escape inside quotes keeps the quote as text.
-                if (ch == '"')
+                if (ch == '"' && !(inQuote && inEscape))
                 {
                     inQuote = true;
                     continue;
