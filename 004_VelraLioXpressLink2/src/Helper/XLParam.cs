@@ -801,7 +801,7 @@ namespace VelraLio.XpressLink2.Helper
                     {
                         return false;
                     }
-                    int.TryParse(GetInputValueIfExists(XLParam.CashBackAmount), out int cashBackAmount);
+                    var cashBackAmount = StringUtilities.StringAmountToPennies(GetInputValueIfExists(XLParam.CashBackAmount));
                     // ebtType was upper-cased above, so the enum name is upper-cased for the
                     // comparison.
                     if (ebtType == VelraLio.Transactions.Helper.XWebEbtType.FoodStamp.ToString().ToUpper())
