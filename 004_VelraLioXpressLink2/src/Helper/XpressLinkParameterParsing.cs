@@ -98,7 +98,7 @@ namespace VelraLio.XpressLink2.Helper
                 }
 
                 // Remove slash
-                parameterName = parameterName.Substring(1, parameterName.Length - 1);
+                parameterName = parameterName.Substring(1, parameterName.Length - 1).ToUpper();
 
                 //Handle split up Return Addresses
                 if (parameterName != "" && !retVal.ContainsKey(parameterName))
@@ -141,7 +141,10 @@ namespace VelraLio.XpressLink2.Helper
                     if (parameterName == "CUSTOMURL")
                     {
                         // CUSTOMURL is stored only under the CLIENT_ key.
-                        retVal.Add("CLIENT_CUSTOMURL", parameterValue);
+                        if (!retVal.ContainsKey("CLIENT_CUSTOMURL"))
+                            retVal.Add("CLIENT_CUSTOMURL", parameterValue);
+                        else
+                            EventLogger.Log.LogWarning("Repeated Field ignored: " + parameterName);
                         continue;
                     }
                     if (parameterName == "ZIP" || parameterName == "DESTINATIONZIP")
@@ -261,7 +264,7 @@ namespace VelraLio.XpressLink2.Helper
                 // flattened into the same list, in document order.
                 if (Xl2FieldList.Contains(e.Name.ToString().ToUpper()))
                 {
-                    var value = (e.Nodes().OfType<XText>().FirstOrDefault() ?? new XText("")).ToString().Trim();
+                    var value = (e.Nodes().OfType<XText>().FirstOrDefault() ?? new XText("")).Value.Trim();
                     // When an element has no text and its first child is not a known field, that
                     // child's XML becomes the value.
                     if (string.IsNullOrWhiteSpace(value) && e.HasElements && !Xl2FieldList.Contains(e.Elements().FirstOrDefault().Name.ToString().ToUpper()))
