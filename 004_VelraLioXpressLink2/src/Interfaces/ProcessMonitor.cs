@@ -26,7 +26,7 @@ namespace VelraLio.XpressLink2.Interfaces
         private readonly IProcessHelper _processHelper;
         private readonly IPinPadDevice2 _ppd;
         private readonly IHttpCommunication _httpCommunication;
-        private bool _pollForStatus;
+        private volatile bool _pollForStatus;
         private BackgroundWorker _workerToListenOn;
 
         public ProcessMonitor(IPinPadDevice2 pinPad, IProcessHelper processHelper, int portToPostTo,
@@ -54,6 +54,7 @@ namespace VelraLio.XpressLink2.Interfaces
             // start the endless polling loop.
             if (!RunningThroughUnitTests)
             {
+                _pollForStatus = true;
                 _workerToListenOn = new BackgroundWorker();
 
                 _workerToListenOn.DoWork += (sender, args) =>
@@ -71,7 +72,6 @@ namespace VelraLio.XpressLink2.Interfaces
 
         private void StartUpListeningThread()
         {
-            _pollForStatus = true;
             // The loop runs until StopMonitor clears the flag; it checks for a cancel every 200 ms
             // and keeps going after failed or empty replies.
             while (_pollForStatus)
