@@ -26,9 +26,9 @@ namespace VelraLio.Hardware.PinPad.Classes
         {
             var request = GetCaKeyRequest(silent);
             var response = string.Empty;
-            // If the processor throws, response stays empty and the thread fails instead of
-            // reporting an error here.
-            var thread = new Thread(() => response = _processor.ProcessRequest(request));
+            // If the processor throws, response stays empty and an error is reported from the
+            // response check.
+            var thread = new Thread(() => { try { response = _processor.ProcessRequest(request); } catch { response = string.Empty; } });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             thread.Join();
@@ -88,10 +88,15 @@ namespace VelraLio.Hardware.PinPad.Classes
             }
 
             // The stored version setting advances only after the file contents are saved; a failed
-            // save still returns true.
+            // save returns false.
             if (_caKeyFileHelper.SaveCaKeyCsvData(version, caKeyFile))
             {
                 _caKeyFileHelper.SaveSetting("CaKeyFileVersionCurrent", version);
+            }
+            else
+            {
+                message = "Error saving CAKey file.";
+                return false;
             }
 
             return true;
