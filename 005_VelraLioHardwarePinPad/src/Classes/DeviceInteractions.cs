@@ -145,9 +145,10 @@ namespace VelraLio.Hardware.PinPad.Classes
                 return;
             }
 
-            // The handler is attached on every call that reaches this point. Reusing one worker
-            // across calls adds worker_DoWork again each time, so a later RunWorkerAsync would run
-            // it once per attachment.
+            // The handler is attached on every call that reaches this point. Any earlier
+            // attachment is removed first, so a reused worker runs worker_DoWork once per
+            // RunWorkerAsync.
+            worker.DoWork -= worker_DoWork;
             worker.DoWork += worker_DoWork;
             InteractionModel.Operation = operation;
             InteractionModel.FormResponse = PcResponse.NoResponse;
