@@ -287,14 +287,15 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
                         MyDeviceSettings.SlideShowPause = 5;
                     }
                     SlideShowTimer.Interval = MyDeviceSettings.SlideShowStart * 1000;
+                    SlideShowTimer.Elapsed -= OnAutomatedSlideShowTimeElapsed;
                     SlideShowTimer.Elapsed += OnAutomatedSlideShowTimeElapsed;
                     SlideShowTimer.Enabled = true;
                     // Enabled then Stop leaves the timer configured but not running.
                     SlideShowTimer.Stop();
                 }
 
-                // Slide show setup above runs even when the device is already initialised; each
-                // call adds the Elapsed handler again.
+                // Slide show setup above runs even when the device is already initialised; the
+                // Elapsed handler is removed before being added, so it stays attached once.
                 if (DeviceInitialized)
                 {
                     return ResponseCodes.Success;
