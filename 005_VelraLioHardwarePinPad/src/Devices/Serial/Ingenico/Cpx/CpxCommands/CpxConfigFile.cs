@@ -177,11 +177,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands
 			}
 
 			_ridData = new List<byte>();
-			AddRid(_rids["A000000025"]);
-			AddRid(_rids["A000000277"]);
-			AddRid(_rids["A000000065"]);
-			AddRid(_rids["A000000004"]);
-			AddRid(_rids["A000000003"]);
+			foreach (var rdf in _rids.Values)
+			{
+				AddRid(rdf);
+			}
 
 			return true;
 		}
