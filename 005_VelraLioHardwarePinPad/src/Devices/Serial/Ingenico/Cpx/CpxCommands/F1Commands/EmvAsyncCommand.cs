@@ -22,8 +22,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands.F1Com
         /// </summary>
         public bool Initialize(byte sequenceNo, VegaServiceCode serviceCode, VegaReasonCode reasonCode, string emvData = null)
         {
-            Initialize(sequenceNo, serviceCode, reasonCode, (emvData == null) ? 0 : emvData.Length, 0, StringUtilities.GetRawBytesFromString(emvData));
-            return true;
+            return Initialize(sequenceNo, serviceCode, reasonCode, (emvData == null) ? 0 : emvData.Length, 0, StringUtilities.GetRawBytesFromString(emvData));
         }
 
         protected bool Initialize(byte sequenceNo, VegaServiceCode serviceCode, VegaReasonCode reasonCode,
