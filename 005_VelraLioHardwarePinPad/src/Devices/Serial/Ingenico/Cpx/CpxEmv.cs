@@ -224,7 +224,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                         ErrorString = "Missing or invalid Encrypted Card Data."
                     };
 
-                    return ResponseCodes.Failure;
+                    return result = ResponseCodes.Failure;
                 }
 
                 // If the host could not be reached, nothing is sent to the card. The finally block
@@ -292,7 +292,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
             catch (Exception e)
             {
                 cardResponse.FinalCardData.ErrorString = "Exception: " + e.Message;
-                return ResponseCodes.Failure;
+                return result = ResponseCodes.Failure;
             }
             finally
             {
@@ -305,9 +305,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                         switch (processorResponse.Decision)
                         {
                             case HostDecision.Approved:
-                                // The host approved, but a local decline or MAC failure still
-                                // shows "Declined" when the card is removed.
-                                RemoveCard(true, true, (result == ResponseCodes.Decline || result == ResponseCodes.MacFailure) ? MessageUtilities.Messages.Declined : MessageUtilities.Messages.Approved);
+                                // The host approved, but a local decline, MAC failure or other
+                                // failure still shows "Declined" when the card is removed.
+                                RemoveCard(true, true, (result == ResponseCodes.Decline || result == ResponseCodes.MacFailure || result == ResponseCodes.Failure) ? MessageUtilities.Messages.Declined : MessageUtilities.Messages.Approved);
                                 break;
                             case HostDecision.Declined:
                                 RemoveCard(true, true, MessageUtilities.Messages.Declined);
@@ -662,7 +662,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                         MessageUtilities.GetGenericMessage(MessageUtilities.Messages.RemoveCard, ChosenLanguage));
 
                     var confirm = new EmvAsyncConfirm();
-                    if (!confirm.Initialize(_outboundSequenceNo, confirmed) || !SendBufferAndPurge(confirm.GetBuffer()))
+                    if (!confirm.Initialize(_outboundSequenceNo, confirmed) || !SendF1Buffer(confirm))
                     {
                         return ResponseCodes.Failure;
                     }
