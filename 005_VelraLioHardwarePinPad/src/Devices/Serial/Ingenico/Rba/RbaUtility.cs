@@ -289,10 +289,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba {
 					parsedTextItem = Regex.Replace(parsedTextItem, "<CENTER>", "", RegexOptions.IgnoreCase);
 
 					int textLength = parsedTextItem.Length;
-					// Pads both sides by one space per pass, so a line can end one column wider
-					// than the display when the gap is odd.
+					// Pads both sides by one space per pass, and only the right side when a
+					// single column remains, so the line ends at the display width.
 					while(textLength < DisplayTextCollumnWidth) {
-						parsedTextItem = " " + parsedTextItem + " ";
+						parsedTextItem = (textLength < DisplayTextCollumnWidth - 1) ? " " + parsedTextItem + " " : parsedTextItem + " ";
 						textLength = parsedTextItem.Length;
 					}
 				}
