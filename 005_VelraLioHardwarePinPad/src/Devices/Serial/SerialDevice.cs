@@ -208,9 +208,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
                         MyDeviceSettings.SlideShowPause = 5;
 
                     SlideShowTimer.Interval = (MyDeviceSettings.SlideShowStart * 1000);
+                    SlideShowTimer.Elapsed -= OnAutomatedSlideShowTimeElapsed;
                     SlideShowTimer.Elapsed += OnAutomatedSlideShowTimeElapsed;
-                    // Enabled then Stop leaves the timer off, with the handler attached once per
-                    // Init.
+                    // Enabled then Stop leaves the timer off, with the handler attached once.
                     SlideShowTimer.Enabled = true;
                     SlideShowTimer.Stop();
                 }
@@ -373,6 +373,9 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
                 // Resending STX discards any partial reply from an earlier attempt.
                 if (message.Equals(StartMessage))
                     _rcvdData.Clear();
+
+                if (!message.Equals(ACK) && !message.Equals(NAK))
+                    _rcvdData.NakReceived = false;
 
                 Log.LogDebug("-- 1");
 
