@@ -99,6 +99,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
                         outTagsWithValues.Add(tag, value);
                     }
                 }
+                lastByteRead = index - 1;
                 return true;
             }
             catch (Exception e)
