@@ -145,11 +145,11 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone
                         return ResponseCodes.Cancelled;
                     }
                     
-                    // Only replies of 6 to 42 characters are split; the last 16 characters are the
+                    // Only replies of 19 to 42 characters are split; the last 16 characters are the
                     // PIN block and everything from index 3 up to them is the key. For a
                     // 40-character reply the key is 21 characters. Replies outside that range
                     // leave ret as Failure.
-                    if (buf.Length > 5 && buf.Length < 43)
+                    if (buf.Length > 18 && buf.Length < 43)
                     {
 
                         retKey = buf.Substring(3, buf.Length - 16 - 3).ToString();
@@ -266,6 +266,14 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone
                                 {
                                     return ResponseCodes.Failure;
                                 }
+                            }
+                            else
+                            {
+                                if (PcCancelled())
+                                {
+                                    return ResponseCodes.Cancelled;
+                                }
+                                return ResponseCodes.Failure;
                             }
                         }
                         return ResponseCodes.Success;
