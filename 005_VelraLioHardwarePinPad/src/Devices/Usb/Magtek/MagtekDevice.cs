@@ -78,8 +78,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Usb.Magtek
 
 		/// <summary>
 		/// Repeat calls after a successful Init return at once. DeviceConnect sets _pp to null if
-		/// Connect or GetStatus throws, yet DeviceInitialized is still set and Reset() then fails
-		/// on the null handle, logging and returning Failure.
+		/// Connect or GetStatus throws, and Init then logs and returns Failure without marking
+		/// the device initialized.
 		/// </summary>
 		public override ResponseCodes Init()
 		{
@@ -92,6 +92,11 @@ namespace VelraLio.Hardware.PinPad.Devices.Usb.Magtek
 			if (path != null)
 			{
 				DeviceConnect(path);
+				if (_pp == null)
+				{
+					Helper.Utility.Log.LogMessage("Can't connect to MagTek device");
+					return ResponseCodes.Failure;
+				}
 				DeviceInitialized = true;
 				Reset();
 				return ResponseCodes.Success;
@@ -112,6 +117,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Usb.Magtek
 					Reset();
 				}
 				_pp.Close();
+				DeviceInitialized = false;
 			}
 			return ResponseCodes.Success;
 		}
@@ -396,7 +402,12 @@ namespace VelraLio.Hardware.PinPad.Devices.Usb.Magtek
 
 			if (_ipadStatus == IPADStatus.SUCCESS)
 			{
-				if (displaySignature)
+				if (_sigFileFullName == null)
+				{
+					Reset();
+					return ResponseCodes.Failure;
+				}
+				if (displaySignature && (DeviceInteractions.StatusForm != null))
 				{
 					DeviceInteractions.StatusForm.UpdatePcSignature(_sigFileFullName);
 					// Polls the PC's answer every 100 ms, pumping the message loop so the form
@@ -632,8 +643,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Usb.Magtek
 				{
 					// The file is first written as Signature_00.bmp in the temp folder. Each
 					// failed save moves on to the next number, so after five failures the last
-					// name tried is Signature_05.bmp, which was never written, yet
-					// _sigFileFullName still points to it.
+					// name tried is Signature_05.bmp, which was never written, so
+					// _sigFileFullName is then cleared.
 					var counter = 0;
 					_sigFileFullName = System.IO.Path.Combine(System.IO.Path.GetTempPath(),
 						SignatureFileNamePrefix + counter.ToString("00") + SignatureFileNameSuffix);
@@ -665,6 +676,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Usb.Magtek
 								SignatureFileNamePrefix + counter.ToString("00") +
 								SignatureFileNameSuffix);
 						}
+					}
+					if (!saveSuccess)
+					{
+						_sigFileFullName = null;
 					}
 
 					
