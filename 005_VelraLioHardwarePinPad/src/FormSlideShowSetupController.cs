@@ -302,12 +302,16 @@ namespace VelraLio.Hardware.PinPad
     }
 
     /// <summary>
-    /// Convert.ToInt32 throws on text that is not a whole number, including empty text while
-    /// typing.
+    /// Text that is not a whole number, including empty text while typing, is ignored.
     /// </summary>
     private void TextBox_SlideShowStart_Changed(object sender, EventArgs e)
     {
-      stepperSlideShowStart.IntValue = Convert.ToInt32(textBox_SlideShowStart.StringValue);
+      int value;
+      if (!int.TryParse(textBox_SlideShowStart.StringValue, out value))
+      {
+        return;
+      }
+      stepperSlideShowStart.IntValue = value;
       SetupModel.SlideShowSetup.SlideShowStart = (int)stepperSlideShowStart.IntValue;
     }
 
@@ -321,12 +325,16 @@ namespace VelraLio.Hardware.PinPad
     }
 
     /// <summary>
-    /// Convert.ToInt32 throws on text that is not a whole number, including empty text while
-    /// typing.
+    /// Text that is not a whole number, including empty text while typing, is ignored.
     /// </summary>
     private void TextBoxSlideShowPause_Changed(object sender, EventArgs e)
     {
-      stepperSlideShowPause.IntValue = Convert.ToInt32(textBoxSlideShowPause.StringValue);
+      int value;
+      if (!int.TryParse(textBoxSlideShowPause.StringValue, out value))
+      {
+        return;
+      }
+      stepperSlideShowPause.IntValue = value;
       SetupModel.SlideShowSetup.SlideShowPause = (int)stepperSlideShowPause.IntValue;
     }
 
