@@ -19,8 +19,9 @@ namespace VelraLio.Hardware.PinPad.Helper
         /// <summary>The values last loaded from the registry for this device.</summary>
         private Dictionary<string, object> _registeredValues;
         /// <summary>
-        /// Each field stays null until set or loaded; a null field is what makes its getter load
-        /// from the registry, so clearing one forces a reload of every field on next read.
+        /// Each field stays null until set or loaded; a null field (for CommPort, only before a
+        /// successful load) is what makes its getter load from the registry, so clearing one
+        /// forces a reload of every field on next read.
         /// </summary>
         private string _commType;
         private string _commPort;
@@ -57,7 +58,7 @@ namespace VelraLio.Hardware.PinPad.Helper
         {
             get
             {
-                if (_commPort == null)
+                if (_commPort == null && _registeredValues == null)
                 {
                     LoadFromRegistry();
                 }
