@@ -74,12 +74,12 @@ namespace VelraLio.Hardware.PinPad.Helper
         {
             get
             {
-                if (_commPort == null)
+                if (_commPort == null && _savedValues == null)
                 {
                     ReadFromStorage();
                 }
-                // A missing port reads back as "". The field itself stays null, so every later get
-                // tries storage again.
+                // A missing port reads back as "". The field itself stays null, but storage is only
+                // tried again while nothing has been loaded.
                 return _commPort ?? "";
             }
             set { _commPort = value; }
@@ -248,10 +248,9 @@ namespace VelraLio.Hardware.PinPad.Helper
         {
             get
             {
-                // Unlike the other getters, an empty string also forces a reload. Since
-                // ReadFromStorage turns a missing value into "", every get repeats the read while
-                // no language is stored.
-                if (_defaultCanadianLanguage == null || _defaultCanadianLanguage == string.Empty)
+                // Unlike the other getters, an empty string also forces a reload while nothing has
+                // been loaded yet. ReadFromStorage turns a missing value into "".
+                if (_defaultCanadianLanguage == null || (_defaultCanadianLanguage == string.Empty && _savedValues == null))
                 {
                     ReadFromStorage();
                 }
@@ -520,7 +519,22 @@ namespace VelraLio.Hardware.PinPad.Helper
             {
                 valuesToSave.Add(DeviceSettingValueNames.DefaultCanadianLanguage, _defaultCanadianLanguage);
             }
-            return (valuesToSave.Count == 0) || (PinPadDevice2.DeviceSettingRepository.SaveDeviceValues(_deviceName, valuesToSave) == VelraLio.Hardware.PinPad.Devices.DeviceStorageResponse.Success);
+            if (valuesToSave.Count == 0)
+            {
+                return true;
+            }
+            if (PinPadDevice2.DeviceSettingRepository.SaveDeviceValues(_deviceName, valuesToSave) != VelraLio.Hardware.PinPad.Devices.DeviceStorageResponse.Success)
+            {
+                return false;
+            }
+            if (_savedValues != null)
+            {
+                foreach (var pair in valuesToSave)
+                {
+                    _savedValues[pair.Key] = pair.Value;
+                }
+            }
+            return true;
         }
 
         /// <summary>
