@@ -73,9 +73,8 @@ namespace VelraLio.Hardware.PinPad.Helper
             {
                 int num;
                 // A blank port counts as parsed even though TryParse fails, because of the
-                // trailing IsNullOrWhiteSpace. Because && binds tighter than ||, a blank value
-                // resets allNumeric to true even after an earlier field failed; for example "abc"
-                // for the port followed by "" for SlideShow_Enabled ends with no error reported.
+                // trailing IsNullOrWhiteSpace. Later fields keep a failure recorded here, so a
+                // blank value in a later field does not clear it.
                 allNumeric = int.TryParse(newData.IP_Port, out num) && allNumeric || String.IsNullOrWhiteSpace(newData.IP_Port);
                 if (values.ContainsKey(DeviceSettingValueNames.IpPort))
                 {
@@ -126,7 +125,7 @@ namespace VelraLio.Hardware.PinPad.Helper
                 int num2;
                 // Same rule as the port: an empty or whitespace value stores 0 and is not counted
                 // as an error.
-                allNumeric = int.TryParse(newData.SlideShow_Enabled, out num2) && allNumeric || String.IsNullOrWhiteSpace(newData.SlideShow_Enabled);
+                allNumeric = (int.TryParse(newData.SlideShow_Enabled, out num2) || String.IsNullOrWhiteSpace(newData.SlideShow_Enabled)) && allNumeric;
                 if (values.ContainsKey(DeviceSettingValueNames.SlideShowEnabled))
                 {
                     values[DeviceSettingValueNames.SlideShowEnabled] = num2;
@@ -139,7 +138,7 @@ namespace VelraLio.Hardware.PinPad.Helper
             if (newData.SlideShow_Pause != null)
             {
                 int num3;
-                allNumeric = int.TryParse(newData.SlideShow_Pause, out num3) && allNumeric || String.IsNullOrWhiteSpace(newData.SlideShow_Pause);
+                allNumeric = (int.TryParse(newData.SlideShow_Pause, out num3) || String.IsNullOrWhiteSpace(newData.SlideShow_Pause)) && allNumeric;
                 if (values.ContainsKey(DeviceSettingValueNames.SlideShowPause))
                 {
                     values[DeviceSettingValueNames.SlideShowPause] = num3;
@@ -152,7 +151,7 @@ namespace VelraLio.Hardware.PinPad.Helper
             if (newData.SlideShow_Start != null)
             {
                 int num4;
-                allNumeric = int.TryParse(newData.SlideShow_Start, out num4) && allNumeric || String.IsNullOrWhiteSpace(newData.SlideShow_Start);
+                allNumeric = (int.TryParse(newData.SlideShow_Start, out num4) || String.IsNullOrWhiteSpace(newData.SlideShow_Start)) && allNumeric;
                 if (values.ContainsKey(DeviceSettingValueNames.SlideShowStart))
                 {
                     values[DeviceSettingValueNames.SlideShowStart] = num4;
@@ -165,7 +164,7 @@ namespace VelraLio.Hardware.PinPad.Helper
             if (newData.MinimumSendDelay != null)
             {
                 int num5;
-                allNumeric = int.TryParse(newData.MinimumSendDelay, out num5) && allNumeric || String.IsNullOrWhiteSpace(newData.MinimumSendDelay);
+                allNumeric = (int.TryParse(newData.MinimumSendDelay, out num5) || String.IsNullOrWhiteSpace(newData.MinimumSendDelay)) && allNumeric;
                 if (values.ContainsKey(DeviceSettingValueNames.MinimumSendDelay))
                 {
                     values[DeviceSettingValueNames.MinimumSendDelay] = num5;
@@ -178,7 +177,7 @@ namespace VelraLio.Hardware.PinPad.Helper
             if (newData.ReceiveDataWaitTime != null)
             {
                 int num6;
-                allNumeric = int.TryParse(newData.ReceiveDataWaitTime, out num6) && allNumeric || string.IsNullOrWhiteSpace(newData.ReceiveDataWaitTime);
+                allNumeric = (int.TryParse(newData.ReceiveDataWaitTime, out num6) || string.IsNullOrWhiteSpace(newData.ReceiveDataWaitTime)) && allNumeric;
                 if (values.ContainsKey(DeviceSettingValueNames.ReceiveDataWaitTime))
                 {
                     values[DeviceSettingValueNames.ReceiveDataWaitTime] = num6;
@@ -193,7 +192,7 @@ namespace VelraLio.Hardware.PinPad.Helper
                 bool flag;
                 // bool.TryParse accepts only "True" or "False" in any letter case, so "1" or "yes"
                 // sets the error flag and stores false.
-                allNumeric = bool.TryParse(newData.OverrideSerialTiming, out flag) && allNumeric || String.IsNullOrWhiteSpace(newData.OverrideSerialTiming);
+                allNumeric = (bool.TryParse(newData.OverrideSerialTiming, out flag) || String.IsNullOrWhiteSpace(newData.OverrideSerialTiming)) && allNumeric;
                 if (values.ContainsKey(DeviceSettingValueNames.OverrideSerialTiming))
                 {
                     values[DeviceSettingValueNames.OverrideSerialTiming] = flag;
