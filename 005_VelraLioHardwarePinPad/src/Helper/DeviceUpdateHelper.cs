@@ -48,7 +48,24 @@ namespace VelraLio.Hardware.PinPad.Helper
 
         public string GetLatestFirmwareVersion(string deviceName)
         {
-            return SelectDevice(deviceName).SupportedFirmwareList.Select(d => d.Version).Max();
+            return SelectDevice(deviceName).SupportedFirmwareList.Select(d => d.Version)
+                .Aggregate((string)null, (best, v) => v != null && (best == null || CompareVersions(v, best) > 0) ? v : best);
+        }
+
+        private static int CompareVersions(string x, string y)
+        {
+            var xs = x.Split('.');
+            var ys = y.Split('.');
+            for (var i = 0; i < Math.Max(xs.Length, ys.Length); i++)
+            {
+                var xp = i < xs.Length ? xs[i] : "0";
+                var yp = i < ys.Length ? ys[i] : "0";
+                long xn, yn;
+                var c = long.TryParse(xp, out xn) && long.TryParse(yp, out yn) ? xn.CompareTo(yn) : string.CompareOrdinal(xp, yp);
+                if (c != 0)
+                    return c;
+            }
+            return 0;
         }
 
         private DeviceUpdatePath.DeviceFirmwareModel SelectLatestFirmware(string deviceName)
