@@ -14,7 +14,7 @@ namespace VelraLio.Hardware.PinPad.Helper
 
         internal static String GetFileName()
         {
-            return Path.Combine(CrossPlatformUtilities.GetCommonApplicationFolder(), SubFolder, XmlFileName);
+            return Path.Combine(CrossPlatformUtilities.GetCommonApplicationFolder(), SubFolder.Replace('\\', Path.DirectorySeparatorChar), XmlFileName);
         }
         #endregion
 
