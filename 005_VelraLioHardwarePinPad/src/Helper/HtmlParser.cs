@@ -116,7 +116,10 @@ namespace VelraLio.Hardware.PinPad.Helper
                 string tag;
                 while (GetNextTag(_rawText, startPos, out tag, out nTagStart, out nTagStop))
                 {
-                    if ((String.Compare(tag.ToUpper(), "HR", StringComparison.Ordinal)) >= 0)          // this applies a graphical line - print existing line then this line
+                    // A '<' with no closing '>' after it is no tag: the rest stays as the last line.
+                    if (nTagStop < nTagStart)
+                        break;
+                    if (tag.ToUpper().IndexOf("HR", StringComparison.Ordinal) == 0)          // this applies a graphical line - print existing line then this line
                     {
                         // nTagStart > 0 avoids adding an empty line when the tag opens the
                         // remaining text.
@@ -127,7 +130,7 @@ namespace VelraLio.Hardware.PinPad.Helper
                         _rawText = _rawText.Substring(nTagStop + 1);
                         startPos = 0;
                     }
-                    else if (tag.ToUpper() == "CENTER" || tag.ToUpper().IndexOf("DIV ALIGN", StringComparison.Ordinal) > 0)            // this applies <CENTER> or <DIV ALIGN="CENTER"> - print existing block
+                    else if (tag.ToUpper() == "CENTER" || tag.ToUpper().IndexOf("DIV ALIGN", StringComparison.Ordinal) >= 0)            // this applies <CENTER> or <DIV ALIGN="CENTER"> - print existing block
                     {
                         if (nTagStart > 0)
                             Lines.Add(_rawText.Substring(0, nTagStart).TrimEnd());
@@ -195,8 +198,8 @@ namespace VelraLio.Hardware.PinPad.Helper
                             int nPos, nLinePos, nLastBreak;
                             bool bTag = false;
                             nCharCount = 0;
-                            nLinePos = 1;
-                            nLastBreak = 1;
+                            nLinePos = 0;
+                            nLastBreak = 0;
                             for (nPos = 0; nPos < sLine.Length; nPos++)
                             {
                                 // A cut happens only after more than MaxLineCharacters are counted
@@ -510,7 +513,7 @@ namespace VelraLio.Hardware.PinPad.Helper
                 }
                 if (sTag.IndexOf("WIDTH=", StringComparison.Ordinal) >= 0)
                 {
-                    sValue = sTag.Replace("HR=", "");
+                    sValue = sTag.Substring(sTag.IndexOf("WIDTH=", StringComparison.Ordinal)).Split(' ')[0];
                     sValue = sValue.Replace("WIDTH=", "");
                     sValue = sValue.Replace("\"", "");
                     sValue = sValue.Replace("%", "");
@@ -520,7 +523,7 @@ namespace VelraLio.Hardware.PinPad.Helper
                 }
                 if (sTag.IndexOf("SIZE=", StringComparison.Ordinal) >= 0)
                 {
-                    sValue = sTag.Replace("HR=", "");
+                    sValue = sTag.Substring(sTag.IndexOf("SIZE=", StringComparison.Ordinal)).Split(' ')[0];
                     sValue = sValue.Replace("SIZE=", "");
                     sValue = sValue.Replace("\"", "");
                     if (!int.TryParse(sValue, out font.LineSize))
