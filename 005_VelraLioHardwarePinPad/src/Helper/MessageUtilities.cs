@@ -26,7 +26,7 @@ namespace VelraLio.Hardware.PinPad.Helper
 					cultureInfo = new CultureInfo(string.Empty);
 					break;
 				case Languages.Spanish:
-					cultureInfo = new CultureInfo(string.Empty);
+					cultureInfo = new CultureInfo("es-MX");
 					break;
 				case Languages.French:
 					cultureInfo = new CultureInfo("fr-CA");
