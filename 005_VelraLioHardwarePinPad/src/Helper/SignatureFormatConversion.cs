@@ -77,7 +77,7 @@ namespace VelraLio.Hardware.PinPad.Helper
 				}
 				// Copy the new line into the image buffer
 				System.Runtime.InteropServices.Marshal.Copy(pixels, 0,
-					(IntPtr)((int)convertedData.Scan0 + convertedData.Stride * y), pixels.Length);
+					(IntPtr)((long)convertedData.Scan0 + (long)convertedData.Stride * y), pixels.Length);
 			}
 
 			// Clean up the bits lock
