@@ -564,6 +564,15 @@ namespace VelraLio.Hardware.PinPad
                     return Ed.ResponseCodes.DeviceDowngradeRequired;
                 }
 
+                if (deviceUpdate)
+                {
+                    result = DeviceUpdate(suppressUi);
+                    if (Ed.ResponseCodes.Success != result && Ed.ResponseCodes.NotSupportedByDevice != result)
+                    {
+                        return result;
+                    }
+                }
+
                 // The status UI setting is saved and restored around LoadSlides so that the
                 // caller's suppressUi choice applies only to this call. An exception thrown inside
                 // LoadSlides skips the restore.
