@@ -141,11 +141,26 @@ namespace VelraLio.Hardware.PinPad
             unchecked
             {
                 var hashCode = (_questionText != null ? _questionText.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (_responseOptions != null ? _responseOptions.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ GetResponseOptionsHashCode(_responseOptions);
                 hashCode = (hashCode * 397) ^ DisplayOrder;
                 hashCode = (hashCode * 397) ^ (int)QuestionLayout;
                 hashCode = (hashCode * 397) ^ ResponseSelected;
                 return hashCode;
+            }
+        }
+
+        private static int GetResponseOptionsHashCode(List<string> options)
+        {
+            // Order and case are left out, so lists the equality check accepts hash alike.
+            if (options == null) return 0;
+            unchecked
+            {
+                int hash = 0;
+                foreach (var option in options)
+                {
+                    hash += option != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(option) : 0;
+                }
+                return hash;
             }
         }
     }
