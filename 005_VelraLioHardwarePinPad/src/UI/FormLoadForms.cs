@@ -58,6 +58,11 @@ namespace VelraLio.Hardware.PinPad.UI
             // Cleared before Close, otherwise this form's own FormClosing handler would cancel the
             // close.
             _processing = false;
+            // A worker that threw set no FormResponse, whose default reads as Success.
+            if (runWorkerCompletedEventArgs.Error != null)
+            {
+                DeviceSetup.SetupModel.LoadForms.FormResponse = VelraLio.Hardware.PinPad.Devices.ResponseCodes.Failure;
+            }
             this.DialogResult = DialogResult.OK;
             this.Close();
         }
