@@ -18,15 +18,18 @@ namespace VelraLio.Transactions.XWeb.Check
 
 		internal override bool ValidateRequest(out string errorMsg)
 		{
-			// CCD, NONE and TEL are refused for a sale. EDT, IRC, PPD and WEB go on to the base
-			// checks, and any other value fails.
+			// CCD and NONE are refused for a sale. ARC, BOC, POP, TEL, EDT, IRC, PPD and WEB go on
+			// to the base checks, and any other value fails.
 			switch (EntryClass)
 			{
 				case global::Common.Utilities.Check.CheckEntryClasses.CCD:
 				case global::Common.Utilities.Check.CheckEntryClasses.NONE:
-				case global::Common.Utilities.Check.CheckEntryClasses.TEL:
 					errorMsg = "Invalid Entry Class For Check Sale : " + EntryClass;
 					return false;
+				case global::Common.Utilities.Check.CheckEntryClasses.ARC:
+				case global::Common.Utilities.Check.CheckEntryClasses.BOC:
+				case global::Common.Utilities.Check.CheckEntryClasses.POP:
+				case global::Common.Utilities.Check.CheckEntryClasses.TEL:
 				case global::Common.Utilities.Check.CheckEntryClasses.EDT:
 				case global::Common.Utilities.Check.CheckEntryClasses.IRC:
 				case global::Common.Utilities.Check.CheckEntryClasses.PPD:
