@@ -198,11 +198,11 @@ namespace VelraLio.Updater
 
                     if (_app == SupportedApps.PinPadDevice)
                     {
-                        client.DownloadFile(_upgradeUrl + filename, GetPpdFile());
+                        client.DownloadFile(_upgradeUrl + filename.Trim(), GetPpdFile());
                     } else
                     {
                         var zipPath = Path.Combine(GetDir(), _upgradeVersion, filename.Trim());
-                        client.DownloadFile(_upgradeUrl + filename, zipPath);
+                        client.DownloadFile(_upgradeUrl + filename.Trim(), zipPath);
                     }
                     if (filename.ToLower().EndsWith(".zip"))
                     {
