@@ -29,6 +29,7 @@ namespace VelraLio.Updater.UpdateActions
                 var directorys = Directory.GetDirectories(sourcePath, "*", SearchOption.AllDirectories).ToList();
                 var files = Directory.GetFiles(sourcePath, "*", SearchOption.AllDirectories).ToList();
 
+                Directory.CreateDirectory(destinationPath);
                 foreach (var directory in directorys)
                     Directory.CreateDirectory(directory.Replace(sourcePath, destinationPath));
 
