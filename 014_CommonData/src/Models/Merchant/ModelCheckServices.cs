@@ -120,7 +120,7 @@ namespace Common.Data.Models.Merchant
             set
             {
                 _defaultsale = value;
-                Notify("Defaultsale");
+                Notify("DefaultSale");
             }
         }
 
@@ -132,7 +132,7 @@ namespace Common.Data.Models.Merchant
             set
             {
                 _defaultcredit = value;
-                Notify("Defaultcredit");
+                Notify("DefaultCredit");
             }
         }
 
@@ -157,7 +157,7 @@ namespace Common.Data.Models.Merchant
             set
             {
                 _verifychecksale = value;
-                Notify("Verifychecksale");
+                Notify("VerifyCheckSale");
             }
         }
         public event PropertyChangedEventHandler PropertyChanged;
