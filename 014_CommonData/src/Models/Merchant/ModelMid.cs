@@ -237,9 +237,9 @@ namespace Common.Data.Models.Merchant
                 // off clears the folder only if it still holds that marker, so a real path set in
                 // between is kept. For example, folder "C:\Tx" then IpOnly true gives "<IP Only>",
                 // and then IpOnly false gives "", not "C:\Tx". The TransactionFolder setter raises
-                // its own event before "IPOnly" is raised.
+                // its own event before "IpOnly" is raised.
                 TransactionFolder = value ? "<IP Only>" : TransactionFolder == "<IP Only>" ? "" : TransactionFolder;
-                Notify("IPOnly");
+                Notify("IpOnly");
             }
         }
 
@@ -302,7 +302,7 @@ namespace Common.Data.Models.Merchant
             set
             {
                 _offlineNornezaApprovalLimit = value;
-                Notify("OfflineNORNEZAApprovalLimit");
+                Notify("OfflineNornezaApprovalLimit");
             }
         }
 
@@ -335,7 +335,7 @@ namespace Common.Data.Models.Merchant
             set
             {
                 _offlineHealthIpAddress = value;
-                Notify("OfflineHealthIPAddress");
+                Notify("OfflineHealthIpAddress");
             }
         }
 
