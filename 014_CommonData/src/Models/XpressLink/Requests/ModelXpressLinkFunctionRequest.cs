@@ -211,7 +211,7 @@ namespace Common.Data.Models.XpressLink.Requests
             set
             {
                 _xWebTerminalId = value;
-                Notify("TerminalId");
+                Notify("XWebTerminalId");
             }
         }
 
@@ -221,7 +221,7 @@ namespace Common.Data.Models.XpressLink.Requests
             set
             {
                 _xWebAuthKey = value;
-                Notify("AuthKey");
+                Notify("XWebAuthKey");
             }
         }
 
