@@ -73,12 +73,21 @@ namespace Common.Data.Utilities
 
         public void Begin()
         {
-            ExecuteWithCatch("BEGIN");
+            PrepareAndExecute("BEGIN");
         }
 
         public void Commit()
         {
-            ExecuteWithCatch("COMMIT");
+            try
+            {
+                PrepareAndExecute("COMMIT");
+            }
+            catch (Exception)
+            {
+                // A failed COMMIT leaves the transaction open; it is rolled back so the next Begin can start.
+                Rollback();
+                throw;
+            }
         }
 
         public void Rollback()
@@ -194,14 +203,8 @@ namespace Common.Data.Utilities
 
         public bool Fetch()
         {
-            try
-            {
-                return _reader1.Read();               
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            // No reader (no query ran, or ExecuteWithCatch's query failed) means no rows; a read error is thrown.
+            return _reader1 != null && _reader1.Read();
         }
 
         private int IndexOf(string columnName)
