@@ -555,12 +555,12 @@ namespace CalraNix.Controls.Notification
         {
             // Returns true when the column given by left is the rightmost one and at least one
             // other popup is open. The other popups' positions are not examined. Example: a
-            // working area width of 1920 and a Width of 350 give a rightmost Left of 1570.
+            // working area width of 1920 and an ActualWidth of 350 give a rightmost Left of 1570.
             foreach (Window w in Application.Current.Windows)
             {
                 if (w.GetType().Name.Equals(_name) && w != this)
                 {
-                    if (left == System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - Width)
+                    if (left == SystemParameters.WorkArea.Width - ActualWidth)
                         return true;
                 }
             }
@@ -604,7 +604,7 @@ namespace CalraNix.Controls.Notification
                         if (top < 0)
                         {
                             Left = Left - ActualWidth;
-                            top = workingArea.Bottom - ActualHeight;
+                            top = SystemParameters.WorkArea.Height - ActualHeight;
                         }
                     }
                 }
