@@ -65,12 +65,21 @@ namespace Common.Data.Utilities
 
 		public void Begin()
 		{
-			ExecuteWithCatch("BEGIN");
+			PrepareAndExecute("BEGIN");
 		}
 
 		public void Commit()
 		{
-			ExecuteWithCatch("COMMIT");
+			try
+			{
+				PrepareAndExecute("COMMIT");
+			}
+			catch (Exception)
+			{
+				// A failed COMMIT leaves the transaction open; it is rolled back so the next Begin can start.
+				Rollback();
+				throw;
+			}
 		}
 
 		public void Rollback()
@@ -105,7 +114,7 @@ namespace Common.Data.Utilities
 		}
 
 		/// <summary>
-		/// Transaction helpers use this, so a failed BEGIN, COMMIT or ROLLBACK only shows up as
+		/// Rollback uses this, so a failed ROLLBACK only shows up as
 		/// false.
 		/// </summary>
 		public bool ExecuteWithCatch(string sqlText)
