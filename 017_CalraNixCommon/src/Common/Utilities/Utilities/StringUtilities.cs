@@ -63,9 +63,11 @@ namespace Common.Utilities.Utilities
 			var pos = 0;
 			for (var i = 0; i < nCount; i++)
 			{
-				// Adding 1 moves the search past the last match; a miss yields 0, which restarts
-				// from the beginning.
-				pos = searchStr.IndexOf(sToken, pos, StringComparison.Ordinal) + 1;
+				// Adding 1 moves the search past the last match; a miss ends the search with -1.
+				var found = searchStr.IndexOf(sToken, pos, StringComparison.Ordinal);
+				if (found == -1)
+					return -1;
+				pos = found + 1;
 			}
 			return pos - 1;
 		}
@@ -76,7 +78,7 @@ namespace Common.Utilities.Utilities
 			if (startPos == -1)
 				return String.Empty;
 
-			var finalPos = searchStr.IndexOf(endChar, startPos);
+			var finalPos = searchStr.IndexOf(endChar, startPos + 1);
 			// Adjacent delimiters, as in "()", give an empty string.
 			if (startPos == -1 || finalPos == -1 || (startPos + 1 >= finalPos))
 				return String.Empty;
@@ -212,7 +214,7 @@ namespace Common.Utilities.Utilities
 				{
 					isQualified = false;
 				}
-				else if (chr.Equals(textQualifier))
+				else if (chr.Equals(textQualifier) && !isEscaped)
 				{
 					isQualified = true;
 				}
@@ -606,17 +608,16 @@ namespace Common.Utilities.Utilities
 				if (string.IsNullOrEmpty(amount))
 					amount = "0";
 
-				// Parsed as double with the current culture, so the decimal separator depends on
-				// it.
-				var temp = Convert.ToDouble(amount);
+				// Parsed as double with the invariant culture, so the decimal separator is a dot.
+				var temp = Convert.ToDouble(amount, CultureInfo.InvariantCulture);
 				// Rounds to two places, then drops the dot: "12.345" gives "12.35" and then 1235.
 				// Overflowing values fail TryParse and give 0.
-				var str = temp.ToString("##0.00");
-				// In a culture with a comma separator the dot is not found and the parse yields 0.
+				var str = temp.ToString("##0.00", CultureInfo.InvariantCulture);
+				// The text is formatted with the invariant culture, so the separator is always a dot.
 				str = str.Replace(".", string.Empty);
 
 				int result;
-				Int32.TryParse(str, out result);
+				Int32.TryParse(str, NumberStyles.Integer, CultureInfo.InvariantCulture, out result);
 				return result;
 			}
 			catch (Exception)
