@@ -49,7 +49,17 @@ namespace CalraNix.Common.Utilities
 
 			// The console stays open because of /K, so it is killed whether or not the install
 			// finished in time.
-			oProcess.Kill();
+			try
+			{
+				if (!oProcess.HasExited)
+					oProcess.Kill();
+			}
+			catch (Win32Exception)
+			{
+			}
+			catch (System.InvalidOperationException)
+			{
+			}
 		}
 
 		public static bool IsServiceInstalled(string serviceName)
