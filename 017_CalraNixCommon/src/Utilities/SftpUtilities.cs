@@ -55,8 +55,7 @@ namespace CalraNix.Common.Utilities
             // without throwing.
             var returnType = false;
 
-            if (Sftp == null)
-                Sftp = new SftpClientAdapter(host, port, userName, password);
+            Sftp = new SftpClientAdapter(host, port, userName, password);
 
             try
             {
@@ -119,7 +118,8 @@ namespace CalraNix.Common.Utilities
             catch (Exception)
             {
                 // Any failure, including on connect or during the transfer, gives null; the client
-                // is not disconnected on this path.
+                // is disconnected on this path.
+                DisconnectQuietly();
                 returnType = null;
             }
 
@@ -159,6 +159,7 @@ namespace CalraNix.Common.Utilities
             catch (Exception)
             {
                 // A failure after OpenWrite may leave a partial local file in place.
+                DisconnectQuietly();
                 returnType = false;
             }
 
@@ -194,6 +195,7 @@ namespace CalraNix.Common.Utilities
             }
             catch (Exception)
             {
+                DisconnectQuietly();
                 returnType = false;
             }
 
@@ -225,7 +227,7 @@ namespace CalraNix.Common.Utilities
                 Sftp.Connect();
 
                 // Opened after Connect, so a missing source file is only found once the connection
-                // is already open, and the client is left connected.
+                // is already open.
                 decompressedStream = new FileStream(sourceFile, FileMode.Open);
                 Sftp.UploadFile(decompressedStream, destinationFile);
 
@@ -233,6 +235,7 @@ namespace CalraNix.Common.Utilities
             }
             catch (Exception)
             {
+                DisconnectQuietly();
                 returnType = false;
             }
             finally
@@ -267,6 +270,19 @@ namespace CalraNix.Common.Utilities
                 Sftp.DeleteFile(path);
                 Sftp.Disconnect();
 
+            }
+            catch
+            {
+                DisconnectQuietly();
+            }
+        }
+
+        private void DisconnectQuietly()
+        {
+            try
+            {
+                if (Sftp != null)
+                    Sftp.Disconnect();
             }
             catch
             {
