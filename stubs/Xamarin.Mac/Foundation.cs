@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Mac's Foundation namespace: the managed side of NSObject, the binding
 // attributes, NSString (a UTF-16 string in unmanaged memory), NSBundle (no application bundle
-// here: its Info dictionary is empty) and NSTask/NSPipe, which start a real process through
-// System.Diagnostics.Process.
+// here: its Info dictionary is empty, its Frameworks folder lies beside the program) and
+// NSTask/NSPipe, which start a real process through System.Diagnostics.Process.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -145,17 +145,47 @@ namespace Foundation
         {
             return null;
         }
+
+        /// <summary>The bundle's Frameworks folder: here the folder Frameworks beside the program.</summary>
+        public string PrivateFrameworksPath
+        {
+            get { return System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Frameworks"); }
+        }
     }
+
+    public class NSData : NSObject { }
 
     /// <summary>A pipe a task writes to; what the task writes is read off as it comes, so the task never waits on a full pipe.</summary>
     public class NSPipe : NSObject
     {
         internal readonly StringBuilder Data = new StringBuilder();
+        internal readonly System.Threading.ManualResetEvent Closed = new System.Threading.ManualResetEvent(false);
+
+        public NSPipe() { ReadHandle = new NSFileHandle(this); }
+
+        public NSFileHandle ReadHandle { get; private set; }
 
         internal void Append(string line)
         {
-            if (line != null)
+            if (line == null)
+                Closed.Set();
+            else
                 lock (Data) Data.AppendLine(line);
+        }
+    }
+
+    /// <summary>The reading end of a pipe.</summary>
+    public class NSFileHandle : NSObject
+    {
+        private readonly NSPipe _pipe;
+
+        internal NSFileHandle(NSPipe pipe) { _pipe = pipe; }
+
+        /// <summary>Waits until the writer closes the pipe.</summary>
+        public NSData ReadDataToEndOfFile()
+        {
+            _pipe.Closed.WaitOne();
+            return new NSData();
         }
     }
 

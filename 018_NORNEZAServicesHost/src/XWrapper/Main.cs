@@ -30,7 +30,7 @@ namespace XWrapper
         public override void DidFinishLaunching(NSNotification notification)
         {
             // Load library from bundle
-            string libraryPath = Path.Combine(Directory.GetCurrentDirectory(), "RCMService.framework/RCMService");
+            string libraryPath = Path.Combine(NSBundle.MainBundle.PrivateFrameworksPath, "RCMService.framework/RCMService");
             IntPtr descriptor = Dlfcn.dlopen(libraryPath, 0);
             if (descriptor == IntPtr.Zero) {
                 Console.Error.WriteLine("Unable to load the dynamic library.");
@@ -104,6 +104,9 @@ namespace XWrapper
                 task.StandardOutput = outputPipe;
                 task.StandardError = errorPipe;
                 task.Launch();
+                var errorRead = System.Threading.Tasks.Task.Run(() => errorPipe.ReadHandle.ReadDataToEndOfFile());
+                outputPipe.ReadHandle.ReadDataToEndOfFile();
+                errorRead.Wait();
                 // WaitUntilExit blocks this call until the executor exits, so the result file is
                 // read only after the executor has finished writing it.
                 task.WaitUntilExit();
