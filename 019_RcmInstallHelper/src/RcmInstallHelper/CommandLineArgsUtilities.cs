@@ -13,11 +13,11 @@ namespace RcmInstallHelper
             // Null or blank input leaves the earlier dictionary in place, which starts empty.
             if (! string.IsNullOrWhiteSpace(args))
             {
-                // Splits on the first and second colon, so "Key:a:b" keeps only "a" and "Key:"
+                // Splits on the first colon only, so "Key:a:b" keeps "a:b" and "Key:"
                 // maps to an empty value. Keys are upper-cased, so names differing only in case
                 // collide and ToDictionary throws on the duplicate.
                 _commandArgs = SplitOnSpace(args)
-                                    .Select(s => s.Split(':'))
+                                    .Select(s => s.Split(new[] { ':' }, 2))
                                     .ToDictionary(s => s[0].ToUpper(), s => s[1]);
             }
         }
