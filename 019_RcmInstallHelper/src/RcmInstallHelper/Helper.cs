@@ -56,9 +56,8 @@ namespace RcmInstallHelper
                 return;
             }
 
-            // Only the random name is reused. With no directory, the PDF is written to the current
-            // working directory.
-            var randomPdfName = Path.GetFileNameWithoutExtension(Path.GetTempFileName())+ ".pdf";
+            // A random name is used, and the PDF is written to the user's temp folder.
+            var randomPdfName = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".pdf");
             File.WriteAllBytes(randomPdfName, Resources.RCM_Firefox_Instructions);
             // A .pdf path opens through the shell file association.
             var instructionProcess = Process.Start(randomPdfName);  
@@ -78,7 +77,7 @@ namespace RcmInstallHelper
                 File.WriteAllBytes(pdqPath, Resources.Tls12Enable);
                 // regedit /s imports without prompting. Waiting ensures the keys are written
                 // before the reboot notice. Process.Start can return null, hence the null check.
-                var acrobatReaderProcess = Process.Start("regedit.exe", string.Format("/s {0}", pdqPath));
+                var acrobatReaderProcess = Process.Start("regedit.exe", string.Format("/s \"{0}\"", pdqPath));
                 acrobatReaderProcess?.WaitForExit();
                     if (silentMode)
                     {
