@@ -102,8 +102,8 @@ namespace RcmInstallHelper
             
 
 
-            // A failure is only reported, and the remaining steps still run.
-            if (!_rcmWebServiceSetup.HandleRcmServiceSetup())
+            // A failure is only reported when not silent, and the remaining steps still run.
+            if (!_rcmWebServiceSetup.HandleRcmServiceSetup() && !silentMode)
             {
                 MessageBox.Show("Issue with certificate and binding, please verify installation was run as an Administrator");
             }
