@@ -195,8 +195,8 @@ namespace NORNEZA.XLCloud
                     var xmlDoc = new XmlDocument();
                     xmlDoc.LoadXml(response);
                     var workingNodes = xmlDoc.GetElementsByTagName("ResponseCode");
-                    // A reply without ResponseCode throws here and ends the worker with an error.
-                    ResponseCode = workingNodes[0].InnerText;
+                    // A reply without ResponseCode is treated as a gateway error and ends polling.
+                    ResponseCode = workingNodes.Count > 0 ? workingNodes[0].InnerText : string.Empty;
                     EventLogger.Log.LogStatus("Result call response code obtained.");
                     EventLogger.Log.LogStatus("Result call returned with response code " + ResponseCode + " returned");
                     switch (ResponseCode)
@@ -240,8 +240,8 @@ namespace NORNEZA.XLCloud
 
                     if (!ResponseCode.Equals("102"))
                     {
-                        // The window closes on any final code; with no UI, the AutoCloseWindow
-                        // event has no subscriber.
+                        // The window closes on any final code; without UI, the pass-through's
+                        // AutoCloseWindow handler ends its wait.
                         AutoCloseWindow.Invoke(this, new EventArgs());
                     }
 
