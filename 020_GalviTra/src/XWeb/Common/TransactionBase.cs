@@ -474,9 +474,9 @@ namespace GalviTra.XWeb.Common
         /// </returns>
         protected static bool XWebRequestFeildIsSupported(XWebRequestFields feild, string specVersion)
         {
-            // The parse uses the current culture. Where the decimal separator is a comma, "3.6"
-            // does not parse as 3.6.
-            var version = double.Parse(specVersion.Replace("XWeb", string.Empty));
+            // The parse uses the invariant culture, so "3.6" parses as 3.6 whatever the
+            // current culture.
+            var version = double.Parse(specVersion.Replace("XWeb", string.Empty), System.Globalization.CultureInfo.InvariantCulture);
             switch (feild)
             {
                 case XWebRequestFields.CertificationID:
@@ -499,7 +499,7 @@ namespace GalviTra.XWeb.Common
         /// </returns>
         protected static string GetReceiptFormatForSpec(string requestedFormat, string specVersion)
         {
-            var standardizedSpecVersion = double.Parse(specVersion.Replace("XWeb", string.Empty));
+            var standardizedSpecVersion = double.Parse(specVersion.Replace("XWeb", string.Empty), System.Globalization.CultureInfo.InvariantCulture);
             // A null format is treated as empty, and the comparison ignores letter case.
             var standardizedRequestedFormat = (requestedFormat ?? string.Empty).ToUpper();
             if (standardizedSpecVersion < 3.4)
