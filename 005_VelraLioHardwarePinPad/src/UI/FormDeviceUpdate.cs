@@ -40,6 +40,11 @@ namespace VelraLio.Hardware.PinPad.UI
 
         private void WorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A worker that threw set no FormResponse, whose default reads as Success.
+            if (e.Error != null)
+            {
+                DeviceSetup.SetupModel.DeviceUpdate.FormResponse = VelraLio.Hardware.PinPad.Devices.ResponseCodes.Failure;
+            }
             this.DialogResult = DialogResult.OK;
             this.Close();
         }
