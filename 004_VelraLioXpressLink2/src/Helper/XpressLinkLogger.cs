@@ -200,12 +200,14 @@ namespace VelraLio.XpressLink2.Helper
         private string MaskSensitiveFields(string message,string field)
         {
             var chars = new StringBuilder(message);
-            // Only the first occurrence of each field is masked.
-            if (message.ToUpper().IndexOf("/" + field.ToUpper() + ":", StringComparison.Ordinal) > -1)
+            // Every occurrence of each field is masked.
+            var searchFrom = 0;
+            while (message.ToUpper().IndexOf("/" + field.ToUpper() + ":", searchFrom, StringComparison.Ordinal) > -1)
             {
                 // Masking starts just past "/NAME:". The value ends at CR, LF, or a space followed
                 // by '/', so values containing spaces stay masked up to the next parameter.
-                for (var i = message.ToUpper().IndexOf("/" + field.ToUpper() + ":", StringComparison.Ordinal) + field.Length + 2; i < message.Length; i++)
+                searchFrom = message.ToUpper().IndexOf("/" + field.ToUpper() + ":", searchFrom, StringComparison.Ordinal) + field.Length + 2;
+                for (var i = searchFrom; i < message.Length; i++)
                 {
                     if (message[i] == '\r' || message[i] == '\n' || (message[i] == ' ' && message.Length > i + 1 && message[i + 1] == '/'))
                     {
@@ -218,12 +220,10 @@ namespace VelraLio.XpressLink2.Helper
         }
         private string MaskSensitiveFields(XDocument document)
         {
-            XElement element;
             foreach (var field in _maskFields)
             {
                 // Only direct children of the root are checked, so deeper elements are not masked.
-                element = document.Root.Element(field);
-                if (element != null)
+                foreach (var element in document.Root.Elements(field))
                     element.Value = new string('X', element.Value.Length);
             }
             return document.ToString();

@@ -172,9 +172,9 @@ namespace VelraLio.XpressLink2.Helper
         }
 
         /// <summary>
-        /// Masks the value after the first case-insensitive "/FIELD:", up to a line break or a " /"
+        /// Masks the value after each case-insensitive "/FIELD:", up to a line break or a " /"
         /// that starts the next parameter. Example: for PASSWORD, "/PASSWORD:abc /USERID:x" becomes
-        /// "/PASSWORD:XXX /USERID:x". Later occurrences of the same field stay unmasked.
+        /// "/PASSWORD:XXX /USERID:x". Later occurrences of the same field are masked alike.
         /// </summary>
         private string MaskSensitiveFields(string message, string field)
         {
@@ -184,7 +184,7 @@ namespace VelraLio.XpressLink2.Helper
 
             pos = (message.ToUpper()).IndexOf(("/" + field.ToUpper() + ":"), StringComparison.Ordinal);
             
-            if (pos > -1)
+            while (pos > -1)
             {
                 var pos2 = pos + field.Length + 2;
                 for (var i = pos2; i < message.Length; i++)
@@ -195,6 +195,7 @@ namespace VelraLio.XpressLink2.Helper
 
                     sb[i] = 'X';
                 }
+                pos = (message.ToUpper()).IndexOf(("/" + field.ToUpper() + ":"), pos2, StringComparison.Ordinal);
             }
 
             return sb.ToString();
@@ -208,8 +209,7 @@ namespace VelraLio.XpressLink2.Helper
         {
             foreach (var field in _maskFields)
             {
-                var element = document.Root.Element(field);
-                if (element != null)
+                foreach (var element in document.Root.Elements(field))
                     element.Value = new string('X', element.Value.Length);
             }
 

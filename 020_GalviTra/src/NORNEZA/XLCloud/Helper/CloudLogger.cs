@@ -102,8 +102,8 @@ namespace NORNEZA.XLCloud.Helper
         }
 
         /// <summary>
-        /// Only the first occurrence of each format is masked. Both formats write into the same
-        /// builder, so the message keeps its length.
+        /// Every occurrence of each format is masked. Both formats write into the same builder, so
+        /// the message keeps its length.
         /// </summary>
         private static string MaskSensitiveField(string message, string field)
         {
@@ -111,12 +111,12 @@ namespace NORNEZA.XLCloud.Helper
             var masked = new StringBuilder(message);
 
             // Check XML format
-            if (message.IndexOf("<" + field + ">") > -1)
+            while (message.IndexOf("<" + field + ">", tokenIndex + 1) > -1)
             {
                 // The 2 counts the "<" and ">" characters. For "Track" (5 letters), masking starts
                 // 7 characters after the tag's first index.
-                tokenIndex = message.IndexOf("<" + field + ">") + field.Length + 2;
-                var tokenEndIndex = message.IndexOf("</" + field + ">");
+                tokenIndex = message.IndexOf("<" + field + ">", tokenIndex + 1) + field.Length + 2;
+                var tokenEndIndex = message.IndexOf("</" + field + ">", tokenIndex);
 
                 for (int i = tokenIndex; i < tokenEndIndex; i++)
                 {
@@ -125,11 +125,12 @@ namespace NORNEZA.XLCloud.Helper
             }
 
             // Check posted format
-            if (message.ToUpper().IndexOf("/" + field.ToUpper() + ":") > -1)
+            tokenIndex = -1;
+            while (message.ToUpper().IndexOf("/" + field.ToUpper() + ":", tokenIndex + 1) > -1)
             {
                 // The search is case-insensitive through ToUpper. The 2 counts the "/" and ":"
                 // characters, so "/ACCTNUM:" for AcctNum moves 9 characters forward.
-                tokenIndex = message.ToUpper().IndexOf("/" + field.ToUpper() + ":") + field.Length + 2;
+                tokenIndex = message.ToUpper().IndexOf("/" + field.ToUpper() + ":", tokenIndex + 1) + field.Length + 2;
                 for (int i = tokenIndex; i < message.Length; i++)
                 {
                     // Masking stops at the first CR, LF or space, or at the end of the message.
