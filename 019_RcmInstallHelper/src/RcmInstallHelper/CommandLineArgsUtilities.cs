@@ -52,8 +52,8 @@ namespace RcmInstallHelper
             var inQuote = false;
             var skipEscapedChar = false;
             var curCmd = "";
-            // Quote characters are never copied into a token. A backslash is dropped and sets the
-            // flag, so a second backslash right after it is kept as text.
+            // Only an escaped quote is copied into a token. A backslash is dropped and sets the
+            // flag, so a second backslash or a quote right after it is kept as text.
             foreach (var c in chars)
             {
                 if (c == '\"' && inQuote && !skipEscapedChar)
@@ -61,7 +61,7 @@ namespace RcmInstallHelper
                     inQuote = false;
                     continue;
                 }
-                if (c == '\"')
+                if (c == '\"' && !skipEscapedChar)
                 {
                     inQuote = true;
                     continue;

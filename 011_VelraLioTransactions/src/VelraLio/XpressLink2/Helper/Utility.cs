@@ -88,8 +88,8 @@ namespace VelraLio.XpressLink2.Helper
 
         /// <summary>
         /// Splits on spaces, tabs and line breaks outside double quotes, and drops the quote
-        /// characters. Example: a "b c" d gives a, b c and d. A backslash is not copied, and inside
-        /// quotes a quote right after it does not close them. line must not be null.
+        /// characters. Example: a "b c" d gives a, b c and d. A backslash is not copied, and a quote
+        /// right after it is kept as text. line must not be null.
         /// </summary>
         public static List<string> SplitOnSpace(string line)
         {
@@ -107,7 +107,7 @@ namespace VelraLio.XpressLink2.Helper
                     continue;
                 }
 
-                if (chr == '"')
+                if (chr == '"' & !inQuoteChar)
                 {
                     inQuotes = true;
                     continue;

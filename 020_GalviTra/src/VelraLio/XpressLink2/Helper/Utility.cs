@@ -125,7 +125,7 @@ namespace VelraLio.XpressLink2.Helper
         public static List<string> SplitOnSpace(string line)
         {
             // A quote toggles quoting unless it directly follows a backslash. The backslash itself
-            // is dropped and the quote characters are never copied into a token. For example, a:"b
+            // is dropped and only an escaped quote is copied into a token. For example, a:"b
             // c" d gives two tokens, a:b c and d.
             var lineArray = line.ToCharArray();
 
@@ -135,13 +135,12 @@ namespace VelraLio.XpressLink2.Helper
             var workingStr = string.Empty;
             foreach (var t in lineArray)
             {
-                // An escaped quote inside quotes does not close them, but it falls to the next
-                // branch and is still swallowed rather than kept.
+                // An escaped quote does not close quotes or open them; it is kept as text.
                 if (t == '\"' && insideQuotes && !escapeBit)
                 {       // quotes are closing
                     insideQuotes = false;
                 }
-                else if (t == '\"')
+                else if (t == '\"' && !escapeBit)
                 {
                     insideQuotes = true;
                 }
