@@ -89,7 +89,7 @@ namespace Common.Utilities.CommonImplementations
 
                 var characterSet = ((HttpWebResponse)original).CharacterSet;
 
-                var encoding = (characterSet == null) ? Encoding.Default : Encoding.GetEncoding(characterSet);
+                var encoding = string.IsNullOrWhiteSpace(characterSet) ? Encoding.Default : Encoding.GetEncoding(characterSet);
 
                 var reader = new System.IO.StreamReader(dataStream, encoding);
                 var response = reader.ReadToEnd();

@@ -400,7 +400,7 @@ namespace NORNEZA.XLCloud
                 string charset = ((HttpWebResponse)readWebResponse).CharacterSet;
                 // The reply is decoded with the server's charset when one is given, or with the
                 // system default otherwise.
-                Encoding encode = charset == null ? Encoding.Default : Encoding.GetEncoding(charset);
+                Encoding encode = string.IsNullOrWhiteSpace(charset) ? Encoding.Default : Encoding.GetEncoding(charset);
                 var gatewayReadStream = new StreamReader(gatewayRequestStream, encode);
 
                 //Report back the response from the gateway
