@@ -37,8 +37,13 @@ namespace NORNEZA.Services.Implementations
 				{
 					return true;	// If already running just return silently
 				}
-				// The host and its certificate are created only once. Later calls reopen the
-				// existing host.
+				// The host and its certificate are created once. Later calls reopen the existing
+				// host; one that faulted or closed can't be opened again and is built anew.
+				if (RcmServiceServiceHost != null && (RcmServiceServiceHost.State == CommunicationState.Faulted || RcmServiceServiceHost.State == CommunicationState.Closed))
+				{
+					RcmServiceServiceHost.Abort();
+					RcmServiceServiceHost = null;
+				}
 				if (RcmServiceServiceHost == null)
 				{
 					RcmServiceServiceHost = new CustomRcmServiceHost(certificateSerialNumber, portNumber, typeof(RcmService), GetBaseAddress(url, portNumber));
