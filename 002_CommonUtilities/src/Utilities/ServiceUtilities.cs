@@ -88,8 +88,18 @@ namespace Common.Utilities.Utilities
                     _processHelper.ThreadSleep(1000);
                     ++i;
                 } while(i < 60);
-                // The prompt runs with /K and stays open, so it has to be killed here.
-                process.Kill();
+                // The prompt runs with /K and stays open, so it has to be killed here, unless the
+                // user closed it already or it can't be killed.
+                try
+                {
+                    process.Kill();
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
             finally
             {
