@@ -6,9 +6,9 @@ namespace VelraLio.Transactions.Helper
         {
             double value;
 
-            // Culture-dependent parse; zero passes only when allowZero is set, and negatives
-            // always fail.
-            if (string.IsNullOrEmpty(amount) || !double.TryParse(amount, out value))
+            // Parsed with the invariant culture, as requests write amounts; zero passes only when
+            // allowZero is set, and negatives always fail.
+            if (string.IsNullOrEmpty(amount) || !double.TryParse(amount, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out value))
                 return false;
 
             return allowZero ? value >= 0 : value > 0;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -2361,10 +2362,10 @@ namespace VelraLio.XpressLink2.Handlers.Common
 			string maxAmount = "";
 			AssignValueIfExists(ref amount, "AMOUNT");
 			double amountVal;
-			double.TryParse(amount, out amountVal);
+			double.TryParse(amount, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out amountVal);
 			AssignValueIfExists(ref maxAmount, "MAXAMOUNT");
 			double maxAmountVal;
-			double.TryParse(maxAmount, out maxAmountVal);
+			double.TryParse(maxAmount, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out maxAmountVal);
 			// Zero, negative or unparsable values for AMOUNT or MAXAMOUNT disable the limit.
 			// Example: AMOUNT 150.00 with MAXAMOUNT 100.00 fails, and MAXAMOUNT 0 always passes.
 			if (amountVal > 0 && maxAmountVal > 0 &&  amountVal > maxAmountVal)
@@ -2407,10 +2408,10 @@ namespace VelraLio.XpressLink2.Handlers.Common
             string amount = "";
             AssignValueIfExists(ref iiasAmount, "IIASAUTHORIZEDAMOUNT");
             double iiasAmountVal;
-            double.TryParse(iiasAmount, out iiasAmountVal);
+            double.TryParse(iiasAmount, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out iiasAmountVal);
             AssignValueIfExists(ref amount, "AMOUNT");
             double amountVal;
-            double.TryParse(amount, out amountVal);
+            double.TryParse(amount, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out amountVal);
             // Both the authorized FSA amount and the Rx amount must not exceed AMOUNT. Zero or
             // unparsable values skip the check.
             if (iiasAmountVal > 0 && amountVal > 0 && iiasAmountVal > amountVal)
@@ -2422,7 +2423,7 @@ namespace VelraLio.XpressLink2.Handlers.Common
             // If IIASRXAMOUNT is absent, iiasAmount keeps the authorized amount, so the same value
             // is checked a second time.
             AssignValueIfExists(ref iiasAmount, "IIASRXAMOUNT");
-            double.TryParse(iiasAmount, out iiasAmountVal);
+            double.TryParse(iiasAmount, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out iiasAmountVal);
             if (iiasAmountVal > 0 && amountVal > 0 && iiasAmountVal > amountVal)
             {
                 SetErrorResults("IIAS Rx Amount cannot be greater than total amount", null, false, false);
