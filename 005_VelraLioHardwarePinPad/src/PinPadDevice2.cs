@@ -1476,7 +1476,7 @@ namespace VelraLio.Hardware.PinPad
 
         internal static string GetPpdFile()
         {
-            return Utility.CrossPlatformUtilities.GetCommonApplicationFolder() + "\\XpressLink2\\PinPadDevice\\UpdatePath.xml";
+            return Path.Combine(Utility.CrossPlatformUtilities.GetCommonApplicationFolder(), "XpressLink2", "PinPadDevice", "UpdatePath.xml");
         }
 
         /// <summary>

@@ -124,7 +124,7 @@ namespace VelraLio.Updater
 
         private string GetPpdFile() 
         {
-            return Common.Utilities.Utilities.CrossPlatformUtilities.GetCommonApplicationFolder() + @"\XpressLink2\PinPadDevice\UpdatePath.xml";
+            return Path.Combine(Common.Utilities.Utilities.CrossPlatformUtilities.GetCommonApplicationFolder(), "XpressLink2", "PinPadDevice", "UpdatePath.xml");
         }
 
         private string GetPpdVersion()
