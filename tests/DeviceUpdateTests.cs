@@ -90,11 +90,11 @@ namespace RCM.Tests
             _runner = fixture.Create<DeviceUpdateRunner>();
         }
 
-        private static string Check(bool available, bool required)
+        private static string Check(bool available, bool required, string update = "Success")
         {
             return "<Response MethodName=\"CheckForDeviceUpdate\" Sequence=\"All\"><ResponseCode>Success</ResponseCode><MethodSpecificData>"
                    + "<UpdateAvailable>" + available + "</UpdateAvailable><UpdateRequired>" + required + "</UpdateRequired></MethodSpecificData></Response>"
-                   + "<Response MethodName=\"DeviceUpdate\" Sequence=\"All\"><ResponseCode>Success</ResponseCode></Response>";
+                   + "<Response MethodName=\"DeviceUpdate\" Sequence=\"All\"><ResponseCode>" + update + "</ResponseCode></Response>";
         }
 
         [Fact]
@@ -109,6 +109,17 @@ namespace RCM.Tests
             Assert.Contains("Closing Connection to Device - Success", reports);
             Assert.Contains("RunUpdate True", reports);
             Assert.Contains("Forms scheduled False", reports);
+        }
+
+        [Fact]
+        public void Ppd2UpdateAppliesAnAvailableUpdateThatIsNotRequired()
+        {
+            _fixture.Domain.Respond(Features, Check(true, false, "Failure"));
+
+            var reports = _runner.Ppd2Update();
+
+            Assert.Contains("Checking Device For Update - Success - Update Available", reports);
+            Assert.Contains(reports, report => report.StartsWith("Device Update Process - Failure"));
         }
 
         [Fact]

@@ -304,6 +304,10 @@ namespace RCM.Tests
             var sale = Execute("/TRANSACTIONTYPE:CHECKSALE /AMOUNT:25.00 /ACCOUNTNUMBER:123456789 /ROUTINGNUMBER:021000021 /ENTRYCLASS:PPD");
             Assert.Equal("0", (string)sale.Element("RESULT"));
             Assert.Equal("25.00", (string)sale.Element("APPROVEDAMOUNT"));
+
+            // A sale taken over the phone is one of the sale's entry classes.
+            var phoned = Execute("/TRANSACTIONTYPE:CHECKSALE /AMOUNT:5.00 /ACCOUNTNUMBER:123456789 /ROUTINGNUMBER:021000021 /ENTRYCLASS:TEL /NAMEONACCOUNT:Pat");
+            Assert.Equal("0", (string)phoned.Element("RESULT"));
         }
 
         [Fact]

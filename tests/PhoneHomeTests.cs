@@ -256,7 +256,9 @@ namespace RCM.Tests
                 zip.CreateEntryFromFile(manifest, "Common.Utilities.dll");
                 zip.CreateEntryFromFile(Path.Combine(_work, "UpdaterProcessSimple.exe"), "UpdaterProcessSimple.exe");
             }
-            Offer(9, "T100", version, "9.1.0.0", "xl2update.zip", "legacy");
+            // The list of files may have spaces after its separators.
+            File.WriteAllText(Path.Combine(_files, "readme.txt"), "9.1");
+            Offer(9, "T100", version, "9.1.0.0", "readme.txt; xl2update.zip", "legacy");
             // It reports once a day: the record of today's report goes.
             File.Delete(Path.Combine(folder, "VersionInfo.dat"));
             string reply;

@@ -253,6 +253,11 @@ namespace RCM.Tests
                 var clear = Encoding.UTF8.GetString(rsa.Decrypt(StringUtilities.GetBytesFromHexString(card.EncryptedCardData), false));
                 Assert.StartsWith("<Track>", clear);
                 Assert.Contains("4111111111111111=2512", clear);
+
+                // A copy of the card carries its entry method and encrypted data.
+                var copy = (SecureCardData)card.Clone();
+                Assert.Equal(CardEntryMethods.Swiped, copy.CardEntryMethod);
+                Assert.Equal(card.EncryptedCardData, copy.EncryptedCardData);
             }
         }
 

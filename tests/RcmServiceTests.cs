@@ -37,6 +37,10 @@ namespace RCM.Tests
                 "<REQUEST><AcctNum>4111111111111111</AcctNum><Amount>1.00</Amount><NumberOfTerminals>2</NumberOfTerminals><AuthKey1>abc</AuthKey1><AuthKey2>defg</AuthKey2></REQUEST> /EXPMONTH:12 /AMOUNT:1.00");
 
             Assert.Equal("<REQUEST><AcctNum>XXXXXXXXXXXXXXXX</AcctNum><Amount>1.00</Amount><NumberOfTerminals>2</NumberOfTerminals><AuthKey1>XXX</AuthKey1><AuthKey2>XXXX</AuthKey2></REQUEST> /EXPMONTH:XX /AMOUNT:1.00", masked);
+
+            // A field given twice is masked both times.
+            Assert.Equal("<AcctNum>XXXX</AcctNum><AcctNum>XXXX</AcctNum> /EXPMONTH:XX /EXPMONTH:XX",
+                new RcmLogger().MaskParamData("<AcctNum>4111</AcctNum><AcctNum>5555</AcctNum> /EXPMONTH:12 /EXPMONTH:01"));
         }
 
         [Fact]
@@ -110,18 +114,32 @@ namespace RCM.Tests
             Assert.Contains("/AMOUNT:1.00", processor.Parameters);
         }
 
+        [Fact]
+        public void AnXmlRequestWhoseReplyCannotBeReadGetsTheErrorReply()
+        {
+            var processor = new HeldProcessor { Reply = "" };
+            processor.Release.Set();
+            var core = new RcmCoreProcessor(new TransactionSessionManager(processor, 21113), new JsonUtilities());
+
+            var reply = core.Initialize("/TRANSACTIONTYPE:CREDITSALE /AMOUNT:1.00 \"/CUSTOMERNAME:Smith & Sons\"", RcmReturnType.Xml);
+
+            Assert.False(reply.IsSuccessful);
+            Assert.Equal("4", (string)reply.XmlRcmResponse.Element("RESULT"));
+        }
+
         internal class HeldProcessor : IXpressLink2Processor
         {
             public readonly ManualResetEvent Started = new ManualResetEvent(false);
             public readonly ManualResetEvent Release = new ManualResetEvent(false);
             public string Parameters;
+            public string Reply = "<XLinkEMVResult><RESULT>0</RESULT><RESULTMSG>APPROVED</RESULTMSG></XLinkEMVResult>";
 
             public string Process(string parameters)
             {
                 Parameters = parameters;
                 Started.Set();
                 Release.WaitOne(10000);
-                return "<XLinkEMVResult><RESULT>0</RESULT><RESULTMSG>APPROVED</RESULTMSG></XLinkEMVResult>";
+                return Reply;
             }
         }
 

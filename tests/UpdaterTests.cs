@@ -46,6 +46,8 @@ namespace RCM.Tests
         public void PerformUpdateCopiesExtractsAndDeletesInManifestOrder()
         {
             File.WriteAllText(Path_("new.dll"), "version 2");
+            Directory.CreateDirectory(Path_("forms"));
+            File.WriteAllText(Path.Combine(Path_("forms"), "form.k3z"), "form");
             var payload = Path_("payload.zip");
             using (var archive = ZipFile.Open(payload, ZipArchiveMode.Create))
             {
@@ -63,7 +65,8 @@ namespace RCM.Tests
                 {
                     Step(3, new DeleteFileAction { FileName = Path_("new.dll") }),
                     Step(1, new CopyFileAction { Source = Path_("new.dll"), Destination = Path_("installed.dll"), OverWriteExistingFile = true }),
-                    Step(2, new ExtractAllFilesAction { SourceZip = payload, DestinationFolder = Path_("out") })
+                    Step(2, new ExtractAllFilesAction { SourceZip = payload, DestinationFolder = Path_("out") }),
+                    Step(4, new CopyFolderContentsAction { SourceFolder = Path_("forms"), DestinationFolder = Path_("new forms") })
                 }
             });
 
@@ -76,6 +79,7 @@ namespace RCM.Tests
             Assert.Equal("version 2", File.ReadAllText(Path_("installed.dll")));
             Assert.Equal("extracted", File.ReadAllText(Path.Combine(Path_("out"), "sub", "readme.txt")));
             Assert.False(File.Exists(Path_("new.dll")));
+            Assert.Equal("form", File.ReadAllText(Path.Combine(Path_("new forms"), "form.k3z")));
             Assert.Contains("Completed Update Actions", log);
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using Common.Utilities.Settings;
 using VelraLio.Hardware.PinPad;
@@ -155,6 +156,13 @@ namespace RCM.Tests
         }
 
         [Fact]
+        public void FoodStampSaleRefusesCashBackInDollarsAndCents()
+        {
+            var reply = Execute("/TRANSACTIONTYPE:EBTSALETRANSACTION /XWEBID:800000000001 /XWEBTERMINALID:80000000001 /XWEBAUTHKEY:0123456789abcdef0123456789abcdef /APIVERSION:2 /EBTTYPE:FOODSTAMP /AMOUNT:10.00 /CASHBACKAMOUNT:5.50");
+            Assert.Equal("Cashback is not allowed with EBTTYPE: FOODSTAMP", (string)reply.Element("RESULTMSG"));
+        }
+
+        [Fact]
         public void LoggedRequestsHaveTheirSecretsMasked()
         {
             // VelraLio.Transactions holds a class of the same name, so XL2Impl's is taken by name.
@@ -166,6 +174,11 @@ namespace RCM.Tests
                 mask("/TRANSACTIONTYPE:CREDITSALE /ACCOUNT:4111111111111111 /PASSWORD:secret one /AMOUNT:1.00"));
             Assert.Equal("XXXXXXXXXXXXXXXX",
                 (string)XDocument.Parse(mask("<REQUEST><ACCOUNT>4111111111111111</ACCOUNT></REQUEST>")).Root.Element("ACCOUNT"));
+            // A field given twice is masked both times.
+            Assert.Equal("/ACCOUNT:XXXXXXXXXXXXXXXX /ACCOUNT:XXXXXXXXXXXXXXXX",
+                mask("/ACCOUNT:4111111111111111 /ACCOUNT:5555555555554444"));
+            Assert.Equal(new[] { "XXXX", "XXXX" },
+                XDocument.Parse(mask("<REQUEST><ACCOUNT>4111</ACCOUNT><ACCOUNT>5555</ACCOUNT></REQUEST>")).Root.Elements("ACCOUNT").Select(e => (string)e));
         }
     }
 }
