@@ -51,7 +51,7 @@ namespace PPD2UpdateDevice
             // "Update Utility initializing pin pad".
             ReportProgress("Initializing Device");
 
-            // SFIN 3321 - prevent UI from being displayed on Ignition start
+            // Prevent UI from being displayed on Ignition start
             ResponseCodes response = _ppd.SilentInit();
 
             switch (response)
@@ -102,10 +102,10 @@ namespace PPD2UpdateDevice
                     return false;
             }
 
-            // SFIN 3322 - Shutdown the device after version check
+            // Shut down the device after version check
             ReportProgress("Closing Connection to Device");
 
-            // SFIN 3321 - prevent UI from being displayed on Ignition start
+            // Prevent UI from being displayed on Ignition start
             response = _ppd.SilentInit();
             // The second SilentInit serves as the close step; any non-success result makes the run
             // return false.
