@@ -16,7 +16,7 @@ using Xunit;
 namespace RCM.Tests
 {
     /// <summary>
-    /// The tray program's (015) plain C# parts under Mono: MessageHandler on the queues its
+    /// The tray program's (CalraNix) plain C# parts under Mono: MessageHandler on the queues its
     /// DependencyGraph binds (the MSMQ stand-in), and the auto-update settings in the registry.
     /// </summary>
     public class CalraNixTests

@@ -28,7 +28,7 @@ using TimeHelper = BravaTo.Utilities.TimeHelper;
 namespace RCM.Tests
 {
     /// <summary>
-    /// The installer service (012) as BravaTo.exe joins it (its DependencyGraph, 012's schedule
+    /// The installer service (BravaTo) as BravaTo.exe joins it (its DependencyGraph, BravaTo's schedule
     /// classes, its log recorded): the install queue to the schedule, the start times, the descriptor
     /// and hash list signatures, and whole installs against the package API stand-in
     /// (stubs/PackageApi), which needs the README's hosts entry and certificate trust.
@@ -69,7 +69,7 @@ namespace RCM.Tests
             base.Dispose();
         }
 
-        /// <summary>012's time helper on a clock the test sets (the real one while unset).</summary>
+        /// <summary>BravaTo's time helper on a clock the test sets (the real one while unset).</summary>
         private class Clock : TimeHelper
         {
             public DateTime? At;

@@ -9,7 +9,7 @@ using Xunit;
 namespace RCM.Tests
 {
     /// <summary>
-    /// 017's MessagingUtilities over 002's MessageQueueImp, as the program joins them (on the MSMQ
+    /// CalraNix.Common's MessagingUtilities over Common.Utilities' MessageQueueImp, as the program joins them (on the MSMQ
     /// stand-in: the queue is a folder of message files).
     /// </summary>
     public class MessageQueueTests

@@ -30,8 +30,8 @@ namespace RCM.Tests
 {
     /// <summary>
     /// The phone home jobs against the phone home service stand-in (stubs/PhoneHome), which keeps
-    /// what it is given and sent through 016's data layer in a SQLite file: 008's token-set refresh
-    /// and version report, 013's legacy report, 016's report-in and update check.
+    /// what it is given and sent through Common.PhoneHomeService's data layer in a SQLite file: LansaTia's token-set refresh
+    /// and version report, VelraLio.Updater's legacy report, Common.PhoneHomeService's report-in and update check.
     /// </summary>
     public class PhoneHomeTests : PinPadTestEnvironment
     {
@@ -84,7 +84,7 @@ namespace RCM.Tests
         /// <summary>Runs one of the stand-in's commands to its end.</summary>
         private void Command(params string[] arguments) => Run(StandInExe, StandInArguments(arguments), _work);
 
-        /// <summary>Gives the stand-in an update (016's ModelUpdateInfo fields) through its import command.</summary>
+        /// <summary>Gives the stand-in an update (Common.PhoneHomeService's ModelUpdateInfo fields) through its import command.</summary>
         private void Offer(int instanceType, string id1, string currentVersion, string updateVersion, string fileUrl, string batch)
         {
             var import = Path.Combine(_work, "import.json");
@@ -159,7 +159,7 @@ namespace RCM.Tests
             {
                 zip.CreateEntryFromFile(package, "NewSettings.xdb");
             }
-            // The request 008 sends is fixed: instance type 24, Id1 YOUR_ID1, version 0.0.0.
+            // The request LansaTia sends is fixed: instance type 24, Id1 YOUR_ID1, version 0.0.0.
             Offer(24, "YOUR_ID1", "0.0.0", "7", "tokens7.zip", "tokens");
             // The process's vault, made by an earlier test, loads (and makes) this folder's token table.
             Container.Get<ITokenVault>().RefreshAllTokens();

@@ -1,10 +1,10 @@
-// Stands in for the XWeb gateway's account functions (the "Function" requests of 011's
+// Stands in for the XWeb gateway's account functions (the "Function" requests of VelraLio.Transactions'
 // XWeb/Functions classes: QueryUser, GetReceipt, GetReceiptIDs, GetSecurityQuestions,
 // ResetPassword, EmailUserID, SetCompanyNickname, SetTerminalNickname, UpdateUserCredentials,
 // OfflineProcessingAgreement). They are answered from what the stand-in keeps: the users named on
 // its command line, the terminals (XWebID, TerminalID, AuthKey) that sent it transactions, the
 // nicknames and credentials set through it, and the receipts of its transactions. Success is
-// ResponseCode 200, as 004's FunctionHandler reads it; failures are 8xx.
+// ResponseCode 200, as VelraLio.XpressLink2's FunctionHandler reads it; failures are 8xx.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,6 +1,6 @@
 // Stands in for the XWeb gateway's card handling: the RSA key whose modulus the gateway hands out
 // through PublicKeyRetrievalTransaction, and the reading of what the client encrypts with it
-// (Common.Utilities' SecureCardData.GenerateEncryptedSwipe and 011's CheckBasedTransaction:
+// (Common.Utilities' SecureCardData.GenerateEncryptedSwipe and VelraLio.Transactions' CheckBasedTransaction:
 // RSA PKCS#1 v1.5, exponent 65537, hex text of "<Track>track1track2</Track>",
 // "<AcctNum>n</AcctNum><ExpDate>MMYY</ExpDate>" or "<AccountNumber>..</AccountNumber><RoutingNumber>..</RoutingNumber>").
 using System;

@@ -1,7 +1,7 @@
 // Stands in for the XWeb payment gateway's transaction processing. It reads the GatewayRequest
-// that Common.Utilities' EgwProcessor makes of 011's "/Field:value" requests (one element per
+// that Common.Utilities' EgwProcessor makes of VelraLio.Transactions' "/Field:value" requests (one element per
 // field, Client_* fields left out) and answers with a GatewayResponse whose elements carry the
-// names 011's XWebResponseFields gives them, as 004's handlers read them.
+// names VelraLio.Transactions' XWebResponseFields gives them, as VelraLio.XpressLink2's handlers read them.
 //
 // What it does: a sale, auth, debit or EBT sale is approved (ResponseCode 000, a new 12-digit
 // TransactionID, an approval code) when the card number passes the Luhn check and the amount is
@@ -12,8 +12,8 @@
 // checks are approved when the routing number passes the ABA checksum. Canadian requests
 // (CountryCode 124) also get the result as OriginalResult and the ID as Debit_TransactionID. Fields
 // it does not use are ignored. EMVCAKeyRetrieval hands out the EMV CA key file it was given
-// (--cakeys), read anew for each request, with ResponseCode 29 as 005's CaKeyUpdator reads it.
-// Errors use 8xx codes: 004 treats 8xx as host declines and keeps the reply of 806-808, 810, 811
+// (--cakeys), read anew for each request, with ResponseCode 29 as VelraLio.Hardware.PinPad's CaKeyUpdator reads it.
+// Errors use 8xx codes: VelraLio.XpressLink2 treats 8xx as host declines and keeps the reply of 806-808, 810, 811
 // and 813-817, which are the ones used here.
 using System;
 using System.Collections.Generic;
@@ -160,7 +160,7 @@ namespace Stubs.Gateway
                 if (Field("CountryCode") == "124")
                 {
                     // Canadian replies carry the result and the transaction ID under the names
-                    // 004's Canadian handlers read them by.
+                    // VelraLio.XpressLink2's Canadian handlers read them by.
                     reply.Add("OriginalResult", reply.Code).Add("Debit_TransactionID", reply.Get("TransactionID"));
                 }
                 Console.WriteLine("{0} {1} -> {2}", DateTime.Now.ToString("HH:mm:ss", Invariant),

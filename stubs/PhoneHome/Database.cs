@@ -1,5 +1,5 @@
 // Part of the phone home service stand-in (see Program.cs): the service's database, a SQLite file
-// made from 016's schema (Schema/PhoneHome.sql) when it does not exist yet.
+// made from Common.PhoneHomeService's schema (Schema/PhoneHome.sql) when it does not exist yet.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +17,7 @@ namespace Stubs.PhoneHome
 
         private static string ConnectionString => "Data Source=" + FileName;
 
-        /// <summary>016's data layer on a new context over the file.</summary>
+        /// <summary>Common.PhoneHomeService's data layer on a new context over the file.</summary>
         public static PhoneHomeDatabaseMsSqlEntity Open()
         {
             if (!File.Exists(FileName))
@@ -32,7 +32,7 @@ namespace Stubs.PhoneHome
 
         /// <summary>
         /// What the service is given: instance types (kept under their own Id) and updates, which
-        /// replace the entries they match (016's RemoveForImport, then AddUpdates).
+        /// replace the entries they match (Common.PhoneHomeService's RemoveForImport, then AddUpdates).
         /// </summary>
         public static bool Import(ImportFile import)
         {

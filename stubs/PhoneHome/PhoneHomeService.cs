@@ -1,5 +1,5 @@
 // Part of the phone home service stand-in (see Program.cs): the WCF contract the clients call
-// (008's and 017's IServicePhoneHome: same actions) and its answers through 016's data layer.
+// (LansaTia's and CalraNix.Common's IServicePhoneHome: same actions) and its answers through Common.PhoneHomeService's data layer.
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -22,8 +22,8 @@ namespace Stubs.PhoneHome
     public class PhoneHomeService : IServicePhoneHome
     {
         /// <summary>
-        /// Stores the report-in of each instance of the request (JSON, 016's ModelRequest) and
-        /// answers with the update or message each is offered (016's ModelResponse).
+        /// Stores the report-in of each instance of the request (JSON, Common.PhoneHomeService's ModelRequest) and
+        /// answers with the update or message each is offered (Common.PhoneHomeService's ModelResponse).
         /// </summary>
         public string PhoneHome(string requestData)
         {

@@ -8,7 +8,7 @@
 //   instance type <processor>; an update of status CriticalUpgrade for it is answered with
 //   upgradeRequired C and its version, file name and message;
 // - a GET of any other path: the file of that name from the folder it is given.
-// It keeps what it is given and sent in a SQLite file through 016's EF6 data layer.
+// It keeps what it is given and sent in a SQLite file through Common.PhoneHomeService's EF6 data layer.
 //
 // Usage: PhoneHomeStandIn.exe serve PORT FOLDER [--db FILE]
 //        PhoneHomeStandIn.exe import FILE.json [--db FILE]   (instance types and updates, see ImportFile)
