@@ -389,7 +389,7 @@ namespace Common.Utilities.Logging
         /// <summary>
         /// The start of the period a file of this frequency covers; files that never wrap have none.
         /// </summary>
-        private static DateTime GetPeriodStart(LogWrapFrequency frequency)
+        internal static DateTime GetPeriodStart(LogWrapFrequency frequency)
         {
             switch (frequency)
             {

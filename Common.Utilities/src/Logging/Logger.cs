@@ -101,21 +101,8 @@ namespace Common.Utilities.Logging
 
         private static bool IsCurrentPeriod(DateTime created, LogWrapFrequency frequency)
         {
-            DateTime today = DateTime.Now.Date;
-            switch (frequency)
-            {
-                case LogWrapFrequency.Daily:
-                    return created == today;
-                case LogWrapFrequency.Weekly:
-                    return created >= today.AddDays(-1 * (int)today.DayOfWeek);
-                case LogWrapFrequency.Monthly:
-                    return created.Year == today.Year && created.Month == today.Month;
-                case LogWrapFrequency.Never:
-                    return true;
-                default:
-                    // EveryStartup: each start begins a new file.
-                    return false;
-            }
+            // The periods are GenericLogger's; EveryStartup begins a new file at each start.
+            return frequency != LogWrapFrequency.EveryStartup && created >= GenericLogger.GetPeriodStart(frequency);
         }
 
         private static string GetLogFileName(string library, LogWrapFrequency frequency)
