@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 using ObjCRuntime;
 
 namespace Foundation
@@ -155,22 +154,20 @@ namespace Foundation
 
     public class NSData : NSObject { }
 
-    /// <summary>A pipe a task writes to; what the task writes is read off as it comes, so the task never waits on a full pipe.</summary>
+    /// <summary>A pipe a task writes to; what the task writes is read off as it comes (no caller keeps it), so the task never waits on a full pipe.</summary>
     public class NSPipe : NSObject
     {
-        internal readonly StringBuilder Data = new StringBuilder();
         internal readonly System.Threading.ManualResetEvent Closed = new System.Threading.ManualResetEvent(false);
 
         public NSPipe() { ReadHandle = new NSFileHandle(this); }
 
         public NSFileHandle ReadHandle { get; private set; }
 
+        /// <summary>Takes a line the task wrote; null, the end of its output, closes the pipe.</summary>
         internal void Append(string line)
         {
             if (line == null)
                 Closed.Set();
-            else
-                lock (Data) Data.AppendLine(line);
         }
     }
 
