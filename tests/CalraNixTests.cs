@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using CalraNix.Classes;
+using CalraNix.Common.Properties;
 using CalraNix.Common.Utilities;
 using Common.Utilities.CommonInterfaces;
 using Common.Utilities.Ioc;
@@ -98,8 +99,8 @@ namespace RCM.Tests
                 using (var encryption = new EncryptionUtilities())
                 {
                     executorChecksum = encryption.EncryptStringWithPassPhraseAes256(
-                        new ChecksumGenerator().GenerateSha256ForFile(Path.Combine(executorFolder, "CalraNixUnTrustedClient.exe")), "PH", out _);
-                    packageChecksum = encryption.EncryptStringWithPassPhraseAes256("package-checksum", "PH", out _);
+                        new ChecksumGenerator().GenerateSha256ForFile(Path.Combine(executorFolder, "CalraNixUnTrustedClient.exe")), Resources.UpdaterGuid, out _);
+                    packageChecksum = encryption.EncryptStringWithPassPhraseAes256("package-checksum", Resources.UpdaterGuid, out _);
                 }
                 var tray = PinPadTestEnvironment.TrayQueue();
                 var service = PinPadTestEnvironment.ServiceQueue();

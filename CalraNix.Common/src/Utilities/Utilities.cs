@@ -7,6 +7,7 @@ using Common.Utilities.Security.Data;
 using CalraNix.Common.Helper;
 using CalraNix.Common.Interfaces.Utilities;
 using CalraNix.Common.Models;
+using CalraNix.Common.Properties;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -186,7 +187,7 @@ namespace CalraNix.Common.Utilities
             {
                 DirectoryInfo dirInfo = dirs[i];
                 string temppath = _path.Combine(destination, dirInfo.Name);
-                DirectoryCopy(dirInfo.FullName, temppath, true);
+                DirectoryCopy(dirInfo.FullName, temppath, false);
             }
         }
 
@@ -313,7 +314,7 @@ namespace CalraNix.Common.Utilities
                             break;
                         default:
                         {
-                            var phraseForward = _encryptionUtilities.DecryptStringWithPassPhraseAes256(message.PackageChecksum, "PH", out _);
+                            var phraseForward = _encryptionUtilities.DecryptStringWithPassPhraseAes256(message.PackageChecksum, Resources.UpdaterGuid, out _);
                             var startInfo = new ProcessStartInfo
                             {
                                 WorkingDirectory = untrustedPath,
@@ -340,7 +341,7 @@ namespace CalraNix.Common.Utilities
 
         private bool ValidExecutor(string execSher, string path)
         {
-            var submittedExecSher = _encryptionUtilities.DecryptStringWithPassPhraseAes256(execSher, "PH", out _);
+            var submittedExecSher = _encryptionUtilities.DecryptStringWithPassPhraseAes256(execSher, Resources.UpdaterGuid, out _);
 
             switch (true)
             {
