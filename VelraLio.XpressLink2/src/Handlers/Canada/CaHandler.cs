@@ -437,10 +437,8 @@ namespace VelraLio.XpressLink2.Handlers.Canada
                 processorResponse.TransactionDate.Length < 6)
                 return ResponseCodes.SwipeConflict;
 
-            // Reorders the gateway date so the first two characters taken are the last two of the
-            // value. For example, "123124" becomes "241231". The length check above guarantees at
-            // least six characters here.
-            string debitDate = processorResponse.TransactionDate.Substring(4, 2) + processorResponse.TransactionDate.Substring(0, 4);
+            // PrepareProcessorResponseData already put the gateway date in the device's order.
+            string debitDate = processorResponse.TransactionDate;
             if(LibraryManager.Parameters.ContainsKey("DebugCorruptMACResponse"))
             {
                 processorResponse.MacValue = "0000000000000000";
@@ -472,8 +470,8 @@ namespace VelraLio.XpressLink2.Handlers.Canada
             MacValidationResults macValidationResults = default(MacValidationResults);
             InternalTransactionResult localResponseCode = InternalTransactionResult.Failure;
             // Unlike CompleteDeviceInteraction, this makes no null or length check on
-            // TransactionDate. A null or short date throws from Substring.
-            var debitDate = pr.TransactionDate.Substring(4, 2) + pr.TransactionDate.Substring(0, 4);
+            // TransactionDate, which PrepareProcessorResponseData already reordered.
+            var debitDate = pr.TransactionDate;
             if (LibraryManager.Parameters.ContainsKey("DebugCorruptMACResponse"))
             {
                 pr.MacValue = "0000000000000000";
@@ -590,9 +588,8 @@ namespace VelraLio.XpressLink2.Handlers.Canada
 			pr.PosSequenceNo = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.Debit_PosSequenceNumber, gatewayResponseXml);
 			pr.TransactionDate = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.GMTTransactionDate, gatewayResponseXml);
 			pr.TransactionTime = XmlResponseUtilities.GetResponseValueByTag(XWebResponseFields.GMTTransactionTime, gatewayResponseXml);
-			// The date is reordered here, once, as it is read from the gateway.
-			// CompleteDeviceInteraction reorders it again before validation, so both steps have to
-			// be changed together.
+			// The date is reordered here, once, as it is read from the gateway; the device
+			// steps take it as it is.
 			if (!string.IsNullOrEmpty(pr.TransactionDate))
 				pr.TransactionDate = pr.TransactionDate.Substring(4, 2) + pr.TransactionDate.Substring(0, 4);
 
