@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using Common.Utilities.Settings;
 using VelraLio.Hardware.PinPad.Helper;
 
 namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands
@@ -13,12 +14,14 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands
 			
 			Utility.Log.AddLineBreak(Common.Utilities.Logging.LoggingLevel.Debug);
 			Utility.Log.LogDebug("Message Buffer Content");
-			LogBytes(unencoded, "Unencoded");
+			if (Mode.isDebugSecure)
+				LogBytes(unencoded, "Unencoded");
 
-			// The frame is encoded before it is returned. The unencoded and encoded forms are both
-			// logged at debug level, and this includes any card data they hold.
+			// The frame is encoded before it is returned. The unencoded and encoded forms, card
+			// data included, are logged only in secure debug mode.
 			var encoded = Utility.P16EncodeData(unencoded, 4, 1);
-			LogBytes(encoded, "Encoded");
+			if (Mode.isDebugSecure)
+				LogBytes(encoded, "Encoded");
 			
 			return encoded;
 		}
