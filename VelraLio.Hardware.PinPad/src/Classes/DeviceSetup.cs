@@ -96,9 +96,9 @@ namespace VelraLio.Hardware.PinPad.Classes {
             }
             finally {
                 // The finally block also runs after the early returns above and after the user
-                // answers No. Ppd is dereferenced here, so it must not be null.
-                SetupModel.Ppd.UnlockSlideShow();
-                SetupModel.Ppd.Close();
+                // answers No, with or without a device.
+                SetupModel.Ppd?.UnlockSlideShow();
+                SetupModel.Ppd?.Close();
             }
         }
 
@@ -132,9 +132,9 @@ namespace VelraLio.Hardware.PinPad.Classes {
             }
             finally {
                 // Runs on every exit, including a declined prompt, so the slide show is always
-                // unlocked and the device closed.
-                SetupModel.Ppd.UnlockSlideShow();
-                SetupModel.Ppd.Close();
+                // unlocked and any device closed.
+                SetupModel.Ppd?.UnlockSlideShow();
+                SetupModel.Ppd?.Close();
             }
         }
 
