@@ -287,20 +287,19 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                     // Create full track data
                     var trackData = new SensitiveString();
 
-                    // Whatever arrives in the second slot is wrapped with '%' and '?', and the
-                    // first slot with ';' and '?'. The two are then concatenated in that order for
-                    // ParseTrackData.
-                    if (track2Length > 0)
+                    // Track 1 is wrapped with '%' and '?', and track 2 with ';' and '?'. The two
+                    // are then concatenated in that order for ParseTrackData.
+                    if (track1Length > 0)
                     {
                         // build full track data
-                        if (!track2.StartsWith("%"))
+                        if (!track1.StartsWith("%"))
                         {
                             trackData.Append("%");
-                            trackData.Append(track2);
+                            trackData.Append(track1);
                         }
                         else
                         {
-                            trackData = (SensitiveString)track2.Clone();
+                            trackData = (SensitiveString)track1.Clone();
                         }
 
                         if (!trackData.EndsWith("?"))
@@ -309,19 +308,18 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                         }
                     }
 
-                    if (track1Length > 0)
+                    if (track2Length > 0)
                     {
                         // build full track data
-                        if (!track1.StartsWith(";"))
+                        if (!track2.StartsWith(";"))
                         {
                             trackData.Append(";");
-                            trackData.Append(track1);
+                            trackData.Append(track2);
                         }
                         else
                         {
-                            // A first-slot track that already begins with ';' replaces whatever
-                            // was built so far rather than being appended to it.
-                            trackData = (SensitiveString)track1.Clone();
+                            // A track 2 that already begins with ';' is appended as it is.
+                            trackData.Append(track2);
                         }
 
                         if (!trackData.EndsWith("?"))
