@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Common.Utilities.Security.Data;
 using VelraLio.Hardware.PinPad.Devices;
+using VelraLio.Hardware.PinPad.Devices.Serial.Ingenico;
 using VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba;
 using VelraLio.Hardware.PinPad.Helper;
 using VelraLio.Hardware.PinPad.Interfaces;
@@ -52,6 +53,10 @@ namespace RCM.Tests
                 port.Feed(Frame("23.0"));
                 Assert.Equal("23.0", device.WaitForMessage(2000, out timedOut).ToString());
                 Assert.Equal(Ack.ToString(), port.Written.Last());
+
+                // A frame the pin pad refuses is not delivered.
+                port.Answer = Nak;
+                Assert.False(device.SendMessageToDevice(Stx + "10." + Etx));
             }
             finally
             {
@@ -76,6 +81,14 @@ namespace RCM.Tests
             Assert.Equal(new byte[] { 0, 0, 0, 0x80, 0 }, tags[EmvTags.TerminalVerificationResults]);
         }
 
+        [Fact]
+        public void RbaVersionsCompareCharacterByCharacter()
+        {
+            // A letter in the last place is worth more than ten, and still below the next middle character.
+            var utilities = new IngenicoUtilities();
+            Assert.True(utilities.ParseRBAVersionNumber("230Q") < utilities.ParseRBAVersionNumber("2311"));
+        }
+
         // The device list builds every device; the iCMP looks its Bluetooth port up through WMI
         // (here the stand-in, which finds no device).
         [Fact]
@@ -94,6 +107,7 @@ namespace RCM.Tests
             private readonly Queue<byte> _incoming = new Queue<byte>();
             private readonly Func<string, string> _reply;
             private readonly List<string> _written = new List<string>();
+            public char Answer = Ack;
 
             public PinPadPort(Func<string, string> reply)
             {
@@ -137,7 +151,7 @@ namespace RCM.Tests
             {
                 var frame = Latin1.GetString(buffer, offset, count);
                 lock (_written) _written.Add(frame);
-                Feed(Ack.ToString());
+                Feed(Answer.ToString());
                 var reply = _reply(frame.Substring(1, frame.Length - 3));
                 if (reply != null)
                     Feed(reply);

@@ -72,6 +72,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
         /// Auto reset: one ACK or NAK releases one sender.
         /// </summary>
         private readonly EventWaitHandle _ackNakEventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
+        /// <summary>
+        /// Whether the answer that released the sender was an ACK.
+        /// </summary>
+        private bool _frameAcked;
         private readonly EventWaitHandle _userInterfaceWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
         /// <summary>
         /// A 1 ms interval makes both timers poll as fast as the system timer allows; the TryEnter
@@ -459,6 +463,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
                             break;
                         case Ack:
                             Log.LogStatus("<RCV> <-  ACK");
+                            _frameAcked = true;
                             _ackNakEventWaitHandle.Set();
                             break;
                         case Nak:
@@ -552,6 +557,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
             {
                 lock (_sendDataLockToken)
                 {
+                    _frameAcked = false;
                     ComPort.Write(byteMessage, 0, message.Length);
 
                     if (message.Length >= 3)
@@ -576,12 +582,12 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial
                 return false;
             }
 
-            // Returns true whether an ACK, a NAK or nothing came within five seconds; the wait
-            // result is not checked.
-            _ackNakEventWaitHandle.WaitOne(DeviceTimeout);
+            // Returns true only when an ACK came within five seconds; a NAK, a read failure or no
+            // answer is a failed delivery.
+            var acked = _ackNakEventWaitHandle.WaitOne(DeviceTimeout) && _frameAcked;
             // The Reset clears any ACK or NAK that arrived after the wait timed out.
             _ackNakEventWaitHandle.Reset();
-            return true;
+            return acked;
         }
 
         internal virtual void SpinWait(int milliseconds)

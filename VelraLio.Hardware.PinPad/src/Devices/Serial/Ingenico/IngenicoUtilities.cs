@@ -29,9 +29,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico {
             char minorVersionDigit = char.Parse(rbaVersionNumber.Substring(3, 1));
             int middleVersion = GetValueOfIngenicoCharSet(middleVersionDigit);
             int minorVersion = GetValueOfIngenicoCharSet(minorVersionDigit);
-            // Example: "230Q" gives major 23, middle '0' = 0 and minor 'Q' = 26, so 23*100 + 0*10
-            // + 26 = 2326.
-            return majorVersion * 100 + middleVersion * 10 + minorVersion;
+            // Each character is worth up to 84, so each place is a hundred times the next.
+            // Example: "230Q" gives major 23, middle '0' = 0 and minor 'Q' = 26, so 23*10000 +
+            // 0*100 + 26 = 230026.
+            return majorVersion * 10000 + middleVersion * 100 + minorVersion;
         }
 
         /// <summary>

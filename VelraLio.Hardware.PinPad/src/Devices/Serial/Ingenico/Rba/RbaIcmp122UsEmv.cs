@@ -36,7 +36,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba {
         internal override string MinimumRbaVersion {
             get {
                 // Kept in the four-character form ParseRBAVersionNumber expects; that method turns
-                // it into 2326.
+                // it into 230026.
                 return "230Q";
             }
         }
