@@ -173,7 +173,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                     SetToIdlePrompt();
                     return ResponseCodes.Cancelled;
                 }
-                if (response.Substring(0, 2).Equals("00"))
+                if (!response.Substring(0, 2).Equals("00"))
                 {
                     HidePcForm();
                     SetToIdlePrompt();
@@ -750,7 +750,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                 return ResponseCodes.Failure;
             }
 
-            if (confirmAmount && tipEntry)
+            if (confirmAmount)
                 flags = flags + "01";
             if (tipEntry)
                 flags = flags + "05";
