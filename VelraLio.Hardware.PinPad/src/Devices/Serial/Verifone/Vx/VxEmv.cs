@@ -98,6 +98,10 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                         }
 
                     }
+                    else
+                    {
+                        stayInLoop = false;
+                    }
 
                     //If the transaction was cancelled, it should not be allowed to continue with fallback.
                     if (result == ResponseCodes.Cancelled)
@@ -106,7 +110,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                     }
                 }
 
-                if (!cardData.HasTrack2Data())
+                if (cardData.HasTrack2Data())
                 {
                     if (
                         SecureCardDataInternalValueUtility.GetValue(
