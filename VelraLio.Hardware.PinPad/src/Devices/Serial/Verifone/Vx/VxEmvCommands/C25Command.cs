@@ -47,7 +47,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx.VxEmvCommands
 
                 Initialized = false;
                 
-                Utility.SetStringValue("71", _scriptId);
+                // The caller passes the script template's last digit: 1 for "71", 2 for "72".
+                Utility.SetStringValue("7" + scriptId, _scriptId);
                 Utility.SetStringValue("0", _clearFlag);
                 Utility.SetStringValue("01", _numScripts);
 
