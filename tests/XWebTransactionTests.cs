@@ -243,6 +243,20 @@ namespace RCM.Tests
         }
 
         [Fact]
+        public void EbtCashBackIsSentOnlyWithACashBenefitSale()
+        {
+            var processor = new RecordingProcessor();
+            var sale = Credentials(new EbtSaleUs(processor) { Amount = "10.00", DeviceEncryptedData = "DEVICEBLOB06", CashBackAmount = "5.00", EbtType = XWebEbtType.FoodStamp });
+            sale.UsEbtData.PinDataBlock = "PINBLOCK98";
+            Assert.False(sale.Process(out var output));
+            Assert.Equal("Cashback only supported with Cash Benefit transactions", output);
+            Assert.Empty(processor.Requests);
+
+            sale.EbtType = XWebEbtType.CashBenefit;
+            Assert.Equal("5.00", ProcessApproved(sale, processor)["CashBackAmount"]);
+        }
+
+        [Fact]
         public void CloudLogMasksTheSensitiveFieldsOfARequest()
         {
             var processor = new RecordingProcessor();

@@ -59,8 +59,9 @@ namespace VelraLio.Transactions.XWeb.US
                 return false;
             }
 
-            // A non-blank cash back is rejected when EbtType is Unknown.
-            if (!string.IsNullOrWhiteSpace(CashBackAmount) && (EbtType == XWebEbtType.Unknown))
+            // A non-blank cash back other than "0.00", which GetRequest leaves out, needs the
+            // cash benefit type.
+            if (!string.IsNullOrWhiteSpace(CashBackAmount) && CashBackAmount != "0.00" && (EbtType != XWebEbtType.CashBenefit))
             {
                 errorMsg = "Cashback only supported with Cash Benefit transactions";
                 return false;
