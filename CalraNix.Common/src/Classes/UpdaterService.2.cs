@@ -1043,22 +1043,26 @@ namespace CalraNix.Common.Classes
 
             _isLocalPhoneHomeAvailable = true;
 
-            if (UpdateApplicationDetails(data))
+            try
             {
-                var responseData = SendPhoneHomeToPhoneHomeService(new List<ModelPhoneHomeData> { data });
-
-                if (responseData?.Responses == null || responseData.Responses.Count == 0)
+                if (UpdateApplicationDetails(data))
                 {
-                    _logger.Log("No Response Data from System.", LoggingLevel.Message);
-                    _isLocalPhoneHomeAvailable = false;
-                    return;
+                    var responseData = SendPhoneHomeToPhoneHomeService(new List<ModelPhoneHomeData> { data });
+
+                    if (responseData?.Responses == null || responseData.Responses.Count == 0)
+                    {
+                        _logger.Log("No Response Data from System.", LoggingLevel.Message);
+                        return;
+                    }
+
+                    _logger.Log("Handling Phone Home Responses", LoggingLevel.Message);
+                    HandlePhoneHomeResponses(responseData);
                 }
-
-                _logger.Log("Handling Phone Home Responses", LoggingLevel.Message);
-                HandlePhoneHomeResponses(responseData);
             }
-
-            _isLocalPhoneHomeAvailable = false;
+            finally
+            {
+                _isLocalPhoneHomeAvailable = false;
+            }
         }
 
         internal virtual void HandleIncomingTelemetryRequest(ModelMessageReportingIn message)
