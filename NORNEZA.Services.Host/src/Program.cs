@@ -91,9 +91,10 @@ namespace Norneza.Services.Host
                 return;
             }
 
-            GC.KeepAlive(globalMutex);
-            
             Application.Run(mainForm);    
+
+            // Keeps the mutex, and so the single-instance claim, alive until the form closes.
+            GC.KeepAlive(globalMutex);
         }
 
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
