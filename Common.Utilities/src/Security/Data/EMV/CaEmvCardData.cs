@@ -79,6 +79,8 @@ namespace Common.Utilities.Security.Data.EMV
             destination.PinBlock = source.PinBlock;
 
             destination.ClessMobileCVMPerformed = source.ClessMobileCVMPerformed;
+            destination.ClessOnlinePinCvmFlag = source.ClessOnlinePinCvmFlag;
+
 
             destination.MacValue = source.MacValue;
             destination.MacResult = source.MacResult;
@@ -93,6 +95,7 @@ namespace Common.Utilities.Security.Data.EMV
 
             destination.EmvCertifiedDevice = source.EmvCertifiedDevice;
             destination.PhysicalCardPresent = source.PhysicalCardPresent;
+            destination.FormFactorIndicator = source.FormFactorIndicator;
             destination.RanAsQuickChip = source.RanAsQuickChip;
         }
 
