@@ -299,6 +299,15 @@ namespace RCM.Tests
             Assert.Equal(new byte[] { 0x30, 0x30 }, finished.FinalCardData.Tags[EmvTags.AuthorisationResponseCode]);
             Assert.Equal(new byte[] { 0, 0, 0, 0x80, 1 }, finished.FinalCardData.Tags[EmvTags.TerminalVerificationResults]);
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, finished.FinalCardData.Tags[EmvTags.ApplicationCryptogram]);
+
+            // A card read by chip, which brings no EMV data at start, is kept for the finish too.
+            ppd = Device(Supported("Emv", "EmvStartTransaction", "EmvCompleteTransaction", "CountryUs"),
+                Response("EmvStartTransaction", "<EmvStart><CardEntryMethod>ChipReader</CardEntryMethod><CountryCode>840</CountryCode>"
+                    + "<TrackData>;4111111111111111=25121010000000000000?</TrackData></EmvStart>")
+                + Response("EMVFinishTransaction", "<EmvFinish><VirtualEmvData><EMVResponseCode>3030</EMVResponseCode></VirtualEmvData></EmvFinish>"));
+            Assert.Equal(ResponseCodes.Success, ppd.EmvStartTransaction(parameters, out started));
+            Assert.Equal(ResponseCodes.Success, ppd.EmvFinishTransaction(processorResponse, out finished));
+            Assert.Equal(new byte[] { 0x30, 0x30 }, finished.FinalCardData.Tags[EmvTags.AuthorisationResponseCode]);
         }
 
         [Fact]

@@ -863,8 +863,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
                     }
                 }
 
-                // Only contactless entries take EMV tags at start. For other entry methods _card
-                // stays null, so a later EMVFinishTransaction has no card to update.
+                // Only contactless entries take EMV tags at start. The card is kept for every
+                // entry method, so a later EMVFinishTransaction has a card to update.
                 if (cardEntryMethod == CardEntryMethods.ProximityReader)
                 {
                     var virtualEmvDataXmlElement = doc.SelectSingleNode("EmvStart/VirtualEmvData");
@@ -883,8 +883,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Virtual
                     }
 
                     UpdateCardDataWithEmvElements(virtualEmvData, results);
-                    _card = results;
                 }
+                _card = results;
             }
             catch (Exception ex)
             {
