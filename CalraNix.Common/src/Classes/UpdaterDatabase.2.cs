@@ -199,7 +199,7 @@ namespace CalraNix.Common.Classes
                 if (string.IsNullOrWhiteSpace(cx.GetString(typeof(Constants).ToString())))
                     continue;
 
-                if (DateTime.Now < Convert.ToDateTime(cx.GetString(typeof(Constants).ToString())))
+                if (DateTime.Now < Convert.ToDateTime(cx.GetString(typeof(Constants).ToString()), CultureInfo.InvariantCulture))
                     continue;
 
                 messagesToSend.Add(new ModelMessageNotification
@@ -469,7 +469,7 @@ namespace CalraNix.Common.Classes
                     Guid = cx.GetString(typeof(Constants).ToString()),
                     DotNetFrameworks = cx.GetString(typeof(Constants).ToString()),
                     LastPhoneHome = !string.IsNullOrWhiteSpace(lastPhoneHome)
-                        ? Convert.ToDateTime(lastPhoneHome)
+                        ? Convert.ToDateTime(lastPhoneHome, CultureInfo.InvariantCulture)
                         : new DateTime?(),
                     ManualPhoneHome = Convert.ToBoolean(cx.GetInt32(typeof(Constants).ToString()))
                 });
