@@ -57,7 +57,7 @@ namespace GalviTra.XWeb.US
             }
 
             // CashBackAmount requires EBT Type = CashBenefits
-            if (!string.IsNullOrWhiteSpace(CashBackAmount) && CashBackAmount != "0.00" && EbtType == XWebEbtType.FoodStamp)
+            if (!string.IsNullOrWhiteSpace(CashBackAmount) && CashBackAmount != "0.00" && EbtType != XWebEbtType.CashBenefit)
             {
                 errorMsg = "Cashback only supported with Cash Benefit transactions";
                 return false;
