@@ -311,16 +311,12 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
                     if (track2Length > 0)
                     {
                         // build full track data
+                        // A track 2 that already begins with ';' is appended as it is.
                         if (!track2.StartsWith(";"))
                         {
                             trackData.Append(";");
-                            trackData.Append(track2);
                         }
-                        else
-                        {
-                            // A track 2 that already begins with ';' is appended as it is.
-                            trackData.Append(track2);
-                        }
+                        trackData.Append(track2);
 
                         if (!trackData.EndsWith("?"))
                         {

@@ -14,20 +14,23 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx.CpxCommands
 			
 			Utility.Log.AddLineBreak(Common.Utilities.Logging.LoggingLevel.Debug);
 			Utility.Log.LogDebug("Message Buffer Content");
-			if (Mode.isDebugSecure)
-				LogBytes(unencoded, "Unencoded");
+			LogBytes(unencoded, "Unencoded");
 
 			// The frame is encoded before it is returned. The unencoded and encoded forms, card
 			// data included, are logged only in secure debug mode.
 			var encoded = Utility.P16EncodeData(unencoded, 4, 1);
-			if (Mode.isDebugSecure)
-				LogBytes(encoded, "Encoded");
+			LogBytes(encoded, "Encoded");
 			
 			return encoded;
 		}
 
 		private static void LogBytes(byte[] message, string caption)
 		{
+			if (!Mode.isDebugSecure)
+			{
+				return;
+			}
+
 			StringBuilder builder = new StringBuilder("");
 			foreach (byte value in message)
 			{
