@@ -89,7 +89,6 @@ namespace RCM.Tests
             var package = Path.Combine(Path.GetTempPath(), "CalraNixTests" + Guid.NewGuid().ToString("N"));
             var executorFolder = Path.Combine(package, "UnTrustedClient");
             Directory.CreateDirectory(executorFolder);
-            File.WriteAllText(Path.Combine(package, "CalraNixUnTrustedClient.exe"), "executor");
             File.WriteAllText(Path.Combine(executorFolder, "CalraNixUnTrustedClient.exe"), "executor");
             var recorder = new ProcessRecorder();
             Container.BindDirect<IProcessHelper>(recorder, null);

@@ -85,7 +85,7 @@ namespace CalraNix.Common.Utilities
         public string GetCommonDllPath()
         {
             var x86Path = _path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "TelnoVex Technologies\\CalraNix", "Common.dll");
-            var programPath = _path.Combine("Program Files", "TelnoVex Technologies\\CalraNix", "Common.dll");
+            var programPath = _path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "TelnoVex Technologies\\CalraNix", "Common.dll");
             var programDataPath = _path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "TelnoVex Technologies\\CalraNix", "Common.dll");
             switch (true)
             {
@@ -200,7 +200,7 @@ namespace CalraNix.Common.Utilities
             switch (true)
             {
                 case true when Enum.GetValues(typeof(Environment.SpecialFolder)).OfType<Environment.SpecialFolder>().ToList().Any(e => string.Equals(e.ToString(), possibleDynamic, StringComparison.CurrentCultureIgnoreCase)):
-                    var resolvedFolder = (Environment.SpecialFolder)Enum.Parse(typeof(Environment.SpecialFolder), possibleDynamic);
+                    var resolvedFolder = (Environment.SpecialFolder)Enum.Parse(typeof(Environment.SpecialFolder), possibleDynamic, true);
                     splitPath[0] = Environment.GetFolderPath(resolvedFolder);
                     break;
             }
@@ -280,7 +280,7 @@ namespace CalraNix.Common.Utilities
 
             switch (true)
             {
-                case true when !_file.Exists(_path.Combine(message.Path, "CalraNixUnTrustedClient.exe")):
+                case true when !_directory.Exists(message.Path):
                     _logger.Log((SensitiveString)"Could not resolve path to unstrusted client", LoggingLevel.Warning);
                     return;
                 case true when !_directory.Exists(_path.Combine(message.Path, "UnTrustedClient")):
