@@ -257,6 +257,30 @@ namespace RCM.Tests
         }
 
         [Fact]
+        public void ChipReturnSendsItsReceiptDataWithTheDedicatedFileName()
+        {
+            var processor = new RecordingProcessor();
+            var chipReturn = Credentials(new CreditReturnEmvCa(processor) { Amount = "5.00", DeviceEncryptedData = "DEVICEBLOB07" });
+            chipReturn.EmvData.EMVDedicatedFileName = "A0000000031010";
+            chipReturn.EmvData.CAKeyVersion = "3";
+
+            Assert.Equal("A0000000031010", ProcessApproved(chipReturn, processor)["EMVDedicatedFileName"]);
+        }
+
+        [Fact]
+        public void IiasAuthNeedsValidHealthcareAmounts()
+        {
+            var processor = new RecordingProcessor();
+            var auth = Credentials(new CreditAuthUs(processor) { Amount = "8.00", DeviceEncryptedData = "DEVICEBLOB08", IiasTransaction = true, IiasAuthorizedAmount = "-1" });
+            Assert.False(auth.Process(out var output));
+            Assert.Equal("Invalid FSA Authorized Amount", output);
+            Assert.Empty(processor.Requests);
+
+            auth.IiasAuthorizedAmount = "8.00";
+            Assert.Equal("8.00", ProcessApproved(auth, processor)["IIASAuthorizedAmount"]);
+        }
+
+        [Fact]
         public void CloudLogMasksTheSensitiveFieldsOfARequest()
         {
             var processor = new RecordingProcessor();

@@ -196,8 +196,9 @@ namespace GalviTra.Helper
         public bool ValidateReceiptOnlyFields()
         {
             // Receipt-only mode is the reverse of the chip check: every field listed here must be
-            // null or empty. Preferred name, label, status information, form factor, customer
-            // exclusive data and PIN data may still be set.
+            // null or empty. Preferred name, label, status information, DF name (which the
+            // receipt request sends), form factor, customer exclusive data and PIN data may still
+            // be set.
             if (
                 !string.IsNullOrEmpty(EMVApplicationCryptogram) ||
                 !string.IsNullOrEmpty(EMVApplicationInterchangeProfile) ||
@@ -206,7 +207,6 @@ namespace GalviTra.Helper
                 !string.IsNullOrEmpty(EMVCardholderVerificationMethodResults) ||
                 !string.IsNullOrEmpty(EMVCryptogramCurrencyCode) ||
                 !string.IsNullOrEmpty(EMVCryptogramInformationData) ||
-                !string.IsNullOrEmpty(EMVDedicatedFileName) ||
                 !string.IsNullOrEmpty(EMVIssuerApplicationData) ||
                 !string.IsNullOrEmpty(EMVTerminalCapabilityProfile) ||
                 !string.IsNullOrEmpty(EMVTerminalCountryCode) ||

@@ -109,7 +109,6 @@ namespace VelraLio.Transactions.Helper
                 !string.IsNullOrEmpty(EMVCardholderVerificationMethodResults) ||
                 !string.IsNullOrEmpty(EMVCryptogramCurrencyCode) ||
                 !string.IsNullOrEmpty(EMVCryptogramInformationData) ||
-                !string.IsNullOrEmpty(EMVDedicatedFileName) ||
                 !string.IsNullOrEmpty(EMVIssuerApplicationData) ||
                 !string.IsNullOrEmpty(EMVTerminalCapabilityProfile) ||
                 !string.IsNullOrEmpty(EMVTerminalCountryCode) ||

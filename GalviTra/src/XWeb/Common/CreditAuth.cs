@@ -52,6 +52,26 @@ namespace GalviTra.XWeb.Common
                     return false;
                 }
             }
+            // The IIAS amounts are checked as a purchase checks them, only for an IIAS auth.
+            if (IiasTransaction)
+            {
+                if (!String.IsNullOrEmpty(IiasAuthorizedAmount))
+                {
+                    if (!Double.TryParse(IiasAuthorizedAmount, out dTest) || dTest < 0.0)
+                    {
+                        errorMsg = "Invalid FSA Authorized Amount";
+                        return false;
+                    }
+                }
+                if (!String.IsNullOrEmpty(IiasRxAmount))
+                {
+                    if (!Double.TryParse(IiasRxAmount, out dTest) || dTest < 0.0)
+                    {
+                        errorMsg = "Invalid FSA Rx Amount";
+                        return false;
+                    }
+                }
+            }
 
             return true;
         }

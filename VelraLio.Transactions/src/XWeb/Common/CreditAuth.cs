@@ -49,6 +49,22 @@ namespace VelraLio.Transactions.XWeb.Common
                 return false;
             }
 
+            // The IIAS amounts are checked as a purchase checks them, only for an IIAS auth.
+            if(IiasTransaction)
+            {
+                if(!string.IsNullOrEmpty(IiasAuthorizedAmount) && (!double.TryParse(IiasAuthorizedAmount, out amt) || amt < 0))
+                {
+                    errorMsg = "Invalid FSA Authorized Amount";
+                    return false;
+                }
+
+                if(!string.IsNullOrEmpty(IiasRxAmount) && (!double.TryParse(IiasRxAmount, out amt) || amt < 0))
+                {
+                    errorMsg = "Invalid FSA Rx Amount";
+                    return false;
+                }
+            }
+
             return true;
         }
 
