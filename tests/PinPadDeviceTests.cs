@@ -412,6 +412,56 @@ namespace RCM.Tests
             }
         }
 
+        /// <summary>Settings kept in memory, read and written by name as the registry keeps them.</summary>
+        private class MemorySettings : ISettings
+        {
+            private readonly Dictionary<string, string> _values = new Dictionary<string, string>();
+            public string Read(string name, SettingScope scope = SettingScope.Machine) { string value; return _values.TryGetValue(name, out value) ? value : null; }
+            public bool Write(string name, string value, SettingScope scope = SettingScope.Machine, string type = "string") { _values[name] = value; return true; }
+            public bool Delete(string name, SettingScope scope) { return _values.Remove(name); }
+        }
+
+        [Fact]
+        public void SetupStepsThatFailOnTheDeviceKeepTheStoredDevice()
+        {
+            const string ConfiguredDevice = @"SOFTWARE\PIN Pad Device\Pin Pad";
+            Device(Supported(), "", init: "DeviceInitError");
+            var stored = new MemorySettings();
+            stored.Write(ConfiguredDevice, "Ingenico iSC480");
+            var repository = PinPadDevice2.DeviceSettingRepository;
+            PinPadDevice2.DeviceSettingRepository = new VelraLio.Hardware.PinPad.Helper.DeviceSettingStorage(stored);
+            var model = DeviceAccessor.DeviceSetup.SetupModel;
+            var ppd = model.Ppd;
+            var originalName = model.OriginalDeviceName;
+            model.Ppd = new VirtualDevice();
+            model.OriginalDeviceName = "Ingenico iSC480";
+            var messages = new MessageBoxes { Answer = CrossPlatformDialogResults.Yes };
+            CrossPlatformUtilities.InjectForUnitTesting(messages);
+            try
+            {
+                DeviceAccessor.DeviceSetup.RunTest();
+                Assert.Equal("Ingenico iSC480", stored.Read(ConfiguredDevice));
+
+                Device(Supported(), "", init: "DeviceInitError");
+                DeviceAccessor.DeviceSetup.LoadSettings();
+                Assert.Equal("Ingenico iSC480", stored.Read(ConfiguredDevice));
+                Assert.Equal(2, messages.Shown.Count(message => message == "Unable to initialize device"));
+
+                // The virtual pin pad sets no Canadian language, so accepting it fails after the save.
+                Device(Supported("LanguageSelection"), Response("ValidateDevice", ""));
+                model.Ppd = new VirtualDevice();
+                Assert.False(DeviceAccessor.DeviceSetup.AcceptClose());
+                Assert.Equal("Ingenico iSC480", stored.Read(ConfiguredDevice));
+            }
+            finally
+            {
+                CrossPlatformUtilities.InjectForUnitTesting(null);
+                PinPadDevice2.DeviceSettingRepository = repository;
+                model.Ppd = ppd;
+                model.OriginalDeviceName = originalName;
+            }
+        }
+
         [Fact]
         public void OperationOnADeviceThatFailsToOpenReturnsTheInitResult()
         {

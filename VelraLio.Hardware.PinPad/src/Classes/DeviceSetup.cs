@@ -185,10 +185,13 @@ namespace VelraLio.Hardware.PinPad.Classes {
                     Languages language;
                     Enum.TryParse(SetupModel.Ppd.MyDeviceSettings.DefaultCanadianLanguage, false, out language);
 
-                    // This early return skips RevertSavedSettings, so the newly saved settings
-                    // stay in storage.
-                    if (SetupModel.Ppd.SetCanadianLanguage(language) != ResponseCodes.Success)
+                    // A failure reverts the saved settings and closes the device, as a failed
+                    // validation does.
+                    if (SetupModel.Ppd.SetCanadianLanguage(language) != ResponseCodes.Success) {
+                        RevertSavedSettings(originalDeviceValues);
+                        SetupModel.Ppd.Close();
                         return false;
+                    }
                 }
 
                 // Close the device before validating Updates or Forms
@@ -304,6 +307,8 @@ namespace VelraLio.Hardware.PinPad.Classes {
                     var pinpad = new PinPadDevice2();
                     if (pinpad.Init() != ResponseCodes.Success) {
                         Utility.GenerateMessageBox("Unable to initialize device", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
+                        PinPadDevice2.DeviceSettingRepository.SaveConfiguredDeviceName(SetupModel.OriginalDeviceName);
+                        PinPadDevice2.DeviceSettingRepository.SaveDeviceValues(SetupModel.Ppd.MyDeviceName, originalDeviceValues);
                         return;
                     }
 
@@ -315,8 +320,8 @@ namespace VelraLio.Hardware.PinPad.Classes {
                     else
                         Utility.GenerateMessageBox("Failed to load settings to device:  " + PinPadBaseClass.GetResponseMessage(response), SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
 
-                    // The configured name and values are restored whatever the load result was. An
-                    // early return after a failed Init skips this step.
+                    // The configured name and values are restored whatever the load result was, and
+                    // after a failed Init.
                     PinPadDevice2.DeviceSettingRepository.SaveConfiguredDeviceName(SetupModel.OriginalDeviceName);
                     PinPadDevice2.DeviceSettingRepository.SaveDeviceValues(SetupModel.Ppd.MyDeviceName, originalDeviceValues);
                 }
@@ -432,7 +437,8 @@ namespace VelraLio.Hardware.PinPad.Classes {
             var pinpad = new PinPadDevice2();
             if (pinpad.Init() != ResponseCodes.Success) {
                 ShowMessageAndReturnFalse("Unable to initialize device");
-                // Returning here skips the restore below, which leaves the test settings saved.
+                PinPadDevice2.DeviceSettingRepository.SaveConfiguredDeviceName(origionalConfiguredDeviceName);
+                PinPadDevice2.DeviceSettingRepository.SaveDeviceValues(deviceKey, originalDeviceValues);
                 return;
             }
 
@@ -704,6 +710,7 @@ namespace VelraLio.Hardware.PinPad.Classes {
             }
             catch (Exception) {
                 Utility.GenerateMessageBox("Error loading update to device.", SetupModel.UiTitle, CrossPlatformMessageBoxIcon.Information, CrossPlatformMessageBoxButtons.Ok);
+                return false;
             }
             finally {
                 if (pinpad != null)
