@@ -1181,8 +1181,8 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Cpx
         {
             SendNonSensitiveString("\u000256." + promptIndex + prompt + mac + "\u0003");
 
-            // Registering a prompt succeeds only if the reply is exactly "56.0".
-            if (WaitForSinglePacket().Equals("56.0"))
+            // Registering a prompt succeeds only if the reply is exactly "56.0"; no reply fails.
+            if (WaitForSinglePacket()?.Equals("56.0") == true)
             {
                 return ResponseCodes.Success;
             }
