@@ -503,7 +503,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Verifone.Vx
                     {
                         discretionaryData = track.Substring(index + 8, track.Length - (index + 8));
                         if(discretionaryData.EndsWith("F"))
-                            discretionaryData = discretionaryData.Substring(0, discretionaryData.Length - 2);
+                            discretionaryData = discretionaryData.Substring(0, discretionaryData.Length - 1);
                     }
 
                     var track2 = new SensitiveString();
