@@ -2011,7 +2011,7 @@ namespace VelraLio.Hardware.PinPad.Devices.Serial.Ingenico.Rba
             _cardReadData.Clear();
             _emvResponses.Clear();
             _rbaTagList.Clear();
-            _keys.Clear();
+            _keys?.Clear();
             EmvTransactionInProgress = false;
 
             _emvSignatureCollected = false;
