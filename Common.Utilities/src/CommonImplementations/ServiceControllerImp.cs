@@ -152,8 +152,7 @@ namespace Common.Utilities.CommonImplementations
         public IServiceController[] GetDevices(string machineName)
         {
             var deviceList = new System.Collections.Generic.List<IServiceController>();
-            // Filters the local device list by comparing MachineName exactly, case included.
-            deviceList.AddRange(ServiceController.GetDevices().Where(s => s.MachineName == machineName).Select(d => (IServiceController) new ServiceControllerImp(d)));
+            deviceList.AddRange(ServiceController.GetDevices(machineName).Select(d => (IServiceController) new ServiceControllerImp(d)));
             return deviceList.ToArray();
         }
 
@@ -167,8 +166,7 @@ namespace Common.Utilities.CommonImplementations
         public IServiceController[] GetServices(string machineName)
         {
             var deviceList = new System.Collections.Generic.List<IServiceController>();
-            // Filters the local service list by comparing MachineName exactly, case included.
-            deviceList.AddRange(LocalServices().Where(s => s.MachineName == machineName).Select(d => (IServiceController)new ServiceControllerImp(d)));
+            deviceList.AddRange(ServiceController.GetServices(machineName).Select(d => (IServiceController)new ServiceControllerImp(d)));
             return deviceList.ToArray();
         }
 
