@@ -71,14 +71,11 @@ namespace CalraNix.Common.Implementations.Telemetry
             request.AddHeader("Content-Length", elkDataString.Length.ToString());
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("Origin", "swagger");
-            request.AddHeader("X-API-KEY", "swagger");
             request.AddHeader("Referer", value);
-            request.AddHeader("X-API-KEY", "swagger");
-            request.AddHeader("X-API-KEY", "X-API-KEY");
             request.AddHeader("X-Request-Id", guid);
             request.AddHeader("Cache-Control", "no-cache");
             request.AddHeader("X-API-KEY", PropertyHelper.LoggerApiKey(_restClient.BaseUrl?.ToString()));
-            request.AddParameter("X-API-KEY", elkDataString, ParameterType.RequestBody);
+            request.AddParameter("application/json", elkDataString, ParameterType.RequestBody);
             return _restClient.Execute(request).StatusCode == System.Net.HttpStatusCode.Created;
         }
     }
