@@ -738,23 +738,31 @@ namespace CalraNix.Common.Classes
             // Client Phone Home for Updates Every 5 Seconds
             while (_firstStart)
             {
-                SendOutstandingMessages();
-
-                if (DateTime.Now > _nextInterval)
+                // A failed pass is logged and the next one runs, so the thread keeps checking.
+                try
                 {
-                    PhoneHome();
-                    _logger.Log("Performed Automated PhoneHome", LoggingLevel.Message);
-                    CalculateNextInterval();
-                }
-                else if (_settings[Constants.LastPhoneHome] != null && !string.IsNullOrWhiteSpace(_settings[Constants.LastPhoneHome].ToString()))
-                {
-                    var timeSinceLastPhoneHome = DateTime.Now - Convert.ToDateTime(_settings[Constants.LastPhoneHome]);
+                    SendOutstandingMessages();
 
-                    if (timeSinceLastPhoneHome.TotalHours > 24d)
+                    if (DateTime.Now > _nextInterval)
                     {
                         PhoneHome();
-                        _logger.Log("Performed Overdue PhoneHome", LoggingLevel.Message);
+                        _logger.Log("Performed Automated PhoneHome", LoggingLevel.Message);
+                        CalculateNextInterval();
                     }
+                    else if (_settings[Constants.LastPhoneHome] != null && !string.IsNullOrWhiteSpace(_settings[Constants.LastPhoneHome].ToString()))
+                    {
+                        var timeSinceLastPhoneHome = DateTime.Now - Convert.ToDateTime(_settings[Constants.LastPhoneHome]);
+
+                        if (timeSinceLastPhoneHome.TotalHours > 24d)
+                        {
+                            PhoneHome();
+                            _logger.Log("Performed Overdue PhoneHome", LoggingLevel.Message);
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    _logger.Log(e.Message, LoggingLevel.Error);
                 }
 
                 Thread.Sleep(5000);
