@@ -397,7 +397,7 @@ namespace CalraNix.Common.Utilities
                 {
                     WorkingDirectory = message.Path,
                     FileName = "CalraNix.exe",
-                    Arguments = @"--manifestpath " + message.Path + @" --pid 1",
+                    Arguments = @"--manifestpath """ + message.Path + @""" --pid 1",
                     WindowStyle = ProcessWindowStyle.Normal,
                     CreateNoWindow = false,
                     UseShellExecute = true
