@@ -73,8 +73,8 @@ namespace NORNEZA.Services.Implementations
 		}
 
 		/// <summary>
-		/// Only active sessions can be updated. A cancel sent after the session reached Complete is
-		/// recorded as Canceled but still returns false, so the caller sees that it had no effect.
+		/// Only active sessions can be updated. A cancel sent after the session reached Completed is
+		/// recorded as Confirmed but still returns false, so the caller sees that it had no effect.
 		/// </summary>
 		internal bool RequestSessionUpdate(ITransactionSessionUpdateRequest updateRequest, out ITransactionSessionStatus status)
 		{
