@@ -694,7 +694,7 @@ namespace CalraNix.Common.Classes
                     _directory.CreateDirectory(stageLocation);
 
                     // directory entries have nothing to extract
-                    if (string.Equals(entryLocation.TrimEnd('\\'), stageLocation))
+                    if (string.Equals(entryLocation.TrimEnd('\\', '/'), stageLocation))
                     {
                         continue;
                     }

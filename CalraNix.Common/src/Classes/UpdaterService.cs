@@ -723,7 +723,7 @@ namespace CalraNix.Common.Classes
                     }
                     var folderEntry = m_Path.GetDirectoryName(path);
                     m_Directory.CreateDirectory(folderEntry);
-                    if (string.Equals(path.TrimEnd(new[] { '\\' }), folderEntry))
+                    if (string.Equals(path.TrimEnd(new[] { '\\', '/' }), folderEntry))
                     {
                         continue;
                     }
