@@ -526,6 +526,9 @@ namespace Common.Utilities.Utilities
 
 		public static decimal ConvertStringToDecimalWithDefault(string value, double defaultValue)
 		{
+			if (value == null)
+				return Convert.ToDecimal(defaultValue);
+
 			try
 			{
 				return Convert.ToDecimal(value);
