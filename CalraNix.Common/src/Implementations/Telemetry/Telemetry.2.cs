@@ -48,7 +48,7 @@ namespace CalraNix.Common.Implementations.Telemetry
 
         private bool SendTelemetry(ModelElkData elkData)
         {
-            string index = string.Empty;
+            string index = $"{CalraNix.Common.Constants.AgentConstants.TelemetryId}";
             if (elkData.additional_attributes.what.Any(p => p.label == "Index"))
             {
                 var indexValue = elkData.additional_attributes.what.IndexOf(elkData.additional_attributes.what.Where(p => p.label == "Index").FirstOrDefault());
@@ -71,7 +71,6 @@ namespace CalraNix.Common.Implementations.Telemetry
             request.AddHeader("<header-name>", "<header-value>");
             // adding unique delivery key for de-duplication
             request.AddHeader("Option-UniqueDeliveryKey", $"{CalraNix.Common.Constants.AgentConstants.TelemetryId}{Guid.NewGuid()}");
-            request.AddHeader("Option-IndexName", $"{CalraNix.Common.Constants.AgentConstants.TelemetryId}");
             request.AddHeader("<api-key-header>", PropertyHelper.LoggerApiKey(service.BaseUrl?.ToString()));
 
             request.AddParameter("application/json", jsonData, ParameterType.RequestBody);
