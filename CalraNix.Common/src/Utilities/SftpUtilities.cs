@@ -257,15 +257,16 @@ namespace CalraNix.Common.Utilities
         /// <param name="path">The path.</param>
         /// <param name="userName">Name of the user.</param>
         /// <param name="password">The password.</param>
-        public void DeleteFile(string host, int port, string path, string userName, string password)
+        /// <returns>true if the delete succeeded, otherwise false.</returns>
+        public bool DeleteFile(string host, int port, string path, string userName, string password)
         {
+            var returnType = true;
+
             try
             {
                 if (Sftp == null)
                     Sftp = new SftpClientAdapter(host, port, userName, password);
 
-                // Errors are swallowed and nothing is returned, so the caller cannot tell whether
-                // the remote file was deleted.
                 Sftp.Connect();
                 Sftp.DeleteFile(path);
                 Sftp.Disconnect();
@@ -274,7 +275,10 @@ namespace CalraNix.Common.Utilities
             catch
             {
                 DisconnectQuietly();
+                returnType = false;
             }
+
+            return returnType;
         }
 
         private void DisconnectQuietly()

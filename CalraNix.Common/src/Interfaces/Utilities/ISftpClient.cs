@@ -26,6 +26,6 @@ namespace CalraNix.Common.Interfaces.Utilities
         /// This overload uploads an in-memory byte array instead of a local source file.
         /// </summary>
         bool UploadFile(string host, int port, byte[] sourceData, string destinationFile, string userName, string password);
-        void DeleteFile(string host, int port, string path, string userName, string password);
+        bool DeleteFile(string host, int port, string path, string userName, string password);
     }
 }
